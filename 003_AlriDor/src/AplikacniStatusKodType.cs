@@ -1,0 +1,17 @@
+using System.Xml.Serialization;
+
+
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+[System.SerializableAttribute()]
+[System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:cz:isvs:cssz:schemas:IkrMessageTypes:v1")]
+public enum AplikacniStatusKodType {
+    /// <remarks/>
+    OK,
+    
+    /// <remarks/>
+    CHYBA,
+    
+    /// <remarks/>
+    VAROVANI,
+}

@@ -1,0 +1,11 @@
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.3038")]
+[System.SerializableAttribute()]
+public enum DepartmentTypeEnum {
+    
+    /// <remarks/>
+    OrganizationalUnit,
+    
+    /// <remarks/>
+    Team,
+}

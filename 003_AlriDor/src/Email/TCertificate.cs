@@ -1,0 +1,11 @@
+namespace AlriDor.Email
+{
+    public class TCertificate {
+
+        public TCertificate()
+        {
+           
+        
+        }
+    }
+}

@@ -1,0 +1,3 @@
+/// <remarks/>
+[System.CodeDom.Compiler.GeneratedCodeAttribute("wsdl", "4.6.1055.0")]
+public delegate void FindDataBox2CompletedEventHandler(object sender, FindDataBox2CompletedEventArgs e);

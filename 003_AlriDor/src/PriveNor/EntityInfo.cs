@@ -1,0 +1,11 @@
+namespace AlriDor.PriveNor
+{
+    #region Entity base class
+    /// <summary>
+    /// Odvozenina
+    /// </summary>
+    public abstract class EntityInfo
+    {
+    }
+    #endregion
+}

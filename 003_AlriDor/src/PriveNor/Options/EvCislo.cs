@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+
+namespace AlriDor.PriveNor.Options
+{
+    /// <summary>
+    /// Single number option read with int.Parse. Decimal points or values beyond the int range
+    /// throw OptionException.
+    /// </summary>
+    class EvCislo : Option
+    {
+        public override List<object> AllowedValues
+        {
+            get
+            {
+                return new List<object>();
+            }
+        }
+
+        public override EDataType DataType
+        {
+            get
+            {
+                return EDataType.Number;
+            }
+        }
+
+        public override bool IsListOfValues
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public override string Name
+        {
+            get
+            {
+                return "EvCislo";
+            }
+        }
+    }
+}

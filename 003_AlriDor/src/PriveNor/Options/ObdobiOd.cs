@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+
+namespace AlriDor.PriveNor.Options
+{
+    public class ObdobiOd : Option
+    {
+        public override List<object> AllowedValues
+        {
+            get
+            {
+                return new List<object>();
+            }
+        }
+
+        public override EDataType DataType
+        {
+            get
+            {
+                return EDataType.DateTime;
+            }
+        }
+
+        public override bool IsListOfValues
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public override string Name
+        {
+            get
+            {
+                return "ObdobiOd";
+            }
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+
+namespace AlriDor.PriveNor.Options
+{
+    public class PozadavkyStavy : Option
+    {
+        public override List<object> AllowedValues
+        {
+            get
+            {
+                return new List<object>();
+            }
+        }
+
+        public override EDataType DataType
+        {
+            get
+            {
+                return EDataType.String;
+            }
+        }
+
+        public override bool IsListOfValues
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public override string Name
+        {
+            get
+            {
+                return "PozadavkyStavy";
+            }
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+
+namespace AlriDor.PriveNor.Options
+{
+    class RowMode : Option
+    {
+        public override List<object> AllowedValues
+        {
+            get
+            {
+                return new List<object>()
+                {
+                    "OneRow",
+                    "MultipleRow"
+                };
+            }
+        }
+
+        public override EDataType DataType
+        {
+            get
+            {
+                return EDataType.String;
+            }
+        }
+
+        public override bool IsListOfValues
+        {
+            get
+            {
+                return false;
+            }
+        }
+
+        public override string Name
+        {
+            get
+            {
+                return "RowMode";
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace Timesheet.Bol.Reference.TypPliStr {
+    using System.Xml.Serialization;
+    
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.cssz.cz/JMHZ/form/1.0")]
+    public partial class pojisteniZamestnanecType {
+        
+        private string socialniPojisteniField;
+
+        public string socialniPojisteni {
+            get {
+                return this.socialniPojisteniField;
+            }
+            set {
+                this.socialniPojisteniField = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace AlriDor.Vypoctak
+{
+    class VyplatniListky
+    {
+        public VyplatniListky()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,18 @@
+namespace AlriDor.Workflow {
+    
+    /// <remarks/>
+    public enum SpecPristupu {
+        
+        /// <remarks/>
+        adresat,
+        
+        /// <remarks/>
+        spravce,
+        
+        /// <remarks/>
+        vydavatel,
+        
+        /// <remarks/>
+        ostatni,
+    }
+}

@@ -1,0 +1,9 @@
+namespace AlriDor.ZakSpec.OdmenyJalritor
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class Itemplate
+    {
+    }
+}

@@ -1,0 +1,30 @@
+using System.Web;
+using AlriDor.Data;
+using OLE_101.RodneCislo;
+
+namespace AlriDor.Zpravy
+{
+    /// <summary>
+    /// Type 31, not offered to users. It has no behaviour of its own and defers entirely to the
+    /// shared check.
+    /// </summary>
+    public class Notif_studenti_konciSleva26Let : Notif
+    {
+        #region konstruktor
+        public override short Typ { get { return 31; } }
+        public override string NazevTypu { get { return "Studenti - končí sleva 26 let"; } }
+        public override bool Nabizet { get { return false; } }
+
+        #endregion
+        public override void Kontrola(ref int ir)
+        {
+            #region Metoda Kontrola
+
+            // The method returns straight after the base check, so nothing type-specific runs.
+            base.Kontrola(ref ir); return;
+            
+            #endregion 
+        } //Kontrola
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace AlriDor.AS.ASClasses
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class HodnoceneSkoleni
+    {
+    }
+}

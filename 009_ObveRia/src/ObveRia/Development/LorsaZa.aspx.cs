@@ -1,0 +1,19 @@
+using AlriDor;
+using AlriDor.Funkce;
+
+namespace ObveRia.Development
+{
+    /// <summary>
+    /// Page with no logic of its own; it relies on the base TPageZam.
+    /// </summary>
+    public class LorsaZa : TPageZam
+    {
+        protected override void Page_Load(object sender, System.EventArgs e)
+        {
+            base.Page_Load(sender, e);
+            if (!IsPostBack)
+            {
+            }
+        }
+    }
+}

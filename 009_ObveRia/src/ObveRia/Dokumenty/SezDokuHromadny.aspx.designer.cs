@@ -1,0 +1,7 @@
+namespace ObveRia.Dokumenty
+{
+    public partial class SezDokuHromadny
+    {
+        protected DokumentyKPodpisu UC_DKP;
+    }
+}

@@ -1,0 +1,7 @@
+namespace ObveRia.Dokumenty
+{
+    public partial class SezDokuPodp
+    {
+        protected DokumentyKPodpisu UC_DKP;
+    }
+}

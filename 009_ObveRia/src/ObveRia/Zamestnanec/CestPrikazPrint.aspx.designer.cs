@@ -1,0 +1,7 @@
+namespace ObveRia.Zamestnanec
+{
+    public partial class CestPrikazPrint
+    {
+        protected global::ObveRia.Controls.CestovniPrikaz CP;
+    }
+}
