@@ -3,7 +3,6 @@ using Itenso.TimePeriod;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using Microsoft.Practices.EnterpriseLibrary.Data.Sql;
 using System;
 using System.Collections.Generic;
 using System.Data;
