@@ -51,3 +51,10 @@ CREATE TABLE osoby_typ (
     id_osoby  integer NOT NULL,
     typ       varchar(4) NOT NULL
 );
+
+-- Columns of the tables of the current schema under the name the schema queries outside SQL Server
+-- read (001_DbIntellisense's SQLVeta: table_name, column_name).
+CREATE VIEW user_tab_columns AS
+    SELECT table_name::varchar AS table_name, column_name::varchar AS column_name
+    FROM information_schema.columns
+    WHERE table_schema = current_schema();

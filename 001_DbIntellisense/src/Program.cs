@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Windows.Forms;
 
 namespace DbIntellisense
@@ -13,9 +14,9 @@ namespace DbIntellisense
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            // Starts the form on a fixed local SQL Server Express database with the SqlClient
-            // provider.
-            Application.Run(new Form1("vzorovacz", "Data Source=.\\sqlexpress;Initial Catalog=vzorovacz;User ID=sa;Password=<password>","System.Data.SqlClient"));
+            // Starts the form on the database of the program's config file (its only connection string).
+            var db = ConfigurationManager.ConnectionStrings[0];
+            Application.Run(new Form1(db.Name, db.ConnectionString, db.ProviderName));
         }
     }
 }
