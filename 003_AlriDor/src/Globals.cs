@@ -3,7 +3,6 @@ using AlriDor.Dochazka;
 using AlriDor.Funkce;
 using AlriDor.Obecne;
 using AlriDor.Prava;
-using AlriDor.Skoleni;
 using AlriDor.Systemizace;
 using System;
 using System.Collections.Concurrent;

@@ -1,7 +1,4 @@
 using Jose;
-using AlriDor.AppTrace;
-using AlriDor.Config;
-using AlriDor.SluzbaClient;
 using RestSharp;
 using System;
 using System.Collections.Generic;

@@ -17,7 +17,6 @@ using Jose;
 using System.Text;
 using System.Net.Http.Headers;
 using System.Web;
-using DDS.BL;
 using AlriDor.Dokument;
 
 namespace AlriDor.BankID

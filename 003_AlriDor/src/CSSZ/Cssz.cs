@@ -8,11 +8,7 @@ using System.Xml.Serialization;
 using System.ServiceModel.Channels;
 
 using AlriDor.Data;
-using CSSZ.Utils;
 using System.Data;
-using AlriDor.Types;
-using CSSZ.DataSetMstableTableAdapters;
-using AlriDor.Types.Data;
 
 namespace CSSZ {
     public partial class Cssz : IDisposable {

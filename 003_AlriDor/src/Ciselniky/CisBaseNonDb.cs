@@ -1,7 +1,5 @@
 using System;
 using System.Data;
-using AlriDor.SDatGlobal.SGlobal;
-using AlriDor.SDatGlobal.SGlobal.DataSets;
 using AlriDor.Obecne;
 
 namespace AlriDor.Ciselniky

@@ -5,9 +5,6 @@ using System.Data;
 using System.Data.Sql;
 using System.Data.SqlClient;
 using System.Xml.XPath;
-using AlriDor.DataMsSql;
-using MinoVio.Globals;
-using ClassesSQL;
 using AlriDor.Funkce;
 using AlriDor.Extensions;
 

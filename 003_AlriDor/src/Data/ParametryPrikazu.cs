@@ -14,6 +14,10 @@ namespace AlriDor.Data
     {
         public ParametryPrikazu() : base() { }
 
+        public void Add(string nazev, object hodnota) { Add(new VelmeZo(nazev, hodnota)); }
+
+        public void Add(string nazev, object hodnota, DbType typ) { Add(new VelmeZo(nazev, hodnota, typ)); }
+
         public VelmeZo Find(string nazev)
         {
             return this.Find(x => x.NazevParametru == nazev);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using AlriDor.Data;
-using AlriDor.Enums;
 using AlriDor.Funkce;
 
 

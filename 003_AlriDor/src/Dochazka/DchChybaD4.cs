@@ -6,7 +6,6 @@ using System.Text;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Kalendar;
 using AlriDor.Obecne;
 
 namespace AlriDor.Dochazka{

@@ -7,11 +7,9 @@ using System.Text;
 using Itenso.TimePeriod;
 using AlriDor.Ciselniky;
 using AlriDor.Data;
-using AlriDor.Data.General;
 using AlriDor.Dochazka.D4;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Objects;
 
 namespace AlriDor.Dochazka
 {

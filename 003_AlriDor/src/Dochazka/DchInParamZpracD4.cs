@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using AlriDor.Dochazka;
 using AlriDor.Dochazka.D4;
-using Mzdy;
 
 namespace AlriDor.Dochazka
 {

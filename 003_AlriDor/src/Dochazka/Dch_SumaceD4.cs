@@ -1,8 +1,6 @@
 using AlriDor.Data;
-using AlriDor.Data.View;
 using AlriDor.Dochazka.D4;
 using AlriDor.Extensions;
-using AlriDor.MzdPripravaVypoctu;
 using AlriDor.Pozadavky;
 using System;
 using System.Linq;

@@ -8,11 +8,8 @@ using AlriDor.Data;
 using AlriDor.Exceptions;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.KsIntegrace;
 using AlriDor.Obecne;
-using AlriDor.PodklVZ;
 using AlriDor.Pozadavky;
-using AlriDor.Terminal;
 
 namespace AlriDor.Dochazka
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Itenso.TimePeriod;
-using AlriDor.Dochazka.D4.Pohotovosti;
 using AlriDor.Funkce;
 
 namespace AlriDor.Dochazka

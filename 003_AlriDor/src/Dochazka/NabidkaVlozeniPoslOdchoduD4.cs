@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using AlriDor.Dochazka.D4;
-using AlriDor.Dochazka.PlanovaneSmeny;
 using TimeSpan = System.TimeSpan;
 
 namespace AlriDor.Dochazka

@@ -1,10 +1,8 @@
 using AlriDor.Data;
 using AlriDor.Data.tabulky;
 using AlriDor.Dochazka.D4;
-using AlriDor.Dochazka.Utils;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.MzdPripravaVypoctu;
 using AlriDor.Obecne;
 using AlriDor.Pozadavky;
 using System;

@@ -3,7 +3,6 @@ using AlriDor.Ciselniky;
 using AlriDor.Data;
 using AlriDor.Dochazka;
 using AlriDor.Dochazka.D4;
-using AlriDor.Evidence;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Obecne;

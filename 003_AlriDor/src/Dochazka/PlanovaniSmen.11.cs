@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 
-using AlriDor.Datasource;
 using System.Linq;
 using Itenso.TimePeriod;
 using AlriDor.Obecne;

@@ -10,10 +10,8 @@ using System.Web.Script.Serialization;
 using System.Xml.Serialization;
 using Itenso.TimePeriod;
 using AlriDor.Extensions;
-using AlriDor.DbQueries.Dochazka;
 using System.Linq.Dynamic.Core;
 using Newtonsoft.Json.Linq;
-using static AlriDor.DbQueries.Zamestnanci_vyber;
 
 namespace AlriDor.Dochazka
 {

@@ -20,7 +20,6 @@ using AlriDor.Ciselniky;
 using AlriDor.Funkce;
 using AlriDor.Exceptions;
 using AlriDor.Data;
-using AlriDor.Dochazka.PlanSmen;
 using AlriDor.Extensions;
 
 namespace AlriDor.Dochazka

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using AlriDor.Extensions;
 using AlriDor.Data;
-using AlriDor.PersonalniEvidence.StarePersonalni;
 using System.ComponentModel;
 using System.Data;
 using AlriDor.Obecne;
-using AlriDor.MzdovaAgenda;
 
 namespace AlriDor.Dochazka
 {

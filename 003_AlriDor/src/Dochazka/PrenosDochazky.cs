@@ -4,15 +4,11 @@ using System.Data;
 using System.Linq;
 using AlriDor.Ciselniky;
 using AlriDor.Data;
-using AlriDor.Dochazka.Vypocty;
 using AlriDor.Funkce;
-using AlriDor.Funkce.Dochazka;
 using AlriDor.Obecne;
 using AlriDor.PracovniMista;
 using Itenso.TimePeriod;
 using AlriDor.Extensions;
-using AlriDor.Dochazka.Prestavky;
-using static AlriDor.Funkce.ZakaznikModulDochazka;
 using Vyrobak = AlriDor.Dochazka.Vyrobak;
 
 namespace AlriDor.Dochazka

@@ -6,12 +6,9 @@ using System.Data;
 using System.ComponentModel;
 
 using AlriDor;
-using AlriDor.Params;
 using AlriDor.Funkce;
 using AlriDor.Extensions;
 
-using AlriDor.Common;
-using AlriDor.Fond;
 using AlriDor.Data;
 
 namespace AlriDor.Dochazka

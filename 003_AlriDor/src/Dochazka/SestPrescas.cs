@@ -18,7 +18,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Data.Common;
 using AlriDor.Reminder;
 using Itenso.TimePeriod;
-using static AlriDor.Reminder.ZamKalendar;
 using static System.Collections.Specialized.BitVector32;
 using AlriDor.PracovniMista;
 using static AlriDor.Dochazka.SestParkMisto;

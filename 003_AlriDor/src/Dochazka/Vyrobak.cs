@@ -5,7 +5,6 @@ using System.Data;
 using AlriDor.Obecne;
 using AlriDor.Data;
 using AlriDor.Ciselniky;
-using AlriDor.SledovaniEvent;
 
 namespace AlriDor.Dochazka
 {

@@ -8,14 +8,12 @@ using System.Web.Services;
 using System.Web.Script.Serialization;
 using System.Web.Configuration;
 using System.Web.Security;
-using AlriDor.Base;
 using AlriDor.Extensions;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.Personal;
 using AlriDor.Obecne;
 using AlriDor.Pozadavky;
-using AlriDor.Pozadavky.RizeniAktivity;
 
 namespace AlriDor.Dochazka
 {

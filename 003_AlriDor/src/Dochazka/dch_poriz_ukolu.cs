@@ -1,5 +1,4 @@
 using AlriDor.Data;
-using AlriDor.DbEnums;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Obecne;

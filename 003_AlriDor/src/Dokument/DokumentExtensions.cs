@@ -1,4 +1,3 @@
-using AlriDor.CMD;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.InfoBlob;
@@ -6,7 +5,6 @@ using AlriDor.Obecne;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static AlriDor.CMD.PDF;
 
 namespace AlriDor.Dokument
 {

@@ -1,5 +1,4 @@
 using AlriDor.Data;
-using AlriDor.Delegaty;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,4 +1,3 @@
-using AlriDor.CMD;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;

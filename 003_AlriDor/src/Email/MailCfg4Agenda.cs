@@ -1,7 +1,6 @@
 using AlriDor.Data;
 using AlriDor.Email;
 using AlriDor.Funkce;
-using AlriDor.Listovani;
 using AlriDor.Obecne;
 using System.Collections.Generic;
 

@@ -16,7 +16,6 @@ using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Authentication;
 using System.Linq.Dynamic.Core.Exceptions;
-using AlriDor.Mzda;
 using AlriDor.Exceptions;
 using AlriDor.Extensions;
 using QRCoder;

@@ -1,23 +1,13 @@
 namespace AlriDor.Email
 {
-    using DORDEREN.Classes;
-    using DORDEREN.Report;
-    using DORDEREN.Interface;
     using System.Dynamic;
     using System.Data.Common;
     using System.Web.Hosting;
-    using static DORDEREN.Util;
-    using static DORDEREN.Classes.DAL;
-    using DORDEREN.Classes.Data;
     using System.Data.OleDb;
     using System.Web;
-    using DORDEREN.Classes.Security;
     using System.Security.Cryptography.X509Certificates;
     using System.Net.Cache;
     using DocumentFormat.OpenXml.Wordprocessing;
-    using DORDEREN.PriveNor.Client;
-    using DORDEREN.PriveNor.Client.Helpers;
-    using DORDEREN.Email;
     using AlriDor.Pozadavky;
 
     /// <summary>

@@ -1,10 +1,7 @@
 using DocumentFormat.OpenXml.Drawing;
 using AlriDor.Funkce;
-using AlriDor.ObveRia.WorkflowDesigner;
-using AlriDor.ObveRia.WorkflowDesigner.SecurityViews;
 using AlriDor.Obecne;
 using AlriDor.Pozadavky;
-using AlriDor.Workflow.WKFLibrary;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,8 +9,6 @@ using System.Net.Mail;
 using System.Text;
 using System.Web;
 using System.Web.UI.WebControls;
-using static AlriDor.Pozadavky.ePozadavky_Status;
-using static AlriDor.Ryze.CDMTask;
 
 namespace AlriDor.Email
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Data.Common;
-using AlriDor.Reflection;
 using AlriDor.Funkce;
 using AlriDor.Exceptions;
 using Newtonsoft.Json;

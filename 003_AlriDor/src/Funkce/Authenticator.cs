@@ -1,6 +1,4 @@
-using AlriDor.Ks_dbi;
 using System;
-using AlriDor.DBI;
 using AlriDor.Extensions;
 using AlriDor.Email;
 using System.Data.Common;

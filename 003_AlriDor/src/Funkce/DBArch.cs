@@ -12,7 +12,6 @@ using AlriDor;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using ProgramCore;
 
 namespace AlriDor.Funkce
 {

@@ -6,7 +6,6 @@ using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Obecne;
 using AlriDor.Pozadavky;
-using AlriDor.Prichody;
 
 namespace AlriDor.Funkce
 {

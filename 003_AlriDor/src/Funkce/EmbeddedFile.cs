@@ -1,4 +1,3 @@
-using AlriDor.Reflections;
 using System;
 using System.Collections.Generic;
 using System.IO;

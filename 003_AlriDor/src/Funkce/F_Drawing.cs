@@ -1,5 +1,4 @@
 using AlriDor.Extensions;
-using AlriDor.Reflections;
 using System;
 using System.Drawing;
 using System.Linq;

@@ -1,12 +1,7 @@
 namespace AlriDor.Funkce
 {
-    using DORDEREN.Classes;
-    using DORDEREN.Report;
     using System;
-    using DORDEREN.Interface;
     using System.Dynamic;
-    using static DORDEREN.Util;
-    using static DORDEREN.Classes.DAL;
 
     /// <summary>
     /// Employment relationship; null vystup means it has not ended.

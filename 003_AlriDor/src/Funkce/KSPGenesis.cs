@@ -11,8 +11,6 @@ using Telerik.Web.UI;
 using AlriDor.Data;
 using Stazek = AlriDor.Power.Stazek;
 using AlriDor.Extensions;
-using AlriDor.Power;
-using AlriDor.Enums;
 using fan = AlriDor.Funkce.Angaz;
 using fpf = AlriDor.Funkce.PlanovaciKalendar;
 using fca = AlriDor.Funkce.dtCasEvidence;

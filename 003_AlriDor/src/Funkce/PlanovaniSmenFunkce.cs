@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Web;
-using static AlriDor.Extensions.DateTimeExtensions;
 using H = AlriDor.Dochazka.DochazkaFunkce;
 
 namespace AlriDor.Funkce

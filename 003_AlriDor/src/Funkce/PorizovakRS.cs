@@ -1,11 +1,6 @@
 namespace AlriDor.Funkce
 {
-    using DORDEREN.Classes;
-    using DORDEREN.Report;
-    using DORDEREN.Interface;
     using System.Dynamic;
-    using static DORDEREN.Util;
-    using static DORDEREN.Classes.DAL;
 
     /// <summary>
     /// Zero means neither the previous nor the next shift was chosen.

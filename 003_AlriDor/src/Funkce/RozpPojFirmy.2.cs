@@ -3,7 +3,6 @@ using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
 using AlriDor.Extensions;
-using AlriDor.Objekty;
 
 namespace AlriDor.Funkce
 {

@@ -8,7 +8,6 @@ using ExpressionEvaluator;
 using AlriDor.Data;
 using Newtonsoft.Json.Linq;
 using AlriDor.Funkce;
-using AlriDor.Mzdy.Nemocenska;
 using AlriDor.Extensions;
 using UglyToad.PdfPig.Exceptions;
 

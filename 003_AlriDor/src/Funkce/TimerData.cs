@@ -1,6 +1,5 @@
 using AlriDor.Data;
 using AlriDor.Extensions;
-using AlriDor.Nastaveni;
 using System;
 using System.Data;
 using System.Text;

@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Xml.Linq;
-using AlriDor.Nastaveni;
 using AlriDor.Extensions;
 using System.Configuration;
 using AlriDor.Ciselniky;
 using AlriDor.Obecne;
 using System.IO;
 using System.Web.Configuration;
-using AlriDor.API;
 
 namespace AlriDor.Funkce
 {

@@ -6,12 +6,9 @@ using System.Data;
 using System.ComponentModel;
 using System.Data.SqlClient;
 
-using AlriDor.Text;
 using AlriDor.Data;
-using AlriDor.Data.DataAccess;
 using AlriDor.Diagnostics;
 using AlriDor.Mathematics;
-using AlriDor.Resource;
 using AlriDor.Security;
 using AlriDor.Hodnoceni;
 

@@ -2,14 +2,6 @@ namespace AlriDor.Hodnoceni
 {
     using System.Data.OleDb;
     using System.Web.UI.WebControls;
-    using DORDEREN.Classes;
-    using DORDEREN.Classes.Interface;
-    using DORDEREN.Classes.PMessage;
-    using DORDEREN.Interface;
-    using DORDEREN.Report;
-    using static DORDEREN.Util;
-    using static DORDEREN.Classes.DAL;
-    using AlriDor.Section;
 
     //hlavni struktura pro praci s cili, jeden cil
     public struct StructCile

@@ -8,22 +8,13 @@ using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Prava;
-using AlriDor.Kadry.Personalistika;
 using Telerik.Windows.Zip;
-using AlriDor.Properties;
-using AlriDor.DochFunkce;
 using AlriDor.Obecne;
-using AlriDor.KSWF;
-using AlriDor.Mzdy.Vyplaty;
-using AlriDor.DatabaseUpdates;
-using AlriDor.Kadry.Vzdelavani;
 using System.Data.SqlClient;
 using System.Data.Common;
 using System.IO.Compression;
 using ExpressionEvaluator;
-using AlriDor.Data.DataMigration.Base;
 using System.Windows.Forms;
-using AlriDor.Extensions.BelvaRiaTableExtension;
 
 
 namespace AlriDor.Hodnoceni

@@ -1,6 +1,5 @@
 using AlriDor;
 using AlriDor.Data;
-using AlriDor.Helper;
 using System.ComponentModel;
 using System.Data.SqlClient;
 using System.IO.Compression;

@@ -20,7 +20,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using static AlriDor.Extensions.StringExtensions;
-using static AlriDor.Extensions.ByteArrayExtensions;
 using Newtonsoft.Json;
 using System.Xml.Linq;
 using System.Xml.XPath;

@@ -1,7 +1,6 @@
 using AlriDor.Ciselniky;
 using AlriDor.Data;
 using AlriDor.Diagnostics;
-using AlriDor.Dovolenky;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Obecne;

@@ -1,15 +1,9 @@
 namespace AlriDor.LekarskaEvidence
 {
-    using DORDEREN.Classes;
-    using DORDEREN.Report;
-    using static DORDEREN.Report.RptUtils;
     using System;
-    using DORDEREN.Interface;
     using System.Collections.Generic;
     using System.Dynamic;
     using System.Data.Common;
-    using static DORDEREN.Util;
-    using static DORDEREN.Classes.DAL;
 
     //Struktura vstupnich udaju pro tvorbu exportniho XML pro SSZ
     public struct StructUraz

@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using AlriDor.Data;
-using AlriDor.Enums;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 

@@ -7,8 +7,6 @@ using System.Security.Cryptography.X509Certificates;
 
 using AlriDor.Data;
 using AlriDor.Extensions;
-using AlriDor.Enums;
-using AlriDor.Enums.NumberSystemEnums;
 using AlriDor.Funkce;
 
 namespace AlriDor.Obecne

@@ -1,17 +1,7 @@
 namespace AlriDor.Obecne
 {
-    using DORDEREN.Classes;
-    using DORDEREN.Report;
-    using static DORDEREN.Report.RptUtils;
     using System;
-    using DORDEREN.Interface;
     using System.Collections.Generic;
-    using static DORDEREN.Util;
-    using static DORDEREN.Classes.DAL;
-    using DORDEREN.PriveNor.Client;
-    using DORDEREN.PriveNor.Client.Helpers;
-    using DORDEREN.PriveNor.Parser.CSV.Message;
-    using DORDEREN.PriveNor.Msg;
     using DocumentFormat.OpenXml.Wordprocessing;
     #region 'Message Service - to Clients'
     /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AlriDor.Attributes;
-using AlriDor.Enumeration;
 using System.Linq;
 using AlriDor.Data;
 using AlriDor.Extensions;

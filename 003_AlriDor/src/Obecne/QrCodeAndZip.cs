@@ -8,7 +8,6 @@ using AlriDor.Obecne;
 using System.Drawing;
 using Telerik.Web.UI;
 using AlriDor.Extensions;
-using Genesis;
 
 namespace AlriDor.Obecne
 {

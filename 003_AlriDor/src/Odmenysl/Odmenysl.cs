@@ -4,9 +4,7 @@ using System.Linq;
 using System.Collections.Generic;
 using AlriDor.Data;
 using AlriDor.Obecne;
-using DatabazeKS;
 using AlriDor.Funkce;
-using KSP_Interface;
 
 
 namespace AlriDor.Odmenysl

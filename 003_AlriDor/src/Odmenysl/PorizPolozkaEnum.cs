@@ -1,16 +1,9 @@
 namespace AlriDor.Odmenysl
 {
-    using DORDEREN.Classes;
-    using DORDEREN.Report;
-    using static DORDEREN.Report.RptUtils;
-    using DORDEREN.Interface;
     using System.Dynamic;
     using System.Data.Common;
     using System.Web.Hosting;
-    using DORDEREN.Classes.Security;
     using System.Web.UI.WebControls;
-    using static DORDEREN.Util;
-    using static DORDEREN.Classes.DAL;
 
     /// <summary>
     /// Kind of quantity held by an entered item; values are fixed at 0 to 3 and may be persisted.

@@ -1,16 +1,9 @@
 namespace AlriDor.Odmenysl
 {
-    using DORDEREN.Classes;
-    using DORDEREN.Report;
-    using static DORDEREN.Report.RptUtils;
-    using DORDEREN.Interface;
     using System.Dynamic;
     using System.Data.Common;
     using System.Web.Hosting;
-    using DORDEREN.Classes.Security;
     using System.Web.UI.WebControls;
-    using static DORDEREN.Util;
-    using static DORDEREN.Classes.DAL;
 
     /// <summary>
     /// Single-letter codes compared as strings, so each code must stay unique and keep its exact

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using System.Data;
 using System.ComponentModel;
-using AlriDor.Common;
 using AlriDor.Data;
 using AlriDor.Exceptions;
 

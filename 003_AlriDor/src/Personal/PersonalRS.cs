@@ -1,14 +1,8 @@
 namespace AlriDor.Personal
 {
-    using DORDEREN.Classes;
-    using DORDEREN.Report;
-    using static DORDEREN.Report.RptUtils;
     using System;
-    using DORDEREN.Interface;
     using System.Dynamic;
     using System.Data.Common;
-    using static DORDEREN.Util;
-    using static DORDEREN.Classes.DAL;
 
     /// <summary>
     /// One family member of an employee; datum_narozeni is nullable for unknown dates.

@@ -5,9 +5,7 @@ using System.Text;
 using System.Data;
 using System.Linq;
 using AlriDor.Data;
-using AlriDor.FormularProvidery;
 using AlriDor.Extensions;
-using AlriDor.Engine;
 
 namespace AlriDor.Personal
 {

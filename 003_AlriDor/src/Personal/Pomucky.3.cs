@@ -6,7 +6,6 @@ using System.Linq;
 using AlriDor.Data;
 using AlriDor;
 using AlriDor.Obecne;
-using AlriDor.Znalosti;
 using AlriDor.Extensions;
 using AlriDor.Personal;
 

@@ -8,22 +8,7 @@ using ExpressionEvaluator.Logical;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Funkce.Administrace;
-using AlriDor.Funkce.Funkce_zahlavi;
-using AlriDor.Funkce.Mzdy;
-using AlriDor.Funkce.Mzdy.Funkce_jednorazovych;
-using AlriDor.Funkce.Pripravy.Funkce_programu;
-using AlriDor.Funkce.Pripravy.Funkce_programu.Funkce_sazby_povinny;
-using AlriDor.Funkce.Pripravy.Funkce_sablon;
-using AlriDor.Funkce.Vykazy_a_spestky;
 using AlriDor.Personal;
-using AlriDor.Personal.Mzdove_rozdeleni;
-using AlriDor.Rozhrani;
-using AlriDor.Struktury;
-using AlriDor.Struktury.Struktury_administrace;
-using AlriDor.Struktury.Struktury_zahlavi;
-using AlriDor.Struktury.Vstupy.Mzdy;
-using ServiceReference1;
 using Telerik.Windows.Documents.Spreadsheet.Evaluation;
 
 namespace AlriDor.Personal

@@ -1,7 +1,6 @@
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.FunkceCache;
 using AlriDor.Systemizace;
 using System;
 using System.Collections.Generic;

@@ -3,14 +3,11 @@ using System.Data;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using AlriDor.controls;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Personal;
 using AlriDor.PracovniMista;
-using AlriDor.Sklady;
-using AlriDor.Telefony;
 using AlriDor.Uzivatele;
 using Telerik.Web.UI;
 

@@ -1,4 +1,3 @@
-using ADHelper;
 using System;
 using System.Web;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.ComponentModel;
-using AlriDor.Common;
 using AlriDor.Data;
 
 namespace AlriDor.Personal

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using System.ComponentModel;
-using AlriDor.Common;
 using AlriDor.Data;
 using System.Web.Configuration;
 using AlriDor.Vzdelavani;

@@ -1,5 +1,4 @@
 using AlriDor.Data;
-using AlriDor.References;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -10,8 +10,6 @@ using System.Web;
 using System.Web.UI;
 using Telerik.Web.UI;
 using AlriDor.Email;
-using AlriDor.Io;
-using API.ZabAPI;
 using AlriDor.Funkce;
 using AlriDor.Dochazka;
 using AlriDor.Extensions;

@@ -4,11 +4,8 @@ using AlriDor.Diagnostics;
 using AlriDor.Data;
 using AlriDor.Obecne;
 using AlriDor.Funkce;
-using AlriDor.Configuration;
-using AlriDor.Web.Controls.Data;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using AlriDor.Web.Controls.Widgets;
 
 namespace AlriDor.Pozadavky
 {

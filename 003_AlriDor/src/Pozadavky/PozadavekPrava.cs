@@ -1,7 +1,5 @@
 using System;
 using System.Security.Principal;
-using LibDataBinder;
-using IxbeLia;
 
 namespace AlriDor.Pozadavky
 {

@@ -1,24 +1,12 @@
 namespace AlriDor.Pozadavky
 {
-    using DORDEREN.Classes;
-    using DORDEREN.Report;
     using System;
-    using DORDEREN.Interface;
     using System.Collections.Generic;
     using System.Dynamic;
-    using static DORDEREN.Util;
-    using static DORDEREN.Classes.DAL;
-    using DORDEREN.Email.Preference;
-    using DORDEREN.Classes.Data;
     using AlriDor.Funkce;
     using AlriDor.Dokument;
-    using DORDEREN.Excel.FormatProviders.OpenXml.Xlsx;
-    using DORDEREN.Excel;
     using System.Collections.Concurrent;
-    using DORDEREN.Classes.Security;
     using AlriDor.Prava;
-    using AlriDor.Funkce.Pozadavek;
-    using DORDEREN.Classes.BarCode;
 
     /// <summary>
     /// Body of a workflow request; tabulka and id_vazba point at the row the request relates to.

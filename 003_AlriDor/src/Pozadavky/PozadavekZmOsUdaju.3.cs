@@ -1,6 +1,3 @@
-using AlriDor.BDOC;
-using AlriDor.Mzdy;
-using AlriDor.Nastaveni;
 using System;
 using System.Data;
 using System.Web;
@@ -11,10 +8,7 @@ using System.Security.Cryptography;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.IdentityModel.Tokens;
-using AlriDor.SD.JobsPZI;
 using AlriDor.Data;
-using AlriDor.BP;
-using AlriDor.Mzdy.Dny;
 using AlriDor.Extensions;
 using System.Net.Http;
 

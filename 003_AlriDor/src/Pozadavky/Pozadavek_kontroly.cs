@@ -7,7 +7,6 @@ using System.Web.UI.HtmlControls;
 using Telerik.Web.UI;
 using System.Net.Mail;
 using AlriDor.Pozadavky;
-using AlriDor.Pozadavekodmenysl;
 
 namespace AlriDor.Pozadavky
 {

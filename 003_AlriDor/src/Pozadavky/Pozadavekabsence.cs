@@ -9,14 +9,10 @@ using AlriDor.Data;
 using Itenso.TimePeriod;
 using AlriDor.Funkce;
 using AlriDor.ZakSpec;
-using AlriDor.Taxonomy;
-using AlriDor.Control;
 using AlriDor.Dochazka;
 using AlriDor.Dochazka.D4;
 using AlriDor.Obecne;
-using AlriDor.Template;
 using AlriDor.Extensions;
-using AlriDor.Validation;
 using AlriDor.Ciselniky;
 using AlriDor.Personal;
 

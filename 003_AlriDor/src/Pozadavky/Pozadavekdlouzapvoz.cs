@@ -3,7 +3,6 @@ namespace AlriDor.Pozadavky
     using AlriDor.Data;
     using AlriDor.Extensions;
         using AlriDor.Funkce;
-        using AlriDor.Funkce.filtr;
         using AlriDor.LekarskaEvidence;
         using AlriDor.Obecne;
     using AlriDor.PracovniMista;

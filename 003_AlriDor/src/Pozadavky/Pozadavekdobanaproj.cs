@@ -11,7 +11,6 @@ using System.ComponentModel;
 using System.Web.UI.WebControls.Expressions;
 using AlriDor.Data;
 using AlriDor.Funkce;
-using AlriDor.Rada;
 using AlriDor.Email;
 using AlriDor.Projekty;
 using AlriDor.Obecne;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using AlriDor.AppCode;
 using AlriDor.Obecne;
 using AlriDor.Data;
 using AlriDor.Dochazka;

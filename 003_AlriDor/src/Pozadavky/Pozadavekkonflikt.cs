@@ -6,8 +6,6 @@ using System.Web.UI.WebControls;
 using AlriDor.Data;
 using System.ComponentModel;
 using AlriDor.Obecne;
-using AlriDor.Html;
-using AlriDor.Web;
 using AlriDor.Ciselniky;
 
 namespace AlriDor.Pozadavky

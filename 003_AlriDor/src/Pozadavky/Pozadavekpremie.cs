@@ -9,7 +9,6 @@ using System.Linq;
 using AlriDor;
 using AlriDor.Funkce;
 using AlriDor.Data;
-using AlriDor.CiselnikyExceptions;
 using AlriDor.Obecne;
 using AlriDor.Extensions;
 using AlriDor.Email;

@@ -5,7 +5,6 @@ using System.Linq;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Models;
 using AlriDor.Obecne;
 using AlriDor.Prava;
 using AlriDor.Premie;

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.ComponentModel;
 using AlriDor.Obecne;
-using AlriDor.Message;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using System.Net.Mail;
@@ -15,8 +14,6 @@ using System.Web;
 using AlriDor.Premie;
 using AlriDor.PracovniMista;
 using AlriDor.Systemizace;
-using AlriDor.Explorator.CSharp;
-using AlriDor.Explorator;
 using AlriDor.Extensions;
 using AlriDor.Exceptions;
 

@@ -8,7 +8,6 @@ using AlriDor.Security;
 using AlriDor.Email;
 using AlriDor.PracovniMista;
 using AlriDor.Obecne;
-using AlriDor.Email.EmailIn;
 
 
 

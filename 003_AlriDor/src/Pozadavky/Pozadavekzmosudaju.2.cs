@@ -1,11 +1,5 @@
 using AlriDor.Data;
-using AlriDor.Databaze;
-using AlriDor.DT;
-using AlriDor.Modifiers;
-using AlriDor.Rezie;
 using AlriDor.Security;
-using AlriDor.System;
-using AlriDor.Zvysovani;
 using System;
 using System.Collections;
 using System.ComponentModel;

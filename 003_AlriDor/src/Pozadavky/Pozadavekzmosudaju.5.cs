@@ -7,21 +7,13 @@ using System.Web.UI.WebControls;
 using System.Data;
 using Telerik.Web.UI;
 
-using AlriDor.WorkFlow;
 using AlriDor.Personal;
-using AlriDor.Dalsi;
 using AlriDor.Obecne;
-using AlriDor.Pracovni_pomer;
 using AlriDor.Funkce;
-using AlriDor.Mzdy.Statistika;
-using static CAS.Core.WorkFlow.ObjectFactory;
 using static AlriDor.Data.SqlPrikaz;
 using static AlriDor.Data.GetNullOrData;
 using AlriDor.Extensions;
-using static AlriDor.WorkFlow.workfl_hlavicka;
 using AlriDor.Data;
-using AlriDor.Funkce.SqlDataExports;
-using AlriDor.Hashovani;
 
 namespace AlriDor.Pozadavky
 {

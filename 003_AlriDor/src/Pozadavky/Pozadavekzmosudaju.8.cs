@@ -10,17 +10,14 @@ using AlriDor.Ciselniky;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Funkce.Workfl;
-using AlriDor.MailSender.FrontEnd;
 using AlriDor.Obecne;
-using AlriDor.Obecne.Workflow;
 using Microsoft.IdentityModel.Tokens;
 using Telerik.Web.UI;
 
 namespace AlriDor.Pozadavky
 {
     [DataObject]
-    public class Pozadavekzmosudaju : PozadavekZpracovaniAbstract
+    public partial class Pozadavekzmosudaju : PozadavekZpracovaniAbstract
     {
 
         public static bool Save(string klic, int id_poz, bool jeNovy)

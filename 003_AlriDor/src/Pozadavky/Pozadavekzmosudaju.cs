@@ -6,10 +6,8 @@ using System.Collections;
 using System.ComponentModel;
 using AlriDor.Funkce;
 using AlriDor.Prava;
-using AlriDor.DataHelper;
 using AlriDor.Extensions;
 using AlriDor.Ciselniky;
-using KS.InternalSharedObjects;
 
 
 namespace AlriDor.Pozadavky
@@ -17,7 +15,7 @@ namespace AlriDor.Pozadavky
 
 
     [DataObject(true)]
-    public class Pozadavekzmosudaju : PozadavekZpracovaniAbstract
+    public partial class Pozadavekzmosudaju : PozadavekZpracovaniAbstract
     {
         /// <summary>
         /// Parameterless constructor, for use with no request loaded.

@@ -9,7 +9,6 @@ using AlriDor.Data;
 using AlriDor.Email;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Globals;
 using AlriDor.Obecne;
 using AlriDor.PracovniMista;
 using Newtonsoft.Json;

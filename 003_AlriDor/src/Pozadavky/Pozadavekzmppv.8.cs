@@ -3,13 +3,7 @@ using Itenso.TimePeriod;
 using AlriDor;
 using AlriDor.Data;
 using AlriDor.Extensions;
-using AlriDor.FlowPozadavky;
-using AlriDor.Priplatky;
-using AlriDor.Scheduler;
 using AlriDor.SMSConnector;
-using AlriDor.SQL;
-using AlriDor.SqlServerUzivateleSql;
-using AlriDor.Views;
 using System;
 using System.Collections;
 using System.ComponentModel;
@@ -26,7 +20,7 @@ namespace AlriDor.Pozadavky {
 	 <remarks>Vytvoření třídy pro aplikaci Školství</remarks></summary>
 	 */
 	[DataObject(true)]
-	public class Pozadavekzmppv : PozadavekZpracovaniAbstract {
+	public partial class Pozadavekzmppv : PozadavekZpracovaniAbstract {
 
 
 		/**summary>Funkce pro update podkladu pro vedení personální a mzdové evidence.

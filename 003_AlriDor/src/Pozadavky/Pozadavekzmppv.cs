@@ -3,7 +3,6 @@ using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Obecne;
-using AlriDor.Pozadavky.Workflw.WFLib;
 using AlriDor.Prava;
 using System;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using AlriDor.Sestavy;
 using System.ComponentModel;
 using AlriDor.Security;
 using AlriDor.ASServer;
-using static AlriDor.Funkce.Prac_pom;
 using static AlriDor.Pozadavky.Prtl_zastup;
 using static AlriDor.Funkce.Pracovnik;
 using AlriDor.Extensions;
@@ -18,17 +17,14 @@ using static AlriDor.Funkce.F_DateTime;
 using static AlriDor.Data.SqlPrikaz;
 using System.Data.SqlTypes;
 using static AlriDor.Data.GetNullOrData;
-using static AlriDor.Parametry.Parametry;
 using static AlriDor.Globals;
 using static AlriDor.Extensions.ObjectExtensions;
 using static AlriDor.Extensions.StringExtensions;
 using AlriDor.Obecne;
 using static AlriDor.Prava.PravaAkce;
 using static AlriDor.Data.SqlPrikaz;
-using static AlriDor.Funkce.Prac_pom;
 using static AlriDor.Data.GetNullOrData;
 using AlriDor.PracovniMista;
-using static AlriDor.Obecne.Zakaznik;
 
 namespace AlriDor.Pozadavky
 {

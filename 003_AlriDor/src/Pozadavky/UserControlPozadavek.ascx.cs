@@ -4,15 +4,9 @@ using System.Linq;
 
 using System.Web.UI.WebControls;
 using System.Collections.Generic;
-using KSP.DB;
-using AlriDor.Data.DAO;
 using AlriDor.Funkce;
 using AlriDor.Obecne;
 using Telerik.Web.UI;
-using AlriDor.Data.ORMTableAdapters;
-using AlriDor.Data.DAO.Interface;
-using TelroVo.Extensions.Data.DBCommand;
-using TelroVo.Extensions.Data;
 
 namespace AlriDor.Pozadavky
 {

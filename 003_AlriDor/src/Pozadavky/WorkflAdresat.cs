@@ -14,7 +14,6 @@ using AlriDor.Prava;
 using AlriDor.Security;
 using AlriDor.Systemizace;
 using AlriDor.Workflow;
-using AlriDor.Zajisteni;
 using System.Text.RegularExpressions;
 
 namespace AlriDor.Pozadavky

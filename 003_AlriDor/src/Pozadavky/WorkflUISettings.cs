@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using AlriDor.Data;
-using AlriDor.Widgety;
-using AlriDor.AppLogging;
 using AlriDor.Funkce;
-using AlriDor.Localization;
 using AlriDor.Pozadavky;
 using AlriDor.InfoBlob;
 

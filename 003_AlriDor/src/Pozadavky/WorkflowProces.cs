@@ -12,24 +12,16 @@ using System.Web.UI.HtmlControls;
 using System.Web.SessionState;
 
 using System.Reflection;
-using Funkce;
-using Workflow;
-using DBpozadavky;
 using AlriDor.Security;
 using System.Data.Common;
-using AlriDor.ExpressionEvaluator;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.Obecne;
 using AlriDor.Extensions;
 using AlriDor.Email;
 using AlriDor.Prava;
-using CKP.Validace;
-using Agendy;
 using AlriDor.Exceptions;
-using Progr;
 using System.Data.SqlClient;
-using statni_svatky;
 using System.Globalization;
 using System.Threading;
 

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using AlriDor.Data;
-using AlriDor.Widgety;
 using System.Data;
-using AlriDor.AppLogging;
 using AlriDor.Funkce;
 using AlriDor.Security;
 

@@ -1,5 +1,4 @@
 using AlriDor.Data;
-using AlriDor.Helps;
 
 namespace AlriDor.Pozadavky
 { 

@@ -5,7 +5,6 @@ using System.Data;
 using System.Threading;
 
 
-using AlriDor.SablonyNS;
 using AlriDor.Data;
 using AlriDor.Funkce;
 

@@ -3,16 +3,12 @@ using System.Data;
 using System.Data.Sql;
 using System.Collections.Generic;
 using System.Linq;
-using AlriDor.Razeni;
 using AlriDor.Data;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using AlriDor.Funkce;
 using AlriDor.Obecne;
-using AlriDor.Tisky;
 using System.Text;
-using AlriDor.Sestava;
 using AlriDor.Pozadavky;
-using AlriDor.EC;
 using AlriDor.Extensions;
 
 namespace AlriDor.Pozadavky {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using AlriDor.Data;
-using AlriDor.Localization;
 using System.Data;
 
 namespace AlriDor.Pozadavky

@@ -1,12 +1,7 @@
 namespace AlriDor.Prava
 {
-    using DORDEREN.Classes;
-    using DORDEREN.Report;
-    using DORDEREN.Interface;
     using System.Dynamic;
     using System.Data.Common;
-    using static DORDEREN.Util;
-    using static DORDEREN.Classes.DAL;
 
 
     /// <summary>

@@ -1,5 +1,4 @@
 using AlriDor.Funkce;
-using AlriDor.Matice;
 using System;
 using System.Collections.Generic;
 using AlriDor.Data;

@@ -10,7 +10,6 @@ using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Systemizace;
 using AlriDor.PracovniMista;
-using AlriDor.Pozadavky.Api;
 using AlriDor.Exceptions;
 using AlriDor.Pozadavky;
 

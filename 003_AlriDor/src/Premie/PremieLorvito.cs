@@ -10,7 +10,6 @@ using System.ComponentModel;
 using AlriDor.Premie;
 using AlriDor.Data;
 using AlriDor.Obecne;
-using KSGlobals;
 
 namespace AlriDor.Premie
 {

@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using System.Data;
 using System.Linq;
 using AlriDor.PriveNor;
-using AlriDor.Crypto.PGP;
 using AlriDor.Data;
 using AlriDor.Ciselniky;
 using AlriDor.Obecne;

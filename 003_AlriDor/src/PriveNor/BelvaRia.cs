@@ -1,5 +1,4 @@
 using AlriDor.Data;
-using AlriDor.PriveNor.Connectors;
 using AlriDor.PriveNor.DataGroups;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -1,5 +1,4 @@
 using AlriDor.Data;
-using AlriDor.PriveNor.Connectors;
 using System;
 using System.Collections.Generic;
 using System.Data;

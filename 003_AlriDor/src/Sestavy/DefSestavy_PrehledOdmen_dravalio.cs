@@ -3,7 +3,6 @@ using System.Data;
 using AlriDor.Funkce;
 using AlriDor.Prava;
 using AlriDor.Data;
-using AlriDor.Functions;
 using AlriDor.Ciselniky;
 
 namespace AlriDor.Sestavy

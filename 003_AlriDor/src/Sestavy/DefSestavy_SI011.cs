@@ -4,8 +4,6 @@ using System.Data;
 using AlriDor;
 using AlriDor.Data;
 using AlriDor.Obecne;
-using AlriDor.Properties;
-using AlriDor.Sestavy.Pomocne;
 using AlriDor.Security;
 using AlriDor.Funkce;
 

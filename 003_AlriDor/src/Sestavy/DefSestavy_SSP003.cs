@@ -12,7 +12,6 @@ using AlriDor.Obecne;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.Ciselniky;
-using AlriDor.Forms;
 
 namespace AlriDor.Sestavy
 {

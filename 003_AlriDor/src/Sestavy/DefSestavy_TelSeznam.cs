@@ -12,7 +12,6 @@ using AlriDor.Ciselniky;
 using AlriDor.Extensions;
 using AlriDor.Systemizace;
 using AlriDor.Funkce;
-using AlriDor.Data.SqlFs;
 
 namespace AlriDor.Sestavy
 {

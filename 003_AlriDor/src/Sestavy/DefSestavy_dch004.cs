@@ -10,7 +10,6 @@ using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Pozadavky;
 using AlriDor.Sestavy;
-using AlriDor.Zdroje;
 using workfl_stavy = AlriDor.Pozadavky.workfl_stavy;
 
 namespace AlriDor.Sestavy

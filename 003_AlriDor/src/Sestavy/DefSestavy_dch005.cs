@@ -6,7 +6,6 @@ using System.Data.Common;
 using AlriDor.Data;
 using System.Web.UI.WebControls;
 using AlriDor.Funkce;
-using AlriDor.Controltable;
 using AlriDor.Ciselniky;
 using AlriDor.Dochazka;
 using System.ComponentModel;

@@ -7,7 +7,6 @@ using AlriDor.Ciselniky;
 using AlriDor.Data;
 using AlriDor.Exceptions;
 using AlriDor.Funkce;
-using AlriDor.Low;
 using AlriDor.Obecne;
 using AlriDor.Personal;
 using AlriDor.PracovniMista;

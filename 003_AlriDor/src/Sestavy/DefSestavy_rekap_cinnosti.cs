@@ -4,15 +4,10 @@ using AlriDor.Data;
 using AlriDor.Dochazka;
 using AlriDor.Obecne;
 using AlriDor.Funkce;
-using AlriDor.Integrace;
-using AlriDor.Mzdy;
 using AlriDor.Pozadavky;
 using AlriDor.Extensions;
 using AlriDor.PracovniMista;
 using AlriDor.Prava;
-using AlriDor.Reports;
-using AlriDor.Ukoly;
-using AlriDor.KsTools;
 using AlriDor.Ciselniky;
 
 namespace AlriDor.Sestavy

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Web.UI.WebControls;
 using System.Data.SqlClient;
 using AlriDor.Data;
-using AlriDor.Properties;
 
 namespace AlriDor.Sestavy
 {

@@ -14,7 +14,6 @@ using AlriDor;
 using AlriDor.Ciselniky;
 using AlriDor.Data;
 using AlriDor.Extensions;
-using AlriDor.Lists;
 using AlriDor.Obecne;
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Web.UI.WebControls;
 using AlriDor.Data;
 using AlriDor.Sestavy;
-using AlriDor.Properties;
 
 namespace AlriDor.Sestavy
 {

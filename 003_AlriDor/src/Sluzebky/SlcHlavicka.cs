@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
-using AlriDor.App_code;
 using AlriDor.Personal;
 
 namespace AlriDor.Sluzebky

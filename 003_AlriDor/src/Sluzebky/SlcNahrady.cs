@@ -6,7 +6,6 @@ using System.Web.Security;
 using System.Data;
 using AlriDor.Ciselniky;
 using AlriDor.Data;
-using AlriDor.Noty;
 
 namespace AlriDor.Sluzebky
 {

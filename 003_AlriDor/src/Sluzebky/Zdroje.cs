@@ -14,7 +14,6 @@ using AlriDor.Security;
 using AlriDor.Obecne;
 using AlriDor.Funkce;
 using AlriDor.InfoBlob;
-using AlriDor.ESBSync;
 using AlriDor.Sluzebky;
 using Telerik.Web.UI;
 

@@ -1,4 +1,3 @@
-using PcaExtensions;
 using System.ComponentModel;
 
 namespace AlriDor.Uchazeci

@@ -1,14 +1,8 @@
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Obecne;
-using AlriDor.Uzivatelske.CisKalendar;
-using AlriDor.Webove.Enums;
-using AlriDor.Uzivatelske.Administrace;
-using AlriDor.Uzivatelske.PersonalniUdalosti;
 using Telerik.Web.UI;
 using AlriDor.Vzdelavani;
-using AlriDor.Obecne.Texty;
-using AlriDor.Uzivatelske.Poradace;
 
 namespace AlriDor.Vzdelavani
 {

@@ -1,5 +1,4 @@
 using AlriDor.Data;
-using AlriDor.Debug;
 using AlriDor.Obecne;
 using AlriDor.Pozadavky;
 using System;

@@ -4,7 +4,6 @@ using AlriDor.Dochazka;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Pozadavky;
-using AlriDor.ZadostiDovolenych;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -5,8 +5,6 @@ using AlriDor.Dochazka;
 using AlriDor.Email;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Globals;
-using AlriDor.ZadostiDovolenych;
 using Syncfusion.XlsIO;
 using System;
 using System.Collections.Generic;

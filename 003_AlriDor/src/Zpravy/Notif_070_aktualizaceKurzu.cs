@@ -1,6 +1,5 @@
 using System;
 using AlriDor.Data;
-using AlriDor.Tridy;
 using System.Data.SqlClient;
 using ExpressionEvaluator;
 

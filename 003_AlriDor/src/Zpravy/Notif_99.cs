@@ -2,7 +2,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data.SqlClient;
 using AlriDor.Data;
-using AlriDor.Tridy;
 using ExpressionEvaluator;
 
 namespace AlriDor.Zpravy

@@ -3,7 +3,6 @@ using System.Web;
 using System.Data;
 using AlriDor.Data;
 using System.Text;
-using OLE_101.RodneCislo;
 using System.Linq;
 
 namespace AlriDor.Zpravy

@@ -1,6 +1,5 @@
 using System.Web;
 using AlriDor.Data;
-using OLE_101.RodneCislo;
 
 namespace AlriDor.Zpravy
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Data.Common;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using AlriDor.CalendarProvider.Zam;
 using AlriDor.Data;
 
 namespace AlriDor.Zpravy

@@ -1,7 +1,6 @@
 using System;
 using AlriDor.Data;
 using AlriDor.Funkce;
-using AlriDor.Tridy;
 using System.Data.SqlClient;
 
 namespace AlriDor.Zpravy

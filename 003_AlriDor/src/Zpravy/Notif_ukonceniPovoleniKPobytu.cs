@@ -1,6 +1,5 @@
 using System.Data.Common;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using AlriDor.CalendarProvider.Zam;
 using AlriDor.Data;
 
 namespace AlriDor.Zpravy

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.Common;
 using System.Text;
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using AlriDor.CalendarProvider.Zam;
 using AlriDor.Data;
 
 namespace AlriDor.Zpravy

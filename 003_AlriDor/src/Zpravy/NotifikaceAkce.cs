@@ -1,7 +1,6 @@
 using Itenso.TimePeriod;
 using AlriDor.Data;
 using AlriDor.InfoBlob;
-using AlriDor.Tridy;
 using System;
 using System.Data;
 using System.Text;

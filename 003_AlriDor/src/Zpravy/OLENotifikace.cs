@@ -6,8 +6,6 @@ using System.Globalization;
 using System.Diagnostics;
 using System.Security;
 using AlriDor.Zpravy;
-using static AlriDor.Zpravy.Zpravy;
-using AlriDor.Property;
 using AlriDor.Data;
 using System.Collections.Generic;
 using System.Web.Script.Serialization;

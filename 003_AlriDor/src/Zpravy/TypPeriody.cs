@@ -1,4 +1,3 @@
-using AlriDor.Tridy;
 using System.Collections.Generic;
 using System.ComponentModel;
 

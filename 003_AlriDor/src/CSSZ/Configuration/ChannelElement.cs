@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using CSSZ.Channels;
 
 namespace CSSZ.Configuration
 {

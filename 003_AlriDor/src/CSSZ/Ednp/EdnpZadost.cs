@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.Exceptions;
-using AlriDor.Logovani;
 
 
 namespace AlriDor.CSSZ.Ednp

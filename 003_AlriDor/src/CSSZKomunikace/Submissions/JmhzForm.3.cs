@@ -17,10 +17,8 @@ using AlriDor.CSSZKomunikace.Helpers;
 using AlriDor.Extensions;
 using static AlriDor.Extensions.StringExtensions;
 using static AlriDor.Extensions.DataTableExtensions;
-using static AlriDor.Extensions.ExceptionExtensions;
 using static AlriDor.Extensions.ControlExtensions;
 using static AlriDor.Data.SqlPrikaz;
-using static AlriDor.Uzivatele.PrihlaseniUzivatele;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {

@@ -1,9 +1,7 @@
 using DocumentFormat.OpenXml.Wordprocessing;
-using DradeZo.Funkce;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Submissions;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
@@ -24,7 +22,7 @@ using Newtonsoft.Json;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {
-    public class RegZec2025
+    public partial class RegZec2025
     {
         #region RegZec2024
         /// <summary>

@@ -1,7 +1,5 @@
 using DocumentFormat.OpenXml.VariantTypes;
 using DocumentFormat.OpenXml.Wordprocessing;
-using AlriDor.CSSZKomunikace.Submissions.RegZec25;
-using AlriDor.CSSZKomunikace.Submissions.RegZec25part2;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using System;

@@ -1,8 +1,5 @@
 using AlriDor.Data;
 using AlriDor.Extensions;
-using AlriDor.KSPException;
-using AlriDor.Submissions;
-using AlriDor.Submissions.CSSZSubmissions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

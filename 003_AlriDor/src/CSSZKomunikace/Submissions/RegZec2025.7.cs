@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static AlriDor.CSSZKomunikace.Submissions.RegZec25;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {

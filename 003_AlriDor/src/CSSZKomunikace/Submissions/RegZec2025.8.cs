@@ -1,6 +1,5 @@
 using DocumentFormat.OpenXml.Office2010.Excel;
 using AlriDor.Data;
-using AlriDor.Domain;
 using AlriDor.Extensions;
 using Newtonsoft.Json;
 using RestSharp;

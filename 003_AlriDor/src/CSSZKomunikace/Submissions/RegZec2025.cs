@@ -11,7 +11,6 @@ using AlriDor.CSSZKomunikace.Helpers;
 using System.Web;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using AlriDor.CSSZKomunikace.Forms;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using AlriDor.Data;
 using AlriDor.Extensions;
-using AlriDor.Utils;
 using RegZec27;
 using DataTableExtensions = AlriDor.Extensions.DataTableExtensions;
 using XmlReflection = AlriDor.CSOSZ.Utils.XmlReflection;
@@ -14,7 +13,7 @@ namespace AlriDor.CSSZKomunikace.Submissions
     /// Builds one employee entry of the registration request from the form items and attachments
     /// stored for a single form, collecting validation messages on the way.
     /// </summary>
-    public class RegZec2027
+    public partial class RegZec2027
     {
         /// <summary>
         /// poradi becomes the entry's sequence number; err is extended in place with this form's

@@ -4,11 +4,10 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static AlriDor.CSSZKomunikace.Submissions.RegZec27;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {   
-        public class RegZec2027
+        public partial class RegZec2027
         {
             /// <summary>
             /// Builds one registration record (act "4") for the employee stored under form idForm.

@@ -1,7 +1,5 @@
-using AlriDor.CSSZKomunikace.Submissions.XSD;
 using AlriDor.Data;
 using AlriDor.Extensions;
-using AlriDor.Global;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,7 @@ using System.Web;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {
-    public class RegZec2027
+    public partial class RegZec2027
     {
         /// <summary>
         /// Builds one entry in the order given by poradi. Missing required items never stop the

@@ -11,7 +11,7 @@ namespace AlriDor.CSSZKomunikace.Submissions
     /// wrongly filled items never stop the build; they are collected and turned into text that is
     /// appended to err, so the caller always gets an employee object back.
     /// </summary>
-    public class RegZec2027
+    public partial class RegZec2027
     {
         /// <summary>
         /// Funkce pro vytvoreni dat zamestnance pro typ "regzecA1SPEC"

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using AlriDor.Data;
 using AlriDor.Extensions;
 
-using static AlriDor.CSSZKomunikace.Submissions.RegZec27;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {
@@ -14,7 +13,7 @@ namespace AlriDor.CSSZKomunikace.Submissions
     /// Builds employee records for the RegZec27 submission from the stored form items of one form,
     /// and appends any validation errors to the caller's running error text.
     /// </summary>
-    public class RegZec2027
+    public partial class RegZec2027
     {
         /// <summary>
         /// Builds the record with job ending and unemployment-benefit data. poradi becomes the

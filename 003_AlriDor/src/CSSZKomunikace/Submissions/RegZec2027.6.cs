@@ -1,6 +1,5 @@
 using AlriDor.Data;
 using AlriDor.Extensions;
-using AlriDor.Models;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -15,7 +14,7 @@ using System.Xml.Serialization;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {
-    public class RegZec2027
+    public partial class RegZec2027
     {
         /// <summary>
         /// poradi becomes the entry's sequence number, and act is always "3". dat takes the local

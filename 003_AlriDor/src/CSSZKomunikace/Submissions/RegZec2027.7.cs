@@ -1,10 +1,5 @@
-using AlriDor.CSSZKomunikace.Certifikaty;
-using AlriDor.CSSZKomunikace.RegZec27;
-using AlriDor.CSSZKomunikace.Shared;
 using AlriDor.Data;
 using AlriDor.Extensions;
-using AlriDor.Log;
-using AlriDor.TimeService;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,7 +7,7 @@ using System.Linq;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {
-    public class RegZec2027
+    public partial class RegZec2027
     {
         /// <summary>
         /// Builds one employee entry from the stored items of form idForm, with poradi as its

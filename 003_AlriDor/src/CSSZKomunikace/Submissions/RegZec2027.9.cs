@@ -12,7 +12,7 @@ namespace AlriDor.CSSZKomunikace.Submissions
     /// Builds one employee registration record in the RegZec27 shape from the field values stored
     /// for a single form.
     /// </summary>
-    public class RegZec2027
+    public partial class RegZec2027
     {
         /// <summary>
         /// poradi becomes the record's sequence number. Validation messages are appended to err,

@@ -10,7 +10,7 @@ namespace AlriDor.CSSZKomunikace.Submissions
     /// <summary>
     /// Builds one employeeType entry per form for the RegZec27 employer registration report.
     /// </summary>
-    public class RegZec2027
+    public partial class RegZec2027
     {
         /// <summary>
         /// Fills one employee entry from the stored values of form idForm; poradi becomes the

@@ -8,11 +8,6 @@ using AlriDor.Extensions;
 using System.Xml.Serialization;
 using System.Xml;
 using System.IO;
-using AlriDor.Settings;
-using AlriDor.Submissions.REGZEC20;
-using AlriDor.Submissions.ISPOJ08;
-using AlriDor.Submissions.ISPOJ10;
-using AlriDor.Modules.jmhz;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using AlriDor.Skupiny;
-using AlriDor.Zamestnanci.Funkce;
 using AlriDor.Data;
 using State = System.Collections.Generic.KeyValuePair<int, System.DateTime>;
 using AlriDor.Funkce;

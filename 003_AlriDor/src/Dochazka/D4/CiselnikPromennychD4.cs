@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
 using Itenso.TimePeriod;
-using AlriDor.CollectionInterface;
 using AlriDor.Dochazka;
 using AlriDor.Extensions;
 using AlriDor.Funkce;

@@ -3,16 +3,9 @@ namespace AlriDor.Dochazka.D4
     using System;
     using System.Collections.Generic;
     using Itenso.TimePeriod;
-    using DORDEREN.Classes;
     using Funkce;
-    using static DORDEREN.Util;
-    using static DORDEREN.Classes.DAL;
-    using Section.K5;
     using System.Diagnostics;
     using System.Web.Configuration;
-    using static AlriDor.Evidence.Zamestnanecka;
-    using AlriDor.PriveNor.Objects;
-    using static AlriDor.Podepisovani.PodepisovaniConnectorSpec;
     using AlriDor.Dokument;
     /// <summary>
     /// Contract of one attendance evaluation for an employee and period; Rekapitulace is filled

@@ -6,11 +6,9 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data;
-using AlriDor.Dochazka.Preplatky.D4;
 using Itenso.TimePeriod;
 using DocumentFormat.OpenXml.Spreadsheet;
 using System.ComponentModel.Design;
-using static AlriDor.pgDochPrIntervalyD4;
 using Telerik.Windows.Documents.Spreadsheet.Replace;
 namespace AlriDor.Dochazka.D4
 {

@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DalsiPodminky;
-using ZaltalioProsaPortal.Implementation;
-using ScriptDatabaseTransaction;
 using Itenso.TimePeriod;
-using ZaltalioProsaPortal.Internals;
 using System.Data.SqlTypes;
 using System.Data;
-using ZaltalioProsaPortal.Internals.Zurnal;
 
 namespace AlriDor.Dochazka.D4
 {

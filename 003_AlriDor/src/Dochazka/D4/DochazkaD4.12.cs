@@ -3,21 +3,10 @@ using AlriDor.Data;
 using AlriDor.Data.tabulky;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Funkce.NET;
-using AlriDor.Funkce.NET.Kalendar;
-using AlriDor.Journal.Objekty;
 using AlriDor.Obecne;
-using AlriDor.Sys.NastaveniObecne;
-using AlriDor.Zamestnanci.D4;
-using AlriDor.Zamestnanci.Rondo;
-using AlriDor.Zamestnanci.Rondo.Sablony;
-using AlriDor.Zamestnanci.Zamestnanec;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static AlriDor.Data.DbCis_nepritomnost;
-using static AlriDor.Dochazka.DchInterface;
-using static AlriDor.Dochazka.PruchodyPracovniZemi.PruchodZobrazeniD4;
 
 namespace AlriDor.Dochazka.D4
 {

@@ -1,12 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AlriDor.Dochazka.State;
 using AlriDor.Extensions;
-using AlriDor.Dochazka.WebApi;
-using AlriDor.DAL;
-using AlriDor.Dochazka.State.Smena;
-using AlriDor.Info;
 
 namespace AlriDor.Dochazka.D4
 {

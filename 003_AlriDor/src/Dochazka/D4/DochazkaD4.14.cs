@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using KSP.Resources;
 using AlriDor;
-using AlriDor.Blok;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Sql;
 
 namespace AlriDor.Dochazka.D4
 {

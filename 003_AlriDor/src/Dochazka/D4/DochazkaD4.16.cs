@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ExpressionEvaluator;
 using Itenso.TimePeriod;
-using AlriDor.Dodavatele;
 using AlriDor.Extensions;
 
 namespace AlriDor.Dochazka.D4

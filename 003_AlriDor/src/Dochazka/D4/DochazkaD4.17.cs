@@ -7,12 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static AlriDor.Dochazka.Dch_Casy;
-using static AlriDor.Dochazka.Structures;
-using static AlriDor.Dochazka.EltavelIntegracePropusteniFence;
-using static AlriDor.Dochazka.Zamestnanec;
-using static AlriDor.Dochazka.ZamestnanecD4;
-using static AlriDor.Pozadavky.ApiDobrovolnyNapor;
-using static AlriDor.Pozadavky.Zasizeni;
 
 namespace AlriDor.Dochazka.D4
 {

@@ -3,12 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using AlriDor.OverVeci;
-using Zamestnanec;
-using Kalendar;
 using System.Data;
-using Pracovni_fondy;
-using AlriDor.Zakazky.PrehledZakazek;
 
 namespace AlriDor.Dochazka.D4
 {

@@ -6,7 +6,6 @@ using System.Data;
 using System.Data.SqlTypes;
 using System.Linq;
 using System.Windows.Forms;
-using static AlriDor.Dochazka.D4.ParametryDochazky;
 
 
 namespace AlriDor.Dochazka.D4

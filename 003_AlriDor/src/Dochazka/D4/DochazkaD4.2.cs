@@ -1,7 +1,5 @@
-using AlriDor.Dochazka.Main.Repository;
 using System;
 using System.Linq;
-using AlriDor.Dochazka.Main.Library;
 using System.ServiceModel.Channels;
 using System.Diagnostics.CodeAnalysis;
 using System.Security.Cryptography.X509Certificates;

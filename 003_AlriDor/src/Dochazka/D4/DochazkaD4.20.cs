@@ -1,8 +1,5 @@
-using IKSDbLib;
-using ImportFromHW;
 using Itenso.TimePeriod;
 using AlriDor.Data;
-using AlriDor.Dochazka.D2;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using Syncfusion.ExcelToPDFConverter;

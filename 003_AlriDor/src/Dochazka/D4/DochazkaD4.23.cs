@@ -4,10 +4,6 @@ using System.Linq;
 using System.Web;
 using Itenso.TimePeriod;
 using AlriDor.Extensions;
-using AlriDor.Helpers;
-using static AlriDor.Dochazka.D4.DenD4;
-using static AlriDor.Dochazka.D4.PrtlPrescasyD4;
-using static AlriDor.Dochazka.D4.PruchodZobrazeniD4;
 using static AlriDor.Dochazka.D4.IntervaloveD4;
 using static AlriDor.Dochazka.D4.RizikoPorizovaniSettingD4;
 

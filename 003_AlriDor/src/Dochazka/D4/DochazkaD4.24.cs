@@ -1,23 +1,11 @@
 using Itenso.TimePeriod;
-using AlriDor.Applications.Dochazka.D4;
-using AlriDor.Applications.Dochazka.FunkceD4;
-using AlriDor.Applications.Dochazka.Interfaces;
-using AlriDor.Applications.Dochazka.Svatky;
 using AlriDor.Data;
-using AlriDor.Dochazka.Validace;
 using AlriDor.Extensions;
-using AlriDor.Functions.Dochazka.D4;
 using AlriDor.Funkce;
-using AlriDor.Funkce.Pocitac.FondHodin;
-using AlriDor.Global;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using static AlriDor.Dochazka.Pruchody.Dch_Casy;
-using AlriDor.PlanovaniIntervaly;
-using static AlriDor.Dochazka.Comm.Models.AppSettingD4;
-using AlriDor.Klient.PracPom;
 
 namespace AlriDor.Dochazka.D4
 {

@@ -6,14 +6,11 @@ using System.Linq;
 using AlriDor.Pozadavky;
 using AlriDor.Data;
 using AlriDor.Funkce;
-using AlriDor.Dochazka.Funkce;
 using AlriDor.Obecne;
 using System.Data.Common;
 using AlriDor.Extensions;
 using System.Timers;
-using static AlriDor.Dochazka.D4.SluzbaD4;
 using Itenso.TimePeriod;
-using AlriDor.Dochazka.D4.Stravenky;
 
 namespace AlriDor.Dochazka.D4
 {

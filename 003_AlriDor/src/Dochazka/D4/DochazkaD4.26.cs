@@ -1,4 +1,3 @@
-using Articles;
 using DocumentFormat.OpenXml.Drawing.Charts;
 using DocumentFormat.OpenXml.Drawing.Diagrams;
 using DocumentFormat.OpenXml.Office2010.Drawing;
@@ -6,10 +5,8 @@ using DocumentFormat.OpenXml.Spreadsheet;
 using DocumentFormat.OpenXml.Wordprocessing;
 using ExpressionEvaluator;
 using Itenso.TimePeriod;
-using KSPrace.SluzMob;
 using AlriDor;
 using AlriDor.Dochazka.D4;
-using AlriDor.Theme.Dd1;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using Org.BouncyCastle.Utilities.Bzip2;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using AlriDor.Obecne;
 using AlriDor.Data;
-using AlriDor.D4.Schvaleni;
 using System.Data;
 using AlriDor.Extensions;
 using Itenso.TimePeriod;
@@ -12,15 +11,8 @@ using AlriDor.Funkce;
 using Newtonsoft.Json;
 using System.Data.OracleClient;
 using static AlriDor.Dochazka.D4.DochazkaD4;
-using AlriDor.Funkce.Kalendar.Db;
-using AlriDor.Funkce.Kalendar;
-using AlriDor.Transactions.D4;
-using AlriDor.ExpressionEvaluate;
-using static AlriDor.Extensions.DataChybyExtensions;
 using static AlriDor.Data.SqlPrikaz;
-using static AlriDor.Funkce.TimePeriod.MergeIntervaly;
 using AlriDor.Dochazka.D4;
-using AlriDor.Transactions.D4.IntervalyCistyTrans;
 
 namespace AlriDor.Dochazka.D4
 {

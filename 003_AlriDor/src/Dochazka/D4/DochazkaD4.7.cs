@@ -1,16 +1,11 @@
-using DBHelper;
-using EntityClasses;
-using EntityClasses.TPV;
 using ExpressionEvaluator;
 using Itenso.TimePeriod;
 using AlriDor.Dochazka;
 using AlriDor.Dochazka.D4;
 using AlriDor.Extensions;
-using AlriDor.Global;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static AlriDor.Dochazka.DochazkaD4;
 
 namespace AlriDor.Dochazka.D4
 {

@@ -3,15 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using AlriDor.Dochazka.Display;
 using AlriDor.Dochazka.D4;
 using AlriDor.Extensions;
-using AlriDor.Dochazka.Structures;
-using static AlriDor.Dochazka.Helpers.PrepocetniActions;
-using AlriDor.Commons;
-using AlriDor.IntegrovaneSkenovaniNexx_c;
-using AlriDor.KSPPriplatky.FridayNight;
-using static AlriDor.Dochazka.D4.DochazkaVahyPracovniDny;
 
 
 namespace AlriDor.Dochazka.D4

@@ -4,7 +4,6 @@ using ExpressionEvaluator;
 using Itenso.TimePeriod;
 using AlriDor.Dochazka.D4;
 using AlriDor.Extensions;
-using AlriDor.Export;
 using AlriDor.Funkce;
 using AlriDor.Pozadavky;
 using Renci.SshNet.Common;

@@ -6,10 +6,8 @@ namespace AlriDor.Dochazka.D4
     using System;
     using System.Data;
     using System.Data.SqlClient;
-    using AlriDor.Configuration;
     using AlriDor.Data;
     using AlriDor.Funkce;
-    using AlriDor.Funkce.Loh;
     using AlriDor.Obecne;
     using AlriDor.Extensions;
     using Itenso.TimePeriod;

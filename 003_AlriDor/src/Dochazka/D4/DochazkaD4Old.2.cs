@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Data;
-using Dch_Casy;
 using System.Data.OracleClient;
 using AlriDor;
-using ODPSouhlasiste;
 using AlriDor.Funkce;
 using AlriDor.Extensions;
 using Itenso.TimePeriod;
-using AlriDor.SmenyKryciListy.Helpers;
-using AlriDor.DataBaze;
-using AlriDor.Hodv_db;
 
 namespace AlriDor.Dochazka.D4
 {

@@ -1,8 +1,6 @@
 using AlriDor.Dochazka.D4;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Funkce.FilozofieVypoctuProplacenyPrescasMIMO;
-using AlriDor.Lib.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

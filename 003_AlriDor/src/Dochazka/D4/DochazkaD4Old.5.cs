@@ -6,12 +6,7 @@ using AlriDor.Data;
 using Itenso.TimePeriod;
 using AlriDor.Funkce;
 using AlriDor.Dochazka;
-using AlriDor.Mzdy;
 using AlriDor.Extensions;
-using AlriDor.DalsiUtvary;
-using AlriDor.Dochazka.EVO;
-using AlriDor.Mzdy.PZ;
-using AlriDor.Zamestnanec.Zaznamy.DchKalendar.CteckaOOP;
 using System.Data;
 
 namespace AlriDor.Dochazka.D4

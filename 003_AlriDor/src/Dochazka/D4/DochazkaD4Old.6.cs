@@ -4,7 +4,6 @@ using System.Linq;
 using System.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Lib;
 
 
 namespace AlriDor.Dochazka.D4

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Itenso.TimePeriod;
 using AlriDor.Extensions;
-using static AlriDor.Dochazka.D4.PruchodZobrazeniD4;
 
 namespace AlriDor.Dochazka.D4
 {

@@ -1,5 +1,4 @@
 using ExpressionEvaluator;
-using AlriDor.Attr;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
@@ -14,7 +13,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Web.UI;
-using static AlriDor.Data.DataConverter;
 using static AlriDor.ZakSpec.DochImportPruchodu.DochImportPruchodu;
 
 namespace AlriDor.Dochazka.D4

@@ -1,7 +1,5 @@
-using AlriDor.Attr;
 using AlriDor.Data;
 using AlriDor.Funkce;
-using AlriDor.WS.Dochazka;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System;
 

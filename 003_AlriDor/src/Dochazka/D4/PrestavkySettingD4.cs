@@ -1,5 +1,4 @@
 using System;
-using static AlriDor.Dochazka.D4.ParametryDochazky;
 
 namespace AlriDor.Dochazka.D4
 {

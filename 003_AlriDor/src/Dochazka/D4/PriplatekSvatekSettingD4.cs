@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Web;
-using static AlriDor.Dochazka.DenD.DenD;
 
 namespace AlriDor.Dochazka.D4 {
     public class PriplatekSvatekSettingD4 {

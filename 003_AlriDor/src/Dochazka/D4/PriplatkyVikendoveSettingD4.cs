@@ -1,5 +1,3 @@
-using AlriDor.Dochazka.DichDoch;
-using static AlriDor.Dochazka.DenD.DenD;
 
 namespace AlriDor.Dochazka.D4 {
     /// <summary>

@@ -7,10 +7,8 @@ using System.Text;
 using AlriDor.Ciselniky;
 using AlriDor.Data;
 using AlriDor.Funkce;
-using AlriDor.Hlaseni;
 using AlriDor.Personal;
 using AlriDor.PracovniMista;
-using AlriDor.Spolecne;
 using AlriDor.Systemizace;
 
 namespace AlriDor.Prenosy.ATTIS

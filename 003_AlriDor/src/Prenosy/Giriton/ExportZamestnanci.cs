@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using AlriDor.Data;
 using AlriDor.Funkce;
-using AlriDor.Ciselniky.Mzdy;
 using RestSharp;
 using AlriDor.Extensions;
 using System.Reflection;

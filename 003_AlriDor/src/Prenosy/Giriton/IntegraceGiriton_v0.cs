@@ -1,12 +1,10 @@
 using AlriDor.Extensions;
-using AlriDor.Extensions.DateTimeExtensions;
 using AlriDor.Funkce;
 using Newtonsoft.Json;
 using RestSharp;
 using System;
 using System.Collections.Generic;
 using System.Net;
-using AlriDor.Ciselniky.Mzdy;
 using System.Security.Cryptography.X509Certificates;
 
 

@@ -1,4 +1,3 @@
- using AlriDor.Zmeny;
 using System.Collections.Generic;
 
 namespace AlriDor.Prenosy.Giriton

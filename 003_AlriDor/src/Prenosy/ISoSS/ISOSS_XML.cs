@@ -1,4 +1,3 @@
-using MeldaRix.Xml;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -8,9 +8,7 @@ using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.Ciselniky;
 using AlriDor.Personal;
-using AlriDor.Prenosy.ISoSS.ISoSS_ZpravaVystup;
 using System.Windows.Forms;
-using AlriDor.Arch;
 using AlriDor.Exceptions;
 using System.Data.SqlClient;
 using System.IO;
@@ -19,7 +17,6 @@ using AlriDor.PracovniMista;
 using System.Web.Services.Protocols;
 using System.Security.Principal;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
-using KSParts.Prenosy.Forms;
 
 namespace AlriDor.Prenosy.ISoSS
 {

@@ -1,4 +1,3 @@
-using AlriDor.Crypto.PGP;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;

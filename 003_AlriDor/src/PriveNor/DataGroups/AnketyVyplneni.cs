@@ -1,4 +1,3 @@
-using PriveNor;
 using System;
 using System.Data;
 using AlriDor.Bulletin;

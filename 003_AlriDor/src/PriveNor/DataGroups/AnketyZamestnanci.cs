@@ -1,4 +1,3 @@
-using PriveNor;
 using AlriDor.Bulletin;
 using AlriDor.Data;
 using AlriDor.Dotazniky;

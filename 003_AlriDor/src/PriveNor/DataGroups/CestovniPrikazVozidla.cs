@@ -1,4 +1,3 @@
-using PriveNor;
 using AlriDor.PriveNor.Options;
 using AlriDor.Sluzebky;
 using System;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data;
-using PriveNor;
 using AlriDor.Data;
 using AlriDor.PriveNor.Pickslist;
 using DbType = System.Data.DbType;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using PriveNor;
 using AlriDor.Data;
 using AlriDor.PriveNor.DataGroups;
 using AlriDor.PriveNor.Pickslist;

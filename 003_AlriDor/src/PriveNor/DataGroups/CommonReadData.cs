@@ -1,4 +1,3 @@
-using InputData;
 
 namespace AlriDor.PriveNor.DataGroups
 {

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Data;
 using AlriDor.PriveNor;
 using AlriDor.Data;
-using AlriDor.Log;
 using AlriDor.Security;
 
-using AlriDor.InputData;
-using AlriDor.ConvertData;
-using AlriDor.PriveNor.DataClasses;
 
 namespace AlriDor.PriveNor.DataGroups
 {

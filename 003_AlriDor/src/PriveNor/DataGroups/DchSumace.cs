@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using KSPSystem;
 using AlriDor.Data;
 using AlriDor.Funkce;
-using AlriDor.CacheData;
-using AlriDor.Mzdy;
 
 namespace AlriDor.PriveNor.DataGroups
 {

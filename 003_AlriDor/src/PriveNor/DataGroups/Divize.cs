@@ -1,14 +1,9 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using AlriDor.CacheData;
 using System.Data;
 using System.ServiceModel;
-using BusinessObjects;
 using AlriDor.Funkce;
 using AlriDor.Data;
-using KSPSystem;
-using PriveNor;
-using KSPServerLib.COM;
 
 namespace AlriDor.PriveNor.DataGroups
 {

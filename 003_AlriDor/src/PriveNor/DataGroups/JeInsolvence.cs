@@ -6,7 +6,6 @@ using AlriDor.Data;
 using AlriDor.Ciselniky;
 using AlriDor.PriveNor.Pickslist;
 using AlriDor.Funkce;
-using AlriDor.Web.User;
 
 namespace AlriDor.PriveNor.DataGroups
 {

@@ -5,12 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using AlriDor.Data;
-using AlriDor.Data.SqlClient;
-using AlriDor.DataApiLib;
-using AlriDor.PriveNor.InputData;
 using AlriDor.PriveNor.Pickslist;
-using AlriDor.Methodology;
-using AlriDor.XText.Items;
 
 namespace AlriDor.PriveNor.DataGroups
 {

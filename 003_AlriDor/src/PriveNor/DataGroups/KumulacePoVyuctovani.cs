@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using InputData;
 using AlriDor.Data;
 using System.Linq;
 using DataRow = AlriDor.InputData.DataRow;

@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using AlriDor.Data;
-using AlriDor.DataApiLib;
-using AlriDor.PriveNor.InputData;
 
 namespace AlriDor.PriveNor.DataGroups
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AlriDor.Web.User;
-using AlriDor.Web.KSDF.Insert;
 using AlriDor.Data;
 using AlriDor.PriveNor.Pickslist;
 using AlriDor.Ciselniky;

@@ -1,5 +1,4 @@
 using AlriDor.Data;
-using AlriDor.PriveNor.InputData;
 using AlriDor.PriveNor.Options;
 using AlriDor.Personal;
 using System;

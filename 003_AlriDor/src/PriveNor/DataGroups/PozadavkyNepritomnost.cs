@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using AlriDor.Database;
 using AlriDor.Pozadavky;
 using AlriDor.PriveNor.Pickslist;
 using AlriDor.PriveNor.Options;
-using AlriDor.PriveNor.ServerAPI;
 using AlriDor.Extensions;
 
 namespace AlriDor.PriveNor.DataGroups

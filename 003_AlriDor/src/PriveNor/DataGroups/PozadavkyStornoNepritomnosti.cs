@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using AlriDor.PriveNor.Pickslist;
-using AlriDor.Database;
 using AlriDor.Pozadavky;
 using AlriDor.PriveNor.Options;
-using AlriDor.PriveNor.ServerAPI;
 using AlriDor.Extensions;
 
 namespace AlriDor.PriveNor.DataGroups

@@ -1,4 +1,3 @@
-using InputData;
 using AlriDor.PriveNor.Options;
 using AlriDor.Pozadavky;
 using System;

@@ -7,12 +7,10 @@ using AlriDor.Ciselniky;
 using AlriDor.Data;
 using AlriDor.PriveNor.Options;
 using AlriDor.PriveNor.Pickslist;
-using AlriDor.PriveNor.Properties;
 using AlriDor.Personal;
 using AlriDor.Pozadavky;
 using AlriDor.Security;
 using OptionItem = AlriDor.PriveNor.Options.OptionItem;
-using AlriDor.PriveNor.DataGroups.PickslistConditions;
 
 namespace AlriDor.PriveNor.DataGroups
 {

@@ -6,9 +6,7 @@ using System.Linq;
 using System.Text;
 
 using AlriDor.Data;
-using AlriDor.PriveNor.InputData;
 using AlriDor.PriveNor.Options;
-using AlriDor.PriveNor.DataCrudFile;
 using AlriDor.PriveNor.Pickslist;
 using AlriDor.Personal;
 

@@ -1,4 +1,3 @@
-using AlriDor.PriveNor.InputData;
 using AlriDor.PriveNor.Options;
 using AlriDor.PriveNor.Pickslist;
 using AlriDor.Personal;

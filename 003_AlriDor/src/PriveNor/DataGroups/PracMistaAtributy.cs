@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using InputData;
 using AlriDor;
-using AlriDor.Core;
 using AlriDor.Data;
 using AlriDor.Funkce;
-using AlriDor.Knihovny;
 using AlriDor.PriveNor;
 using AlriDor.PracovniMista;
 

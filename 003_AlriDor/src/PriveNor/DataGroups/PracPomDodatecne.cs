@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data;
-using InputData;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.PriveNor;

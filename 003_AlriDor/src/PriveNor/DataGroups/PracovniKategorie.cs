@@ -1,5 +1,4 @@
 using AlriDor.Data;
-using InputData;
 using AlriDor.PriveNor.Pickslist;
 using System.Collections.Generic;
 using System.Data;

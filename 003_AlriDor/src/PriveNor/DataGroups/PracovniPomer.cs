@@ -3,7 +3,6 @@ using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.PriveNor.Options;
 using AlriDor.PriveNor.Pickslist;
-using AlriDor.PriveNor.Settings;
 using AlriDor.Obecne;
 using System;
 using System.Collections.Generic;

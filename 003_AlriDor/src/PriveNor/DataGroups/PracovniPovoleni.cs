@@ -1,4 +1,3 @@
-using AlriDor.PriveNor.DMLAPI;
 using AlriDor.PriveNor.Pickslist;
 
 namespace AlriDor.PriveNor.DataGroups

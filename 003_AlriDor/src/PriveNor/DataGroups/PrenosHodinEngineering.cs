@@ -1,7 +1,5 @@
 using System;
 using System.Data;
-using InputData;
-using AlriDor.Core;
 using AlriDor.Data;
 
 namespace AlriDor.PriveNor.DataGroups

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using InputData;
 using AlriDor.Data;
 using AlriDor.PriveNor.Pickslist;
 

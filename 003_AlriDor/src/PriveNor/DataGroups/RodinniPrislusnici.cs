@@ -1,6 +1,4 @@
-using AlriDor.PriveNor.DMLAPI;
 using AlriDor.PriveNor.Pickslist;
-using AlriDor.ListingAPI;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using InputData;
 using AlriDor.Data;
-using AlriDor.Skeleton.DbTabulkyPomocneDej;
 using DataRow = AlriDor.InputData.DataRow;
 
 namespace AlriDor.PriveNor.DataGroups

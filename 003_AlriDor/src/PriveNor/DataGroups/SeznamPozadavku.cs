@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
-using InputData;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.PriveNor.Pickslist;
 using AlriDor.Pozadavky;
-using AlriDor.Skeleton.Abstraction;
-using AlriDor.Skeleton.Pozadavky;
-using AlriDor.Skeleton.Pozadavky.Local;
-using AlriDor.Skeleton.WorkFlows;
 using DataRow = AlriDor.InputData.DataRow;
 
 namespace AlriDor.PriveNor.DataGroups

@@ -5,8 +5,6 @@ using System.Data.SqlClient;
 using Itenso.TimePeriod;
 using AlriDor.Data;
 using AlriDor.Funkce;
-using AlriDor.Funkce.Mail;
-using AlriDor.PriveNor.InputData;
 using AlriDor.PriveNor.Options;
 using AlriDor.PriveNor.Pickslist;
 using Newtonsoft.Json.Linq;

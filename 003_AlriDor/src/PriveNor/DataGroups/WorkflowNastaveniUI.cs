@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Data;
-using AlriDor.PriveNor.InputData;
 using AlriDor.PriveNor.Options;
 using AlriDor.Pozadavky;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AlriDor.PriveNor.InputData;
 using AlriDor.PriveNor.Options;
 
 namespace AlriDor.PriveNor.DataGroups

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AlriDor.Funkce;
-using AlriDor.PriveNor.InputData;
 using AlriDor.PriveNor.Options;
 using AlriDor.PriveNor.Pickslist;
 using AlriDor.Pozadavky;
-using AlriDor.PriveNor.API.v1;
 using AlriDor.PriveNor;
 using System.Data;
-using AlriDor.PriveNor.Validators;
 
 namespace AlriDor.PriveNor.DataGroups
 {

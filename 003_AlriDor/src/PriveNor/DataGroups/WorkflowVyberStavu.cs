@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data;
 using AlriDor.Funkce;
-using AlriDor.PriveNor.InputData;
 using AlriDor.PriveNor.Options;
 using AlriDor.PriveNor.Pickslist;
 using AlriDor.Pozadavky;

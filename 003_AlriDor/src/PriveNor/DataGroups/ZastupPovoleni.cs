@@ -4,10 +4,7 @@ using System.Data;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.PriveNor.Helpers;
-using AlriDor.PriveNor.InputData;
 using AlriDor.PriveNor.Pickslist;
-using AlriDor.PriveNor.Validators;
 using Newtonsoft.Json.Linq;
 
 namespace AlriDor.PriveNor.DataGroups

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using InputData;
 using AlriDor.Data;
 using AlriDor.Extensions;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AlriDor.Options;
-using RequestContext;
 using AlriDor.Data;
 
 namespace AlriDor.PriveNor.Options

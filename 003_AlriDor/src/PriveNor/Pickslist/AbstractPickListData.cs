@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using AlriDor.Data;
-using InputData;
 using AlriDor.Ciselniky;
-using RequestContext;
-using AlriDor.Options;
 using AlriDor.PriveNor.Options;
 
 namespace AlriDor.PriveNor.Pickslist

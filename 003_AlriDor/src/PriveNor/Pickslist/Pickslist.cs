@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using AlriDor.Data;
 using System.Data;
-using InputData;
 
 namespace AlriDor.PriveNor.Pickslist
 {

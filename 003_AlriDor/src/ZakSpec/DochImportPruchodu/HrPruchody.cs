@@ -2,7 +2,6 @@ using System;
 
 
 using AlriDor.Data;
-using AlriDor.Dochazka.Dch_Casy;
 using AlriDor.Funkce;
 
 namespace AlriDor.ZakSpec.DochImportPruchodu

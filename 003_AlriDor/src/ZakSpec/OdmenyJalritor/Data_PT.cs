@@ -3,7 +3,6 @@ using AlriDor.Data;
 using AlriDor.Exceptions;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.ZakSpec.Odmeny;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -3,7 +3,6 @@ using AlriDor.Diagnostics;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Pozadavky;
-using AlriDor.RootXmlStruktura;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

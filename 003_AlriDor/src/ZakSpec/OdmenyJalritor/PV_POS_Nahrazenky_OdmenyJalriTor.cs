@@ -14,8 +14,6 @@ using AlriDor.Funkce;
 using AlriDor.Obecne;
 using AlriDor.Pozadavky;
 using AlriDor.Systemizace;
-using AlriDor.WUC;
-using static SablonaPTCollection;
 
 namespace AlriDor.ZakSpec.OdmenyJalritor
 {

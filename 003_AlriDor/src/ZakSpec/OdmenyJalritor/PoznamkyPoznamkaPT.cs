@@ -1,9 +1,6 @@
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Traceability;
-using AlriDor.UI.Jazyk;
-using AlriDor.WebUI.Components;
 using AlriDor.ZakSpec;
 using Newtonsoft.Json;
 using System;
@@ -13,7 +10,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Web;
 
-using AlriDor.WebUI;
 using System.Data;
 namespace AlriDor.ZakSpec.OdmenyJalritor;
 

@@ -1,5 +1,4 @@
 using AlriDor.Data;
-using AlriDor.ZakSpec.OdmenyJalritor.PolozkyPT;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,5 @@
 using AlriDor;
 using AlriDor.Data;
-using AlriDor.Ucto.News;
-using AlriDor.Web;
 using Microsoft.VisualBasic.CompilerServices;
 using System;
 

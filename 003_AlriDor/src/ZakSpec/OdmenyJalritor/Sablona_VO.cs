@@ -1,10 +1,5 @@
 using AlriDor.Data;
-using AlriDor.Mzdy;
 using AlriDor.Pozadavky;
-using AlriDor.Prikazy;
-using AlriDor.Sestaveni;
-using AlriDor.stringEx;
-using AlriDor.Zamestnanci;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,7 +1,6 @@
 using AlriDor.Data;
 using AlriDor.Pozadavky;
 using AlriDor.Sestavy;
-using AlriDor.stringEx;
 using System;
 using System.ComponentModel;
 using System.Data;

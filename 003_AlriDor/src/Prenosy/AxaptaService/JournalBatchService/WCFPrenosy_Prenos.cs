@@ -1,4 +1,3 @@
-using AlriDor.Prenosy.AxaptaService.JournalBatchService.schemas.microsoft.com.dynamics._2008._01.documents.JournalBatch;
 using System;
 using System.CodeDom.Compiler;
 using System.ServiceModel;
