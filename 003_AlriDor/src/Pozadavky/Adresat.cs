@@ -468,14 +468,14 @@ namespace AlriDor.Pozadavky
                     AlriDor.Data.SqlPrikaz.ExecuteNonQuery("delete from info_blob where pouziti=106 and os_cislo=0 and id not in(select id_sablony from workfl_faze where id_sablony is not null)");
                     string sn_starthodbefexp = "WorkflStartNotif";
                     string sv_starthodbefexp = str_spol.NotifStartHodBeforeExpirace.ToString();
-                    AlriDor.Funkce.Parametry.ParametrUloz(sn_starthodbefexp, sv_starthodbefexp);
+                    AlriDor.Parametry.ParametrUloz(sn_starthodbefexp, sv_starthodbefexp);
                     string sn_notifintervalhod = "WorkflInterNotif";
                     string sv_notifintervalhod = str_spol.NotivIntervalHod.ToString();
-                    AlriDor.Funkce.Parametry.ParametrUloz(sn_notifintervalhod, sv_notifintervalhod);
+                    AlriDor.Parametry.ParametrUloz(sn_notifintervalhod, sv_notifintervalhod);
                     string sv_autuzav = "n";
                     if (str_spol.AutUzavirani) sv_autuzav = "a";
                     string sn_autuzav = "WorkflAutUzavir";
-                    AlriDor.Funkce.Parametry.ParametrUloz(sn_autuzav, sv_autuzav);
+                    AlriDor.Parametry.ParametrUloz(sn_autuzav, sv_autuzav);
                     AlriDor.Data.SqlPrikaz.Commit();
                 }
                 catch

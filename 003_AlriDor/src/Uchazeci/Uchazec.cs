@@ -23,7 +23,7 @@ namespace AlriDor.Uchazeci
         public static string GetUrl_ProdlouzeniSouhlasuSEvidenci(decimal aEvCislo)
         {
             string url = string.Empty;
-            string verejnyUrl = AlriDor.Obecne.Parametry.ParametrCti("ObveRiaVerejnyUrl");
+            string verejnyUrl = AlriDor.Parametry.ParametrCti("ObveRiaVerejnyUrl");
             // With no public URL configured, an empty string is returned.
             if (string.IsNullOrEmpty(verejnyUrl))
             {
