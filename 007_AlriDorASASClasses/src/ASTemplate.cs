@@ -6,7 +6,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.Linq;
 
-using Telerik.WinForms.Documents;
 using Telerik.WinForms.Documents.FormatProviders.Xaml;
 using Telerik.WinForms.Documents.Model;
 

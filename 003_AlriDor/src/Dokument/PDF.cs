@@ -25,13 +25,11 @@ using Syncfusion.Pdf.Parsing;
 using Syncfusion.Pdf.Security;
 using Syncfusion.XlsIO;
 using Syncfusion.PdfToImageConverter;
-using Telerik.Windows.Documents.Flow.FormatProviders.Txt;
 using System.Xml.Serialization;
 using System.Linq.Expressions;
 using AlriDor.Diagnostics;
 using Microsoft.Practices.EnterpriseLibrary.Common.Utility;
 using Org.BouncyCastle.Crypto.Prng;
-using Telerik.Windows.Documents.Flow.FormatProviders.Html;
 
 namespace AlriDor.Dokument {
     public class PDF : IDisposable {

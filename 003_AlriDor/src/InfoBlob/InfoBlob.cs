@@ -12,7 +12,6 @@ using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Telerik.Windows.Documents.Spreadsheet.Expressions.Functions;
 using Telerik.Windows.Zip;
 using System.Web;
 using System.Web.UI;
@@ -28,7 +27,6 @@ using System.Xml.Schema;
 using System.Reflection;
 using Syncfusion.XlsIO.Implementation.PivotAnalysis;
 using System.IO.Compression;
-using Telerik.Windows.Documents.Spreadsheet.PropertySystem;
 using System.Runtime.Remoting.Messaging;
 
 

@@ -24,7 +24,6 @@ using AlriDor.Struktury.Struktury_administrace;
 using AlriDor.Struktury.Struktury_zahlavi;
 using AlriDor.Struktury.Vstupy.Mzdy;
 using ServiceReference1;
-using Telerik.Windows.Documents.Spreadsheet.Evaluation;
 
 namespace AlriDor.Personal
 {

@@ -21,7 +21,6 @@ using Syncfusion.DocIO.DLS;
 using DocumentFormat.OpenXml.Office2021.DocumentTasks;
 using Org.BouncyCastle.Crypto.Digests;
 using Syncfusion.DocIO;
-using Telerik.Windows.Documents.Spreadsheet.Expressions.Functions;
 using DocumentFormat.OpenXml.ExtendedProperties;
 using System.Web.UI.WebControls;
 

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Data.SqlClient;
-using Telerik.Windows.Data;
 using AlriDor.Security;
 using AlriDor.Prava;
 

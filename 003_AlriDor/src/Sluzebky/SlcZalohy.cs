@@ -2,7 +2,6 @@ using System;
 using AlriDor.Data;
 using System.ComponentModel;
 using System.Data;
-using Telerik.Windows.Documents.Spreadsheet.Formatting;
 using AlriDor.Funkce;
 using AlriDor.Sluzebky;
 

@@ -7,7 +7,6 @@ using System.Web.Compilation;
 using System.Web.UI;
 using Telerik.Windows.Documents.Flow.Model;
 using Telerik.Windows.Documents.Flow.Model.Editing;
-using Telerik.Windows.Documents.Flow.Model.Fields;
 
 namespace AlriDor.Systemizace
 {

@@ -15,8 +15,6 @@ using System.Web.UI;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using static AlriDor.CSSZKomunikace.Submissions.RegZec2025;
-using Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml;
-using Telerik.Windows.Documents.Spreadsheet.PropertySystem;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {

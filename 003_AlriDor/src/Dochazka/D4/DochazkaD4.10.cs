@@ -11,7 +11,6 @@ using Itenso.TimePeriod;
 using DocumentFormat.OpenXml.Spreadsheet;
 using System.ComponentModel.Design;
 using static AlriDor.pgDochPrIntervalyD4;
-using Telerik.Windows.Documents.Spreadsheet.Replace;
 namespace AlriDor.Dochazka.D4
 {
     public partial class DochazkaD4 : IDochazkaD4
