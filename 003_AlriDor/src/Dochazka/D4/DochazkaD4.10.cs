@@ -9,7 +9,6 @@ using System.Data;
 using Itenso.TimePeriod;
 using DocumentFormat.OpenXml.Spreadsheet;
 using System.ComponentModel.Design;
-using Telerik.Windows.Documents.Spreadsheet.Replace;
 namespace AlriDor.Dochazka.D4
 {
     public partial class DochazkaD4 : IDochazkaD4
