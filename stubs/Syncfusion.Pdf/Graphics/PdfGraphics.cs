@@ -1,0 +1,75 @@
+// Stand-in for Syncfusion.Pdf.Graphics.PdfTemplate and PdfGraphics: what is drawn is kept and drawn with
+// PDFsharp's XGraphics when the template becomes an appearance stream (Draw).
+using System.Collections.Generic;
+using PdfSharp.Drawing;
+using Syncfusion.Drawing;
+
+namespace Syncfusion.Pdf.Graphics
+{
+    public class PdfTemplate
+    {
+        public PdfGraphics Graphics { get; } = new PdfGraphics();
+    }
+
+    public class PdfGraphics
+    {
+        private readonly List<(string Text, PdfFont Font, PdfBrush Brush, RectangleF Layout, PdfStringFormat Format)> _strings =
+            new List<(string, PdfFont, PdfBrush, RectangleF, PdfStringFormat)>();
+
+        public void DrawString(string s, PdfFont font, PdfBrush brush, RectangleF layoutRectangle, PdfStringFormat format)
+        {
+            _strings.Add((s, font, brush, layoutRectangle, format));
+        }
+
+        internal void Draw(XGraphics gfx)
+        {
+            foreach (var (text, font, brush, layout, format) in _strings)
+            {
+                var xfont = font.XFont;
+                var lines = format.WordWrap == PdfWordWrapType.Word
+                    ? Wrap(gfx, text, xfont, layout.Width)
+                    : new List<string> { text };
+                double lineHeight = xfont.GetHeight() + format.LineSpacing;
+                double height = lineHeight * lines.Count;
+                double y = layout.Y;
+                if (format.LineAlignment == PdfVerticalAlignment.Middle)
+                    y += (layout.Height - height) / 2;
+                else if (format.LineAlignment == PdfVerticalAlignment.Bottom)
+                    y += layout.Height - height;
+                foreach (var line in lines)
+                {
+                    double width = gfx.MeasureString(line, xfont).Width;
+                    double x = layout.X;
+                    if (format.Alignment == PdfTextAlignment.Center)
+                        x += (layout.Width - width) / 2;
+                    else if (format.Alignment == PdfTextAlignment.Right)
+                        x += layout.Width - width;
+                    gfx.DrawString(line, xfont, brush.XBrush, x, y, XStringFormats.TopLeft);
+                    y += lineHeight;
+                }
+            }
+        }
+
+        // Breaks at plain spaces only, so that words joined by no-break spaces stay on one line.
+        private static List<string> Wrap(XGraphics gfx, string text, XFont font, double width)
+        {
+            var lines = new List<string>();
+            var line = "";
+            foreach (var word in text.Split(' '))
+            {
+                var candidate = line.Length == 0 ? word : line + " " + word;
+                if (line.Length > 0 && gfx.MeasureString(candidate, font).Width > width)
+                {
+                    lines.Add(line);
+                    line = word;
+                }
+                else
+                {
+                    line = candidate;
+                }
+            }
+            lines.Add(line);
+            return lines;
+        }
+    }
+}
