@@ -64,6 +64,8 @@ public class Program
 
         builder.Services.AddHostedService<ScreenLockMonitorService>();
         builder.Services.AddHostedService<WorkerService>();
+        // Kde user32.dll chybí (mimo Windows), sledování zamčení obrazovky selže a zaloguje se; agent běží dál.
+        builder.Services.Configure<HostOptions>(o => o.BackgroundServiceExceptionBehavior = BackgroundServiceExceptionBehavior.Ignore);
 
         var cert = CertificateHelper.GetCertificate("ElteLor.Resources.ElteLor.pfx", "<pfx-password>");
 
