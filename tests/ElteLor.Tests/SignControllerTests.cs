@@ -85,8 +85,7 @@ public class SignControllerTests : IClassFixture<WebApplicationFactory<global::E
         Assert.Equal(0, r[0]);
         Assert.Equal(pdf.Length, r[2] + r[3]);
         var signedBytes = pdf.Take(r[1]).Concat(pdf.Skip(r[2]).Take(r[3])).ToArray();
-        var hex = Encoding.ASCII.GetString(pdf, r[1] + 1, r[2] - r[1] - 2);
-        var contents = new AsnReader(Convert.FromHexString(hex), AsnEncodingRules.BER).ReadEncodedValue().ToArray();
+        var contents = TestPdf.SignatureContents(pdf);
         var cms = new SignedCms(new ContentInfo(signedBytes), detached: true);
         cms.Decode(contents);
         cms.CheckSignature(verifySignatureOnly: true);
@@ -97,6 +96,33 @@ public class SignControllerTests : IClassFixture<WebApplicationFactory<global::E
         var tampered = new SignedCms(new ContentInfo(signedBytes), detached: true);
         tampered.Decode(contents);
         Assert.Throws<CryptographicException>(() => tampered.CheckSignature(verifySignatureOnly: true));
+    }
+
+    [Fact]
+    public async Task SignPdf_with_a_time_stamp_server_puts_its_token_over_the_signature()
+    {
+        using var signer = StoreCertificate.Add("Jana Podepisující", X509KeyUsageFlags.DigitalSignature, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(30));
+        using var tsa = new TimeStampAuthority();
+
+        var response = await _client.PostAsJsonAsync("/Sign/SignPdf", new
+        {
+            PdfBytes = TestPdf.WithSignatureField("Podpis1"),
+            SignatureFieldName = "Podpis1",
+            Thumbprint = signer.Certificate.Thumbprint,
+            TimeStampUrl = tsa.Url,
+            TimeStampUser = "uzivatel",
+            TimeStampPass = "heslo"
+        });
+
+        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+        var pdf = (await response.Content.ReadFromJsonAsync<JsonElement>()).GetProperty("pdfBytes").GetBytesFromBase64();
+        var cms = new SignedCms();
+        cms.Decode(TestPdf.SignatureContents(pdf));
+        var signerInfo = cms.SignerInfos[0];
+        var attribute = Assert.Single(signerInfo.UnsignedAttributes.Cast<CryptographicAttributeObject>(), a => a.Oid.Value == "1.2.840.113549.1.9.16.2.14");
+        Assert.True(Rfc3161TimestampToken.TryDecode(attribute.Values[0].RawData, out var token, out _));
+        Assert.True(token!.VerifySignatureForSignerInfo(signerInfo, out _, new X509Certificate2Collection(tsa.Certificate)));
+        Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("uzivatel:heslo")), tsa.Authorization);
     }
 
     [Fact]
@@ -178,5 +204,78 @@ internal static class TestPdf
             pdf.Append($"{offset:D10} 00000 n \n");
         pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
         return Encoding.ASCII.GetBytes(pdf.ToString());
+    }
+
+    /// <summary>The CMS in the /Contents that the (first) /ByteRange leaves out.</summary>
+    public static byte[] SignatureContents(byte[] pdf)
+    {
+        var text = Encoding.ASCII.GetString(pdf);
+        var range = System.Text.RegularExpressions.Regex.Match(text, @"/ByteRange\s*\[0 (\d+) (\d+)");
+        int start = int.Parse(range.Groups[1].Value), end = int.Parse(range.Groups[2].Value);
+        var hex = text.Substring(start + 1, end - start - 2);
+        return new AsnReader(Convert.FromHexString(hex), AsnEncodingRules.BER).ReadEncodedValue().ToArray();
+    }
+}
+
+/// <summary>An RFC 3161 time-stamp authority on a free 127.0.0.1 port, answering one request.</summary>
+internal sealed class TimeStampAuthority : IDisposable
+{
+    private readonly HttpListener _listener = new HttpListener();
+    private readonly Task _serving;
+
+    public TimeStampAuthority()
+    {
+        using var rsa = RSA.Create(2048);
+        var request = new CertificateRequest("CN=Test TSA", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        request.CertificateExtensions.Add(new X509EnhancedKeyUsageExtension(new OidCollection { new Oid("1.3.6.1.5.5.7.3.8") }, true));
+        Certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        port.Start();
+        Url = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+        port.Stop();
+        _listener.Prefixes.Add(Url);
+        _listener.Start();
+        _serving = Task.Run(Serve);
+    }
+
+    public string Url { get; }
+    public X509Certificate2 Certificate { get; }
+    public string? Authorization { get; private set; }
+
+    private async Task Serve()
+    {
+        var context = await _listener.GetContextAsync();
+        Authorization = context.Request.Headers["Authorization"];
+        using var body = new MemoryStream();
+        await context.Request.InputStream.CopyToAsync(body);
+        Assert.True(Rfc3161TimestampRequest.TryDecode(body.ToArray(), out var request, out _));
+        var info = new Rfc3161TimestampTokenInfo(new Oid("1.2.3.4.1"), request!.HashAlgorithmId, request.GetMessageHash(),
+            new byte[] { 1 }, DateTimeOffset.UtcNow, nonce: request.GetNonce());
+        var token = new SignedCms(new ContentInfo(new Oid("1.2.840.113549.1.9.16.1.4"), info.Encode()));
+        var signer = new CmsSigner(Certificate);
+        var essCertId = new AsnWriter(AsnEncodingRules.DER);
+        using (essCertId.PushSequence())
+        using (essCertId.PushSequence())
+        using (essCertId.PushSequence())
+            essCertId.WriteOctetString(SHA256.HashData(Certificate.RawData));
+        signer.SignedAttributes.Add(new AsnEncodedData("1.2.840.113549.1.9.16.2.47", essCertId.Encode()));
+        token.ComputeSignature(signer);
+        var reply = new AsnWriter(AsnEncodingRules.DER);
+        using (reply.PushSequence())
+        {
+            using (reply.PushSequence())
+                reply.WriteInteger(0);
+            reply.WriteEncodedValue(token.Encode());
+        }
+        var bytes = reply.Encode();
+        context.Response.ContentType = "application/timestamp-reply";
+        await context.Response.OutputStream.WriteAsync(bytes);
+        context.Response.Close();
+    }
+
+    public void Dispose()
+    {
+        _listener.Close();
+        Certificate.Dispose();
     }
 }
