@@ -1,4 +1,3 @@
-using BelnoTro.VIV.Common;
 using VelreLia.VIV.Core.Service;
 using System.ServiceModel;
 
@@ -466,7 +465,7 @@ namespace BelnoTro
         /// <summary>
         /// Forwards with an empty direction, which AuditRecord turns into "Request".
         /// </summary>
-        private static void AuditRecord(object aObj, long aZaznamID, VIV.Common.Action aAkce, VIV.Common.Entity aEntita)
+        private static void AuditRecord(object aObj, long aZaznamID, Action aAkce, Entity aEntita)
         {
             CoreWS.AuditRecord(aObj, aZaznamID, aAkce, aEntita, "");
         }
@@ -477,7 +476,7 @@ namespace BelnoTro
         /// serializer. Output looks like "ID: 42 | VIV.Core | Select | Ent: Employee | Request |
         /// Name: Smith | Active: true | ".
         /// </summary>
-        private static void AuditRecord(object aObj, long aZaznamID, BelnoTro.VIV.Common.Action aAkce, BelnoTro.VIV.Common.Entity aEntita, string aSmer)
+        private static void AuditRecord(object aObj, long aZaznamID, Action aAkce, Entity aEntita, string aSmer)
         {
             string strDirection = "Request";
             // An empty or null direction falls back to "Request". This is why callers pass "" for
@@ -524,7 +523,7 @@ namespace BelnoTro
         /// the text is not serialized. The line has no direction segment: "ID: 7 | VIV.Core |
         /// Delete | Ent: Employee | EmployeeID: 5 | ".
         /// </summary>
-        private static void AuditRecord(string aLogMess, long aZaznamID, VIV.Common.Action aAkce, VIV.Common.Entity aEntita)
+        private static void AuditRecord(string aLogMess, long aZaznamID, Action aAkce, Entity aEntita)
         {
             ServiceUtils.ArchivZprac.ZapisAudit(CoreWS.PrepareAuditRecord(aZaznamID, aAkce, aEntita) + aLogMess);
         }
@@ -533,7 +532,7 @@ namespace BelnoTro
         /// Common prefix for every audit line. aZaznamID is written as given, with no check, so 0
         /// or a negative value is logged as is.
         /// </summary>
-        private static string PrepareAuditRecord(long aZaznamID, VIV.Common.Action aAkce, VIV.Common.Entity aEntita)
+        private static string PrepareAuditRecord(long aZaznamID, Action aAkce, Entity aEntita)
         {
             string strLogMess = "ID: " + aZaznamID.ToString() + " | VIV.Core | ";
             strLogMess = strLogMess + aAkce.ToString() + " | Ent: " + aEntita.ToString() + " | ";

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using System.Xml.Linq;
-using Zdroje;
 using AlriDor.Funkce;
 using AlriDor.Data;
 using AlriDor;

@@ -7,7 +7,7 @@ using System.Data;
 using AlriDor.Data;
 using AlriDor;
 using BelnoTro;
-using VelreLia.NORVANOR.Core.Service;
+using VelreLia.VIV.Core.Service;
 
 namespace BelnoTro
 {
@@ -93,7 +93,7 @@ namespace BelnoTro
             EmployeeList em = CoreWS.GetEmployees(sc, _idZaznamu);
             if (em.Employees.Length < 1)
             {
-                throw new ServiceUtils.wcfException("V CORE databázi nenalezen odpovídající záznam pro Employee.PersonalNumber = " + os_cislo.ToString());
+                throw new BelnoTro.wcfException("V CORE databázi nenalezen odpovídající záznam pro Employee.PersonalNumber = " + os_cislo.ToString());
             }
             return em.Employees[0];
         }
@@ -113,7 +113,7 @@ namespace BelnoTro
             bool lEmployeeIsActive = true;
             bool lContractIsAbsence = false;
             int? lIntIDPracMist = null;
-            VelreLia.NORVANOR.Core.Service.Contract pp = new VelreLia.NORVANOR.Core.Service.Contract();
+            VelreLia.VIV.Core.Service.Contract pp = new VelreLia.VIV.Core.Service.Contract();
             PracovniPomer p = new PracovniPomer();
 
             IDataReader ddr = null;
@@ -190,7 +190,7 @@ namespace BelnoTro
             DateTime? lPersonalRecordRemovalDate = null;
             DateTime? lPersonalRecordReturnDate = null;
             PracovniPomer p = new PracovniPomer();
-            VelreLia.NORVANOR.Core.Service.Contract pp;
+            VelreLia.VIV.Core.Service.Contract pp;
             bool isToDalete = false;
             bool isToActivate = false;
 
@@ -290,7 +290,7 @@ namespace BelnoTro
             {
                 decimal ldOsCislo = Convert.ToDecimal(drr["os_cislo"]);
                 Int16 liCisKlPom = Convert.ToInt16(drr["cislo_pom"]);
-                VelreLia.NORVANOR.Core.Service.Contract pCont = null;
+                VelreLia.VIV.Core.Service.Contract pCont = null;
                 try
                 {
                     pCont = GetContract(Convert.ToInt32(ldOsCislo), liCisKlPom);
@@ -322,7 +322,7 @@ namespace BelnoTro
         public static void DeleteContract()
         {
             int os_cislo = _data.OsCislo.Value;
-            VelreLia.NORVANOR.Core.Service.Contract pp = GetContract(os_cislo, _data.Cislo_pom.Value);
+            VelreLia.VIV.Core.Service.Contract pp = GetContract(os_cislo, _data.Cislo_pom.Value);
             if (pp == null) { return; }
             if (pp.IsActive)
             {
@@ -346,7 +346,7 @@ namespace BelnoTro
             }
         }
 
-        public static VelreLia.NORVANOR.Core.Service.Contract GetContract(int os_cislo, short cislo_pom)
+        public static VelreLia.VIV.Core.Service.Contract GetContract(int os_cislo, short cislo_pom)
         {
             ContractSearchCriteria csc = new ContractSearchCriteria();
             int empId = GetEmployeeID(os_cislo);
@@ -373,7 +373,7 @@ namespace BelnoTro
             ContractList cl = CoreWS.GetContracts(csc, _idZaznamu);
             if (cl.Contracts.Length < 1)
             {
-                throw new ServiceUtils.wcfException("V CORE databázi nenalezen odpovídající záznam pro Contract.EmployeeID = " + empId.ToString());
+                throw new BelnoTro.wcfException("V CORE databázi nenalezen odpovídající záznam pro Contract.EmployeeID = " + empId.ToString());
             }
             return cl;
         }
@@ -419,7 +419,7 @@ namespace BelnoTro
         private static void UpdateContractType()
         {
             DruhPracPomeru dpp = new DruhPracPomeru();
-            VelreLia.NORVANOR.Core.Service.ContractType cont = GetContractTypeByContractTypeExtCode(dpp.GetID(_data.Podminka));
+            VelreLia.VIV.Core.Service.ContractType cont = GetContractTypeByContractTypeExtCode(dpp.GetID(_data.Podminka));
             cont = dpp.SetData(_data.Sloupec, _data.Nove, cont);
             CoreWS.UpdateContractType(cont, _idZaznamu);
         }
@@ -438,7 +438,7 @@ namespace BelnoTro
             ContractTypeList ct = CoreWS.GetContractTypes(ctsc, _idZaznamu);
             if (ct.ContractTypes.Length < 1)
             {
-                throw new ServiceUtils.wcfException("V CORE databázi nenalezen odpovídající záznam pro ContractType.ContractTypeExtCode = " + uzivDruh.Trim());
+                throw new BelnoTro.wcfException("V CORE databázi nenalezen odpovídající záznam pro ContractType.ContractTypeExtCode = " + uzivDruh.Trim());
             }
             return ct.ContractTypes[0];
         }
@@ -457,7 +457,7 @@ namespace BelnoTro
             ContractTypeList cList = CoreWS.GetContractTypes(ctsc, _idZaznamu);
             if (cList.ContractTypes.Length < 1)
             {
-                throw new ServiceUtils.wcfException("V CORE databázi nenalezen odpovídající záznam pro ContractType.ContractTypeID = " + aContractTypeID.ToString());
+                throw new BelnoTro.wcfException("V CORE databázi nenalezen odpovídající záznam pro ContractType.ContractTypeID = " + aContractTypeID.ToString());
             }
             return cList.ContractTypes[0].ContractTypeExtCode.Trim();
         }
@@ -515,7 +515,7 @@ namespace BelnoTro
             }
         }        
 
-        private static void UpdateDepartment(VelreLia.NORVANOR.Core.Service.Department aDepartment, int aIdPracMist)
+        private static void UpdateDepartment(VelreLia.VIV.Core.Service.Department aDepartment, int aIdPracMist)
         {
             Systemizace sys = new Systemizace();
             Department d = aDepartment;
@@ -976,7 +976,7 @@ namespace BelnoTro
             WorkLoadTypeList wlt = CoreWS.GetWorkLoadTypes(wltsc, _idZaznamu);
             if (wlt.WorkLoadTypes.Length < 1)
             {
-                throw new ServiceUtils.wcfException("V CORE databázi nenalezen odpovídající záznam pro WorkLoadType.WorkLoadTypeExtCode = " + cislo.Trim());
+                throw new BelnoTro.wcfException("V CORE databázi nenalezen odpovídající záznam pro WorkLoadType.WorkLoadTypeExtCode = " + cislo.Trim());
             }
             return wlt.WorkLoadTypes[0];
         }
@@ -1193,14 +1193,14 @@ namespace BelnoTro
             {
                 AsignEntity();
             }   
-            catch (System.ServiceModel.FaultException<VelreLia.NORVANOR.Core.Service.ServiceFaultException> e)
+            catch (System.ServiceModel.FaultException<VelreLia.VIV.Core.Service.ServiceFaultException> e)
             {
                 localstr = ("web service vrátil chybu: ");
                 localstr = (localstr + ("Exception: Source> " + (e.Detail.Source + "\n")));
                 localstr = (localstr + ("Exception: Message> " + e.Detail.Message));                
                 ArchivZprac.ZapisAudit("ID: " + aIdZaznamu.ToString() + " | Exception | " + localstr + " | ");
             }
-            catch (ServiceUtils.wcfException ex)
+            catch (BelnoTro.wcfException ex)
             {
                 ArchivZprac.ZapisAudit("ID: " + aIdZaznamu.ToString() + " | Exception | " + ex.Message + " | ");
                 localstr = ex.Message;

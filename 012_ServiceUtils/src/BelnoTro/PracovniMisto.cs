@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AlriDor.Data;
-using BelnoTro.KSSys;
 using VelreLia.VIV.Core.Service;
 using AlriDor.Systemizace;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BelnoTro.KSSys;
 using VelreLia.VIV.Core.Service;
 using AlriDor.Systemizace;
 using AlriDor.Data;

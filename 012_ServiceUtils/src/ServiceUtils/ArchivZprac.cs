@@ -283,7 +283,7 @@ namespace ServiceUtils
                         }
                         if (sloupec == "datum_ukonc" || sloupec == "datum_nastupu" || druh_zmeny == "I")
                         {
-                            PracovniPomer pp = new PracovniPomer();
+                            BelnoTro.PracovniPomer pp = new BelnoTro.PracovniPomer();
 
                             Nullable<DateTime> datum_ukonc = pp.DatumUkonceniPracPom((int)os_cislo.Value, cislo_pom.Value);
                             Nullable<DateTime> datum_nastupu = pp.DatumNastupuPracPom((int)os_cislo.Value, cislo_pom.Value);

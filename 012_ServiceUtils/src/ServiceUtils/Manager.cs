@@ -1,6 +1,5 @@
 using System;
 using System.Data.SqlClient;
-using KSCalcRequest;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Data.Common;
 

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Xml.Linq;
 using System.Data.SqlClient;
 using System.Text;
-using KSCalcRequest;
 using System.Configuration;
 using System.Runtime.Serialization;
 using System.IO;

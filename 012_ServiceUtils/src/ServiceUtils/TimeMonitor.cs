@@ -2,8 +2,6 @@ using System;
 
 namespace ServiceUtils
 {
-    public delegate void StartHandler();
-    public delegate void StopHandler();
 
     /// <summary>
     /// Measures wall-clock time between Start and Stop and raises events at each.

@@ -18,6 +18,7 @@ namespace OKbaseService.ServiceReferenceOrganizacniStruktura {
 }
 
 namespace OKbaseService.ServiceReferencePPV {
+    using OKbaseService.ServiceReferenceOrganizacniStruktura;
     
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
@@ -40,6 +41,8 @@ namespace OKbaseService.ServiceReferencePPV {
 }
 
 namespace OKbaseService.ServiceReferenceZamestnanec {
+    using OKbaseService.ServiceReferenceOrganizacniStruktura;
+    using OKbaseService.ServiceReferencePPV;
     
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]

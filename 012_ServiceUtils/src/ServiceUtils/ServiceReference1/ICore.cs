@@ -1,6 +1,7 @@
 #pragma warning disable 1591
 
 namespace ServiceUtils.ServiceReference1 {
+    using VelreLia.VIV.Core.Service;
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(ConfigurationName="ServiceReference1.ICore")]
     public interface ICore {

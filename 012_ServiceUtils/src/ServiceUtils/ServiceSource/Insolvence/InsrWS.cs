@@ -93,8 +93,8 @@ namespace ServiceUtils.ServiceSource.Insolvence
             try
             {
                 filtrRazeniType rozsah = aJenAktualniRizeni ?
-                                  filtrRazeniType.VsechnyNezrusene :
-                                  filtrRazeniType.Vsechny;
+                                  filtrRazeniType.T :
+                                  filtrRazeniType.F;
                 if (Zakaznik.IsCurrent("RENVENOR_GROUP"))
                 {
                     System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;

@@ -1,5 +1,4 @@
 using System;
-using Zdroje;
 
 namespace ServiceUtils.ServiceSource.MIVARIX_RalnoRia {
     public class PracovniPomer {

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using AlriDor.Data;
-using AlriDor.Zdroje;
 using System.IO;
 using System.Xml.Linq;
 using AlriDor.Obecne;
