@@ -95,7 +95,7 @@ namespace OKbaseService.ServiceReferenceZamestnanec
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class zamestnanciImportRequest1
     {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.okbase.cz/XMLschema", Order=0)] public zamestnanciImportRequest zamestnanciImportRequest;
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="zamestnanciImportRequest", Namespace="http://www.okbase.cz/XMLschema", Order=0)] public zamestnanciImportRequest zamestnanciImportRequest;
         public zamestnanciImportRequest1() { }
         public zamestnanciImportRequest1(zamestnanciImportRequest zamestnanciImportRequest) { this.zamestnanciImportRequest = zamestnanciImportRequest; }
     }
@@ -103,7 +103,7 @@ namespace OKbaseService.ServiceReferenceZamestnanec
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class zamestnanciImportResponse
     {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.okbase.cz/XMLschema", Order=0)] public ImportResultType zamestnanciImportResponse1;
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="zamestnanciImportResponse", Namespace="http://www.okbase.cz/XMLschema", Order=0)] public ImportResultType zamestnanciImportResponse1;
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]
@@ -175,7 +175,7 @@ namespace OKbaseService.ServiceReferenceOrganizacniStruktura
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class organizacniStrukturaImportRequest1
     {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.okbase.cz/XMLschema", Order=0)] public organizacniStrukturaImportRequest organizacniStrukturaImportRequest;
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="organizacniStrukturaImportRequest", Namespace="http://www.okbase.cz/XMLschema", Order=0)] public organizacniStrukturaImportRequest organizacniStrukturaImportRequest;
         public organizacniStrukturaImportRequest1() { }
         public organizacniStrukturaImportRequest1(organizacniStrukturaImportRequest organizacniStrukturaImportRequest) { this.organizacniStrukturaImportRequest = organizacniStrukturaImportRequest; }
     }
@@ -183,7 +183,7 @@ namespace OKbaseService.ServiceReferenceOrganizacniStruktura
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class organizacniStrukturaImportResponse
     {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.okbase.cz/XMLschema", Order=0)] public ImportResultType organizacniStrukturaImportResponse1;
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="organizacniStrukturaImportResponse", Namespace="http://www.okbase.cz/XMLschema", Order=0)] public ImportResultType organizacniStrukturaImportResponse1;
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]
@@ -234,7 +234,7 @@ namespace OKbaseService.ServiceReferencePPV
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class ppvImportRequest1
     {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.okbase.cz/XMLschema", Order=0)] public ppvImportRequest ppvImportRequest;
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="ppvImportRequest", Namespace="http://www.okbase.cz/XMLschema", Order=0)] public ppvImportRequest ppvImportRequest;
         public ppvImportRequest1() { }
         public ppvImportRequest1(ppvImportRequest ppvImportRequest) { this.ppvImportRequest = ppvImportRequest; }
     }
@@ -242,13 +242,13 @@ namespace OKbaseService.ServiceReferencePPV
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class ppvImportResponse
     {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.okbase.cz/XMLschema", Order=0)] public ImportResultType ppvImportResponse1;
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="ppvImportResponse", Namespace="http://www.okbase.cz/XMLschema", Order=0)] public ImportResultType ppvImportResponse1;
     }
 
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class ppvDeleteRequest
     {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.okbase.cz/XMLschema", Order=0)]
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="ppvDeleteRequest", Namespace="http://www.okbase.cz/XMLschema", Order=0)]
         [System.Xml.Serialization.XmlArrayItemAttribute("ppv", IsNullable=false)] public PpvDeleteType[] ppvDeleteRequest1;
         public ppvDeleteRequest() { }
         public ppvDeleteRequest(PpvDeleteType[] ppvDeleteRequest1) { this.ppvDeleteRequest1 = ppvDeleteRequest1; }
@@ -257,7 +257,7 @@ namespace OKbaseService.ServiceReferencePPV
     [System.ServiceModel.MessageContractAttribute(IsWrapped=false)]
     public partial class ppvDeleteResponse
     {
-        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="http://www.okbase.cz/XMLschema", Order=0)] public ImportResultType ppvDeleteResponse1;
+        [System.ServiceModel.MessageBodyMemberAttribute(Name="ppvDeleteResponse", Namespace="http://www.okbase.cz/XMLschema", Order=0)] public ImportResultType ppvDeleteResponse1;
     }
 
     [System.Diagnostics.DebuggerStepThroughAttribute()]
