@@ -47,8 +47,8 @@ namespace ServiceUtils.ServiceSource.MIVARIX_RalnoRia {
                         ls_datum_do = _data.platnost.platnost_do.ToString();
                     }
                     else {
-                        ls_datum_od = ServiceSource.BelnoTro.ZdrojZprac.GetHodnotaFromPracPom(li_os_cislo, li_cislo_pom, "datum_nastupu");
-                        ls_datum_do = ServiceSource.BelnoTro.ZdrojZprac.GetHodnotaFromPracPom(li_os_cislo, li_cislo_pom, "datum_ukonc");
+                        ls_datum_od = BelnoTro.ZdrojZprac.GetHodnotaFromPracPom(li_os_cislo, li_cislo_pom, "datum_nastupu");
+                        ls_datum_do = BelnoTro.ZdrojZprac.GetHodnotaFromPracPom(li_os_cislo, li_cislo_pom, "datum_ukonc");
                     }
                     lo_uvazek.zacatekPlatnostiUvazku = RalnoRia.ConvertDate(ls_datum_od);
                     lo_uvazek.konecPlatnostiUvazku = RalnoRia.ConvertDate(ls_datum_do);
@@ -61,17 +61,17 @@ namespace ServiceUtils.ServiceSource.MIVARIX_RalnoRia {
 
                     var lo_zarazeni = new OKbaseService.ServiceReferenceZamestnanec.ZarazeniNaMistoType();
 
-                    bool pPMJsouOvereny = ServiceSource.BelnoTro.ZdrojZprac.IsPMSoucastiPlatneOJ(li_id_pracmist);
+                    bool pPMJsouOvereny = BelnoTro.ZdrojZprac.IsPMSoucastiPlatneOJ(li_id_pracmist);
                     // When the position is not valid in the organisation structure and the state
                     // is ZP, the assignment is skipped silently instead of throwing below.
-                    if (!pPMJsouOvereny && _data.Stav == BelnoTro.ZmenaPPkod.ZP) break;  /* false when Zrušení pp and pP is ended */
+                    if (!pPMJsouOvereny && _data.Stav == ExportItemStav.Smazat) break;  /* false when Zrušení pp and pP is ended */
 
                     DateTime? ldt_datum_od;
                     DateTime? ldt_datum_do;
                     // Assignment dates are taken before the validity check so that an invalid
                     // position still reaches the throw with its dates filled; only the throw uses
                     // the position number.
-                    ServiceSource.DataZprac.GetPlatnostZarazeniPPVnaPM(li_os_cislo, li_cislo_pom, li_id_pracmist, this._data.platnost, out ldt_datum_od, out ldt_datum_do);
+                    DataZprac.GetPlatnostZarazeniPPVnaPM(li_os_cislo, li_cislo_pom, li_id_pracmist, this._data.platnost, out ldt_datum_od, out ldt_datum_do);
                     lo_zarazeni.zacatekPlatnostiZarazeni = RalnoRia.ConvertDate(ldt_datum_od);
                     lo_zarazeni.konecPlatnostiZarazeni = RalnoRia.ConvertDate(ldt_datum_do);
 
