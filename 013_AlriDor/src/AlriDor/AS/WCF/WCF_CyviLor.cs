@@ -1,19 +1,13 @@
 using AlriDor.AS.ASClasses;
 using AlriDor.PriveNor;
-using AlriDor.PriveNor.KSTables.PlatovaAgenda;
-using AlriDor.PriveNor.KSTables.Reports.WAF;
-using AlriDor.PriveNor.KSTables.SprMzd.Objekty;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using AlriDor.PriveNor.KSTables.Notifications;
-using AlriDor.PriveNor.KSTables.Vlastnosti;
 using System.ServiceModel.Activation;
 using WCFLib.CyviLor;
 using AlriDor.Extensions;
 using WCFLib.CyviLor.Token;
 using WCFLib.CyviLor.MobileApp;
-using WCFLib.CyviLor.MobileApp.Authentication;
 
 #region ContractAndDataClassy
 
