@@ -4,7 +4,6 @@ using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Configuration;
 using AlriDor.Zpravy;
 using System.Diagnostics;
-using AlriDor.Globals;
 using AlriDor.Funkce;
 using AlriDor.Data;
 using System.Data.Odbc;
@@ -14,6 +13,14 @@ namespace AlriDor.AS.ASClasses
 {
 	public class ASDatabase
 	{
+		/// <summary>
+		/// Marker pairs around a coded password in a connection string, long and short form.
+		/// </summary>
+		public const string LongKSCryptoBegStr = "!!!KSAS1!!!";
+		public const string LongKSCryptoEndStr = "!!!KSAS2!!!";
+		public const string ShortKSCryptoBegStr = "!K1!";
+		public const string ShortKSCryptoEndStr = "!K2!";
+
 		private static string _connectionStringName;
 		private static string _connectionString;
 		private static string _providerName;

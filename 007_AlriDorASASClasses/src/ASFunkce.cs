@@ -5,9 +5,7 @@ using System.Reflection;
 using AlriDor.PriveNor;
 using AlriDor.Zpravy;
 using System.IO;
-using Telerik.Licensing;
 using AlriDor.Funkce;
-using AlriDor.Globals;
 
 namespace AlriDor.AS.ASClasses
 {
@@ -31,7 +29,7 @@ public class ASFunkce
 		// An available module with an active NOTIF_ right enables the function without reading the
 		// resource list.
 		if (SpolecnaCast.modulyKDispozici.Contains<string>(configIdName) &&
-		Globals.Globals.RAActive("NOTIF_" + configIdName))
+		Globals.RAActive("NOTIF_" + configIdName))
 			return true;
 
 		XmlDocument sablonaXml = new XmlDocument();
@@ -179,7 +177,7 @@ public class ASFunkce
 			case 99:
 				aPovolen = ((jeVzor ||
 							 Zakaznik.HasModulAplikacnihoServeru("notif_genericka")
-							 || Globals.Globals.RAActive("AS_SABLONOVACISYSTEM")));
+							 || Globals.RAActive("AS_SABLONOVACISYSTEM")));
 				break;
 			default: aPovolen = false; break;
 			};
@@ -212,18 +210,18 @@ public class ASFunkce
 						// connector, and is otherwise false without reading the resource list.
 						if (aFunkceId == 73)
 						{
-							if (Globals.Globals.RAActive("WEBAPI") == true)
+							if (Globals.RAActive("WEBAPI") == true)
 								return true;
-							if (Globals.Globals.RAActive("WEBAPI_READER") == true)
+							if (Globals.RAActive("WEBAPI_READER") == true)
 								return true;
-							if (Globals.Globals.RAActive("WEBAPI_WRITER") == true)
+							if (Globals.RAActive("WEBAPI_WRITER") == true)
 								return true;
 							if (new Connectors().IsActivated == true)
 								return true;
 							return false;
 						}
 							
-						else if (Globals.Globals.RAActive(modul) == true)
+						else if (Globals.RAActive(modul) == true)
 							return true;
 						else
 							break;

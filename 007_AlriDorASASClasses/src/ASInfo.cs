@@ -1,14 +1,11 @@
 using System;
-using AlriDor.AS.ASClasses.ASManical;
 using System.IO;
-using AlriDor.AS.ServerMetods;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.XPath;
 
 using System.Reflection;
 using System.Xml.Serialization;
-using AlriDor.ASArchTypes;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using System.Management;

@@ -4,8 +4,6 @@ using System.Linq;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.AS.ASClasses;
-using AlriDor.AS.ServerMetods;
-using AlriDor.Globals;
 using AlriDor.PriveNor;
 using AlriDor.Zpravy;
 using System.Management;
