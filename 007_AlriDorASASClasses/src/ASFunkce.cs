@@ -9,6 +9,14 @@ using AlriDor.Funkce;
 
 namespace AlriDor.AS.ASClasses
 {
+/// <summary>
+/// Application extensions checked by feature code; Template is the template system of task 99.
+/// </summary>
+public enum ERAzakAplikace
+{
+	Template = 99
+}
+
 public class ASFunkce
 {
 	/// <summary>
@@ -65,6 +73,15 @@ public class ASFunkce
 			return true;
 
 		return allowNodes.Cast<XmlNode>().Select(zakaznik => Zakaznik.IsCurrent(zakaznik.InnerText.Trim())).Any(res => res);
+	}
+
+
+	/// <summary>
+	/// Release check of an application extension by its feature code.
+	/// </summary>
+	public static bool MaUvolnene(ERAzakAplikace aRozsireni)
+	{
+		return MaUvolnene((int)aRozsireni);
 	}
 
 

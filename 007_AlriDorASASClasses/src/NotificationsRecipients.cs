@@ -37,7 +37,12 @@ namespace AlriDor.AS.ASClasses
             /// </summary>
             [Description("Nadřízení s vlastností PM")]
              [HelpDescription("Nejbližší nadřízený jež má (nebo nemá) určitou hodnotu vlastnosti pracovního místa. (např. 106:ano, 106!přeskočit).")]
-            NadrizeniVlastnostPM = 9
+            NadrizeniVlastnostPM = 9,
+            /// <summary>
+            /// Each superior receives the employments of his subordinates.
+            /// </summary>
+            [Description("Nadřízení s podřízenými")]
+            NadrizenyA1PodrizenyA2 = 10
         }
 
         public class HelpDescription : Attribute
@@ -170,6 +175,7 @@ namespace AlriDor.AS.ASClasses
                         }
                         break;
                     case EVztahyAdresatu.Nadrizeni:
+                    case EVztahyAdresatu.NadrizenyA1PodrizenyA2:
                         List<StrPracPom> l = new List<StrPracPom>();
                         NajdiNadrizenaMista.GetNadrizeneZam(op.Os_cislo, op.Cislo_pom, DateTime.Today, l);
                         foreach (StrPracPom item in l)
