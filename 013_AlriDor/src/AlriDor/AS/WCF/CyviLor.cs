@@ -169,7 +169,7 @@ namespace AlriDor.AS.WCF
             string ItemGroup = aParam.ItemGroup;
             string JsonChangeData = aParam.JsonChangeData;
             string JsonSearchCriteria = aParam.JsonSearchCriteria;
-            AlriDor.PriveNor.BelvaRia belvaRia = new BelvaRia(APIType.WebApiReturnData);
+            AlriDor.PriveNor.BelvaRia belvaRia = new BelvaRia(APIType.CyviLor);
             try
             {
                 belvaRia.WriteData(ItemGroup, JsonChangeData, JsonSearchCriteria, OperationType.Update);

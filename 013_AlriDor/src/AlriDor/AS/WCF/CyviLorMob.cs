@@ -167,7 +167,7 @@ namespace AlriDor.AS.WCF
                     return new JavaScriptSerializer().Serialize(result);
                 }
 
-                AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.Ram, "");
+                AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
 
                 string dt_personal_json = _belvaRia.GetJson(dt_personal);
 
@@ -489,7 +489,7 @@ namespace AlriDor.AS.WCF
 
             decimal os_cislo = tm.GetOsCislo().SafeDecimal();
 
-            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.Ram, "");
+            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
 
             DataTable dt_personal = null;
             try
@@ -726,7 +726,7 @@ namespace AlriDor.AS.WCF
 
             decimal os_cislo = tm.GetOsCislo().SafeDecimal();
 
-            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.Ram, "");
+            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
 
 
             DataTable dt_pracpomery = null;
@@ -761,7 +761,7 @@ namespace AlriDor.AS.WCF
 
             CyviLor_Parameters parameters = null;
 
-            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.Ram, "");
+            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
 
 
             parameters = new CyviLor_Parameters();
@@ -891,7 +891,7 @@ namespace AlriDor.AS.WCF
 
             decimal os_cislo = tm.GetOsCislo().SafeDecimal();
 
-            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.Ram, "");
+            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
 
 
 
@@ -1328,7 +1328,7 @@ namespace AlriDor.AS.WCF
             var jsonChangeData = new JavaScriptSerializer().Serialize(jsonCD);
             parameters.JsonChangeData = jsonChangeData;
 
-            var result = this._ProcessRequest(parameters, AlriDor.PriveNor.OperationType.Save, ver);
+            var result = this._ProcessRequest(parameters, AlriDor.PriveNor.OperationType.Insert, ver);
 
             return new JavaScriptSerializer().Serialize(result);
         }
@@ -1445,7 +1445,7 @@ namespace AlriDor.AS.WCF
 
             parameters.JsonChangeData = jsonChangeData;
 
-            var result = this._ProcessRequest(parameters, AlriDor.PriveNor.OperationType.Save, ver);
+            var result = this._ProcessRequest(parameters, AlriDor.PriveNor.OperationType.Insert, ver);
 
             return new JavaScriptSerializer().Serialize(result);
         }
@@ -2112,7 +2112,7 @@ namespace AlriDor.AS.WCF
 
             }
 
-            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.Ram, "");
+            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
 
             var result = new CyviLor_Response();
             result.Data = _belvaRia.GetJson(dt_alcode);
@@ -2133,7 +2133,7 @@ namespace AlriDor.AS.WCF
 
 
 
-            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.Ram, "");
+            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
             decimal os_cislo = tm.GetOsCislo().SafeDecimal();
 
             DateTime cas = new DateTime(Convert.ToInt32(obdobi.Split('-')[1]), Convert.ToInt32(obdobi.Split('-')[0]), 1);
@@ -2220,7 +2220,7 @@ namespace AlriDor.AS.WCF
             dt_personal.Columns.Add(new DataColumn("CeleJmeno", typeof(string), "Prijmeni + ' ' + Jmeno"));
             parameters.JsonSearchCriteria = "";
 
-            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.Ram, "");
+            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
 
             var result = new CyviLor_Response();
             result.Data = _belvaRia.GetJson(dt_personal);
@@ -2265,7 +2265,7 @@ namespace AlriDor.AS.WCF
 
             var result = new CyviLor_Response();
 
-            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.Ram, "");
+            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
             result.Data = _belvaRia.GetJson(dt_country);
             result.StatusCode = "200";
 
@@ -2337,7 +2337,7 @@ namespace AlriDor.AS.WCF
             var jsonChangeData = new JavaScriptSerializer().Serialize(jsonCD);
             parameters.JsonChangeData = jsonChangeData;
 
-            var result = this._ProcessRequest(parameters, AlriDor.PriveNor.OperationType.Save, ver);
+            var result = this._ProcessRequest(parameters, AlriDor.PriveNor.OperationType.Insert, ver);
 
             return new JavaScriptSerializer().Serialize(result);
         }
@@ -2359,7 +2359,7 @@ namespace AlriDor.AS.WCF
 
             parameters.JsonSearchCriteria = "[{ \"Item\": \"IdPoz\", \"Operator\": \"=\", \"Value\": " + id_poz + " }]";
             parameters.JsonOptions = ("{ 'IdPozadavku':'" + id_poz + "','PozadavkyOsCisloZpr':'" + os_cislo + "'}").Replace("'", "\"");
-            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.Ram, "");
+            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
             var result = new CyviLor_Response();
 
             DataTable dt = null;
@@ -2402,7 +2402,7 @@ namespace AlriDor.AS.WCF
 
             parameters.JsonSearchCriteria = "[{ \"Item\": \"IdPoz\", \"Operator\": \"=\", \"Value\": " + id_poz + " }]";
             parameters.JsonOptions = ("{ 'IdPozadavku':'" + id_poz + "','PozadavkyOsCisloZpr':'" + os_cislo + "'}").Replace("'", "\"");
-            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.Ram, "");
+            AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
             var result = new CyviLor_Response();
 
             DataTable dt = null;

@@ -448,9 +448,9 @@ namespace AlriDor.AS.WCF {
       string lItemGroup = aParam.ItemGroup;
       string lDataOperations = aParam.JsonChangeData;
 
-      var lBelvaRia = new BelvaRia(APIType.api_KS, "");
+      var lBelvaRia = new BelvaRia(APIType.CyviLor, "");
       try {
-        lBelvaRia.WriteData(lItemGroup, lDataOperations, "", OperationType.OpInsert);
+        lBelvaRia.WriteData(lItemGroup, lDataOperations, "", OperationType.Insert);
       } catch (Exception lException) {
         string lException40a = "Chyba při načítání údajů z databáze. Více informací naleznete v EventLogu u správce webové služby.";
         lResponse.ErrorMessage = lException.Message;
@@ -512,19 +512,19 @@ namespace AlriDor.AS.WCF {
     }
 
     public CyviLor_Response GetData(CyviLor_Parameters aParam) {
-      return _ProcessRequest(aParam, OperationType.OpGet);
+      return _ProcessRequest(aParam, OperationType.Select);
     }
 
     public CyviLor_Response InsertData(CyviLor_Parameters aParam) {
-      return _ProcessRequest(aParam, OperationType.OpInsert);
+      return _ProcessRequest(aParam, OperationType.Insert);
     }
 
     public CyviLor_Response UpdateData(CyviLor_Parameters aParam) {
-      return _ProcessRequest(aParam, OperationType.OpUpdate);
+      return _ProcessRequest(aParam, OperationType.Update);
     }
 
     public CyviLor_Response DeleteData(CyviLor_Parameters aParam) {
-      return _ProcessRequest(aParam, OperationType.OpDelete);
+      return _ProcessRequest(aParam, OperationType.Delete);
     }
 
     protected CyviLor_Response _ProcessRequest(CyviLor_Parameters aParam, OperationType aOperationType, string aUser = "") {
@@ -546,14 +546,14 @@ namespace AlriDor.AS.WCF {
       string lSearchCriteria = aParam.JsonSearchCriteria;
       string lOptions = aParam.JsonOptions;
 
-      var lBelvaRia = new BelvaRia(APIType.api_KS, "");
+      var lBelvaRia = new BelvaRia(APIType.CyviLor, "");
       lBelvaRia.DataValidationOnly = aParam.DataValidationOnly;
       try {
         // The request is audited inside the try block, so a failure while writing it becomes an
         // error response instead of an exception. The response is audited after the catch, so it
         // is written on both success and failure.
         CyviLorAudit.WriteRequest(lUser, lItemGroup, aOperationType, aParam);
-        if (aOperationType == OperationType.OpGet) {
+        if (aOperationType == OperationType.Select) {
           // GET needs at least one of the three add-ons. With only the Free add-on active, reads
           // are limited to the 'KmenoveUdaje' group.
           if (!IsWebAPIFree && !IsWebAPIReader && !IsWebAPIWriter) {
@@ -679,7 +679,7 @@ namespace AlriDor.AS.WCF {
 
     private DataTable _GetDataRequest(CyviLor_Parameters aParam, string aUser = "") {
       var lDataTable = new DataTable();
-      var lBelvaRia = new BelvaRia(APIType.api_KS, "");
+      var lBelvaRia = new BelvaRia(APIType.CyviLor, "");
       string lItemGroup = aParam.ItemGroup;
       string lSearchCriteria = aParam.JsonSearchCriteria;
       string lOptions = aParam.JsonOptions;
