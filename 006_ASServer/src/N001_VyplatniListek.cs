@@ -10,7 +10,6 @@ using iTextSharp.text.pdf;
 using iTextSharp.text;
 using AlriDor.Funkce;
 using System.Diagnostics;
-using AlriDor.Print;
 using System.Threading;
 using static ASServer.N001_VyplatniListek;
 

@@ -1,7 +1,4 @@
-using ASClasses.Notifications;
 using ASClasses;
-using ASCommon;
-using ASExceptions;
 using AlriDor.Zpravy;
 
 namespace ASServer

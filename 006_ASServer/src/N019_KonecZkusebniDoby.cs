@@ -4,9 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using ASClasses;
-using ASClasses.Helper;
-using AlteVo;
-using AppCode;
 using KS = AlriDor;
 
 

@@ -1,6 +1,5 @@
 using ASClasses;
 using AlriDor;
-using AlriDor.AS.Download;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
@@ -8,12 +7,10 @@ using AlriDor.Obecne;
 using AlriDor.Pozadavky;
 using AlriDor.Security;
 using AlriDor.Systemizace;
-using AlriDor.Translator;
 using AlriDor.Zpravy;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using Zdroje;
 
 namespace ASServer
 {

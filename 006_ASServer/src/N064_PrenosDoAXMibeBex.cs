@@ -1,6 +1,5 @@
 using System;
 using AlriDor.Data;
-using AlriDor.Globals;
 using AlriDor.Prenosy;
 using AlriDor.Prenosy.Axapta.WelneTix;
 using AlriDor.Zpravy;

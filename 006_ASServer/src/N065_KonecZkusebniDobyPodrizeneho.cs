@@ -1,19 +1,16 @@
 using AlriDor;
 using AlriDor.AS.ASClasses;
-using AlriDor.AS.Download;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.Obecne;
 using AlriDor.Security;
 using AlriDor.Systemizace;
-using AlriDor.Translator;
 using AlriDor.Zpravy;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using Zdroje;
 
 namespace ASServer
 {

@@ -5,7 +5,6 @@ using System.Text;
 using AlriDor.AS.ASClasses;
 using AlriDor.Data;
 using AlriDor.Funkce;
-using AlriDor.Globals;
 using AlriDor.Zpravy;
 
 namespace ASServer

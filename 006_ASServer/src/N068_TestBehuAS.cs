@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using KSAS.ASClasses;
 using AlriDor.AS.ASClasses;
 using AlriDor.Zpravy;
 

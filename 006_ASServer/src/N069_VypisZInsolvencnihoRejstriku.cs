@@ -9,7 +9,6 @@ using AlriDor.Obecne;
 using AlriDor.Prenosy;
 using AlriDor.Prenosy.Insolvence.ISIR_CUZK_WS;
 using AlriDor.Zpravy;
-using Zdroje;
 
 namespace ASServer
 {

@@ -1,4 +1,3 @@
-using KSAS.ASClasses;
 using AlriDor.AS.ASClasses;
 using AlriDor.Obecne;
 using AlriDor.Zpravy;

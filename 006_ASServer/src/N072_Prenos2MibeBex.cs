@@ -1,5 +1,4 @@
 using AlriDor.AS.ASClasses;
-using AlriDor.Maker;
 using AlriDor.Prenosy;
 using AlriDor.Prenosy.Axapta.WelneTix;
 using AlriDor.Zpravy;

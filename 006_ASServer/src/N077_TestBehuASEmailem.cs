@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using AlriDor.AS.ASClasses;
-using AlriDor.AS.ASClasses.Notifications;
 using AlriDor.Zpravy;
 using Objects = AlriDor.AS.ASClasses.Objects;
 

@@ -1,5 +1,4 @@
 using AlriDor.AS.ASClasses;
-using AlriDor.AS.ASClasses.Notifications;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;

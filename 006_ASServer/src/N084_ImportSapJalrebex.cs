@@ -7,7 +7,6 @@ using AlriDor.AS.ASClasses;
 using AlriDor.Data;
 using AlriDor.Prenosy;
 
-using KSWorkSQL;
 using AlriDor.Prenosy.SAP.Jalrebex;
 
 namespace ASServer

@@ -1,6 +1,5 @@
 using System;
 
-using AlriDor.Prenosy.Melbelor;
 using AlriDor.Zpravy;
 
 namespace ASServer

@@ -3,7 +3,6 @@ using AlriDor.Data;
 
 using NotifData = ASClasses.NotifikaceData;
 using ASClasses;
-using ASServer.Objects;
 using System;
 using System.Collections.Generic;
 using AlriDor.Prenosy;

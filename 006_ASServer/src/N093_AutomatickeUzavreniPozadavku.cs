@@ -2,7 +2,6 @@ using AlriDor;
 
 using NotifData = ASClasses.NotifikaceData;
 using ASClasses; 
-using ASServer.Objects;
 using System; 
 using AlriDor.Extensions;
 using AlriDor.Pozadavky;

@@ -1,14 +1,7 @@
 using ASClasses;
-using ASClasses.Data;
-using ASClasses.Notifications;
-using ASCommon;
-using ASExceptions;
-using AlriDor.AS.ASClasses.Notifications;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.LekarskaEvidence;
-using AlriDor.Osoba;
-using AlriDor.Properties;
 using AlriDor.Zpravy;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System;
 using AlriDor;
 using AlriDor.AS.ASClasses;
 using AlriDor.Data;
-using AlriDor.Data.SQLCommander;
 using AlriDor.Funkce;
 using AlriDor.Zpravy;
 

@@ -3,17 +3,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using AlriDor.Data;
-using AlriDor.Data.Constants;
 using AlriDor.AS.WCF;
 using Telerik.WinControls.UI;
 using AlriDor.AS.ASClasses;
 using System.Data;
 using System.Data.OracleClient;
 using R = AlriDor.Multi.Razo.Objects;
-using AlriDor.Multi.EportalASolve;
 using System.Reflection;
 using System.Security.Permissions;
-using AlriDor.Data.DatabaseFactories.Utilities;
 using AlriDor.Zpravy;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using RazorTo;
@@ -21,14 +18,10 @@ using System.Text;
 
 using Syncfusion.XlsIO;
 using WCFLib;
-using AlriDor.AS.Data;
 using Confluent.Kafka;
 using System.Security.Policy;
 using Confluent.SchemaRegistry.Serdes;
 using AlriDor.Funkce;
-using AlriDor.AS.EP;
-using AlriDor.AS.ICS;
-using AlriDor.AS.ASClasses.DBComponents;
 
 namespace ASServer
 {

@@ -5,7 +5,6 @@ using System.Linq;
 
 using static ASServer.ASSQL;
 using static ASServer.Objects;
-using ASServer.Zpravy;
 
 using AlriDor.Extensions;
 using AlriDor.Dochazka;

@@ -8,10 +8,8 @@ using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.AS.ASClasses;
 using AlriDor.Extensions;
-using AlriDor.AS.ASClasses.NotificationsRecipients;
 
 using static ASServer.Objects;
-using ASServer.Zpravy;
 using AlriDor.Zpravy;
 
 namespace ASServer.Tasks

@@ -1,7 +1,5 @@
-using ASServer.Zpravy;
 using AlriDor.Ciselniky;
 using AlriDor.Data;
-using AlriDor.Docasna;
 using AlriDor.Dochazka;
 using AlriDor.Dochazka.D4;
 using AlriDor.Extensions;

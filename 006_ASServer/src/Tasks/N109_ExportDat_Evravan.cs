@@ -5,11 +5,9 @@ using System.Linq;
 
 using static ASServer.ASSQL;
 using static ASServer.Objects;
-using ASServer.Extensions;
 
 using AlriDor.AS.ASClasses;
 using AlriDor.Data;
-using AlriDor.Prenosy.Evravan;
 using AlriDor.Zpravy;
 
 namespace ASServer.Tasks

@@ -1,4 +1,3 @@
-using ASClasses.Tasks;
 
 using AlriDor;
 using AlriDor.Dokument;

@@ -1,4 +1,3 @@
-using AlriDor.AS.ASClasses.Audit;
 using AlriDor.Data;
 using Newtonsoft.Json;
 using System;

@@ -1,30 +1,16 @@
-using AsEISClasses;
-using ASClasses.Dokument;
 using ASClasses;
-using ASClasses.Helpers;
 using AlriDor;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.Ciselniky;
 using AlriDor.Prenosy;
 using AlriDor.Prenosy.TCars;
-using AlriDor.Helpers;
 using Telerik.Web.UI;
 using System.Data.OleDb;
 using System.Security.Cryptography;
 using System.Data.OracleClient;
 using System.ServiceModel;
 using ASServer.Configuration;
-using ASServer.Objects;
-using ASServer.Tasks.Navazne;
-using ASServer.Tasks.Ostatni;
-using ASServer.Tasks.Priloha;
-using ASServer.Tasks.Priznakove;
-using ASServer.Tasks.NotifikacniTestHelp.WS;
-using ASServer.Serizeni;
-using ASServer.Serizeni.ASModels;
-using ASServer.Tasks.Manualni;
-using ASServer.Valkit.WS;
 
 namespace ASServer.Tasks
 {

@@ -1,7 +1,4 @@
-using AsEISClasses;
-using ASClasses.Dokument;
 using ASClasses;
-using ASClasses.Helpers;
 using AlriDor;
 using AlriDor.Data;
 using AlriDor.Funkce;
@@ -9,9 +6,6 @@ using AlriDor.Dokument;
 using AlriDor.Obecne;
 using AlriDor.Ciselniky;
 using AlriDor.Prenosy;
-using AlriDor.Prenosy.WFMU;
-using KSWFMUWS;
-using KSSignsSignatureWS;
 using Telerik.Web.UI;
 using System;
 using System.Data.OleDb;
@@ -19,16 +13,6 @@ using System.Security.Cryptography;
 using System.Data.OracleClient;
 using System.ServiceModel;
 using ASServer.Configuration;
-using ASServer.Objects;
-using ASServer.Tasks.Navazne;
-using ASServer.Tasks.Ostatni;
-using ASServer.Tasks.Priloha;
-using ASServer.Tasks.Priznakove;
-using ASServer.Tasks.NotifikacniTestHelp.WS;
-using ASServer.Serizeni;
-using ASServer.Serizeni.ASModels;
-using ASServer.Tasks.Manualni;
-using ASServer.Valkit.WS;
 
 namespace ASServer.Tasks
 {
