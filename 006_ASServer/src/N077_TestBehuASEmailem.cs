@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using AlriDor.AS.ASClasses;
 using AlriDor.Zpravy;
-using Objects = AlriDor.AS.ASClasses.Objects;
+using Objects = ASServer.Objects;
 
 namespace ASServer
 {

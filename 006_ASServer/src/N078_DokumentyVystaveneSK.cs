@@ -4,7 +4,7 @@ using AlriDor.Dokument;
 using AlriDor.Funkce;
 using static AlriDor.HashAndCrypto;
 using AlriDor.Zpravy;
-using Objects = AlriDor.AS.ASClasses.Objects;
+using Objects = ASServer.Objects;
 using System;
 using System.Data;
 using System.Linq;

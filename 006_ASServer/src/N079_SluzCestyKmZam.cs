@@ -3,7 +3,7 @@ using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Zpravy;
-using Objects = AlriDor.AS.ASClasses.Objects;
+using Objects = ASServer.Objects;
 using System;
 using System.Data;
 using System.Linq;

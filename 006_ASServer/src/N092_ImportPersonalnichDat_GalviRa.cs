@@ -1,7 +1,6 @@
 using AlriDor;
 using AlriDor.Data;
 
-using NotifData = ASClasses.NotifikaceData;
 using ASClasses;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using AlriDor;
 
-using NotifData = ASClasses.NotifikaceData;
 using ASClasses; 
 using System; 
 using AlriDor.Extensions;

@@ -8,7 +8,6 @@ using Telerik.WinControls.UI;
 using AlriDor.AS.ASClasses;
 using System.Data;
 using System.Data.OracleClient;
-using R = AlriDor.Multi.Razo.Objects;
 using System.Reflection;
 using System.Security.Permissions;
 using AlriDor.Zpravy;
