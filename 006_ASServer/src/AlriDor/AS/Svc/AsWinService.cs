@@ -467,10 +467,8 @@ namespace AlriDor.AS.Svc
 
         public void InitSetting()
         {
-            // CodeBase is a URI. After GetDirectoryName the path starts with "file:\", which is
-            // removed here.
-            global::ASServer.Objects.ServicePath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
-            global::ASServer.Objects.ServicePath = global::ASServer.Objects.ServicePath.Substring("file:\\".Length);
+            // CodeBase is a URI; its local path is the file of the service.
+            global::ASServer.Objects.ServicePath = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath);
 
             // Detailed logging is on unless the setting parses as false.
             if (!bool.TryParse(System.Configuration.ConfigurationManager.AppSettings["detailniLogovani"], out _detailni_logovani))
