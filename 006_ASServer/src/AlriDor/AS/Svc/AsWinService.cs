@@ -317,7 +317,15 @@ namespace AlriDor.AS.Svc
 
         private static bool IsServiceInstalled(string p_service_name)
         {
-            return System.ServiceProcess.ServiceController.GetServices().Any(p_service => p_service.ServiceName == p_service_name);
+            try
+            {
+                return System.ServiceProcess.ServiceController.GetServices().Any(p_service => p_service.ServiceName == p_service_name);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono on Unix has no service control manager to ask: no service is installed there.
+                return false;
+            }
         }
 
         protected override void OnStart(string[] p_args)
