@@ -1,6 +1,10 @@
+using System;
+using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Web;
+using System.Text;
 using AlriDor.AS.WCF;
+using AlriDor.PriveNor;
 
 namespace WCFLib.CyviLor.RESTApi
 {
@@ -33,5 +37,41 @@ namespace WCFLib.CyviLor.RESTApi
     /// </summary>
     public class CyviLorRest : AlriDor.AS.WCF.CyviLor, ICyviLorRest
     {
+        CyviLor_Response ICyviLorRest.GetData(CyviLor_Parameters aParam)
+        {
+            return _ProcessRequest(aParam, OperationType.Select, _User());
+        }
+
+        CyviLor_Response ICyviLorRest.InsertData(CyviLor_Parameters aParam)
+        {
+            return _ProcessRequest(aParam, OperationType.Insert, _User());
+        }
+
+        CyviLor_Response ICyviLorRest.UpdateData(CyviLor_Parameters aParam)
+        {
+            return _ProcessRequest(aParam, OperationType.Update, _User());
+        }
+
+        CyviLor_Response ICyviLorRest.DeleteData(CyviLor_Parameters aParam)
+        {
+            return _ProcessRequest(aParam, OperationType.Delete, _User());
+        }
+
+        /// <summary>
+        /// The user of the request: the one the host authenticated, else the user of the HTTP Basic
+        /// header, checked by PasswordValidator (a wrong password throws). Null when there is none.
+        /// </summary>
+        private static string _User()
+        {
+            string user = ServiceSecurityContext.Current?.PrimaryIdentity?.Name;
+            if (!string.IsNullOrEmpty(user))
+                return user;
+            string header = WebOperationContext.Current?.IncomingRequest.Headers[HttpRequestHeader.Authorization];
+            if (header == null || !header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
+                return null;
+            string[] pair = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6).Trim())).Split(new[] { ':' }, 2);
+            new PasswordValidator().Validate(pair[0], pair.Length > 1 ? pair[1] : string.Empty);
+            return pair[0];
+        }
     }
 }
