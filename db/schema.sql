@@ -58,3 +58,57 @@ CREATE VIEW user_tab_columns AS
     SELECT table_name::varchar AS table_name, column_name::varchar AS column_name
     FROM information_schema.columns
     WHERE table_schema = current_schema();
+
+-- 006_ASServer (application server): its task catalogue and the record of its sign-ins.
+CREATE TABLE cis_notifikaci (
+    kod             smallint NOT NULL PRIMARY KEY,
+    nazev           varchar(100),
+    aplikace        varchar(1),
+    druh_odezvy     varchar(1),
+    datum_od        date,
+    datum_do        date,
+    typ_periody     varchar(3),
+    perioda         numeric(10,2),
+    spustit         varchar(17),
+    priorita        integer,
+    skupina         varchar(40),
+    cil_mazani      varchar(10),
+    email_od        varchar(100),
+    typ_email_prij  varchar(100),
+    specifikum_1    varchar(4000),
+    specifikum_2    varchar(4000),
+    specifikum_3    varchar(4000),
+    specifikum_4    varchar(4000),
+    specifikum_5    varchar(4000),
+    specifikum_6    varchar(4000),
+    specifikum_7    varchar(4000),
+    specifikum_8    varchar(4000),
+    specifikum_9    varchar(4000),
+    specifikum_10   varchar(4000)
+);
+CREATE TABLE logarch (
+    session_id      integer NOT NULL PRIMARY KEY,
+    app_type        varchar(10),
+    app_processid   integer,
+    dat_prihlaseni  varchar(19),
+    obdobi          date,
+    verze           varchar(40),
+    uzivatel        varchar(64),
+    stanice         varchar(128),
+    otisk           varchar(64)
+);
+CREATE TABLE logarch_prop (
+    session_id  integer NOT NULL,
+    polozka     varchar(40) NOT NULL,
+    hodnota     varchar(255)
+);
+
+-- 013_AlriDor (web API of the application server): its users; heslo is the salted SHA-256 of the
+-- password (base64) and pws the salt.
+CREATE TABLE webapi_users (
+    uzivatel  varchar(64) NOT NULL PRIMARY KEY,
+    heslo     varchar(128),
+    pws       varchar(128),
+    konektor  varchar(64),
+    ch        varchar(128)
+);
