@@ -1,0 +1,4 @@
+public partial class Manazer_BudgetyRozpocet
+{
+    protected global::AlriDor.WebControls.TRadGrid TRG_Zam;
+}

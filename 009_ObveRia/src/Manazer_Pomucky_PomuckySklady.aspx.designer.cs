@@ -1,0 +1,4 @@
+public partial class Manazer_Pomucky_PomuckySklady
+{
+    protected global::AlriDor.WebControls.TRadGrid TRadGridSklady;
+}

@@ -1,0 +1,2 @@
+<%@ Control Language="C#" AutoEventWireup="true" Inherits="ObveRia.Controls.VyhledaniZam" %>
+<telerik:RadComboBox ID="RadComboBox_zam" runat="server" />

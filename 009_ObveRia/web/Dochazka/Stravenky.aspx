@@ -1,0 +1,12 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="ObveRia.Dochazka.Stravenky" %>
+<!DOCTYPE html>
+<html>
+<head runat="server"><title></title></head>
+<body>
+    <form id="form1" runat="server">
+        <ks:StrSkupDiv ID="StrSkupDiv" runat="server" />
+        <telerik:RadAjaxManagerProxy ID="ajmp" runat="server" />
+        <ks:TRadGrid ID="TRG_Stravenky" runat="server" OnNeedDataSource="TRG_Stravenky_NeedDataSource" />
+    </form>
+</body>
+</html>
