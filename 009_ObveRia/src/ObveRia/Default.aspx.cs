@@ -1,4 +1,3 @@
-using Portal.Validace;
 using System;
 using System.Web;
 using System.Web.UI;

@@ -7,13 +7,11 @@ using AlriDor.Uzivatele;
 using System.Security.Principal;
 using AlriDor;
 using System.IO;
-using AlriDor.Funkce.F_DatumCas;
 using AlriDor.Funkce;
 using System.Web.UI.HtmlControls;
 using System.Security.Cryptography;
 using AlriDor.AD;
 using AlriDor.Exceptions;
-using AlriDor.Loc;
 using AlriDor.Data;
 using AlriDor.Diagnostics;
 using AlriDor.Obecne;
@@ -158,8 +156,8 @@ namespace ObveRia
 					throw new LoginException(ReadGlobalResource.ZmenaTextu("[%Nepodařilo se načíst číslo karty%]."));
 
 				// Only the hash is stored in chip_code, so the raw card number is hashed the same
-				// way before lookup.
-				string hashCisloKarty = AlriDor.HashAndCrypto.GetHash(cisloKarty, AlriDor.HashAndCrypto.HashType.SHA1, 20);
+				// way as SpravaKaret and the card import store it (MD5, 20 characters) before lookup.
+				string hashCisloKarty = AlriDor.HashAndCrypto.GetHash(cisloKarty, AlriDor.HashAndCrypto.HashType.MD5, 20);
 
 				string sql = "select login from prtl_users " +
 							 "left join prukazy on prukazy.os_cislo = prtl_users.os_cislo " +

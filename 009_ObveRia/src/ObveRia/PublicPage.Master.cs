@@ -4,15 +4,10 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using AlriDor;
 using AlriDor.Uzivatele;
-using ObteVex.Validace.Kritici.Validatory;
 using AlriDor.Diagnostics;
-using ObteVex.Zadosti;
 using Telerik.Web.UI;
 using System.Linq;
 using AlriDor.WebControls;
-using AlriDor.Web.ContextMenu.COM;
-using Ks.Logging;
-using Ks.PrintForm.XtraReports.Forms;
 
 using AlriDor.Obecne;
 using System.Data.SqlClient;

@@ -36,7 +36,7 @@ namespace ObveRia
 
         protected global::System.Web.UI.WebControls.Label Label3;
 
-        protected global::System.Web.UI.HtmlControls.HtmlVideo video;
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl video;
 
         protected global::System.Web.UI.HtmlControls.HtmlGenericControl div_img;
 
