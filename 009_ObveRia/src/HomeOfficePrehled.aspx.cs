@@ -7,12 +7,10 @@ using System.Web.UI.WebControls;
 using Telerik.Web.UI;
 using System.Data;
 using AlriDor.WebControls;
-using AlriDor.Homecomming;
 using AlriDor.Dochazka;
 using AlriDor.Extensions;
 using AlriDor.Data;
 using AlriDor.Funkce;
-using AlriDor.Globals;
 using System.Collections;
 
 public partial class Sestavy_HomeOfficePrehled : TSestavaPredek

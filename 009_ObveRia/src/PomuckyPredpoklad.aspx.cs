@@ -9,9 +9,7 @@ using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Personal;
-using AlriDor.Plugins;
 using AlriDor.Obecne;
-using AlriDor.Plugins.Behavioral;
 
 public partial class Manazer_Pomucky_PomuckyPredpoklad : TPage
 {

@@ -9,13 +9,10 @@ using Telerik.Web.UI.Calendar;
 using AlriDor;
 using AlriDor.Data;
 using AlriDor.WebControls;
-using AlriDor.Introduction.TSettings;
 using System.Web.UI.WebControls.Expressions;
 using System.Data.SqlClient;
-using AlriDor.Introduction.Users;
 using AlriDor.Personal;
 using Itenso.TimePeriod;
-using AlriDor.Security.DB;
 
 public class Manazer_Pomucky_PomuckySprava : TPage
 {

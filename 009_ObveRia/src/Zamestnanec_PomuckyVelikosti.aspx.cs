@@ -11,7 +11,6 @@ using System.Web.UI.WebControls;
 using AlriDor.Extensions;
 using AlriDor.Personal;
 using AlriDor.Prava;
-using BrateVik.Prava;
 
 public partial class Zamestnanec_PomuckyVelikosti : TPageZam
 {

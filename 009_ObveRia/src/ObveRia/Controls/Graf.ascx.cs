@@ -5,13 +5,11 @@ using System.Web.UI.WebControls;
 using AlriDor;
 using AlriDor.Data;
 using AlriDor.Obecne;
-using AlriDor.HtmlRenderers;
 using System.Web.UI.HtmlControls;
 using AlriDor.WebControls;
 using AlriDor.Prava;
 using System.Data;
 using Telerik.Web.UI;
-using AlriDor.Obecne.Data;
 using AlriDor.Uzivatele;
 
 namespace ObveRia.Controls

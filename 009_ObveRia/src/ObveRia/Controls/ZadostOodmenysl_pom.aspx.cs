@@ -4,25 +4,18 @@ using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using AlriDor.Test.Instruments;
 using Telerik.Web.UI;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.WebControls;
-using AlriDor.UserControls;
 using AlriDor.Obecne;
-using AlriDor.UserControls.OblastiPortal;
-using AlriDor.Pozadavky.Sablony;
-using AlriDor.Zarizeni.Funkce;
 
 using AlriDor.Pozadavky;
 using System.Xml.Serialization;
 using System.Data;
 using Telerik.Web.UI.GridExcelBuilder;
-using AlriDor.ICal;
 using Telerik.Web.UI.Calendar;
 using ObveRia.Controls;
-using AlriDor.Metadata.Funkce;
 
 
 namespace ObveRia.Controls

@@ -1,5 +1,4 @@
 using AlriDor;
-using AlriDor.Data.Sql;
 using AlriDor.Funkce;
 using static AlriDor.Obecne.Json.JsonTest;
 using static AlriDor.Sesity.Sesity.SesityData;

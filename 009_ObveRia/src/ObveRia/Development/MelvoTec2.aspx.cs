@@ -1,6 +1,5 @@
 using AlriDor;
 using AlriDor.Dokument;
-using AlriDor.Sesity.Sesity;
 using AlriDor.WebControls;
 using Microsoft.VisualBasic;
 using System;

@@ -1,6 +1,5 @@
 using AlriDor;
 using AlriDor.Dokument;
-using AlriDor.Dokument.PdfVL;
 using Microsoft.VisualBasic;
 using System.IO;
 using System.Text;

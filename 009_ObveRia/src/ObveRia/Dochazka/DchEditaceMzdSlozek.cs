@@ -1,10 +1,8 @@
 using Itenso.TimePeriod;
 using AlriDor;
-using AlriDor.CommandItems;
 using AlriDor.Dochazka;
 using AlriDor.Extensions;
 using AlriDor.Obecne;
-using AlriDor.Pracovnici;
 using AlriDor.Sestavy;
 using AlriDor.WebControls;
 using Microsoft.Practices.EnterpriseLibrary.Data;

@@ -1,6 +1,5 @@
 using Itenso.TimePeriod;
 using AlriDor;
-using AlriDor.Controls;
 using AlriDor.Dochazka;
 using AlriDor.Extensions;
 using AlriDor.Obecne;

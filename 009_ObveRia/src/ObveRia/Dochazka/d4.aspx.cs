@@ -3,7 +3,6 @@ using AlriDor.Dochazka;
 using AlriDor.Dochazka.D4;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using AlriDor.Globals;
 using AlriDor.Obecne;
 using AlriDor.Pozadavky;
 using Newtonsoft.Json;

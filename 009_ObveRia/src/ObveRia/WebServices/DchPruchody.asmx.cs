@@ -7,10 +7,7 @@ using AlriDor;
 using AlriDor.Data;
 using AlriDor.Diagnostics;
 using AlriDor.Dochazka;
-using AlriDor.Dochazka.Globals;
-using AlriDor.Dochazka.XMLSerializeUtils;
 using AlriDor.Funkce;
-using AlriDor.Data.KSSQL.Command;
 
 namespace ObveRia.WebServices
 {

@@ -4,8 +4,6 @@ using System.Web;
 using System.Data.SqlClient;
 using System.Collections.Generic;
 using AlriDor.Obecne;
-using AlriDor.Zavideni;
-using AlriDor.Dochazka.XMLSerializeUtils;
 using AlriDor.Dochazka;
 using Telerik.Web.UI;
 using AlriDor.Funkce;

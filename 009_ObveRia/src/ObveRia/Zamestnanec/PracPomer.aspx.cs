@@ -5,7 +5,6 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using AlriDor;
-using GarraRex;
 using Telerik.Web.UI;
 
 namespace ObveRia.Zamestnanec

@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using Telerik.Web.UI;
 using AlriDor;
-using AlriDor.DB;
 using AlriDor.Data;
 using AlriDor.LekarskaEvidence;
 
