@@ -1,5 +1,7 @@
 public partial class Zamestnanec_PomuckyVelikosti
 {
+    protected global::AlriDor.WebControls.TDropDown TDropDown;
+
     protected global::System.Web.UI.WebControls.Label Label_locked;
 
     protected global::AlriDor.WebControls.TRadGrid TRadGrid_pomucky_narok;
