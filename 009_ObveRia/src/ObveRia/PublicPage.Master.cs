@@ -56,7 +56,7 @@ namespace ObveRia
                 var logoTib = (RadButton)Panel_zam.FindControl("TIB_logo");
                 // Logo, flag, version and background are set only on the first request; postbacks
                 // keep them through ViewState.
-                logoTib.Image.ImageUrl = Zakaznik.GetLogoUrl();
+                logoTib.Image.ImageUrl = Zakaznik.GetLogoUrl(false);
                 var flagIcon = (System.Web.UI.WebControls.Image)P_flags_m.FindControl("I_Flags");
                 // The flag image name follows the current UI culture, e.g. "cs" gives
                 // ~/ImagesN/flag_cs_22x14.png, so each language needs a matching file.
