@@ -1,6 +1,7 @@
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
+using System.Security.Cryptography;
 using Xunit;
 
 namespace Backend.Tests.ASConfigProtect
@@ -33,9 +34,11 @@ namespace Backend.Tests.ASConfigProtect
             Assert.Contains("EncryptedData", text);
             Assert.DoesNotContain("secret", text);
 
-            // Mono's RsaProtectedConfigurationProvider cannot decrypt what it wrote (README, Known limits),
-            // so the read-back checks that ConfigurationManager sees the section as protected.
-            Assert.Contains("configProtectionProvider=\"RsaProtectedConfigurationProvider\"", text);
+            // Mono's CryptoConfig does not map the xmlenc AES-256 URI that its own provider writes; the reader maps it.
+            CryptoConfig.AddAlgorithm(typeof(RijndaelManaged), "http://www.w3.org/2001/04/xmlenc#aes256-cbc");
+            var read = ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = config }, ConfigurationUserLevel.None);
+            Assert.True(read.ConnectionStrings.SectionInformation.IsProtected);
+            Assert.Equal("Server=127.0.0.1;Database=mzdy;Pwd=secret", read.ConnectionStrings.ConnectionStrings["mzdy"].ConnectionString);
         }
     }
 }
