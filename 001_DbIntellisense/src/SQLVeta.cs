@@ -437,7 +437,9 @@ namespace DbIntellisense
                 case CoZadavame.TABULKU:
                     priMoznosti = _dostupneTabulky.FindAll(x => x.ToLower().StartsWith(lastChunk));
                     break;
+                // A condition after WHERE is written with the same columns as the SELECT list.
                 case CoZadavame.SLOUPEC:
+                case CoZadavame.PODMINKU:
                     string textBeforeLastChunk = null;
 
                     if (!string.IsNullOrWhiteSpace(lastChunk))
@@ -487,8 +489,6 @@ namespace DbIntellisense
 
 
 
-                    break;
-                case CoZadavame.PODMINKU:
                     break;
                 default:
                     break;
