@@ -8,13 +8,13 @@ cd "$(dirname "$0")/.."
 
 port="${PGPORT:-5432}"
 data="${BACKEND_PGDATA:-/tmp/backend-pgdata}"
-bin="$(dirname "$(command -v initdb 2>/dev/null || echo /usr/lib/postgresql/15/bin/initdb)")"
-[ -x "$bin/initdb" ] || bin=/usr/lib/postgresql/15/bin
+bin=/usr/lib/postgresql/15/bin
+[ -x "$bin/initdb" ] || bin="$(dirname "$(command -v initdb)")"
 
 # PostgreSQL refuses to run as root: run the server as the user postgres then.
 as_owner() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi; }
 
-if ! pg_isready -q -h 127.0.0.1 -p "$port"; then
+if ! "$bin/pg_isready" -q -h 127.0.0.1 -p "$port"; then
   if [ ! -s "$data/PG_VERSION" ]; then
     mkdir -p "$data"
     [ "$(id -u)" = 0 ] && chown postgres: "$data"
@@ -26,11 +26,11 @@ if ! pg_isready -q -h 127.0.0.1 -p "$port"; then
 fi
 
 # The superuser reaches the server over its socket (trust); everything else logs in as mzdy.
-su_psql() { as_owner psql -X -q -v ON_ERROR_STOP=1 -h "$data" -p "$port" -U postgres "$@"; }
+su_psql() { as_owner "$bin/psql" -X -q -v ON_ERROR_STOP=1 -h "$data" -p "$port" -U postgres "$@"; }
 su_psql -d postgres -c "DO \$\$ BEGIN IF NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = 'mzdy') THEN
   CREATE ROLE mzdy LOGIN CREATEDB PASSWORD 'mzdy'; END IF; END \$\$;"
 if [ -z "$(su_psql -d postgres -tAc "SELECT 1 FROM pg_database WHERE datname = 'mzdy'")" ]; then
   su_psql -d postgres -c "CREATE DATABASE mzdy OWNER mzdy"
-  PGPASSWORD=mzdy psql -X -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "$port" -U mzdy -d mzdy -f db/schema.sql
+  PGPASSWORD=mzdy "$bin/psql" -X -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "$port" -U mzdy -d mzdy -f db/schema.sql
 fi
 echo "PostgreSQL on 127.0.0.1:$port, database mzdy (user mzdy, password mzdy)"
