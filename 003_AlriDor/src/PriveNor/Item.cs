@@ -239,7 +239,7 @@ namespace AlriDor.PriveNor
                 return res;
             }
 
-            public T GetItemValueByDbColumn<T>(string aDbColumnName, T aEmpty, bool aOnlyInputData = true)
+            public T GetItemValueByDbColumn<T>(string aDbColumnName, T aEmpty = default, bool aOnlyInputData = true)
             {
                 var sItem = this.GetItemByDbColumn(aDbColumnName, aOnlyInputData);
                 if (sItem == null)
@@ -247,7 +247,7 @@ namespace AlriDor.PriveNor
                 return GetNullOrData.GetValue<T>(sItem.DbValue, aEmpty);
             }
 
-            public T GetItemValue<T>(string aItemName, T aEmpty, bool aOnlyInputData = true)
+            public T GetItemValue<T>(string aItemName, T aEmpty = default, bool aOnlyInputData = true)
             {
                 var sItem = this.GetItem(aItemName, aOnlyInputData);
                 if (sItem == null)
@@ -259,7 +259,7 @@ namespace AlriDor.PriveNor
 
     public static class ItemExtension
     {
-        public static T GetValue<T>(this Item aItem, T aEmpty)
+        public static T GetValue<T>(this Item aItem, T aEmpty = default)
         {
             return GetNullOrData.GetValue<T>(aItem.DbValue, aEmpty);
         }

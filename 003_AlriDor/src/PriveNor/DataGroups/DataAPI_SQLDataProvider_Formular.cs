@@ -25,12 +25,12 @@ namespace AlriDor.PriveNor.DataGroups
 
         public override List<string> NoUpdateColumns => new List<string> { };
 
-        public override void AddingInitialValue(AlriDor.InputData.DataRow aRow, ref Item aItem)
+        public override void AddingInitialValue(AlriDor.PriveNor.InputData.DataRow aRow, ref Item aItem)
         {
             throw new NotImplementedException();
         }
 
-        protected override void ItemCheck(AlriDor.InputData.DataRow aRow, Item aItem)
+        protected override void ItemCheck(AlriDor.PriveNor.InputData.DataRow aRow, Item aItem)
         {
             //pokud je to cislo, nesmi existovat
             if (aItem.ItemName == "Cislo")
@@ -63,7 +63,7 @@ namespace AlriDor.PriveNor.DataGroups
             }
         }
 
-        protected override void RowCheck(AlriDor.InputData.DataRow aRow)
+        protected override void RowCheck(AlriDor.PriveNor.InputData.DataRow aRow)
         {
             // A missing DatOd counts as MinValue and a missing DatDo as MaxValue, so a row with
             // either date empty always passes the check.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using AlriDor.Data;
 using System.Linq;
-using DataRow = AlriDor.InputData.DataRow;
+using DataRow = AlriDor.PriveNor.InputData.DataRow;
 
 namespace AlriDor.PriveNor.DataGroups
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AlriDor.Data;
-using DataRow = AlriDor.InputData.DataRow;
+using DataRow = AlriDor.PriveNor.InputData.DataRow;
 
 namespace AlriDor.PriveNor.DataGroups
 {

@@ -6,7 +6,7 @@ using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.PriveNor.Pickslist;
 using AlriDor.Pozadavky;
-using DataRow = AlriDor.InputData.DataRow;
+using DataRow = AlriDor.PriveNor.InputData.DataRow;
 
 namespace AlriDor.PriveNor.DataGroups
 {

@@ -38,7 +38,7 @@ namespace AlriDor.PriveNor.DataGroups
         /// </summary>
         protected override void PreGetData()
         {
-            foreach (AlriDor.InputData.Item item in this.ReadItems)
+            foreach (AlriDor.PriveNor.Item item in this.ReadItems)
             {
                 item.Pseudo = false;
             }
