@@ -1,9 +1,7 @@
 using AlriDor;
 using AlriDor.Data;
 
-using NotifData = ASClasses.NotifikaceData;
 using ASClasses;
-using ASServer.Objects;
 using System;
 using System.Collections.Generic;
 using AlriDor.Prenosy;

@@ -9,7 +9,6 @@ using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Personal;
-using Telerik.Windows.Documents.Spreadsheet.Evaluation;
 
 namespace AlriDor.Personal
 {

@@ -4,15 +4,10 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using AlriDor;
 using AlriDor.Uzivatele;
-using ObteVex.Validace.Kritici.Validatory;
 using AlriDor.Diagnostics;
-using ObteVex.Zadosti;
 using Telerik.Web.UI;
 using System.Linq;
 using AlriDor.WebControls;
-using AlriDor.Web.ContextMenu.COM;
-using Ks.Logging;
-using Ks.PrintForm.XtraReports.Forms;
 
 using AlriDor.Obecne;
 using System.Data.SqlClient;
@@ -61,7 +56,7 @@ namespace ObveRia
                 var logoTib = (RadButton)Panel_zam.FindControl("TIB_logo");
                 // Logo, flag, version and background are set only on the first request; postbacks
                 // keep them through ViewState.
-                logoTib.Image.ImageUrl = Zakaznik.GetLogoUrl();
+                logoTib.Image.ImageUrl = Zakaznik.GetLogoUrl(false);
                 var flagIcon = (System.Web.UI.WebControls.Image)P_flags_m.FindControl("I_Flags");
                 // The flag image name follows the current UI culture, e.g. "cs" gives
                 // ~/ImagesN/flag_cs_22x14.png, so each language needs a matching file.
