@@ -10,6 +10,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Security.Principal;
 using AlriDor.Diagnostics;
+using AlriDor.Extensions;
 
 namespace AlriDor.Funkce
 {

@@ -14,6 +14,7 @@ using AlriDor.Funkce;
 using AlriDor.Email;
 using AlriDor.Projekty;
 using AlriDor.Obecne;
+using AlriDor.Extensions;
 using DobaNaProj = AlriDor.Projekty.Projekty.DobaNaProj;
 using CinnNaProj = AlriDor.Projekty.Projekty.CinnNaProj;
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using System.Linq;
+using AlriDor.Extensions;
 
 namespace AlriDor.Pozadavky
 {

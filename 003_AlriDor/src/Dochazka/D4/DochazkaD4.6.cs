@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using AlriDor.Extensions;
 using static AlriDor.Dochazka.D4.FunkceD4;
 using static AlriDor.Funkce;
 using D=AlriDor.Dochazka.Details;
