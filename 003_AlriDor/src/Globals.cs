@@ -654,7 +654,7 @@ namespace AlriDor
                     {
                     if (dr.Read())
                         {
-                        sp.IdPracmista = GetNullOrData.GetInt32(dr, "id_pracmist");
+                        sp.IdPracmista = GetNullOrData.GetInt32(dr, "id_pracmist", 0);
                         sp.CisPracmist = GetNullOrData.GetString(dr, "cis_pracmist");
                         sp.NazevPracmista = GetNullOrData.GetString(dr, "naz_pracmist");
                         sp.PracStr = GetNullOrData.GetString(dr, "prac_str");
@@ -1252,7 +1252,7 @@ namespace AlriDor
                     {
                     // The keys object is created and cached on first use and shared across
                     // sessions.
-                    AlriDor.Obecne.RA_keys ks = new RA_keys();
+                    RA_keys ks = new RA_keys();
                     CacheInfo.AddItemToCache("raa_rozsireni", ks);
                     return ks;
                     }

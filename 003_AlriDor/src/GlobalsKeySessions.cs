@@ -173,6 +173,15 @@ namespace AlriDor
   }
 
   /// <summary>
+  /// Úroveň uložení položky: pro každého uživatele zvlášť, nebo společná.
+  /// </summary>
+  public enum GlobalsKeySessionItemScale
+  {
+    PerUser,
+    Common
+  }
+
+  /// <summary>
   /// Identifies one stored value: Key names it and Scale decides whether it is kept per user or
   /// shared.
   /// </summary>
