@@ -99,7 +99,7 @@ namespace AlriDor.Zpravy
             // The total is counted once, before anything is deleted, and serves only as the base
             // for progress percentages. It is zero when nothing matches, but then the loop body
             // never runs.
-            int count = SqlPrikaz.ExecuteScalarInt32("SELECT COUNT(*) " + fromAndWhere, new ParametryPrikazu { new VelmeZo("kod", aCode, DbType.Int32), new VelmeZo("to_date", aToDate, DbType.Date), new VelmeZo("id_zpravy", 0, DbType.Int32) }, 0);
+            int count = SqlPrikaz.ExecuteScalarInt32("SELECT COUNT(*) " + fromAndWhere, new ParametryPrikazu { new VelmeZo("kod", aCode, DbType.Int32), new VelmeZo("to_date", aToDate, DbType.Date), new VelmeZo("id_zpravy", (object)0, DbType.Int32) }, 0);
             bool readMore = true;
             int minIdZpravy = 0;
             int iter = 0;

@@ -17,7 +17,7 @@ namespace AlriDor.Zpravy
     /// <summary>
     /// Trida OLE pro komunikaci s aplikacnim serverem
     /// </summary>
-    public class OLENotifikace
+    public class OLENotifikace : Zpravy
     {
         /// <summary>
         /// Master switch for both PutToLog overloads. While it is false, nothing reaches the event
@@ -76,7 +76,7 @@ namespace AlriDor.Zpravy
         /// <param name="p_log_name">Název logu.</param>
         /// <param name="isError">Pokud se jedna o chybu tak je zaznam v logu oznacen jako chyba</param>
         /// <param name="isImportant">Pokud se jedna o poznamku ktera je dulezita v tom pripade se zapisuje i do Windowsoveho logu</param>
-        public static void PutToLog(string p_message, string p_source, string p_log_name, bool isError, bool isImportant)
+        public static void PutToLog(string p_message, string p_source = "OLE", string p_log_name = "Application", bool isError = false, bool isImportant = false)
         {
             // Returns before touching any log when detail logging is off.
             if (!detailLog)

@@ -27,7 +27,10 @@ namespace AlriDor.Zpravy
             Disk = 3,
             Ftp = 4,
             AplikačníServer = 5,
-            DatováSchránka = 6
+            DatováSchránka = 6,
+            typEmail = Email,
+            e_mail = Email,
+            typTestEmail = 10
         }
 
         internal int _id;

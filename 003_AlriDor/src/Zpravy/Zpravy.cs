@@ -23,6 +23,10 @@ namespace AlriDor.Zpravy
 
         private List<Zprava> _list;
 
+        protected Zpravy()
+        {
+        }
+
         /// <summary>
         /// Načte zprávy podle zadaných kritérií (viz ZpravyList).
         /// </summary>
@@ -223,6 +227,35 @@ namespace AlriDor.Zpravy
         {
             return Insert(id_notif, typ, adresa, os_cislo, predmet, text_zpravy, datum_od, datum_do, cas_od, cas_do, priorita, grupa, stav, nazev_kod,
                 rozsireni_aplikace, rozsireni_komponenta, rozsireni_uzivatel, rozsireni_zapis, null, ref err_msg);
+        }
+
+        /// <summary>
+        /// Vloží zprávu s přílohami uloženými v info_blob. jsonPrilohy je pole objektů s názvem a
+        /// ID blobu, např. [{"nazev": "a.pdf", "id": 12}]. Vrací true, když se vše zapsalo.
+        /// </summary>
+        public static bool InsertSPrilohami(decimal? id_notif, short typ, string adresa, decimal? os_cislo, string predmet, string text_zpravy,
+            DateTime? datum_od, DateTime? datum_do, string cas_od, string cas_do, short? priorita, short? grupa, short? stav, string nazev_kod,
+            string rozsireni_aplikace, string rozsireni_komponenta, string info, string heslo_prilohy, string jsonPrilohy, ref string err_msg)
+        {
+            string chyba = null;
+            int id = Insert(id_notif, (Zprava.TypZpravy)typ, adresa, os_cislo, predmet, text_zpravy, datum_od, datum_do, cas_od, cas_do, priorita, grupa, stav,
+                nazev_kod, rozsireni_aplikace, rozsireni_komponenta, info, heslo_prilohy, null, ref chyba);
+            if (id <= 0 || !string.IsNullOrEmpty(chyba))
+            {
+                err_msg += chyba;
+                return false;
+            }
+            try
+            {
+                foreach (Newtonsoft.Json.Linq.JToken p in Newtonsoft.Json.Linq.JArray.Parse(jsonPrilohy))
+                    InsertPriloha(id, (int)p["id"], (string)p["nazev"]);
+            }
+            catch (Exception ex)
+            {
+                err_msg += ex.Message;
+                return false;
+            }
+            return true;
         }
 
         /// <summary>
