@@ -83,7 +83,7 @@ namespace AlriDor
         /// <summary>
         /// Stand-in for the product's hidden coder: returns the text unchanged (see the class comment).
         /// </summary>
-        public static string CodePassword(this string text, short maxLength)
+        public static string CodePassword(this string text, short maxLength = 0)
         {
             return text;
         }

@@ -85,6 +85,17 @@ namespace AlriDor.Zpravy
         }
 
         /// <summary>
+        /// Zprávy s danými ID i s tělem a přílohami, v pořadí ID.
+        /// </summary>
+        public static List<Zprava> GetZpravy(List<int> ids)
+        {
+            List<Zprava> list = new List<Zprava>();
+            foreach (int id in ids ?? new List<int>())
+                list.AddRange(Zpravy.ZpravyList(id, null, null, null, null, null, null, null, null, true, true));
+            return list;
+        }
+
+        /// <summary>
         /// Základní kontrola: neuloženou notifikaci (Id 0) zapíše do databáze a vrátí v ir její ID,
         /// při chybě -1.
         /// </summary>

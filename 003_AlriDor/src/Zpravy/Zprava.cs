@@ -33,6 +33,17 @@ namespace AlriDor.Zpravy
             typTestEmail = 10
         }
 
+        /// <summary>
+        /// Stav zprávy (sloupec stav), jak jej popisuje AddToDataRow; 0 = vyřízená.
+        /// </summary>
+        public enum StavZpravy
+        {
+            Ceka = 1,
+            Nedoruceno = 2,
+            Odeslano = 3,
+            Doruceno = 4
+        }
+
         internal int _id;
         internal Nullable<int> _re_id;
         internal Nullable<int> _notif_id;

@@ -51,7 +51,7 @@ namespace AlriDor.Zpravy
         /// <param name="aOdeslano">Kladné = jen odeslané, záporné = jen neodeslané, 0 = všechny.</param>
         /// <param name="aOdKdy">Jen zprávy vložené od tohoto okamžiku.</param>
         public static List<Zprava> ZpravyList(int? aId, int? aReId, int? aNotifikaceId, string aTypy, string aStavy, string aPokus, short? aStorno,
-            string aAdresa, decimal? aOdesilatel, bool aVcetneTela = false, bool aVcetnePriloh = false, short? aGrupa = null,
+            string aAdresa = null, decimal? aOdesilatel = null, bool aVcetneTela = false, bool aVcetnePriloh = false, short? aGrupa = null,
             short? aOdeslano = null, DateTime? aOdKdy = null)
         {
             ParametryPrikazu par = new ParametryPrikazu();
