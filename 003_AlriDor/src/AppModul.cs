@@ -1,7 +1,7 @@
 namespace AlriDor
 {
     /// <summary>
-    /// Moduly aplikace, které zákazník kupuje; jejich platnost zjišťuje <see cref="Zakaznik.HasModul(AppModul)"/>.
+    /// Moduly aplikace a aplikačního serveru, jejichž platnost určuje Zakaznik.HasModul.
     /// </summary>
     public enum AppModul
     {
@@ -20,29 +20,29 @@ namespace AlriDor
         Dochazka,
         Dochazka_D1,
         Dochazka_D4,
-        AsVyplatniListky,
+        AsCyviLor,
         AsHodnoceniZamestnancu,
-        AsVyhodnoceniSkoleni,
-        AsUkonceniPracovnichPomeru,
-        AsPrenosUchazecuZlmc,
-        AsSestavaNovychUchazecu,
         AsImportMezdDoAx,
         AsImportPlatebDoAx,
         AsImportZamestnancuDoAx,
-        AsUchazeciProdlouzeniSouhlasu,
-        AsNoviUchazeciWeb,
-        AsPrenosDoAttis,
-        AsPrenosDoSap,
-        AsVystupZamestnance,
-        AsKonciZkusebniDoba,
-        AsKonciOsvedceniVzdelavaciAktivity,
+        AsKonciDobaUrcita,
         AsKonciOsvedceniLekarskeProhlidky,
-        AsNevyrizeneWorkflowPozadavkyVTerminu,
-        AsPrenosDoAx2,
+        AsKonciOsvedceniVzdelavaciAktivity,
+        AsKonciZkusebniDoba,
         AsKonciZkusebniDobaPodrizeneho,
         AsNastupNovehoPodrizeneho,
-        AsKonciDobaUrcita,
+        AsNevyrizeneWorkflowPozadavkyVTerminu,
+        AsNoviUchazeciWeb,
+        AsPrenosDoAttis,
+        AsPrenosDoAx2,
+        AsPrenosDoSap,
+        AsPrenosUchazecuZlmc,
         AsSablonovaciSystem,
-        AsCyviLor
+        AsSestavaNovychUchazecu,
+        AsUchazeciProdlouzeniSouhlasu,
+        AsUkonceniPracovnichPomeru,
+        AsVyhodnoceniSkoleni,
+        AsVyplatniListky,
+        AsVystupZamestnance
     }
 }
