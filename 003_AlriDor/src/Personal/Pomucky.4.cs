@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using DocumentFormat.OpenXml;
-using ExpressionEvaluator.Logical;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;

@@ -17,7 +17,7 @@ using Workflow;
 using DBpozadavky;
 using AlriDor.Security;
 using System.Data.Common;
-using AlriDor.ExpressionEvaluator;
+using ExpressionEvaluator;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.Obecne;

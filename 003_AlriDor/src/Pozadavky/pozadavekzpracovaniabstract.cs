@@ -16,7 +16,7 @@ namespace AlriDor.Pozadavky
     using AlriDor.Ciselniky;
     using AlriDor.Data;
     using AlriDor.Exceptions;
-    using AlriDor.ExpressionEvaluator;
+    using ExpressionEvaluator;
     using AlriDor.Extensions;
     using AlriDor.Obecne;
     using AlriDor.OrgStru;

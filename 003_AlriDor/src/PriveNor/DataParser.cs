@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Data.OracleClient;
 using System.Linq;
 using System.Text;
-using ExpressionEvaluator.Functions;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using Newtonsoft.Json;
