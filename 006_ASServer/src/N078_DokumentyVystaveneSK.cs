@@ -1,11 +1,10 @@
 using AlriDor.AS.ASClasses;
-using AlriDor.AS.ASClasses.Notifications;
 using AlriDor.Data;
 using AlriDor.Dokument;
 using AlriDor.Funkce;
 using static AlriDor.HashAndCrypto;
 using AlriDor.Zpravy;
-using Objects = AlriDor.AS.ASClasses.Objects;
+using Objects = ASServer.Objects;
 using System;
 using System.Data;
 using System.Linq;
