@@ -132,7 +132,7 @@ namespace Telerik.Windows.Documents.Fixed.Model.Resources
             using (var copy = new MemoryStream())
             {
                 stream.CopyTo(copy);
-                Data = copy.ToArray();
+                Data = Readable(copy.ToArray());
             }
             using (XImage image = XImage.FromStream(new MemoryStream(Data)))
             {
@@ -144,6 +144,29 @@ namespace Telerik.Windows.Documents.Fixed.Model.Resources
         public double Width { get; }
 
         public double Height { get; }
+
+        /// <summary>The image as it is when PDFsharp reads it, else (GIF, TIFF, paletted PNG) redrawn as a 32-bit PNG.</summary>
+        private static byte[] Readable(byte[] data)
+        {
+            try
+            {
+                using (XImage.FromStream(new MemoryStream(data)))
+                    return data;
+            }
+            catch (InvalidOperationException)
+            {
+                using (var source = new System.Drawing.Bitmap(new MemoryStream(data)))
+                using (var rgba = new System.Drawing.Bitmap(source.Width, source.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb))
+                using (var output = new MemoryStream())
+                {
+                    rgba.SetResolution(source.HorizontalResolution, source.VerticalResolution);
+                    using (var graphics = System.Drawing.Graphics.FromImage(rgba))
+                        graphics.DrawImage(source, 0, 0, source.Width, source.Height);
+                    rgba.Save(output, System.Drawing.Imaging.ImageFormat.Png);
+                    return output.ToArray();
+                }
+            }
+        }
     }
 }
 
