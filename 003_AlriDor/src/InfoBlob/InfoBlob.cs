@@ -24,7 +24,6 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using System.Xml.Schema;
 using System.Reflection;
-using Syncfusion.XlsIO.Implementation.PivotAnalysis;
 using System.IO.Compression;
 using System.Runtime.Remoting.Messaging;
 

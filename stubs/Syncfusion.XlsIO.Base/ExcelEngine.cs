@@ -1,0 +1,111 @@
+// Stand-in for Syncfusion XlsIO (NuGet serves it only with a paid licence key): the engine that opens Excel
+// workbooks and lists their worksheets, handing on to ClosedXML.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ClosedXML.Excel;
+
+namespace Syncfusion.XlsIO
+{
+    public class ExcelEngine : IDisposable
+    {
+        public ExcelEngine()
+        {
+            Excel = new ExcelApplication();
+        }
+
+        public IApplication Excel { get; }
+
+        public void Dispose()
+        {
+            Excel.Workbooks.Close();
+        }
+    }
+
+    public interface IApplication
+    {
+        IWorkbooks Workbooks { get; }
+    }
+
+    public interface IWorkbooks
+    {
+        IWorkbook Open(string fileName);
+
+        /// <summary>Closes every workbook opened through this collection.</summary>
+        void Close();
+    }
+
+    public interface IWorkbook
+    {
+        IWorksheets Worksheets { get; }
+    }
+
+    public interface IWorksheets
+    {
+        int Count { get; }
+
+        IWorksheet this[int index] { get; }
+    }
+
+    public interface IWorksheet
+    {
+    }
+
+    internal sealed class ExcelApplication : IApplication, IWorkbooks
+    {
+        private readonly List<XLWorkbook> open = new List<XLWorkbook>();
+
+        public IWorkbooks Workbooks
+        {
+            get { return this; }
+        }
+
+        public IWorkbook Open(string fileName)
+        {
+            var book = new XLWorkbook(fileName);
+            open.Add(book);
+            return new Workbook(book);
+        }
+
+        public void Close()
+        {
+            open.ForEach(book => book.Dispose());
+            open.Clear();
+        }
+    }
+
+    internal sealed class Workbook : IWorkbook, IWorksheets
+    {
+        private readonly List<IWorksheet> sheets;
+
+        public Workbook(XLWorkbook book)
+        {
+            sheets = book.Worksheets.Select(sheet => (IWorksheet)new Worksheet(sheet)).ToList();
+        }
+
+        public IWorksheets Worksheets
+        {
+            get { return this; }
+        }
+
+        public int Count
+        {
+            get { return sheets.Count; }
+        }
+
+        public IWorksheet this[int index]
+        {
+            get { return sheets[index]; }
+        }
+    }
+
+    internal sealed class Worksheet : IWorksheet
+    {
+        internal readonly IXLWorksheet Sheet;
+
+        public Worksheet(IXLWorksheet sheet)
+        {
+            Sheet = sheet;
+        }
+    }
+}
