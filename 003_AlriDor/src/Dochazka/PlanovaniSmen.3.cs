@@ -124,7 +124,7 @@ namespace AlriDor.Dochazka
                 // A shift passes only if some rest of at least minVtydnu ends no more than (tyden
                 // - minVtydnu) before it starts. Example: week 7 days, rest 35 h gives a window of
                 // 133 h before the shift.
-                list.FindAll(s => !dlouhePauzy.Exists(p => ((p.GetRelation(s) == PeriodRelation.After || p.GetRelation(s) == PeriodRelation.EndTouching) && p.getVzdalenost(s) <= minMezera7d - minMezera35)))
+                list.FindAll(s => !dlouhePauzy.Exists(p => ((p.GetRelation(s) == PeriodRelation.Before || p.GetRelation(s) == PeriodRelation.EndTouching) && p.getVzdalenost(s) <= minMezera7d - minMezera35)))
                     .ForEach(s =>
                 {
                     s.l = 2;
@@ -226,7 +226,7 @@ namespace AlriDor.Dochazka
                 {
                     if (j >= sorted.Count) break;
                     n = sorted[j];
-                    if (p.GetRelation(n) != PeriodRelation.After)
+                    if (p.GetRelation(n) != PeriodRelation.Before)
                     {
                         p = n; n = null;
                         i = j; j = i + 1;
@@ -246,7 +246,7 @@ namespace AlriDor.Dochazka
             PeriodRelation rel = prvni.GetRelation(druhy);
             // Zero when the ranges overlap or touch. Otherwise the time from the end of the
             // earlier range to the start of the later one.
-            return rel == PeriodRelation.After || rel == PeriodRelation.Before ? rel == PeriodRelation.After ? druhy.Start - prvni.End : prvni.Start - druhy.End : default(TimeSpan);
+            return rel == PeriodRelation.After || rel == PeriodRelation.Before ? rel == PeriodRelation.Before ? druhy.Start - prvni.End : prvni.Start - druhy.End : default(TimeSpan);
         }
 
         private static void _kontrolaPrekryti(List<dch_zaznam> dny_kody, List<dch_kod> dchKody, DateTime obdobi, DateTime? data_od, DateTime? data_do)
