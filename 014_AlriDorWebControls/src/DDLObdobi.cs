@@ -1,5 +1,4 @@
 using AlriDor.Data;
-using AlriDor.WebControls.Globals;
 using System;
 using System.ComponentModel;
 using System.Web;

@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using AlriDor.WebControlsAlone;
-using AlriDor.Support;
 
 namespace AlriDor.WebControls
 {

@@ -1,5 +1,4 @@
 using AlriDor.Data;
-using AlriDor.WebControls.Globals;
 using Telerik.Web.UI;
 using System;
 using System.Collections.Generic;
@@ -597,7 +596,7 @@ namespace AlriDor.WebControls
             // divisions or companies into centres.
             if (tabStripPage != "Strediska")
             {
-                dt = cs.VsechnaStrediska(AlriDor.WebControls.Globals.Globals.AktObdobi, AlriDor.WebControls.Globals.Globals.AktObdobi);
+                dt = cs.VsechnaStrediska(Globals.AktObdobi, Globals.AktObdobi);
             }
 
             if (tabStripPage == "Strediska")

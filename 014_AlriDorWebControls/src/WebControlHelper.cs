@@ -9,7 +9,6 @@ using System.Data;
 using System.Text.RegularExpressions;
 using System.Globalization;
 using AlriDor.Exceptions;
-using AlriDor.Imports;
 using AlriDor.Obecne;
 using AlriDor.Security;
 using System.Web;

@@ -1,6 +1,6 @@
 // Stand-in for AjaxControlToolkit: ReorderList. A data-bound list of templated items bound through a data
 // source control. Instead of the toolkit's drag and drop, each item's drag handle holds "up" and "down" buttons
-// that post back; a move updates the SortOrderField of the moved item through the data source's Update,
+// that post back; a move updates the SortOrderField of the moved item (its new index) through the data source's Update,
 // the "delete" command deletes through Delete, and "insert" raises InsertCommand.
 using System;
 using System.Collections;
@@ -145,13 +145,7 @@ namespace AjaxControlToolkit
                     if (to < 0 || to >= Keys.Length) return true;
                     ItemReorder?.Invoke(this, new ReorderListItemReorderEventArgs(e.Item, index, to));
                     if (IsBoundUsingDataSourceID && !string.IsNullOrEmpty(SortOrderField))
-                    {
-                        var order = Keys.ToList();
-                        order.RemoveAt(index);
-                        order.Insert(to, key);
-                        for (int i = 0; i < order.Count; i++)
-                            GetData().Update(new OrderedDictionary { { DataKeyField, order[i] } }, new OrderedDictionary { { SortOrderField, i } }, null, (n, ex) => ex == null);
-                    }
+                        GetData().Update(new OrderedDictionary { { DataKeyField, key } }, new OrderedDictionary { { SortOrderField, to } }, null, (n, ex) => ex == null);
                     break;
                 default:
                     return true;

@@ -131,6 +131,7 @@ namespace Telerik.Web.UI
         public RadButtonType ButtonType { get { return (RadButtonType)(ViewState["ButtonType"] ?? RadButtonType.StandardButton); } set { ViewState["ButtonType"] = value; } }
         public bool Checked { get { return (bool)(ViewState["Checked"] ?? false); } set { ViewState["Checked"] = value; } }
         public string GroupName { get { return (string)ViewState["GroupName"] ?? ""; } set { ViewState["GroupName"] = value; } }
+        public string Value { get { return (string)ViewState["Value"] ?? ""; } set { ViewState["Value"] = value; } }
         public RadButtonImage Image { get; } = new RadButtonImage();
         public ButtonIcon Icon { get; } = new ButtonIcon();
         public ButtonConfirmSettings ConfirmSettings { get; } = new ButtonConfirmSettings();

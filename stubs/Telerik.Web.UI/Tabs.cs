@@ -24,6 +24,7 @@ namespace Telerik.Web.UI
         public bool Selected { get; set; }
         public object DataItem { get; set; }
         public int Index { get; internal set; }
+        public CssStyleCollection Style { get; } = new AttributeCollection(new StateBag()).CssStyle;
     }
 
     public class RadTabCollection : List<RadTab> { }
@@ -107,6 +108,7 @@ namespace Telerik.Web.UI
                 t.Index = i;
                 if (!t.Visible) continue;
                 writer.AddAttribute(HtmlTextWriterAttribute.Class, "rtsLI" + (i == SelectedIndex || t.Selected ? " rtsSelected" : ""));
+                if (t.Style.Count > 0) writer.AddAttribute(HtmlTextWriterAttribute.Style, t.Style.Value);
                 writer.RenderBeginTag(HtmlTextWriterTag.Li);
                 string href = !string.IsNullOrEmpty(t.NavigateUrl) ? ResolveClientUrl(t.NavigateUrl)
                     : Page != null && t.Enabled ? Page.ClientScript.GetPostBackClientHyperlink(this, i.ToString()) : "#";

@@ -9,7 +9,6 @@ using System.Web.UI.HtmlControls;
 
 using AlriDor;
 using AlriDor.WebControlsAlone;
-using AlriDor.Sluzebky.NationalVisualization;
 using AlriDor.Data;
 using AlriDor.Sluzebky;
 using AlriDor.Ciselniky;
