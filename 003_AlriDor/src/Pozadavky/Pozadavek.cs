@@ -10,8 +10,6 @@ using System.Web;
 using System.Web.UI;
 using Telerik.Web.UI;
 using AlriDor.Email;
-using AlriDor.Io;
-using API.ZabAPI;
 using AlriDor.Funkce;
 using AlriDor.Dochazka;
 using AlriDor.Extensions;
@@ -21,7 +19,6 @@ using Syncfusion.DocIO.DLS;
 using DocumentFormat.OpenXml.Office2021.DocumentTasks;
 using Org.BouncyCastle.Crypto.Digests;
 using Syncfusion.DocIO;
-using Telerik.Windows.Documents.Spreadsheet.Expressions.Functions;
 using DocumentFormat.OpenXml.ExtendedProperties;
 using System.Web.UI.WebControls;
 

@@ -317,7 +317,15 @@ namespace AlriDor.AS.Svc
 
         private static bool IsServiceInstalled(string p_service_name)
         {
-            return System.ServiceProcess.ServiceController.GetServices().Any(p_service => p_service.ServiceName == p_service_name);
+            try
+            {
+                return System.ServiceProcess.ServiceController.GetServices().Any(p_service => p_service.ServiceName == p_service_name);
+            }
+            catch (NotImplementedException)
+            {
+                // Mono on Unix has no service control manager to ask: no service is installed there.
+                return false;
+            }
         }
 
         protected override void OnStart(string[] p_args)
@@ -467,10 +475,8 @@ namespace AlriDor.AS.Svc
 
         public void InitSetting()
         {
-            // CodeBase is a URI. After GetDirectoryName the path starts with "file:\", which is
-            // removed here.
-            global::ASServer.Objects.ServicePath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
-            global::ASServer.Objects.ServicePath = global::ASServer.Objects.ServicePath.Substring("file:\\".Length);
+            // CodeBase is a URI; its local path is the file of the service.
+            global::ASServer.Objects.ServicePath = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().CodeBase).LocalPath);
 
             // Detailed logging is on unless the setting parses as false.
             if (!bool.TryParse(System.Configuration.ConfigurationManager.AppSettings["detailniLogovani"], out _detailni_logovani))
