@@ -1,4 +1,4 @@
-// Stand-in for AjaxControlToolkit: CalendarExtender, AutoCompleteExtender and CollapsiblePanelExtender.
+// Stand-in for AjaxControlToolkit: CalendarExtender, AutoCompleteExtender, CollapsiblePanelExtender and ComboBox.
 // The toolkit's behaviours run in the browser; here each extender keeps its settings on the server and works on
 // its target control there (the calendar's date is the target text box's text, the collapsible panel hides its
 // target while collapsed). No client script library is shipped, so the target controls work as plain inputs.
@@ -87,5 +87,16 @@ namespace AjaxControlToolkit
             var label = string.IsNullOrEmpty(TextLabelID) ? null : NamingContainer?.FindControl(TextLabelID) as ITextControl;
             if (label != null) label.Text = Collapsed ? CollapsedText : ExpandedText;
         }
+    }
+}
+
+namespace AjaxControlToolkit
+{
+    /// <summary>
+    /// Stand-in for AjaxControlToolkit's ComboBox: a drop-down list of items (typing into it is a browser
+    /// feature of the toolkit's script, not available here).
+    /// </summary>
+    public class ComboBox : DropDownList
+    {
     }
 }
