@@ -150,6 +150,7 @@ namespace Telerik.Web.UI
         public CultureInfo Culture { get { return _dateInput.Culture; } set { _dateInput.Culture = value; } }
         public bool AutoPostBack { get { return _dateInput.AutoPostBack; } set { _dateInput.AutoPostBack = value; } }
         public bool ShowPopupOnFocus { get; set; }
+        public AutoPostBackControl AutoPostBackControl { get; set; }
         public bool EnableTyping { get; set; } = true;
         public string ValidationGroup { get { return _dateInput.ValidationGroup; } set { _dateInput.ValidationGroup = value; } }
         public DatePickingCalendarClientEvents ClientEvents { get; } = new DatePickingCalendarClientEvents();

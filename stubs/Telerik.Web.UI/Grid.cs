@@ -362,8 +362,19 @@ namespace Telerik.Web.UI
 
     public delegate void GridHTMLExportingEventHandler(object sender, GridHTMLExportingEventArgs e);
 
+    /// <summary>Raised before an export is written, for the whole exported structure.</summary>
+    public class GridInfrastructureExportingEventArgs : EventArgs
+    {
+        public GridInfrastructureExportingEventArgs(string exportOutput) { ExportOutput = exportOutput; }
+        public string ExportOutput { get; private set; }
+    }
+
+    public delegate void GridInfrastructureExportingEventHandler(object sender, GridInfrastructureExportingEventArgs e);
+
     public class RadMenuItem
     {
+        public string CssClass { get; set; }
+        public bool IsSeparator { get; set; }
         public RadMenuItem() { }
         public RadMenuItem(string text) { Text = text; }
         public RadMenuItem(string text, string navigateUrl) { Text = text; NavigateUrl = navigateUrl; }
@@ -460,7 +471,9 @@ namespace Telerik.Web.UI
         public event OnGridExportingEventHandler GridExporting;
         public event GridExportCellFormattingEventHandler ExportCellFormatting;
         public event GridHTMLExportingEventHandler HTMLExporting;
+        public event GridInfrastructureExportingEventHandler InfrastructureExporting;
         public event EventHandler DataBound;
+        public event GridDragDropEventHandler RowDrop;
 
         protected virtual void OnNeedDataSource(GridNeedDataSourceEventArgs e) { NeedDataSource?.Invoke(this, e); }
         protected virtual void OnItemCreated(GridItemEventArgs e) { ItemCreated?.Invoke(this, e); }
@@ -534,8 +547,24 @@ namespace Telerik.Web.UI
             return true;
         }
 
+        /// <summary>
+        /// A post back to the grid carries a command ("Name:Argument"), or a row drop
+        /// ("RowDrop:draggedIndexes:destinationGridID:destinationIndex:Above|Below") sent by a page script.
+        /// </summary>
         void IPostBackEventHandler.RaisePostBackEvent(string eventArgument)
         {
+            var drop = (eventArgument ?? "").Split(':');
+            if (drop.Length == 5 && drop[0] == "RowDrop")
+            {
+                var dragged = drop[1].Split(',').Select(int.Parse).Where(i => i < Items.Count).Select(i => Items[i]).ToList();
+                var dest = (NamingContainer?.FindControl(drop[2]) ?? Page?.FindControl(drop[2])) as RadGrid;
+                int di;
+                var destItem = dest != null && int.TryParse(drop[3], out di) && di >= 0 && di < dest.Items.Count ? dest.Items[di] : null;
+                GridItemDropPosition pos;
+                Enum.TryParse(drop[4], out pos);
+                RowDrop?.Invoke(this, new GridDragDropEventArgs(dragged, destItem, dest, pos));
+                return;
+            }
             var parts = (eventArgument ?? "").Split(new[] { ':' }, 2);
             OnBubbleEvent(this, new GridCommandEventArgs(null, this, new CommandEventArgs(parts[0], parts.Length > 1 ? parts[1] : "")));
         }
@@ -629,6 +658,7 @@ namespace Telerik.Web.UI
             HTMLExporting?.Invoke(this, html);
             string output = "<html><head><meta charset=\"utf-8\"/>" + (html.Styles.Length > 0 ? "<style>" + html.Styles + "</style>" : "") + "</head><body>"
                 + MasterTableView.RenderForExport() + "</body></html>";
+            InfrastructureExporting?.Invoke(this, new GridInfrastructureExportingEventArgs(output));
             var args = new GridExportingArgs(output);
             GridExporting?.Invoke(this, args);
             var response = Context?.Response;

@@ -248,6 +248,15 @@ namespace Telerik.Web.UI
         public event RadComboBoxSelectedIndexChangedEventHandler SelectedIndexChanged;
         public event EventHandler ItemChecked;
 
+        /// <summary>With EnableLoadOnDemand the items are asked for on the server, for the current text, when the list is empty.</summary>
+        public event RadComboBoxItemsRequestedEventHandler ItemsRequested;
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (EnableLoadOnDemand && Items.Count == 0) ItemsRequested?.Invoke(this, new RadComboBoxItemsRequestedEventArgs(Text, 0));
+        }
+
         protected virtual void OnSelectedIndexChanged()
         {
             SelectedIndexChanged?.Invoke(this, new RadComboBoxSelectedIndexChangedEventArgs(Text, _oldText, SelectedValue, _oldValue));

@@ -331,7 +331,7 @@ namespace Telerik.Web.UI
         public string Cancel { get; set; } = "Cancel";
     }
 
-    public class RadScheduler : RadDataBoundControl
+    public partial class RadScheduler : RadDataBoundControl
     {
         public SchedulerStrings Localization { get; } = new SchedulerStrings();
         public DateTime SelectedDate { get; set; } = DateTime.Today;
