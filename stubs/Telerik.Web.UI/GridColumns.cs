@@ -348,7 +348,8 @@ namespace Telerik.Web.UI
         public string Text { get { return TextBoxControl?.Text; } set { if (TextBoxControl != null) TextBoxControl.Text = value; } }
     }
 
-    public class GridColumnCollection : IEnumerable<GridColumn>, IEnumerable
+    /// <summary>The columns of a table view; an IList so that markup can declare them.</summary>
+    public class GridColumnCollection : IEnumerable<GridColumn>, IList
     {
         private readonly List<GridColumn> _list = new List<GridColumn>();
         private readonly GridTableView _owner;
@@ -390,6 +391,17 @@ namespace Telerik.Web.UI
 
         public IEnumerator<GridColumn> GetEnumerator() { return _list.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return _list.GetEnumerator(); }
+        int IList.Add(object value) { Add((GridColumn)value); return _list.Count - 1; }
+        bool IList.Contains(object value) { return _list.Contains(value as GridColumn); }
+        int IList.IndexOf(object value) { return _list.IndexOf(value as GridColumn); }
+        void IList.Insert(int index, object value) { Insert(index, (GridColumn)value); }
+        void IList.Remove(object value) { _list.Remove(value as GridColumn); }
+        object IList.this[int index] { get { return _list[index]; } set { var c = (GridColumn)value; c.Owner = _owner; _list[index] = c; } }
+        bool IList.IsReadOnly { get { return false; } }
+        bool IList.IsFixedSize { get { return false; } }
+        void ICollection.CopyTo(Array array, int index) { ((ICollection)_list).CopyTo(array, index); }
+        object ICollection.SyncRoot { get { return _list; } }
+        bool ICollection.IsSynchronized { get { return false; } }
     }
 
     public class GridException : Exception
