@@ -23,7 +23,7 @@ namespace Telerik.Web.UI
 
     [ParseChildren(true)]
     [PersistChildren(false)]
-    public class GridTableView : Table, INamingContainer
+    public partial class GridTableView : Table, INamingContainer
     {
         public GridTableView() { Columns = new GridColumnCollection(this); }
         public GridTableView(RadGrid ownerGrid) : this() { OwnerGrid = ownerGrid; }

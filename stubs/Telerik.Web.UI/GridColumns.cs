@@ -28,7 +28,7 @@ namespace Telerik.Web.UI
     public class GridStringArrayConverter : StringArrayConverter { }
 
     /// <summary>Base of all grid columns.</summary>
-    public abstract class GridColumn
+    public abstract partial class GridColumn
     {
         private readonly StateBag _viewState = new StateBag(true);
         protected StateBag ViewState { get { return _viewState; } }

@@ -219,7 +219,7 @@ namespace Telerik.Web.UI
 
     public enum RadComboBoxFilter { None, Contains, StartsWith }
 
-    public class RadComboBox : RadListControlBase<RadComboBoxItem>
+    public partial class RadComboBox : RadListControlBase<RadComboBoxItem>
     {
         private string _oldText, _oldValue;
 

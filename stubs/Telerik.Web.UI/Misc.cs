@@ -313,7 +313,7 @@ namespace Telerik.Web.UI
     }
 
     /// <summary>A column of a responsive layout: a plain div holding its content.</summary>
-    public class LayoutColumn : WebControl
+    public partial class LayoutColumn : WebControl
     {
         public LayoutColumn() : base(HtmlTextWriterTag.Div) { }
         public int Span { get; set; }

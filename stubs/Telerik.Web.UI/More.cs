@@ -247,7 +247,7 @@ namespace Telerik.Web.UI
 
     public class ResourceStyleMappingCollection : List<ResourceStyleMapping> { }
 
-    public class Appointment
+    public partial class Appointment
     {
         public Appointment() { }
         public Appointment(object id, DateTime start, DateTime end, string subject) { ID = id; Start = start; End = end; Subject = subject; }
