@@ -313,7 +313,7 @@ namespace Telerik.Web.UI
     }
 
     /// <summary>A column of a responsive layout: a plain div holding its content.</summary>
-    public class LayoutColumn : WebControl
+    public partial class LayoutColumn : WebControl
     {
         public LayoutColumn() : base(HtmlTextWriterTag.Div) { }
         public int Span { get; set; }
@@ -331,7 +331,7 @@ namespace Telerik.Web.UI
         public string Cancel { get; set; } = "Cancel";
     }
 
-    public class RadScheduler : RadDataBoundControl
+    public partial class RadScheduler : RadDataBoundControl
     {
         public SchedulerStrings Localization { get; } = new SchedulerStrings();
         public DateTime SelectedDate { get; set; } = DateTime.Today;
