@@ -12,7 +12,6 @@ using System.Data.Common;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Telerik.Windows.Documents.Spreadsheet.Expressions.Functions;
 using Telerik.Windows.Zip;
 using System.Web;
 using System.Web.UI;
@@ -20,7 +19,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using static AlriDor.Extensions.StringExtensions;
-using static AlriDor.Extensions.ByteArrayExtensions;
 using Newtonsoft.Json;
 using System.Xml.Linq;
 using System.Xml.XPath;
@@ -28,7 +26,6 @@ using System.Xml.Schema;
 using System.Reflection;
 using Syncfusion.XlsIO.Implementation.PivotAnalysis;
 using System.IO.Compression;
-using Telerik.Windows.Documents.Spreadsheet.PropertySystem;
 using System.Runtime.Remoting.Messaging;
 
 

@@ -1,6 +1,5 @@
 using DocumentFormat.OpenXml.Office2010.Excel;
 using AlriDor.Data;
-using AlriDor.Domain;
 using AlriDor.Extensions;
 using Newtonsoft.Json;
 using RestSharp;
@@ -15,8 +14,6 @@ using System.Web.UI;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using static AlriDor.CSSZKomunikace.Submissions.RegZec2025;
-using Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml;
-using Telerik.Windows.Documents.Spreadsheet.PropertySystem;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {
