@@ -17,6 +17,7 @@ using AlriDor.Funkce;
 using AlriDor.Data;
 using System.Collections;
 using AlriDor.AS.ASClasses;
+using GALVANOR_Template = AlriDor.AS.ASClasses.KSAS_Template;
 
 namespace RazorTo
 {

@@ -139,7 +139,8 @@ namespace AlriDor.AS.ASClasses
             Sql,                // Jazyk SQL
             Function,           // Funkce
             ProgramData,        // Data z programu
-            ReportGenerator     // Data z generátoru
+            ReportGenerator,    // Data z generátoru
+            ZadnaData = None    // Žádná data (the name the template engine uses)
         }
 
     
