@@ -11,7 +11,7 @@ namespace WCFLib.CyviLor
     public static class JsonSearchCriteriaBuilder
     {
         /// <summary>One condition: [{ "Item": aItem, "Operator": aOperator, "Value": aValue }]</summary>
-        public static string Get(string aItem, string aOperator, string aValue)
+        public static string Get<T>(string aItem, string aOperator, T aValue)
         {
             return "[" + _Condition(aItem, aOperator, aValue) + "]";
         }
