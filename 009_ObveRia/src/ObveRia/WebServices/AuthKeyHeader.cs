@@ -1,6 +1,5 @@
 using System.Net.Http;
 using System.Web.Http;
-using Syncfusion.EJ2.PdfViewer;
 using System.Web;
 using Newtonsoft.Json;
 using ObveRia.WebServices;
