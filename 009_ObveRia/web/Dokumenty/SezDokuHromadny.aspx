@@ -5,6 +5,7 @@
 <head runat="server"><title></title></head>
 <body>
     <form id="form1" runat="server">
+        <telerik:RadPersistenceManager ID="RadPersistenceManager1" runat="server" />
         <uc:DokumentyKPodpisu ID="UC_DKP" runat="server" />
     </form>
 </body>

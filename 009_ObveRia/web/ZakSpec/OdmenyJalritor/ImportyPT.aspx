@@ -4,6 +4,7 @@
 <head runat="server"><title></title></head>
 <body>
     <form id="form1" runat="server">
+        <telerik:RadPersistenceManager ID="RadPersistenceManager1" runat="server" />
         <telerik:RadAjaxManagerProxy ID="RadAjaxManagerProxy1" runat="server" />
         <telerik:RadPersistenceManagerProxy ID="RPMP" runat="server" />
         <asp:Label ID="Label1" runat="server" />

@@ -4,6 +4,7 @@
 <head runat="server"><title></title></head>
 <body>
     <form id="form1" runat="server">
+        <telerik:RadPersistenceManager ID="RadPersistenceManager1" runat="server" />
         <telerik:RadCodeBlock ID="rcb" runat="server" />
         <telerik:RadAjaxManagerProxy ID="RadAjaxManagerProxy1" runat="server" />
         <ks:TRadMonthYearPicker ID="rmyp_obdobi" runat="server" OnSelectedDateChanged="rmyp_obdobi_SelectedDateChanged" />
