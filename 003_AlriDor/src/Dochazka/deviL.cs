@@ -11,7 +11,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using static AlriDor.Funkce;
+using AlriDor.Funkce;
 using DocumentFormat.OpenXml.ExtendedProperties;
 using System.Linq.Expressions;
 using Telerik.Web.UI.Calendar;

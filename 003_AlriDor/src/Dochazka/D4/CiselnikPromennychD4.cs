@@ -27,7 +27,7 @@ namespace AlriDor.Dochazka.D4
 
             // Transfer is off when the setting is NE, or when it applies only to agreements and
             // this employment is not one.
-            if (Dochazka.Zamestnanec.ParametryDochazky.ParametryPrenosu.PrenasetOdpracDobu == PrenasetOdpracDobuType.NE
+            if (Dochazka.Zamestnanec.ParametryDochazky.ParametryPrenosu.PrenasetOdpracDobu == PrenasetOdpracDobuType.ne
              || (Dochazka.Zamestnanec.ParametryDochazky.ParametryPrenosu.PrenasetOdpracDobu == PrenasetOdpracDobuType.jen_dohody
               && !Dochazka.Zamestnanec.PracPom.Dohoda))
             {

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using static AlriDor.Dochazka.D4.FunkceD4;
-using static AlriDor.Funkce;
+using AlriDor.Funkce;
 using D=AlriDor.Dochazka.Details;
 using PZ=AlriDor.Funkce.Pracovni_Zarazeni;
 
