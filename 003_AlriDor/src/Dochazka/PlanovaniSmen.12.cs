@@ -10,7 +10,6 @@ using System.Web.Script.Serialization;
 using System.Xml.Serialization;
 using Itenso.TimePeriod;
 using AlriDor.Extensions;
-using System.Linq.Dynamic.Core;
 using Newtonsoft.Json.Linq;
 
 namespace AlriDor.Dochazka

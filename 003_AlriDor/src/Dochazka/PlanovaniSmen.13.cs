@@ -2,7 +2,6 @@ namespace AlriDor.Dochazka
 {
     using Data;
     using System;
-    using System.Linq.Dynamic.Core;
     using System.Web;
     using AlriDor.Extensions;
 

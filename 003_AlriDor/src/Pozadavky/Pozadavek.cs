@@ -15,10 +15,8 @@ using AlriDor.Dochazka;
 using AlriDor.Extensions;
 using AlriDor.Obecne;
 using Itenso.TimePeriod;
-using Syncfusion.DocIO.DLS;
 using DocumentFormat.OpenXml.Office2021.DocumentTasks;
 using Org.BouncyCastle.Crypto.Digests;
-using Syncfusion.DocIO;
 using DocumentFormat.OpenXml.ExtendedProperties;
 using System.Web.UI.WebControls;
 

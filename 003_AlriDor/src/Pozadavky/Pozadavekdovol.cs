@@ -11,13 +11,12 @@ using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Personal;
 using AlriDor.Security;
-using Globals = AlriDor.DataAccess.Globals;
 using Itenso.TimePeriod;
 // ReSharper disable RedundantNameQualifier
 
 namespace AlriDor.Pozadavky
 {
-	[AlriDor.DataAccess.Author("AB", "25.6.2009")]
+	[Author("AB", "25.6.2009")]
     [System.ComponentModel.DataObject]
     public class Pozadavekdovol : Pozadavek.PozadavekZpracovaniAbstract
     {
@@ -1299,7 +1298,7 @@ namespace AlriDor.Pozadavky
                 }
                 else
                 {
-                    AlriDor.DataAccess.ex_absence.Delete((int)poz_id);
+                    ex_absence.Delete((int)poz_id);
                 }
             }
         }

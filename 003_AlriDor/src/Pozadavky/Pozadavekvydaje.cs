@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 
-using Com.Itenso.TimePeriod;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Obecne;

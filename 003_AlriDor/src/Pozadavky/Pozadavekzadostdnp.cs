@@ -9,7 +9,6 @@ using System;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
-using System.Linq.Dynamic.Core;
 
 namespace AlriDor.Pozadavky
 {

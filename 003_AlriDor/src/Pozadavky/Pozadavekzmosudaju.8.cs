@@ -11,7 +11,6 @@ using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Obecne;
-using Microsoft.IdentityModel.Tokens;
 using Telerik.Web.UI;
 
 namespace AlriDor.Pozadavky

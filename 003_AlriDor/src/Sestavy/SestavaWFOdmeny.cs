@@ -1,4 +1,3 @@
-using Syncfusion.Pdf.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Linq;

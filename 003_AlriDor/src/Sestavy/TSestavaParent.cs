@@ -9,7 +9,6 @@ using AlriDor;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using Syncfusion.Pdf.Graphics;
 using Telerik.Windows.Documents.Flow.FormatProviders.Pdf;
 using Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx;
 using Telerik.Windows.Documents.Spreadsheet.Model;

@@ -5,7 +5,6 @@ using AlriDor.Dochazka;
 using AlriDor.Email;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using Syncfusion.XlsIO;
 using System;
 using System.Collections.Generic;
 using System.Data;

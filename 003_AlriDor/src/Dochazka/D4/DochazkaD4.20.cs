@@ -2,7 +2,6 @@ using Itenso.TimePeriod;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
-using Syncfusion.ExcelToPDFConverter;
 using System;
 using System.Collections.Generic;
 using System.Data;

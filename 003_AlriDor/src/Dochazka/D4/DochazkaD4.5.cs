@@ -6,7 +6,6 @@ using AlriDor;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Sluzebky;
-using CurrentSQLServer = AlriDor.CurrentSQLServer;
 using DateTimeExtensions = AlriDor.Extensions.DateTimeExtensions;
 
 namespace AlriDor.Dochazka.D4

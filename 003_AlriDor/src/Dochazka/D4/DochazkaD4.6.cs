@@ -8,8 +8,6 @@ using System.Data;
 using System.Linq;
 using static AlriDor.Dochazka.D4.FunkceD4;
 using AlriDor.Funkce;
-using D=AlriDor.Dochazka.Details;
-using PZ=AlriDor.Funkce.Pracovni_Zarazeni;
 
 namespace AlriDor.Dochazka.D4
 {
