@@ -121,7 +121,7 @@ namespace AlriDor.Dochazka
         public TimeSpan PohotovostTS { get; set; }
         public string PohotovostRozsirene { get { return _zobrCas((int)PohotovostRozsireneTS.TotalMinutes); } }
         public TimeSpan PohotovostRozsireneTS { get; set; }
-        public List<Pohotovost> PohotovostIntervaly { get; set; }
+        public List<Pohotovosti.Pohotovost> PohotovostIntervaly { get; set; }
         public string PohotovostIntervalyProZobrazeni
         {
             get

@@ -789,7 +789,6 @@ namespace AlriDor.Dochazka
         #endregion
 
         public static bool TrasujPlanSmen = false;
-        private static double cacheTimeout = 10d;
 
         #region private funkce převodu barva
         private static System.Drawing.Color AplikujBarvu(string name)

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static AlriDor.Pozadavky.Pozadavekpredpisy;
-using static AlriDor.Pozadavky.Pozadavekpredpisy.StrPozadPredpisVlastnosti;
 using static AlriDor.Pozadavky.WorkflowMaster;
 using static AlriDor.Pozadavky.WorkflowProces;
 

@@ -28,7 +28,7 @@ namespace AlriDor.Pozadavky
         /// </summary>
         public List<Str_porizovak_polozky> Items;
 
-        public List<OdmenySlExtraPolozka> ExtraPolozky { get; set; }
+        public List<Pozadavekodmenysl.OdmenySlExtraPolozka> ExtraPolozky { get; set; }
     }
 
     public class Str_porizovak_polozky

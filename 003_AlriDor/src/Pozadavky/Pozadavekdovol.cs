@@ -18,7 +18,7 @@ namespace AlriDor.Pozadavky
 {
 	[Author("AB", "25.6.2009")]
     [System.ComponentModel.DataObject]
-    public class Pozadavekdovol : Pozadavek.PozadavekZpracovaniAbstract
+    public class Pozadavekdovol : PozadavekZpracovaniAbstract
     {
         public class DnyHod
         {

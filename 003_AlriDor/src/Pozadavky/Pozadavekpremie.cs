@@ -38,7 +38,7 @@ namespace AlriDor.Pozadavky
                 return true;
             }
         }
-        public override (string sqlTxt, List<VelmeZo> parametry) SqlPrikazProZamVPozadavku()
+        public override (string sql, List<VelmeZo> parameters) SqlPrikazProZamVPozadavku()
         {
             // Rows in discussion and archived rows are excluded. parametry is null, so @id_poz has
             // to be bound by the caller.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using AlriDor.Data;
+using AlriDor.Email;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Obecne;

@@ -15,7 +15,6 @@ using Telerik.Web.UI;
 
 namespace AlriDor.Pozadavky
 {
-    [DataObject]
     public partial class Pozadavekzmosudaju : PozadavekZpracovaniAbstract
     {
 

@@ -17,7 +17,6 @@ using Telerik.Web.UI;
 
 namespace AlriDor.Pozadavky
 {
-    [DataObject]
     public partial class Pozadavekzmppv : PozadavekZpracovaniAbstract
     {
         public static List<priplatek> getPriplatky(int id_poz, int? id_pracmist, decimal? os_cislo, short? cislo_pom, DateTime? ke_dni)

@@ -12,7 +12,6 @@ using System.Linq;
 
 namespace AlriDor.Pozadavky
 {
-	[DataObject]
 	public partial class Pozadavekzmppv : PozadavekZpracovaniAbstract
     {
 		#region Konstruktory

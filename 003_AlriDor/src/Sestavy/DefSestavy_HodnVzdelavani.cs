@@ -73,7 +73,7 @@ namespace AlriDor.Sestavy
             return dt;
         }
 
-        protected override DataTable DataBind(SestavaParent.RetrieveArgs args)
+        protected override DataTable DataBind(RetrieveArgs args)
         {
             string Id_ha = args.OAS2;
             int? cis_divize = args.Divize;

@@ -25,7 +25,7 @@ namespace AlriDor.Sestavy
             {
                 stred = "'0'";
             }
-            SestavaParent.RetrieveArgs args = new SestavaParent.RetrieveArgs();
+            RetrieveArgs args = new RetrieveArgs();
             args.DatumOd = datum;
             args.DatumDo = datum.PosledniDen();
             args.OAB1 = casy;
@@ -34,7 +34,7 @@ namespace AlriDor.Sestavy
 
             return Retrieve(args);
         }
-        protected override DataTable DataBind(SestavaParent.RetrieveArgs args)
+        protected override DataTable DataBind(RetrieveArgs args)
         {
             // Minutes per hour; the day's fund from PracdnySvatky is multiplied by this to compare
             // with code lengths held in minutes.

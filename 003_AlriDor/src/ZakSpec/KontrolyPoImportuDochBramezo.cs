@@ -8,6 +8,7 @@ using AlriDor.Dochazka;
 using AlriDor.Sestavy;
 using AlriDor.Extensions;
 using Itenso.TimePeriod;
+using PlanovaciKalendar = AlriDor.Dochazka.PlanovaciKalendar;
 
 namespace AlriDor.ZakSpec
 {

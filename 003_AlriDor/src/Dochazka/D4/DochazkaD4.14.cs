@@ -10,39 +10,6 @@ namespace AlriDor.Dochazka.D4
 {
     public partial class DochazkaD4 : IDochazkaD4
     {
-        private DateTime _od;
-
-        private DateTime _do;
-
-        private int _kod_slc;
-
-        public decimal OsCislo
-        {
-            get;
-        }
-
-        public short CisloPom
-        {
-            get;
-        }
-
-        public DateTime DatOd
-        {
-            get;
-        }
-
-        public DateTime DatDo
-        {
-            get;
-        }
-
-        public DateTime Obdobi
-        {
-            get;
-        }
-
-        public List<DchKod> DchKody { get; set; }
-
         private void _speciality(List<Dch_SumaceD4> zpr, ref List<Dch_SumaceD4> spec)
         {
             if (!IsEltavel)

@@ -462,7 +462,7 @@ namespace AlriDor.Dochazka.D4
         /// </summary>
         /// <param name="pruchod">Příchod.</param >
         /// <returns>Celý interval směny</returns>
-        public IntervalSPrirazenim GetIntervalSmeny(Str_Dch_Casy pruchod)
+        public IntervalSPrirazenim GetIntervalSmeny(Dch_Casy.Str_Dch_Casy pruchod)
         {
             // The pass must be set before the preparation, and the steps must run in this order to
             // fill the whole-shift list that is searched.

@@ -20,7 +20,7 @@ namespace AlriDor.Dochazka.D4
         private List<Str_dch_den_suma> DenniSumyObdobi = new List<Str_dch_den_suma>();
         private StravnePelberexD4 _stravnePelberex = new StravnePelberexD4();
         private List<int> _kod_home_office = new List<int>();        
-        private List<Pohotovost> _pohotovostiZadane = new List<Pohotovost>();
+        private List<Pohotovosti.Pohotovost> _pohotovostiZadane = new List<Pohotovosti.Pohotovost>();
         private List<int> _kody_vynuceni_poznamky = new List<int>();
         private List<DchDenRucneD4> RizikoPorizovaniData = new List<DchDenRucneD4>();
 

@@ -1,3 +1,4 @@
+using static AlriDor.ZakSpec.DochImportPruchodu.DochImportPruchodu;
 namespace AlriDor.ZakSpec.DochImportPruchodu;
 
 public static class DochazkaNameExtensions

@@ -3,6 +3,8 @@ using System;
 
 using AlriDor.Data;
 using AlriDor.Funkce;
+using static AlriDor.Dochazka.Dch_Casy;
+using static AlriDor.ZakSpec.DochImportPruchodu.DochImportPruchodu;
 
 namespace AlriDor.ZakSpec.DochImportPruchodu
 {
