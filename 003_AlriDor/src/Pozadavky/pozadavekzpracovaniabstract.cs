@@ -1,6 +1,7 @@
 namespace AlriDor.Pozadavky
 {
     using System;
+    using ExpressionEvaluator;
     using System.Collections.Generic;
     using System.Collections.Specialized;
     using System.Data;

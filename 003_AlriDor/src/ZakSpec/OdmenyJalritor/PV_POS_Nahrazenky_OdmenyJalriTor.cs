@@ -6,7 +6,6 @@ using System.Text;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using ExpressionEvaluator.Extended;
 using AlriDor;
 using AlriDor.Data;
 using AlriDor.Extensions;
