@@ -13,7 +13,6 @@ using System.Web.UI.HtmlControls;
 using System.ServiceModel;
 using System.Xml.Serialization;
 using Telerik.Web.UI;
-using Telerik.Web.UI.GridExcelBuilder;
 
 namespace AlriDor.Pozadavky
 {

@@ -6,7 +6,6 @@ using AlriDor.ZakSpec.OdmenyJalritor;
 
 namespace AlriDor.Pozadavky
 {
-    using Globals = Data.Globals;
 
   /// <summary>
   /// Workflow request for bonus templates. Each state change is copied into the template's pt_s_

@@ -11,7 +11,6 @@ using AlriDor.Security;
 
 namespace AlriDor.Pozadavky
 {
-    using Globals = Data.Globals;
 
     /// <summary>
     /// Onboarding request. The employee it concerns is stored as the workflow values koho_osc and

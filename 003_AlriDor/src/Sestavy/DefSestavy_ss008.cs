@@ -9,7 +9,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Telerik.Web.UI;
-using Telerik.Web.UI.GridExcelBuilder;
 using AlriDor;
 using AlriDor.Ciselniky;
 using AlriDor.Data;

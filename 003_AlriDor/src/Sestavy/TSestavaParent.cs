@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.OleDb;
 using Telerik.Web.UI;
-using Telerik.Web.UI.GridExcelBuilder;
-using Telerik.Web.UI.ExportInfrastructure;
 using AlriDor;
 using AlriDor.Data;
 using AlriDor.Extensions;
