@@ -531,5 +531,9 @@ namespace AlriDor.Pozadavky
         druhy_pulden = 2,
         interval_casovy = 3,
         doba = 4,
+        /// <summary>
+        /// Not known: the request has no half day and its code no way of entry.
+        /// </summary>
+        Nespecifikovano = -1,
     }
 }

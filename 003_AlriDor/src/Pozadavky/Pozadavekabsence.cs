@@ -2027,7 +2027,7 @@ namespace AlriDor.Pozadavky {
 		private static decimal _hodNaPozadavcich(decimal os_cislo, Int16 cislo_pom, DateTime obd_od, DateTime obd_do, int kod, string sys_stavy, int? id_poz_nazapocitavat) {
 			decimal hodin = 0;
 			DateTime obdobi_do = obd_do.PosledniDen();
-			List<workfl_absence> lstpozadavky = workfl_absence.Retrieve(null, 0, kod.ToString(), TypKodu.Filtr_dch_kod, obd_od, obdobi_do, "vse", sys_stavy, os_cislo.ToString(), null, null, false, null, false);
+			List<workfl_absence> lstpozadavky = workfl_absence.Retrieve(null, 0, kod.ToString(), TypKodu.Dochazkovy, obd_od, obdobi_do, "vse", sys_stavy, os_cislo.ToString(), null, null, false, null, false);
 			foreach (workfl_absence item in lstpozadavky) {
 				if (id_poz_nazapocitavat != null)
 					if (item.id_poz == id_poz_nazapocitavat)
