@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using AlriDor.Data;
-using System.Linq.Dynamic;
 using System.Linq;
 using AlriDor.Obecne;
 using System.Text.RegularExpressions;

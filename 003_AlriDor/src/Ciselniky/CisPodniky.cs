@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq.Dynamic;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Obecne;
