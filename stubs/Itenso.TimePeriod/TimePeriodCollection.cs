@@ -15,7 +15,6 @@ namespace Itenso.TimePeriod
     public interface ITimePeriodCollection : ITimePeriodContainer
     {
         TimeSpan TotalDuration { get; }
-        bool HasOverlaps();
         bool HasGaps();
         bool HasOverlapPeriods(ITimePeriod test);
         ITimePeriodCollection IntersectionPeriods(DateTime test);
@@ -146,16 +145,6 @@ namespace Itenso.TimePeriod
         IEnumerator IEnumerable.GetEnumerator()
         {
             return GetEnumerator();
-        }
-
-        /// <summary>True when two of the periods share more than a touching moment.</summary>
-        public bool HasOverlaps()
-        {
-            for (int i = 0; i < periods.Count; i++)
-                for (int j = i + 1; j < periods.Count; j++)
-                    if (periods[i].OverlapsWith(periods[j]))
-                        return true;
-            return false;
         }
 
         /// <summary>True when some moment between Start and End lies in none of the periods.</summary>

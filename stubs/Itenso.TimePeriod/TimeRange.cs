@@ -77,13 +77,6 @@ namespace Itenso.TimePeriod
             IsReadOnly = isReadOnly;
         }
 
-        public TimeRange(DateTime start, TimeSpan duration, bool isReadOnly = false)
-            : this(start, duration < TimeSpan.Zero ? start : start + duration, isReadOnly)
-        {
-            if (duration < TimeSpan.Zero)
-                Setup(start + duration, start);
-        }
-
         public TimeRange(ITimePeriod copy) : this(copy.Start, copy.End, copy.IsReadOnly)
         {
         }
