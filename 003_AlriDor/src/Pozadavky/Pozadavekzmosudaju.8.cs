@@ -11,12 +11,10 @@ using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Obecne;
-using Microsoft.IdentityModel.Tokens;
 using Telerik.Web.UI;
 
 namespace AlriDor.Pozadavky
 {
-    [DataObject]
     public partial class Pozadavekzmosudaju : PozadavekZpracovaniAbstract
     {
 
