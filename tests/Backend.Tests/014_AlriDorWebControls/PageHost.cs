@@ -28,6 +28,7 @@ namespace Backend.Tests.WebControls
             System.IO.Directory.CreateDirectory(bin);
             foreach (string dll in System.IO.Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
                 File.Copy(dll, Path.Combine(bin, Path.GetFileName(dll)), true);
+            File.Copy(typeof(PageHost).Assembly.Location, Path.Combine(bin, Path.GetFileName(typeof(PageHost).Assembly.Location)), true);
             return (PageHost)ApplicationHost.CreateApplicationHost(typeof(PageHost), "/", Directory);
         }
 
