@@ -66,6 +66,8 @@ namespace AjaxControlToolkit
         public string ContextKey { get { return (string)ViewState["ContextKey"] ?? ""; } set { ViewState["ContextKey"] = value; } }
         public string CompletionListCssClass { get; set; }
         public string OnClientItemSelected { get; set; }
+        public string OnClientPopulated { get; set; }
+        public string CompletionListElementID { get; set; }
     }
 
     public class CollapsiblePanelExtender : ExtenderControlBase

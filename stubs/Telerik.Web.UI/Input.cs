@@ -197,7 +197,7 @@ namespace Telerik.Web.UI
             set { SelectedDate = value == null || value is DBNull ? (DateTime?)null : Convert.ToDateTime(value, Culture); }
         }
 
-        /// <summary>Raised by a post back that changed the date, before TextChanged.</summary>
+        /// <summary>Raised, with TextChanged, by a post back that changed the date.</summary>
         internal event EventHandler<Telerik.Web.UI.Calendar.SelectedDateChangedEventArgs> DateChanged;
 
         public override string Text
@@ -216,13 +216,19 @@ namespace Telerik.Web.UI
             return null;
         }
 
+        private DateTime? _oldDate;
+
         protected override bool LoadPostText(string posted)
         {
-            DateTime? old = SelectedDate;
+            _oldDate = SelectedDate;
             SelectedDate = ParseDate(posted);
-            if (old == SelectedDate) return false;
-            DateChanged?.Invoke(this, new Telerik.Web.UI.Calendar.SelectedDateChangedEventArgs(old, SelectedDate));
-            return true;
+            return _oldDate != SelectedDate;
+        }
+
+        protected override void OnTextChanged(EventArgs e)
+        {
+            DateChanged?.Invoke(this, new Telerik.Web.UI.Calendar.SelectedDateChangedEventArgs(_oldDate, SelectedDate));
+            base.OnTextChanged(e);
         }
     }
 }

@@ -313,6 +313,8 @@ namespace Telerik.Web.UI
     }
 
     /// <summary>A column of a responsive layout: a plain div holding its content.</summary>
+    [ParseChildren(false)]
+    [PersistChildren(true)]
     public partial class LayoutColumn : WebControl
     {
         public LayoutColumn() : base(HtmlTextWriterTag.Div) { }

@@ -202,11 +202,24 @@ namespace Telerik.Web.UI
         }
     }
 
-    /// <summary>Panels stacked one under another; the items are its child controls.</summary>
+    /// <summary>Panels stacked one under another.</summary>
     public class RadPanelBar : RadWebControl
     {
         public RadPanelBar() : base(HtmlTextWriterTag.Div) { }
-        public IList<RadPanelItem> Items { get { EnsureChildControls(); return Controls.OfType<RadPanelItem>().ToList(); } }
+
+        [PersistenceMode(PersistenceMode.InnerProperty)]
+        public List<RadPanelItem> Items { get; } = new List<RadPanelItem>();
+
+        protected override void CreateChildControls()
+        {
+            foreach (var i in Items) Controls.Add(i);
+        }
+
+        protected override void OnInit(EventArgs e)
+        {
+            base.OnInit(e);
+            EnsureChildControls();
+        }
     }
 
     public class ClientExportPdfSettings

@@ -14,6 +14,8 @@ using System.Web.UI.WebControls;
 namespace Telerik.Web.UI
 {
     /// <summary>Responsive visibility of a layout row or column, per screen size.</summary>
+    [ParseChildren(false)]
+    [PersistChildren(true)]
     public class LayoutRow : WebControl
     {
         public LayoutRow() : base(HtmlTextWriterTag.Div) { }

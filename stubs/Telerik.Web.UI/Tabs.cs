@@ -121,6 +121,8 @@ namespace Telerik.Web.UI
         }
     }
 
+    [ParseChildren(false)]
+    [PersistChildren(true)]
     public class RadPageView : WebControl, INamingContainer
     {
         public RadPageView() : base(HtmlTextWriterTag.Div) { }
@@ -148,6 +150,8 @@ namespace Telerik.Web.UI
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
+    [ParseChildren(false)]
+    [PersistChildren(true)]
     public class RadMultiPage : RadWebControl
     {
         public RadMultiPage() : base(HtmlTextWriterTag.Div) { PageViews = new PageViewCollection(this); }
