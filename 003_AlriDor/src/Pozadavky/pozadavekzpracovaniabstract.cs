@@ -1,6 +1,7 @@
 namespace AlriDor.Pozadavky
 {
     using System;
+    using ExpressionEvaluator;
     using System.Collections.Generic;
     using System.Collections.Specialized;
     using System.Data;
@@ -16,6 +17,7 @@ namespace AlriDor.Pozadavky
     using AlriDor.Ciselniky;
     using AlriDor.Data;
     using AlriDor.Exceptions;
+    using ExpressionEvaluator;
     using AlriDor.Extensions;
     using AlriDor.Obecne;
     using AlriDor.OrgStru;
