@@ -293,6 +293,8 @@ namespace Telerik.Web.UI
             Add(new GridSortExpression(parts[0], parts.Length > 1 && parts[1].Equals("DESC", StringComparison.OrdinalIgnoreCase) ? GridSortOrder.Descending : GridSortOrder.Ascending));
         }
 
+        public void AddSortExpression(GridSortExpression expression) { Add(expression); }
+
         public string GetSortString() { return string.Join(", ", this.Where(s => s.SortOrder != GridSortOrder.None).Select(s => s.ToString())); }
     }
 
