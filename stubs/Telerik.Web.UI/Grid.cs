@@ -263,6 +263,21 @@ namespace Telerik.Web.UI
             base.AddAttributesToRender(writer);
         }
 
+        /// <summary>The content of a cell for an export: its controls' HTML, inputs as their text, buttons left out
+        /// (in the header, where they sort, their text stays).</summary>
+        private static string ExportCellContent(TableCell cell, bool header)
+        {
+            var sw = new StringWriter();
+            using (var w = new HtmlTextWriter(sw))
+                foreach (Control c in cell.Controls)
+                {
+                    if (c is IButtonControl) { if (header) w.Write(((IButtonControl)c).Text); continue; }
+                    if (c is IEditableTextControl) w.WriteEncodedText(((ITextControl)c).Text);
+                    else c.RenderControl(w);
+                }
+            return sw.ToString();
+        }
+
         /// <summary>The grid's table for an export: the rendered HTML of the header and data rows.</summary>
         internal string RenderForExport()
         {
@@ -280,9 +295,7 @@ namespace Telerik.Web.UI
                         var cell = item.Cells[i];
                         OwnerGrid?.RaiseExportCellFormatting(cell, i < cols.Count ? cols[i] : null);
                         w.RenderBeginTag(item is GridHeaderItem ? HtmlTextWriterTag.Th : HtmlTextWriterTag.Td);
-                        string text = cell.Text;
-                        if (text.Length == 0) foreach (Control c in cell.Controls) if (c is ITextControl t) text += HttpUtility.HtmlEncode(t.Text); else if (c is IButtonControl b) text += HttpUtility.HtmlEncode(b.Text);
-                        w.Write(text);
+                        w.Write(cell.Text.Length > 0 ? cell.Text : ExportCellContent(cell, item is GridHeaderItem));
                         w.RenderEndTag();
                     }
                     w.RenderEndTag();
@@ -672,8 +685,7 @@ namespace Telerik.Web.UI
             response.ContentEncoding = Encoding.UTF8;
             response.AddHeader("Content-Disposition", "attachment; filename=" + HttpUtility.UrlPathEncode(ExportSettings.FileName) + ".xls");
             response.Write(args.ExportOutput);
-            response.Flush();
-            Context.ApplicationInstance?.CompleteRequest();
+            response.End();
         }
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)

@@ -34,6 +34,24 @@ namespace Telerik.Web.UI
             if (!VisibleOnPageLoad) Style[HtmlTextWriterStyle.Display] = "none";
             base.Render(writer);
         }
+
+        protected override void RenderContents(HtmlTextWriter writer)
+        {
+            if (!string.IsNullOrEmpty(Title))
+            {
+                writer.RenderBeginTag(HtmlTextWriterTag.H3);
+                writer.WriteEncodedText(Title);
+                writer.RenderEndTag();
+            }
+            if (!string.IsNullOrEmpty(NavigateUrl))
+            {
+                writer.AddAttribute(HtmlTextWriterAttribute.Src, ResolveClientUrl(NavigateUrl));
+                writer.AddAttribute(HtmlTextWriterAttribute.Name, ClientID + "_frame");
+                writer.RenderBeginTag(HtmlTextWriterTag.Iframe);
+                writer.RenderEndTag();
+            }
+            base.RenderContents(writer);
+        }
     }
 
     public class RadWindowManager : RadWindow
