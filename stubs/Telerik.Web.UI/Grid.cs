@@ -419,7 +419,7 @@ namespace Telerik.Web.UI
         internal void RaiseItemCreated(RadMenuItem item) { ItemCreated?.Invoke(this, new RadMenuEventArgs(item)); }
     }
 
-    public class RadGrid : RadWebControl, IPostBackEventHandler
+    public class RadGrid : RadWebControl, IPostBackEventHandler, IPostBackDataHandler
     {
         public const string EditCommandName = "Edit";
         public const string UpdateCommandName = "Update";
@@ -518,6 +518,7 @@ namespace Telerik.Web.UI
 
         protected override void OnPreRender(EventArgs e)
         {
+            if (ClientSettings.Selecting.AllowRowSelect) Page?.RegisterRequiresPostBack(this);
             if (!_bound) Bind(Page != null && Page.IsPostBack ? GridRebindReason.PostBackEvent : GridRebindReason.InitialLoad);
             foreach (var c in HeaderContextMenu.Items) HeaderContextMenu.RaiseItemCreated(c);
             base.OnPreRender(e);
@@ -686,6 +687,45 @@ namespace Telerik.Web.UI
             response.AddHeader("Content-Disposition", "attachment; filename=" + HttpUtility.UrlPathEncode(ExportSettings.FileName) + ".xls");
             response.Write(args.ExportOutput);
             response.End();
+        }
+
+        private string SelectionFieldName { get { return UniqueID + "$selected"; } }
+
+        /// <summary>With ClientSettings.Selecting.AllowRowSelect a click on a row selects it in the browser; the selected
+        /// item indexes come back in a hidden field.</summary>
+        bool IPostBackDataHandler.LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection)
+        {
+            string posted = postCollection[SelectionFieldName];
+            if (posted == null || !ClientSettings.Selecting.AllowRowSelect) return false;
+            var indexes = posted.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
+            bool changed = !indexes.OrderBy(i => i).SequenceEqual(MasterTableView.SelectedIndexes.OrderBy(i => i));
+            MasterTableView.SelectedIndexes.Clear();
+            MasterTableView.SelectedIndexes.AddRange(indexes);
+            return changed;
+        }
+
+        void IPostBackDataHandler.RaisePostDataChangedEvent() { SelectedIndexChanged?.Invoke(this, EventArgs.Empty); }
+
+        protected override void RenderContents(HtmlTextWriter writer)
+        {
+            if (ClientSettings.Selecting.AllowRowSelect)
+            {
+                string field = ClientID + "_selected";
+                foreach (var item in Items)
+                {
+                    item.Attributes["onclick"] = "(function(r,h,i,m){var a=h.value?h.value.split(','):[];var k=a.indexOf(i);"
+                        + "if(k<0){if(!m)a=[];a.push(i);}else a.splice(k,1);h.value=a.join(',');})(this,document.getElementById('" + field + "'),'"
+                        + item.ItemIndex + "'," + (AllowMultiRowSelection ? "true" : "false") + ")";
+                    if (item.Selected) item.CssClass = (item.CssClass + " rgSelectedRow").Trim();
+                }
+                writer.AddAttribute(HtmlTextWriterAttribute.Type, "hidden");
+                writer.AddAttribute(HtmlTextWriterAttribute.Id, field);
+                writer.AddAttribute(HtmlTextWriterAttribute.Name, SelectionFieldName);
+                writer.AddAttribute(HtmlTextWriterAttribute.Value, string.Join(",", Items.Where(i => i.Selected).Select(i => i.ItemIndex)));
+                writer.RenderBeginTag(HtmlTextWriterTag.Input);
+                writer.RenderEndTag();
+            }
+            base.RenderContents(writer);
         }
 
         protected override void AddAttributesToRender(HtmlTextWriter writer)
