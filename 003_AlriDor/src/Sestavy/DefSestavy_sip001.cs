@@ -80,6 +80,18 @@ namespace AlriDor.Sestavy
         }
 
         /// <summary>
+        /// One row per person and contract with the other income (variant 4, as the columns hold
+        /// cislo_pom and ost_prijem), over all companies and within the user's row rights; a list of
+        /// cost centres in KmenStr keeps their employees only.
+        /// </summary>
+        protected override DataTable DataBind(RetrieveArgs args)
+        {
+            List<string> strediska = (args.KmenStr ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(aa => aa.Trim().Trim('\'')).ToList();
+            return Nacteni(true, 4, args.DatumOd, args.DatumDo, 0, int.MaxValue)
+                .Where(aa => strediska.Count == 0 || strediska.Contains((aa.kmen_str ?? "").Trim())).ToList().ToDataTable();
+        }
+
+        /// <summary>
         /// Column layout of the report. Nazev must match the property names of
         /// StrDefSestavy_sip001. soczav and zdrzav are hidden because they hold company-wide totals
         /// repeated on every row, not per-person amounts.
