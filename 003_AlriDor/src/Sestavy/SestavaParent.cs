@@ -213,12 +213,13 @@ namespace AlriDor.Sestavy
 
     public class SestavaSloupce : List<SestavaSloupec>
     {
-        public void Add(string nazev, Type typ)
+        public SestavaSloupce Add(string nazev, Type typ)
         {
             SestavaSloupec nw = new SestavaSloupec();
             nw.Nazev = nazev;
             nw.Typ = typ;
             base.Add(nw);
+            return this;
         }
 
         public void Add(string nazev, string hlavicka, Type typ)
@@ -230,13 +231,14 @@ namespace AlriDor.Sestavy
             base.Add(nw);
         }
 
-        public void Add(string nazev, Type typ, string expression)
+        public SestavaSloupce Add(string nazev, Type typ, string expression)
         {
             SestavaSloupec nw = new SestavaSloupec();
             nw.Nazev = nazev;
             nw.Typ = typ;
             nw.Expression = expression;
             base.Add(nw);
+            return this;
         }
     }
 }
