@@ -17,6 +17,7 @@ namespace AlriDor.Pozadavky
     using AlriDor.Ciselniky;
     using AlriDor.Data;
     using AlriDor.Exceptions;
+    using ExpressionEvaluator;
     using AlriDor.Extensions;
     using AlriDor.Obecne;
     using AlriDor.OrgStru;

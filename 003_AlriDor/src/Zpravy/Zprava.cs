@@ -27,7 +27,21 @@ namespace AlriDor.Zpravy
             Disk = 3,
             Ftp = 4,
             AplikačníServer = 5,
-            DatováSchránka = 6
+            DatováSchránka = 6,
+            typEmail = Email,
+            e_mail = Email,
+            typTestEmail = 10
+        }
+
+        /// <summary>
+        /// Stav zprávy (sloupec stav), jak jej popisuje AddToDataRow; 0 = vyřízená.
+        /// </summary>
+        public enum StavZpravy
+        {
+            Ceka = 1,
+            Nedoruceno = 2,
+            Odeslano = 3,
+            Doruceno = 4
         }
 
         internal int _id;
