@@ -51,7 +51,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
         private string subDir = string.Empty;
         private const string _dir_importovano = "importovano";
         private string dirImportovano = string.Empty;
-        private Excel XlsDokument { get; set; }
+        private Xls XlsDokument { get; set; }
         private DateTime obdobi;
         private LoggingBasePT _logovani;
         private SablonaPTCollection SablonyAll;
@@ -73,7 +73,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             files_short = new List<string>();
             files_long_was = new List<string>();
             files_short_was = new List<string>();
-            XlsDokument = new Excel();
+            XlsDokument = new Xls();
             SablonyAll = new SablonaPTCollection();
             _logovani = new LoggingBasePT();
             _nactiNazvySouboruProImport();
@@ -736,15 +736,15 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             {
                 decimal os_cislo = 0;
                 
-                if (!decimal.TryParse(XlsDokument.ActiveWorkSheet.Range[string.Format("A{0}", rowIndex)].Value, out decimal os_cislo1))
+                if (!decimal.TryParse(XlsDokument.WorkSheetActive.Range[string.Format("A{0}", rowIndex)].Value, out decimal os_cislo1))
                 {
                     break;
                 }
 
                 os_cislo = os_cislo1;
 
-                decimal? castka_ocbs = F_String.StrDecNum(XlsDokument.ActiveWorkSheet.Range[string.Format("B{0}", rowIndex)].Value);
-                decimal? castka_obcr = F_String.StrDecNum(XlsDokument.ActiveWorkSheet.Range[string.Format("C{0}", rowIndex)].Value);
+                decimal? castka_ocbs = F_String.StrDecNum(XlsDokument.WorkSheetActive.Range[string.Format("B{0}", rowIndex)].Value);
+                decimal? castka_obcr = F_String.StrDecNum(XlsDokument.WorkSheetActive.Range[string.Format("C{0}", rowIndex)].Value);
 
                 if (castka_ocbs.HasValue)
                 {
@@ -796,23 +796,23 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             {
                 decimal? castka = 0;
 
-                string stredisko = XlsDokument.ActiveWorkSheet.Range[string.Format("A{0}", rowIndex)].Value;
+                string stredisko = XlsDokument.WorkSheetActive.Range[string.Format("A{0}", rowIndex)].Value;
 
                 if (string.IsNullOrEmpty(stredisko))
                 {
                     break;
                 }
 
-                string sablona = XlsDokument.ActiveWorkSheet.Range[string.Format("B{0}", rowIndex)].Value;
-                castka = F_String.StrDecNum(XlsDokument.ActiveWorkSheet.Range[string.Format("C{0}", rowIndex)].Value);
+                string sablona = XlsDokument.WorkSheetActive.Range[string.Format("B{0}", rowIndex)].Value;
+                castka = F_String.StrDecNum(XlsDokument.WorkSheetActive.Range[string.Format("C{0}", rowIndex)].Value);
 
                 if(!castka.HasValue)
                 {
                     throw new Exception(string.Format("Pole pro částku v souboru: {0} na řádku: {1} a sloupci C nevyplněno", fatr.FilePath, rowIndex));
                 }
 
-                string srazit_jenom_oc = XlsDokument.ActiveWorkSheet.Range[string.Format("D{0}", rowIndex)].Value;
-                string srazit_krome_oc = XlsDokument.ActiveWorkSheet.Range[string.Format("E{0}", rowIndex)].Value;
+                string srazit_jenom_oc = XlsDokument.WorkSheetActive.Range[string.Format("D{0}", rowIndex)].Value;
+                string srazit_krome_oc = XlsDokument.WorkSheetActive.Range[string.Format("E{0}", rowIndex)].Value;
 
                 ImportPTOdmenyProcessOneArgs arg1 = new ImportPTOdmenyProcessOneArgs()
                 {
@@ -960,12 +960,12 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
 
             if (fatr.Varianta.ReferencniPolozkaPremTabulky == ReferencniPolozkaEnum.CisloPM)
             {
-                cis_pmist_used = XlsDokument.ActiveWorkSheet.Range["B4"].Value;
+                cis_pmist_used = XlsDokument.WorkSheetActive.Range["B4"].Value;
                 PremTabulkaPT.Delete(cis_pmist_used);
             }
             else if(fatr.Varianta.ReferencniPolozkaPremTabulky == ReferencniPolozkaEnum.OsCislo)
             {
-                os_cislo_used = Convert.ToDecimal(XlsDokument.ActiveWorkSheet.Range["B3"].Value);
+                os_cislo_used = Convert.ToDecimal(XlsDokument.WorkSheetActive.Range["B3"].Value);
                 PremTabulkaPT.Delete(os_cislo_used.Value);
             }
 
@@ -973,14 +973,14 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             {
                 decimal? os_cislo = 0;
 
-                if (!decimal.TryParse(XlsDokument.ActiveWorkSheet.Range[string.Format("C{0}", rowIndex)].Value, out decimal os_cislo1))
+                if (!decimal.TryParse(XlsDokument.WorkSheetActive.Range[string.Format("C{0}", rowIndex)].Value, out decimal os_cislo1))
                 {
                     break;
                 }
 
                 os_cislo = os_cislo1;
 
-                decimal? castka = F_String.StrDecNum(XlsDokument.ActiveWorkSheet.Range[string.Format("D{0}", rowIndex)].Value);
+                decimal? castka = F_String.StrDecNum(XlsDokument.WorkSheetActive.Range[string.Format("D{0}", rowIndex)].Value);
 
                 if (!castka.HasValue)
                 {
@@ -1049,14 +1049,14 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             {
                 decimal? castka = 0;
 
-                string stredisko = XlsDokument.ActiveWorkSheet.Range[string.Format("A{0}", rowIndex)].Value;
+                string stredisko = XlsDokument.WorkSheetActive.Range[string.Format("A{0}", rowIndex)].Value;
 
                 if (string.IsNullOrEmpty(stredisko))
                 {
                     break;
                 }               
 
-                castka = F_String.StrDecNum(XlsDokument.ActiveWorkSheet.Range[string.Format("B{0}", rowIndex)].Value);
+                castka = F_String.StrDecNum(XlsDokument.WorkSheetActive.Range[string.Format("B{0}", rowIndex)].Value);
 
                 if (!castka.HasValue)
                 {
@@ -1140,7 +1140,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             {
                 decimal? castka = 0;
 
-                string stredisko = XlsDokument.ActiveWorkSheet.Range[string.Format("A{0}", rowIndex)].Value;
+                string stredisko = XlsDokument.WorkSheetActive.Range[string.Format("A{0}", rowIndex)].Value;
 
                 if (string.IsNullOrEmpty(stredisko))
                 {
@@ -1171,7 +1171,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                         polozka = "pohledavkyvsminobd";
                     }
 
-                    castka = F_String.StrDecNum(XlsDokument.ActiveWorkSheet.Range[string.Format("{0}{1}", capitalChar, rowIndex)].Value);
+                    castka = F_String.StrDecNum(XlsDokument.WorkSheetActive.Range[string.Format("{0}{1}", capitalChar, rowIndex)].Value);
 
                     if (!castka.HasValue)
                     {
@@ -1214,7 +1214,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             {
                 decimal? castka = 0;
 
-                if (!decimal.TryParse(XlsDokument.ActiveWorkSheet.Range[string.Format("A{0}", rowIndex)].Value, out decimal os_cislo))
+                if (!decimal.TryParse(XlsDokument.WorkSheetActive.Range[string.Format("A{0}", rowIndex)].Value, out decimal os_cislo))
                 {
                     break;
                 }
@@ -1240,7 +1240,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                         polozka = "obratpokorekci";
                     }
 
-                    castka = F_String.StrDecNum(XlsDokument.ActiveWorkSheet.Range[string.Format("{0}{1}", capitalChar, rowIndex)].Value);
+                    castka = F_String.StrDecNum(XlsDokument.WorkSheetActive.Range[string.Format("{0}{1}", capitalChar, rowIndex)].Value);
 
                     if (!castka.HasValue)
                     {
@@ -1279,7 +1279,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             {
                 decimal? castka = 0;
 
-                string stredisko = XlsDokument.ActiveWorkSheet.Range[string.Format("A{0}", rowIndex)].Value;
+                string stredisko = XlsDokument.WorkSheetActive.Range[string.Format("A{0}", rowIndex)].Value;
 
                 if (string.IsNullOrEmpty(stredisko))
                 {
@@ -1310,7 +1310,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                         polozka = "obratpokorekci";
                     }
                     
-                    castka = F_String.StrDecNum(XlsDokument.ActiveWorkSheet.Range[string.Format("{0}{1}", capitalChar, rowIndex)].Value);
+                    castka = F_String.StrDecNum(XlsDokument.WorkSheetActive.Range[string.Format("{0}{1}", capitalChar, rowIndex)].Value);
 
                     if (!castka.HasValue)
                     {
@@ -1351,7 +1351,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             {
                 decimal? castka = 0;
 
-                if (!decimal.TryParse(XlsDokument.ActiveWorkSheet.Range[string.Format("A{0}", rowIndex)].Value, out decimal os_cislo))
+                if (!decimal.TryParse(XlsDokument.WorkSheetActive.Range[string.Format("A{0}", rowIndex)].Value, out decimal os_cislo))
                 {
                     break;
                 }
@@ -1377,7 +1377,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                         polozka = "obratpokorekci";
                     }
 
-                    castka = F_String.StrDecNum(XlsDokument.ActiveWorkSheet.Range[string.Format("{0}{1}", capitalChar, rowIndex)].Value);
+                    castka = F_String.StrDecNum(XlsDokument.WorkSheetActive.Range[string.Format("{0}{1}", capitalChar, rowIndex)].Value);
 
                     if (!castka.HasValue)
                     {
@@ -1492,20 +1492,20 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                 string duvod = null;
                 decimal os_cislo = 0;
                 
-                if (!decimal.TryParse(XlsDokument.ActiveWorkSheet.Range[string.Format("A{0}", rowIndex)].Value, out decimal os_cislo0))
+                if (!decimal.TryParse(XlsDokument.WorkSheetActive.Range[string.Format("A{0}", rowIndex)].Value, out decimal os_cislo0))
                 {
                     break;
                 }
 
                 os_cislo = os_cislo0;
 
-                decimal? castka = F_String.StrDecNum(XlsDokument.ActiveWorkSheet.Range[string.Format("B{0}", rowIndex)].Value);
+                decimal? castka = F_String.StrDecNum(XlsDokument.WorkSheetActive.Range[string.Format("B{0}", rowIndex)].Value);
 
                 if (castka.HasValue)
                 {
                     if (vcetne_duvodu)
                     {
-                        duvod = XlsDokument.ActiveWorkSheet.Range[string.Format("C{0}", rowIndex)].Value;
+                        duvod = XlsDokument.WorkSheetActive.Range[string.Format("C{0}", rowIndex)].Value;
                         duvod = duvod.SafeTrim();
                         if (duvod == "")
                         {
