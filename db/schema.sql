@@ -112,3 +112,96 @@ CREATE TABLE webapi_users (
     konektor  varchar(64),
     ch        varchar(128)
 );
+
+-- Attendance codes (Globals.DchKody, CisDchKody): ident, ident2, ident3 say what a code is
+-- (1 arrival, 2 break, 3 departure, 7 worked time, 500-599 absences, 521 leave...).
+CREATE TABLE dch_kody (
+    vyr_kod          smallint NOT NULL PRIMARY KEY,
+    nazev            varchar(60),
+    zkratka          varchar(10),
+    mzd_kod1         smallint,
+    mzd_kod2         smallint,
+    mzd_kod3         smallint,
+    sumace           smallint,
+    ident            smallint,
+    ident2           smallint,
+    ident3           smallint,
+    prenaset         smallint,
+    kalendar         smallint,
+    plan_smen        smallint,
+    terminal         smallint,
+    mes_sumace       smallint,
+    prestavka        smallint,
+    prestavka_rucni  smallint,
+    strava           smallint,
+    barva_back       varchar(20),
+    barva_fore       varchar(20),
+    term_poradi      smallint,
+    zpusob           char(1),
+    podniky          varchar(255),
+    druhy_pom        varchar(255),
+    evidencni        smallint,
+    ext_terminal     varchar(40),
+    platnost_do      date,
+    ppd              smallint
+);
+
+-- Absences of requests, rewritten on each state change of the request (Pozadavky.workfl_absence).
+CREATE TABLE workfl_absence (
+    os_cislo        numeric(10,0) NOT NULL,
+    cislo_pom       smallint NOT NULL,
+    mzd_kod         integer,
+    dch_kod         integer,
+    dat_od          date NOT NULL,
+    dat_do          date,
+    cas_od          timestamp,
+    cas_do          timestamp,
+    dny             numeric(8,2),
+    hodiny          numeric(8,2),
+    doba            integer,
+    stav            varchar(20),
+    sys_stav        char(1),
+    popis           varchar(255),
+    workfl_proc_id  integer,
+    id_poz          integer NOT NULL,
+    archiv          char(1)
+);
+
+-- Vehicles for business trips and their reservations (Sluzebky.SlcVozidla).
+CREATE TABLE slc_vozidla (
+    spz              varchar(20) NOT NULL PRIMARY KEY,
+    druh             varchar(3),
+    nazev            varchar(60),
+    os_cislo         numeric(10,0),
+    phm              varchar(20),
+    prum_spotreba    numeric(6,2),
+    spotreba_mesto   numeric(6,2),
+    spotreba_mimo    numeric(6,2),
+    ph2              varchar(20),
+    spotr_komb2      numeric(6,2),
+    spotr_mesto2     numeric(6,2),
+    spotr_mimo2      numeric(6,2),
+    pov_ruc          varchar(40),
+    pov_ruc_do       date,
+    hav_poj          varchar(40),
+    hav_poj_do       date,
+    ext_id           integer,
+    ext_id_drzitel   integer,
+    ext_id_uzivatel  integer,
+    radio            char(1),
+    dat_do           date,
+    sazba_zn         numeric(8,2),
+    nakl_str         varchar(20),
+    pp               varchar(20),
+    zakazka          varchar(20)
+);
+CREATE TABLE slc_voz_blok (
+    id        integer NOT NULL PRIMARY KEY,
+    spz       varchar(20) NOT NULL,
+    dat_od    timestamp NOT NULL,
+    dat_do    timestamp,
+    typ       char(1),
+    poznamka  varchar(100),
+    ev_cislo  integer,
+    vlozil    numeric(10,0)
+);
