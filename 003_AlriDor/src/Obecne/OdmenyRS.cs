@@ -6,7 +6,6 @@ namespace AlriDor.Obecne
     using AlriDor.Funkce;
 
     using AlriDor.Dochazka;
-    using AlriDor.AS;
     #region action event args
     /// <summary>
     /// This delegate defines the function signature of the event
