@@ -698,7 +698,7 @@ namespace AlriDor.Funkce
             else
                 ls_command += "SELECT count(*) FROM " + as_table;
 
-            return SqlPrikaz.ExecuteScalarInt32(ls_command);
+            return SqlPrikaz.ExecuteScalarInt32(ls_command, 0);
         }
 
         /// <summary>

@@ -63,7 +63,7 @@ namespace AlriDor.Funkce
 
          idc_zak_uvazek = Convert.ToDecimal(ZjistiParMzdy.Get("zak_uvazek"));
          // Working days of the current period; ii_dny_celkem receives its calendar day count.
-         int liPocetDnu = dny(AlriDor.Funkce.Globals.AktObdobi, ref ii_dny_celkem);
+         int liPocetDnu = dny(Globals.AktObdobi, ref ii_dny_celkem);
          // Hours fund of the current month, e.g. 21 working days * 8 = 168.
          idc_fond = liPocetDnu * idc_zak_uvazek;
          // E3 bereme pokd je parametr stavy_zam_e3 nastaven na A (ANO)
@@ -215,7 +215,7 @@ namespace AlriDor.Funkce
          decimal pom;
          // Record-level permissions are checked per row only when RadkovePrava is set on this
          // instance.
-         RadkovePrava keycheckpom = AlriDor.Funkce.Globals.RadkovePrava;
+         RadkovePrava keycheckpom = Globals.RadkovePrava;
 
          evid = 0;
          prepoc = 0;
@@ -301,7 +301,7 @@ namespace AlriDor.Funkce
          if (ad_obd_do < ad_obd_od)
             return;
 
-         keycheckpom = AlriDor.Funkce.Globals.RadkovePrava;
+         keycheckpom = Globals.RadkovePrava;
 
          ls_bez_dohod = "";
          if (ib_bez_dohod)
