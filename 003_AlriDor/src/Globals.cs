@@ -171,7 +171,7 @@ namespace AlriDor
 
         public static ConcurrentDictionary<string, object> Gvars = new ConcurrentDictionary<string, object>();
 
-        public static object WebPlatform;
+        public static dynamic WebPlatform;
         private static bool _isZakaznikExpired;
 
         public static void SetStaticVar(string key, object obj)

@@ -108,7 +108,7 @@ namespace AlriDor.Funkce
         /// Na plnění typu <typeparamref name="T"/> viz <see cref="Conversion{T}"/>.
         /// </summary>
         /// <param name="empty">Hodnota vracejná, pokud konfigurační parametr chybí v configu.</param>
-        public static T GetAppSetting<T>(string key, T empty)
+        public static T GetAppSetting<T>(string key, T empty = default)
         {
             string value = ConfigurationManager.AppSettings[key];
 
