@@ -1,17 +1,19 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace AlriDor.Data
 {
     /// <summary>
-    /// Údaje uzlu stromu: název sloupce nebo vlastnosti a jeho hodnota.
+    /// Hodnoty uzlu stromu podle názvu (sloupce řádku, title, strediska...); názvy bez ohledu na velikost písmen.
     /// </summary>
     [Serializable]
     public class NVNodeData : Dictionary<string, object>
     {
-        public NVNodeData()
+        public NVNodeData() : base(StringComparer.OrdinalIgnoreCase)
         {
         }
 
@@ -21,43 +23,48 @@ namespace AlriDor.Data
     }
 
     /// <summary>
-    /// Potomci uzlu; přidaný uzel dostane tento uzel za rodiče.
+    /// Potomci uzlu: přidaný uzel dostane uzel seznamu za rodiče (kořeny stromu rodiče nemají).
     /// </summary>
     [Serializable]
     public class NVNodeList : List<NVNode>
     {
         [NonSerialized]
-        private readonly NVNode _owner;
+        internal NVNode Owner;
 
         public NVNodeList()
         {
         }
 
-        public NVNodeList(NVNode owner)
+        public NVNodeList(IEnumerable<NVNode> nodes)
         {
-            _owner = owner;
+            AddRange(nodes);
         }
 
         public new void Add(NVNode node)
         {
-            if (_owner != null && node != null)
-                node.Parent = _owner;
             base.Add(node);
+            if (Owner != null)
+            {
+                node.SetParent(Owner);
+            }
         }
 
         public new void AddRange(IEnumerable<NVNode> nodes)
         {
-            foreach (NVNode node in nodes)
+            foreach (NVNode node in nodes.ToList())
+            {
                 Add(node);
+            }
         }
     }
 
     /// <summary>
-    /// Uzel stromu s údaji (Data), potomky a rodičem.
+    /// Uzel stromu: data, potomci a rodič. Výčet uzlu projde uzel a všechny jeho potomky (do hloubky).
     /// </summary>
     [Serializable]
-    public class NVNode : ISerializable
+    public class NVNode : IEnumerable<NVNode>, ISerializable
     {
+        private NVNode _parent;
         private NVNodeList _children;
 
         public NVNode() : this(new NVNodeData())
@@ -66,124 +73,153 @@ namespace AlriDor.Data
 
         public NVNode(NVNodeData data)
         {
-            Data = data ?? new NVNodeData();
-            _children = new NVNodeList(this);
+            Data = data;
+            Children = new NVNodeList();
         }
 
-        /// <summary>
-        /// Uzel s údaji řádku (sloupec = klíč).
-        /// </summary>
+        /// <summary>Uzel s hodnotami sloupců řádku.</summary>
         public NVNode(DataRow row) : this()
         {
-            foreach (DataColumn col in row.Table.Columns)
-                Data[col.ColumnName] = row[col];
-        }
-
-        protected NVNode(SerializationInfo info, StreamingContext context) : this((NVNodeData)info.GetValue("Data", typeof(NVNodeData)))
-        {
-            Children.AddRange((List<NVNode>)info.GetValue("Children", typeof(List<NVNode>)));
-        }
-
-        public NVNodeData Data { get; set; }
-
-        public NVNode Parent { get; set; }
-
-        public NVNodeList Children
-        {
-            get { return _children; }
-            set
+            foreach (DataColumn column in row.Table.Columns)
             {
-                _children = new NVNodeList(this);
-                if (value != null)
-                    _children.AddRange(value);
+                Data[column.ColumnName] = row[column];
             }
         }
 
-        /// <summary>
-        /// Všichni potomci do libovolné hloubky (do hloubky, v pořadí stromu).
-        /// </summary>
-        public NVNodeList AllChildren
+        protected NVNode(SerializationInfo info, StreamingContext context)
         {
-            get
-            {
-                NVNodeList all = new NVNodeList();
-                foreach (NVNode child in Children)
-                {
-                    all.Add(child);
-                    all.AddRange(child.AllChildren);
-                }
-                return all;
-            }
+            Data = (NVNodeData)info.GetValue("Data", typeof(NVNodeData));
+            Children = new NVNodeList((NVNode[])info.GetValue("Children", typeof(NVNode[])));
         }
 
         public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             info.AddValue("Data", Data);
-            info.AddValue("Children", new List<NVNode>(Children));
+            info.AddValue("Children", Children.ToArray());
+        }
+
+        public NVNodeData Data { get; set; }
+
+        /// <summary>Potomci; nastavený seznam převezme uzel za rodiče všech svých uzlů.</summary>
+        public NVNodeList Children
+        {
+            get { return _children; }
+            set
+            {
+                _children = value ?? new NVNodeList();
+                _children.Owner = this;
+                foreach (NVNode child in _children)
+                {
+                    child._parent = this;
+                }
+            }
+        }
+
+        /// <summary>Rodič; nastavením se uzel zařadí mezi potomky nového rodiče a vyřadí z potomků starého.</summary>
+        public NVNode Parent
+        {
+            get { return _parent; }
+            set
+            {
+                if (_parent == value)
+                {
+                    return;
+                }
+                _parent?._children.Remove(this);
+                _parent = null;
+                if (value != null)
+                {
+                    value.Children.Add(this);
+                }
+            }
+        }
+
+        internal void SetParent(NVNode parent)
+        {
+            if (_parent != null && _parent != parent)
+            {
+                _parent._children.Remove(this);
+            }
+            _parent = parent;
+        }
+
+        /// <summary>Všichni potomci do libovolné hloubky (bez uzlu samotného).</summary>
+        public List<NVNode> AllChildren
+        {
+            get { return this.Skip(1).ToList(); }
+        }
+
+        /// <summary>Uzly podstromu (uzel a jeho potomci), které splní podmínku.</summary>
+        public List<NVNode> FindAll(Predicate<NVNode> match)
+        {
+            return this.Where(x => match(x)).ToList();
+        }
+
+        public IEnumerator<NVNode> GetEnumerator()
+        {
+            yield return this;
+            foreach (NVNode child in Children.ToList())
+            {
+                foreach (NVNode node in child)
+                {
+                    yield return node;
+                }
+            }
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 
     /// <summary>
-    /// Strom uzlů sestavený z tabulky podle sloupce ID a sloupce ID nadřízeného.
+    /// Strom (les) uzlů: kořeny v Nodes; výčet stromu projde kořeny. Plní se z tabulky s id a id nadřízeného.
     /// </summary>
     [Serializable]
-    public class NVTree : ISerializable
+    public class NVTree : IEnumerable<NVNode>, ISerializable
     {
         public NVTree()
         {
             Nodes = new NVNodeList();
         }
 
-        protected NVTree(SerializationInfo info, StreamingContext context) : this()
+        protected NVTree(SerializationInfo info, StreamingContext context)
         {
-            Nodes.AddRange((List<NVNode>)info.GetValue("Nodes", typeof(List<NVNode>)));
+            Nodes = new NVNodeList((NVNode[])info.GetValue("Nodes", typeof(NVNode[])));
         }
 
-        /// <summary>
-        /// Kořenové uzly.
-        /// </summary>
-        public NVNodeList Nodes { get; private set; }
+        public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            info.AddValue("Nodes", Nodes.ToArray());
+        }
+
+        public NVNodeList Nodes { get; set; }
 
         /// <summary>
-        /// Přidá kořeny vybrané podmínkou (DataTable.Select) a pod ně rekurzivně řádky, jejichž
-        /// nadřízený je ID uzlu. Prázdná podmínka = řádky, jejichž nadřízený v tabulce není.
+        /// Přidá kořeny z řádků tabulky, které splní rootFilter (výraz DataTable.Select), s jejich
+        /// potomky (řádky, jejichž parentColumn je idColumn rodiče). Prázdný rootFilter: kořeny
+        /// jsou řádky bez nadřízeného nebo s nadřízeným, který v tabulce není.
         /// </summary>
         public void Fill(DataTable table, string idColumn, string parentColumn, string rootFilter)
         {
-            DataRow[] roots;
-            if (string.IsNullOrEmpty(rootFilter))
-            {
-                HashSet<object> ids = new HashSet<object>();
-                foreach (DataRow row in table.Rows)
-                    ids.Add(row[idColumn]);
-                roots = Array.FindAll(table.Select(), r => r[parentColumn] == DBNull.Value || !ids.Contains(r[parentColumn]));
-            }
-            else
-            {
-                roots = table.Select(rootFilter);
-            }
-            Dictionary<object, List<DataRow>> children = new Dictionary<object, List<DataRow>>();
-            foreach (DataRow row in table.Rows)
-            {
-                object parent = row[parentColumn];
-                if (parent == DBNull.Value)
-                    continue;
-                if (!children.ContainsKey(parent))
-                    children[parent] = new List<DataRow>();
-                children[parent].Add(row);
-            }
+            List<DataRow> rows = table.Rows.Cast<DataRow>().ToList();
+            IEnumerable<DataRow> roots = string.IsNullOrEmpty(rootFilter)
+                ? rows.Where(r => r.IsNull(parentColumn) || !rows.Any(p => p[idColumn].Equals(r[parentColumn])))
+                : table.Select(rootFilter);
+
             foreach (DataRow root in roots)
-                Nodes.Add(_node(root, idColumn, children));
+            {
+                Nodes.Add(Branch(rows, root, idColumn, parentColumn));
+            }
         }
 
-        private static NVNode _node(DataRow row, string idColumn, Dictionary<object, List<DataRow>> children)
+        private static NVNode Branch(List<DataRow> rows, DataRow row, string idColumn, string parentColumn)
         {
             NVNode node = new NVNode(row);
-            List<DataRow> rows;
-            if (children.TryGetValue(row[idColumn], out rows))
+            foreach (DataRow child in rows.Where(r => r != row && !r.IsNull(parentColumn) && r[parentColumn].Equals(row[idColumn])))
             {
-                foreach (DataRow child in rows)
-                    node.Children.Add(_node(child, idColumn, children));
+                node.Children.Add(Branch(rows, child, idColumn, parentColumn));
             }
             return node;
         }
@@ -195,9 +231,14 @@ namespace AlriDor.Data
             return tree;
         }
 
-        public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+        public IEnumerator<NVNode> GetEnumerator()
         {
-            info.AddValue("Nodes", new List<NVNode>(Nodes));
+            return Nodes.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 }

@@ -3,33 +3,18 @@ using System;
 namespace AlriDor.Obecne
 {
     /// <summary>
-    /// Údaje události úlohy aplikačního serveru.
-    /// </summary>
-    public class ASUlohaArgs : EventArgs
-    {
-        public string EventName { get; set; }
-        public string Message { get; set; }
-        public DateTime Time { get; set; }
-        public string Data { get; set; }
-    }
-
-    /// <summary>
-    /// Událost chyby úlohy.
-    /// </summary>
-    public class ASUlohaExceptionArgs : ASUlohaArgs
-    {
-        public Exception Exception { get; set; }
-    }
-
-    /// <summary>
-    /// Úloha, kterou spouští aplikační server (Run) a jejíž průběh sleduje přes události.
+    /// A task that the application server runs (Run) and follows through its events: start, progress,
+    /// end and errors.
     /// </summary>
     public abstract class ASUlohaAbstract
     {
-        public event ASUlohaStarted UlohaStartedEvent;
-        public event ASUlohaRunning UlohaRunningEvent;
-        public event ASUlohaCompleted UlohaCompletedEvent;
-        public event ASUlohaException UlohaExceptionEvent;
+        public delegate void ASUlohaEventHandler(object sender, ASUlohaArgs args);
+        public delegate void ASUlohaExceptionEventHandler(object sender, ASUlohaExceptionArgs args);
+
+        public event ASUlohaEventHandler UlohaStartedEvent;
+        public event ASUlohaEventHandler UlohaRunningEvent;
+        public event ASUlohaEventHandler UlohaCompletedEvent;
+        public event ASUlohaExceptionEventHandler UlohaExceptionEvent;
 
         public abstract void Run();
 
@@ -52,5 +37,18 @@ namespace AlriDor.Obecne
         {
             UlohaExceptionEvent?.Invoke(this, args);
         }
+    }
+
+    public class ASUlohaArgs : EventArgs
+    {
+        public string EventName { get; set; }
+        public string Message { get; set; }
+        public DateTime Time { get; set; }
+        public string Data { get; set; }
+    }
+
+    public class ASUlohaExceptionArgs : ASUlohaArgs
+    {
+        public Exception Exception { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using ExpressionEvaluator;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -14,6 +15,7 @@ using System.Web.SessionState;
 using System.Reflection;
 using AlriDor.Security;
 using System.Data.Common;
+using ExpressionEvaluator;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.Obecne;
