@@ -10,7 +10,7 @@ namespace AlriDor.Data
         /// Řádky readeru jako seznam objektů T (sloupce na členy podle názvu); s prava jen řádky
         /// pracovníků, ke kterým má uživatel řádková práva (sloupec os_cislo).
         /// </summary>
-        public static List<T> ToList<T>(this IDataReader reader, bool prava)
+        public static List<T> ToList<T>(this IDataReader reader, bool prava = false)
         {
             DataTable table = new DataTable();
             table.Load(reader);

@@ -18,7 +18,7 @@ namespace AlriDor.Data
     /// Returns the column as a nullable decimal, or null for DBNull. The reader must not be null
     /// and must be positioned on a row.
     /// </summary>
-    public static decimal? GetCastka(IDataReader reader, int p)
+    public static decimal? GetCastka(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -29,7 +29,7 @@ namespace AlriDor.Data
     /// <summary>
     /// Returns empty for DBNull. Unlike GetDecimal, whole values are stripped of their scale.
     /// </summary>
-    public static decimal GetCastka(IDataReader reader, int p, decimal empty)
+    public static decimal GetCastka(this IDataReader reader, int p, decimal empty)
       {
       if(reader == null)
         {
@@ -51,7 +51,7 @@ namespace AlriDor.Data
       }
     #endregion
     #region GetByte
-    public static byte? GetByte(IDataReader reader, int p)
+    public static byte? GetByte(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -59,7 +59,7 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? null : (byte?)reader.GetByte(p);
       }
-    public static byte? GetByte(IDataReader reader, int p, byte empty)
+    public static byte? GetByte(this IDataReader reader, int p, byte empty)
       {
       if(reader == null)
         {
@@ -71,7 +71,7 @@ namespace AlriDor.Data
       }
     #endregion
     #region GetDouble
-    public static double? GetDouble(IDataReader reader, int p)
+    public static double? GetDouble(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -79,7 +79,7 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? null : (double?)reader.GetDouble(p);
       }
-    public static double GetDouble(IDataReader reader, int p, double empty)
+    public static double GetDouble(this IDataReader reader, int p, double empty)
       {
       if(reader == null)
         {
@@ -89,7 +89,7 @@ namespace AlriDor.Data
       }
     #endregion
     #region GetDateTime
-    public static DateTime? GetDateTime(IDataReader reader, int p)
+    public static DateTime? GetDateTime(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -103,11 +103,11 @@ namespace AlriDor.Data
       // type, such as stored text or numbers, is converted by Globals.Db.DateTimeFromDb.
       return typeof(DateTime).Equals(reader.GetFieldType(p)) ? reader.GetDateTime(p) : Globals.Db.DateTimeFromDb(reader, p);
       }
-    public static DateTime? GetDateTime(IDataReader reader, string name)
+    public static DateTime? GetDateTime(this IDataReader reader, string name)
       {
       return GetDateTime(reader, reader.GetOrdinal(name));
       }
-    public static DateTime GetDateTime(IDataReader reader, int p, DateTime empty)
+    public static DateTime GetDateTime(this IDataReader reader, int p, DateTime empty)
       {
       if(reader == null)
         {
@@ -117,100 +117,106 @@ namespace AlriDor.Data
       // null only for DBNull.
       return reader.IsDBNull(p) ? empty : GetDateTime(reader, p).Value;
       }
-    public static DateTime GetDateTime(IDataReader reader, string name, DateTime empty)
+    public static DateTime GetDateTime(this IDataReader reader, string name, DateTime empty)
       {
       return GetDateTime(reader, reader.GetOrdinal(name), empty);
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString6,nebo GetDateTime")]
-    public static DateTime GetDateTimeFromString6(IDataReader reader, int p, DateTime empty)
+    public static DateTime GetDateTimeFromString6(this IDataReader reader, int p, DateTime empty)
       {
       return reader.IsDBNull(p) ? empty : F_DateTime.String6ToDateTime(reader[p].ToString());
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString6,nebo GetDateTime")]
-    public static DateTime GetDateTimeFromString6(IDataReader reader, string name, DateTime empty)
+    public static DateTime GetDateTimeFromString6(this IDataReader reader, string name, DateTime empty)
       {
       return GetDateTimeFromString6(reader, reader.GetOrdinal(name), empty);
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString6,nebo GetDateTime")]
-    public static DateTime? GetDateTimeFromString6(IDataReader reader, string name)
+    public static DateTime? GetDateTimeFromString6(this IDataReader reader, string name)
       {
       int p = reader.GetOrdinal(name);
       return reader.IsDBNull(p) ? null : (DateTime?)F_DateTime.String6ToDateTime(reader[p].ToString());
       }
 
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString5,nebo GetDateTime")]
-    public static DateTime GetDateTimeFromString5(IDataReader reader, int p, DateTime empty)
+    public static DateTime GetDateTimeFromString5(this IDataReader reader, int p, DateTime empty)
       {
       return reader.IsDBNull(p) ? empty : F_DateTime.String5ToDateTime(reader[p].ToString());
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString5,nebo GetDateTime")]
-    public static DateTime? GetDateTimeFromString5(IDataReader reader, int p)
+    public static DateTime? GetDateTimeFromString5(this IDataReader reader, int p)
       {
       return reader.IsDBNull(p) ? null : (DateTime?)F_DateTime.String5ToDateTime(reader[p].ToString());
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString5,nebo GetDateTime")]
-    public static DateTime GetDateTimeFromString5(IDataReader reader, string name, DateTime empty)
+    public static DateTime GetDateTimeFromString5(this IDataReader reader, string name, DateTime empty)
       {
       return GetDateTimeFromString5(reader, reader.GetOrdinal(name), empty);
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString5,nebo GetDateTime")]
-    public static DateTime? GetDateTimeFromString5(IDataReader reader, string name)
+    public static DateTime? GetDateTimeFromString5(this IDataReader reader, string name)
       {
       int p = reader.GetOrdinal(name);
       return reader.IsDBNull(p) ? null : (DateTime?)F_DateTime.String5ToDateTime(reader[p].ToString());
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString15,nebo GetDateTime")]
-    public static DateTime GetDateTimeFromString15(IDataReader reader, int p, DateTime empty)
+    public static DateTime GetDateTimeFromString15(this IDataReader reader, int p, DateTime empty)
       {
       return reader.IsDBNull(p) ? empty : F_DateTime.String15ToDateTime(reader[p].ToString());
       }
+    [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString15,nebo GetDateTime")]
+    public static DateTime GetDateTimeFromString15(this IDataReader reader, int p)
+      {
+      // For columns that are never null: the text is parsed as it is.
+      return F_DateTime.String15ToDateTime(reader[p].ToString());
+      }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString17,nebo GetDateTime")]
-    public static DateTime GetDateTimeFromString17(IDataReader reader, int p, DateTime empty)
+    public static DateTime GetDateTimeFromString17(this IDataReader reader, int p, DateTime empty)
       {
       return reader.IsDBNull(p) ? empty : F_DateTime.String17ToDateTime(reader[p].ToString());
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString17,nebo GetDateTime")]
-    public static DateTime GetDateTimeFromString17(IDataReader reader, string name, DateTime empty)
+    public static DateTime GetDateTimeFromString17(this IDataReader reader, string name, DateTime empty)
       {
       return GetDateTimeFromString17(reader, reader.GetOrdinal(name), empty);
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString17,nebo GetDateTime")]
-    public static DateTime? GetDateTimeFromString17(IDataReader reader, int p)
+    public static DateTime? GetDateTimeFromString17(this IDataReader reader, int p)
       {
       // A value that is blank after trimming is treated like DBNull and gives null. The untrimmed
       // text is what gets parsed.
       return !reader.IsDBNull(p) && !String.IsNullOrEmpty(reader[p].ToString().Trim()) ? (DateTime?)F_DateTime.String17ToDateTime(reader[p].ToString()) : null;
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString17,nebo GetDateTime")]
-    public static DateTime? GetDateTimeFromString17(object val)
+    public static DateTime? GetDateTimeFromString17(this object val)
       {
       // Unlike the reader overloads, a blank string is not filtered here and goes straight to the
       // parser.
       return val != null && val != DBNull.Value ? (DateTime?)F_DateTime.String17ToDateTime(val.ToString()) : null;
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString17,nebo GetDateTime")]
-    public static DateTime GetDateTimeFromString17(object val, DateTime empty)
+    public static DateTime GetDateTimeFromString17(this object val, DateTime empty)
       {
       return val != null && val != DBNull.Value ? F_DateTime.String17ToDateTime(val.ToString()) : empty;
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString19,nebo GetDateTime")]
-    public static DateTime GetDateTimeFromString19(IDataReader reader, int p, DateTime empty)
+    public static DateTime GetDateTimeFromString19(this IDataReader reader, int p, DateTime empty)
       {
       return reader.IsDBNull(p) ? empty : F_DateTime.String19ToDateTime(reader[p].ToString());
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString19,nebo GetDateTime")]
-    public static DateTime? GetDateTimeFromString19(IDataReader reader, string name)
+    public static DateTime? GetDateTimeFromString19(this IDataReader reader, string name)
       {
       int p = reader.GetOrdinal(name);
       return !reader.IsDBNull(p) && !String.IsNullOrEmpty(reader[p].ToString().Trim()) ? (DateTime?)F_DateTime.String19ToDateTime(reader[p].ToString()) : null;
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString19,nebo GetDateTime")]
-    public static DateTime? GetDateTimeFromString19(IDataReader reader, int p)
+    public static DateTime? GetDateTimeFromString19(this IDataReader reader, int p)
       {
       return !reader.IsDBNull(p) && !String.IsNullOrEmpty(reader[p].ToString().Trim()) ? (DateTime?)F_DateTime.String19ToDateTime(reader[p].ToString()) : null;
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString19,nebo GetDateTime")]
-    public static object GetDbDateTimeFromString19(IDataReader reader, int p)
+    public static object GetDbDateTimeFromString19(this IDataReader reader, int p)
       {
       DateTime? data = GetDateTimeFromString19(reader, p);
       // The nullable result is mapped to DBNull so it can be assigned directly to a command
@@ -218,13 +224,13 @@ namespace AlriDor.Data
       return data == null ? (object)DBNull.Value : data;
       }
     [Obsolete("Použijte NullTypeExtension.ToDateTimeFromString19,nebo GetDateTime")]
-    public static DateTime? GetDateTimeFromString19(object val)
+    public static DateTime? GetDateTimeFromString19(this object val)
       {
       return val != null && val != DBNull.Value ? (DateTime?)F_DateTime.String19ToDateTime(val.ToString()) : null;
       }
     #endregion
     #region GetDecimal
-    public static decimal? GetDecimal(IDataReader reader, int p)
+    public static decimal? GetDecimal(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -232,11 +238,11 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? null : (decimal?)(decimal)reader.GetDecimal(p);
       }
-    public static decimal? GetDecimal(IDataReader reader, string name)
+    public static decimal? GetDecimal(this IDataReader reader, string name)
       {
       return GetDecimal(reader, reader.GetOrdinal(name));
       }
-    public static decimal GetDecimal(IDataReader reader, int p, decimal empty)
+    public static decimal GetDecimal(this IDataReader reader, int p, decimal empty)
       {
       if(reader == null)
         {
@@ -244,13 +250,13 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? empty : reader.GetDecimal(p);
       }
-    public static decimal GetDecimal(IDataReader reader, string name, decimal empty)
+    public static decimal GetDecimal(this IDataReader reader, string name, decimal empty)
       {
       return GetDecimal(reader, reader.GetOrdinal(name), empty);
       }
     #endregion
     #region GetFloat
-    public static float? GetFloat(IDataReader reader, int p)
+    public static float? GetFloat(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -258,7 +264,7 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? null : (float?)reader.GetFloat(p);
       }
-    public static object GetDbFloat(IDataReader reader, int p)
+    public static object GetDbFloat(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -266,7 +272,7 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? DBNull.Value : (object)reader.GetFloat(p);
       }
-    public static float GetFloat(IDataReader reader, int p, float empty)
+    public static float GetFloat(this IDataReader reader, int p, float empty)
       {
       if(reader == null)
         {
@@ -274,13 +280,13 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? empty : reader.GetFloat(p);
       }
-    public static float? GetFloat(IDataReader reader, string name)
+    public static float? GetFloat(this IDataReader reader, string name)
       {
       return GetFloat(reader, reader.GetOrdinal(name));
       }
     #endregion
     #region GetInt16
-    public static short? GetInt16(IDataReader reader, int p)
+    public static short? GetInt16(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -290,11 +296,11 @@ namespace AlriDor.Data
       // convert. Values outside the short range throw an OverflowException.
       return reader.IsDBNull(p) ? null : (short?)Convert.ToInt16(reader.GetValue(p));
       }
-    public static short? GetInt16(IDataReader reader, string name)
+    public static short? GetInt16(this IDataReader reader, string name)
       {
       return GetInt16(reader, reader.GetOrdinal(name));
       }
-    public static short GetInt16(IDataReader reader, int p, short empty)
+    public static short GetInt16(this IDataReader reader, int p, short empty)
       {
       if(reader == null)
         {
@@ -302,13 +308,13 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? empty : Convert.ToInt16(reader.GetValue(p));
       }
-    public static short GetInt16(IDataReader reader, string name, short empty)
+    public static short GetInt16(this IDataReader reader, string name, short empty)
       {
       return GetInt16(reader, reader.GetOrdinal(name), empty);
       }
     #endregion
     #region GetInt32
-    public static int? GetInt32(IDataReader reader, int p)
+    public static int? GetInt32(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -318,11 +324,11 @@ namespace AlriDor.Data
       // integer rather than truncated, for example 2.5 becomes 2 and 3.5 becomes 4.
       return reader.IsDBNull(p) ? null : (int?)Convert.ToInt32(reader.GetValue(p));
       }
-    public static int? GetInt32(IDataReader reader, string name)
+    public static int? GetInt32(this IDataReader reader, string name)
       {
       return GetInt32(reader, reader.GetOrdinal(name));
       }
-    public static int GetInt32(IDataReader reader, int p, int empty)
+    public static int GetInt32(this IDataReader reader, int p, int empty)
       {
       if(reader == null)
         {
@@ -330,13 +336,13 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? empty : Convert.ToInt32(reader.GetValue(p));
       }
-    public static int GetInt32(IDataReader reader, string name, int empty)
+    public static int GetInt32(this IDataReader reader, string name, int empty)
       {
       return GetInt32(reader, reader.GetOrdinal(name), empty);
       }
     #endregion
     #region GetInt64
-    public static long? GetInt64(IDataReader reader, int p)
+    public static long? GetInt64(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -344,11 +350,11 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? null : (long?)Convert.ToInt64(reader.GetValue(p));
       }
-    public static long? GetInt64(IDataReader reader, string name)
+    public static long? GetInt64(this IDataReader reader, string name)
       {
       return GetInt64(reader, reader.GetOrdinal(name));
       }
-    public static long GetInt64(IDataReader reader, int p, long empty)
+    public static long GetInt64(this IDataReader reader, int p, long empty)
       {
       if(reader == null)
         {
@@ -358,7 +364,7 @@ namespace AlriDor.Data
       }
     #endregion
     #region GetString
-    public static string GetString(IDataReader reader, int p)
+    public static string GetString(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -366,7 +372,7 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? null : reader.GetString(p);
       }
-    public static string GetString(IDataReader reader, int p, string empty)
+    public static string GetString(this IDataReader reader, int p, string empty)
       {
       if(reader == null)
         {
@@ -374,7 +380,7 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? empty : reader.GetString(p);
       }
-    public static string GetString(IDataReader reader, int p, bool removePadding)
+    public static string GetString(this IDataReader reader, int p, bool removePadding)
       {
       if(reader == null)
         {
@@ -384,7 +390,7 @@ namespace AlriDor.Data
       // Leading spaces and other whitespace are kept.
       return reader.IsDBNull(p) ? null : (removePadding ? reader.GetString(p).TrimEnd(' ') : reader.GetString(p));
       }
-    public static string GetString(IDataReader reader, int p, string empty, bool removePadding)
+    public static string GetString(this IDataReader reader, int p, string empty, bool removePadding)
       {
       if(removePadding)
         {
@@ -394,35 +400,35 @@ namespace AlriDor.Data
         }
       return GetString(reader, p, empty);
       }
-    public static string GetString(IDataReader reader, string name)
+    public static string GetString(this IDataReader reader, string name)
       {
       return GetString(reader, reader.GetOrdinal(name));
       }
-    public static string GetString(IDataReader reader, string name, bool removePadding)
+    public static string GetString(this IDataReader reader, string name, bool removePadding)
       {
       return GetString(reader, reader.GetOrdinal(name), removePadding);
       }
-    public static string GetString(IDataReader reader, string name, string empty)
+    public static string GetString(this IDataReader reader, string name, string empty)
       {
       return GetString(reader, reader.GetOrdinal(name), empty);
       }
-    public static string GetString(IDataReader reader, string name, string empty, bool removePadding)
+    public static string GetString(this IDataReader reader, string name, string empty, bool removePadding)
       {
       return GetString(reader, reader.GetOrdinal(name), empty, removePadding);
       }
-    public static string GetStringPreklad(object obj)
+    public static string GetStringPreklad(this object obj)
       {
       // The cast to string throws an InvalidCastException for any non-null value that is not a
       // string.
       return obj == DBNull.Value || obj == null ? null : Slovnik.GetPreklad((string)obj);
       }
-    public static string GetStringPreklad(object obj, bool removePadding)
+    public static string GetStringPreklad(this object obj, bool removePadding)
       {
       // Trims both ends, not just the trailing padding. The removePadding flag is not read, so
       // this overload always trims.
       return obj == DBNull.Value || obj == null ? null : Slovnik.GetPreklad(((string)obj).Trim());
       }
-    public static string GetStringPreklad(IDataReader reader, int p)
+    public static string GetStringPreklad(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -430,7 +436,7 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? null : Slovnik.GetPreklad(reader.GetString(p));
       }
-    public static string GetStringPreklad(IDataReader reader, int p, string empty)
+    public static string GetStringPreklad(this IDataReader reader, int p, string empty)
       {
       if(reader == null)
         {
@@ -438,7 +444,7 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? empty : Slovnik.GetPreklad(reader.GetString(p));
       }
-    public static string GetStringPreklad(IDataReader reader, int p, bool removePadding, System.Globalization.CultureInfo culture = null)
+    public static string GetStringPreklad(this IDataReader reader, int p, bool removePadding, System.Globalization.CultureInfo culture = null)
       {
       if (reader == null)
         {
@@ -459,7 +465,7 @@ namespace AlriDor.Data
       // null.
       return Slovnik.GetPreklad(s, culture);
      }
-    public static string GetStringPreklad(IDataReader reader, int p, string empty, bool removePadding)
+    public static string GetStringPreklad(this IDataReader reader, int p, string empty, bool removePadding)
       {
       if(removePadding)
         {
@@ -469,19 +475,19 @@ namespace AlriDor.Data
         }
       return GetStringPreklad(reader, p, empty);
       }
-    public static string GetStringPreklad(IDataReader reader, string name)
+    public static string GetStringPreklad(this IDataReader reader, string name)
       {
       return GetStringPreklad(reader, reader.GetOrdinal(name));
       }
-    public static string GetStringPreklad(IDataReader reader, string name, bool removePadding)
+    public static string GetStringPreklad(this IDataReader reader, string name, bool removePadding)
       {
       return GetStringPreklad(reader, reader.GetOrdinal(name), removePadding);
       }
-    public static string GetStringPreklad(IDataReader reader, string name, string empty)
+    public static string GetStringPreklad(this IDataReader reader, string name, string empty)
       {
       return GetStringPreklad(reader, reader.GetOrdinal(name), empty);
       }
-    public static string GetStringPreklad(IDataReader reader, string name, string empty, bool removePadding)
+    public static string GetStringPreklad(this IDataReader reader, string name, string empty, bool removePadding)
       {
       return GetStringPreklad(reader, reader.GetOrdinal(name), empty, removePadding);
       }
@@ -491,7 +497,7 @@ namespace AlriDor.Data
 
     #region Pouzity value
     #region IsNull
-    public static bool IsNull(object obj)
+    public static bool IsNull(this object obj)
       {
       // Treats both a CLR null and DBNull as missing.
       return obj == DBNull.Value || obj == null ? true : false;
@@ -499,11 +505,11 @@ namespace AlriDor.Data
     #endregion
     #region GetBool
 
-    public static bool? GetBool(object obj)
+    public static bool? GetBool(this object obj)
       {
       return obj == DBNull.Value || obj == null ? (bool?)null : (bool?)Convert.ToBoolean(obj);
       }
-    public static bool GetBool(object obj, bool empty)
+    public static bool GetBool(this object obj, bool empty)
       {
       return GetBool(obj) ?? empty;
       }
@@ -511,29 +517,29 @@ namespace AlriDor.Data
 
     #endregion
     #region GetCastka
-    public static decimal? GetCastka(object obj)
+    public static decimal? GetCastka(this object obj)
       {
       return obj == DBNull.Value || obj == null ? (decimal?)null : (decimal?)Convert.ToDecimal(obj);
       }
     #endregion
     #region GetByte
-    public static byte? GetByte(object obj)
+    public static byte? GetByte(this object obj)
       {
       return obj == DBNull.Value || obj == null ? (byte?)null : (byte?)Convert.ToByte(obj);
       }
     #endregion
     #region GetDouble
-    public static double? GetDouble(object obj)
+    public static double? GetDouble(this object obj)
       {
       return obj == DBNull.Value || obj == null ? (double?)null : (double?)Convert.ToDouble(obj);
       }
-    public static double GetDouble(object obj, double empty)
+    public static double GetDouble(this object obj, double empty)
       {
       return obj == DBNull.Value || obj == null ? empty : Convert.ToDouble(obj);
       }
     #endregion
     #region GetDateTime
-    public static DateTime? GetDateTime(object obj)
+    public static DateTime? GetDateTime(this object obj)
       {
       if (obj == DBNull.Value || obj == null)
         {
@@ -544,12 +550,12 @@ namespace AlriDor.Data
       // Globals.Db.DateTimeFromDb.
       return typeof(DateTime).Equals(obj.GetType()) ? (DateTime)obj : Globals.Db.DateTimeFromDb(obj);
       }
-    public static DateTime GetDateTime(object obj, DateTime empty)
+    public static DateTime GetDateTime(this object obj, DateTime empty)
       {
       DateTime? datum = GetDateTime(obj);
       return datum == null ? empty : datum.Value;
       }
-    public static DateTime? GetNullableDateTime(object obj)
+    public static DateTime? GetNullableDateTime(this object obj)
       {
       // Unlike GetDateTime, this overload uses Convert.ToDateTime, so strings are parsed with the
       // current culture.
@@ -559,11 +565,11 @@ namespace AlriDor.Data
 
     #endregion
     #region GetDecimal
-    public static decimal? GetDecimal(object obj)
+    public static decimal? GetDecimal(this object obj)
       {
       return obj == DBNull.Value || obj == null ? (decimal?)null : (decimal?)Convert.ToDecimal(obj);
       }
-    public static decimal GetDecimal(object obj, decimal empty)
+    public static decimal GetDecimal(this object obj, decimal empty)
       {
       decimal? castka = GetDecimal(obj);
       return castka != null ? castka.Value : empty;
@@ -577,7 +583,7 @@ namespace AlriDor.Data
 
     #endregion
     #region GetFloat
-    public static float? GetFloat(object obj)
+    public static float? GetFloat(this object obj)
       {
       // This is an unboxing cast, so only a boxed float works. A boxed double or decimal throws an
       // InvalidCastException.
@@ -586,11 +592,11 @@ namespace AlriDor.Data
 
     #endregion
     #region GetInt16
-    public static short? GetInt16(object obj)
+    public static short? GetInt16(this object obj)
       {
       return obj == DBNull.Value || obj == null ? (short?)null : (short)Convert.ToInt16(obj);
       }
-    public static short GetInt16(object obj, short empty)
+    public static short GetInt16(this object obj, short empty)
       {
       return obj == DBNull.Value || obj == null ? empty : (short)Convert.ToInt16(obj);
       }
@@ -600,11 +606,11 @@ namespace AlriDor.Data
       }
     #endregion
     #region GetInt32
-    public static int? GetInt32(object obj)
+    public static int? GetInt32(this object obj)
       {
       return obj == DBNull.Value || obj == null ? (int?)null : (int?)Convert.ToInt32(obj);
       }
-    public static int GetInt32(object obj, int empty)
+    public static int GetInt32(this object obj, int empty)
       {
       return obj == DBNull.Value || obj == null ? empty : (int)Convert.ToInt32(obj);
       }
@@ -614,23 +620,23 @@ namespace AlriDor.Data
       }
     #endregion
     #region GetInt64
-    public static long? GetInt64(object obj)
+    public static long? GetInt64(this object obj)
       {
       return obj == DBNull.Value || obj == null ? (long?)null : (long?)Convert.ToInt64(obj);
       }
     #endregion
     #region GetString
-    public static string GetString(object obj)
+    public static string GetString(this object obj)
       {
       // A non-string value throws an InvalidCastException instead of being converted.
       return obj == DBNull.Value || obj == null ? (string)null : (string)obj;
       }
-    public static string GetString(object obj, bool removePadding)
+    public static string GetString(this object obj, bool removePadding)
       {
       // The removePadding flag is not read. The text is always trimmed at both ends.
       return obj == DBNull.Value || obj == null ? (string)null : ((string)obj).Trim();
       }
-    public static string GetString(object obj, string empty, bool removePadding)
+    public static string GetString(this object obj, string empty, bool removePadding)
       {
       // The removePadding flag is not read. Non-null text is always trimmed, and empty is returned
       // untouched.
@@ -643,7 +649,7 @@ namespace AlriDor.Data
     #region Z readeru i value
     #region GetDbByte
 
-    public static object GetDbByte(IDataReader reader, int p)
+    public static object GetDbByte(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -654,7 +660,7 @@ namespace AlriDor.Data
 
     #endregion
     #region GetDbCastka
-    public static object GetDbCastka(IDataReader reader, int p)
+    public static object GetDbCastka(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -664,7 +670,7 @@ namespace AlriDor.Data
       }
     #endregion
     #region GetDbDouble
-    public static object GetDbDouble(IDataReader reader, int p)
+    public static object GetDbDouble(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -675,7 +681,7 @@ namespace AlriDor.Data
     #endregion
 
     #region GetDbDateTime
-    public static object GetDbDateTime(IDataReader reader, int p)
+    public static object GetDbDateTime(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -684,13 +690,13 @@ namespace AlriDor.Data
       return reader.IsDBNull(p) ? DBNull.Value : (object)(typeof(DateTime).Equals(reader.GetFieldType(p)) ? reader.GetDateTime(p) : Globals.Db.DateTimeFromDb(reader, p));
       }
 
-    public static object GetDbDateTime(IDataReader reader, string name)
+    public static object GetDbDateTime(this IDataReader reader, string name)
       {
       return GetDbDateTime(reader, reader.GetOrdinal(name));
       }
     #endregion
     #region GetDbDecimal
-    public static object GetDbDecimal(IDataReader reader, int p)
+    public static object GetDbDecimal(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -698,13 +704,13 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? DBNull.Value : (object)reader.GetDecimal(p);
       }
-    public static object GetDbDecimal(IDataReader reader, string name)
+    public static object GetDbDecimal(this IDataReader reader, string name)
       {
       return GetDbDecimal(reader, reader.GetOrdinal(name));
       }
     #endregion
     #region GetDbInt16
-    public static object GetDbInt16(IDataReader reader, int p)
+    public static object GetDbInt16(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -712,13 +718,13 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? DBNull.Value : (object)Convert.ToInt16(reader.GetValue(p));
       }
-    public static object GetDbInt16(IDataReader reader, string name)
+    public static object GetDbInt16(this IDataReader reader, string name)
       {
       return GetDbInt16(reader, reader.GetOrdinal(name));
       }
     #endregion
     #region GetDbInt32
-    public static object GetDbInt32(IDataReader reader, int p)
+    public static object GetDbInt32(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -726,13 +732,13 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? DBNull.Value : (object)Convert.ToInt32(reader.GetValue(p));
       }
-    public static object GetDbInt32(IDataReader reader, string name)
+    public static object GetDbInt32(this IDataReader reader, string name)
       {
       return GetDbInt32(reader, reader.GetOrdinal(name));
       }
     #endregion
     #region GetDbInt64
-    public static object GetDbInt64(IDataReader reader, int p)
+    public static object GetDbInt64(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -744,7 +750,7 @@ namespace AlriDor.Data
       }
     #endregion
     #region GetDbString
-    public static object GetDbString(IDataReader reader, int p)
+    public static object GetDbString(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -752,21 +758,21 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? DBNull.Value : (object)reader.GetString(p);
       }
-    public static object GetDbString(IDataReader reader, int p, bool removePadding)
+    public static object GetDbString(this IDataReader reader, int p, bool removePadding)
       {
       object rp = GetDbString(reader, p);
       // Only strings are trimmed. DBNull passes through unchanged.
       return rp is string && removePadding ? ((string)rp).TrimEnd(' ') : rp;
       }
-    public static object GetDbString(IDataReader reader, string name)
+    public static object GetDbString(this IDataReader reader, string name)
       {
       return GetDbString(reader, reader.GetOrdinal(name));
       }
-    public static object GetDbString(IDataReader reader, string name, bool removePadding)
+    public static object GetDbString(this IDataReader reader, string name, bool removePadding)
       {
       return GetDbString(reader, reader.GetOrdinal(name), removePadding);
       }
-    public static object GetDbStringPreklad(IDataReader reader, int p)
+    public static object GetDbStringPreklad(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -774,7 +780,7 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? DBNull.Value : (object)Slovnik.GetPreklad(reader.GetString(p));
       }
-    public static object GetDbStringPreklad(IDataReader reader, int p, bool removePadding)
+    public static object GetDbStringPreklad(this IDataReader reader, int p, bool removePadding)
       {
       // This placeholder is always overwritten, or the method returns early, before rp is
       // returned.
@@ -800,17 +806,17 @@ namespace AlriDor.Data
 
       return rp;
       }
-    public static object GetDbStringPreklad(IDataReader reader, string name)
+    public static object GetDbStringPreklad(this IDataReader reader, string name)
       {
       return GetDbStringPreklad(reader, reader.GetOrdinal(name));
       }
-    public static object GetDbStringPreklad(IDataReader reader, string name, bool removePadding)
+    public static object GetDbStringPreklad(this IDataReader reader, string name, bool removePadding)
       {
       return GetDbStringPreklad(reader, reader.GetOrdinal(name), removePadding);
       }
     #endregion
     #region GetDbTDate
-    public static object GetDbTDate(IDataReader reader, int p)
+    public static object GetDbTDate(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -821,7 +827,7 @@ namespace AlriDor.Data
       return reader.IsDBNull(p) ? DBNull.Value : (object)((TDate)(typeof(DateTime).Equals(reader.GetFieldType(p)) ? reader.GetDateTime(p) : Globals.Db.DateTimeFromDb(reader, p)));
       }
 
-    public static object GetDbTDate(IDataReader reader, string name)
+    public static object GetDbTDate(this IDataReader reader, string name)
       {
       return GetDbTDate(reader, reader.GetOrdinal(name));
       }
@@ -829,7 +835,7 @@ namespace AlriDor.Data
 
 
     #region GetDbBlobString
-    public static object GetDbBlob(IDataReader reader, int p, int? komprese)
+    public static object GetDbBlob(this IDataReader reader, int p, int? komprese)
       {
       if(reader == null)
         {
@@ -850,7 +856,7 @@ namespace AlriDor.Data
       int result = (int)reader.GetBytes(p, 0, byteArray, 0, length);
       return GetBlob(byteArray, komprese);
       }
-    public static byte[] GetBlob(object obj, int? komprese)
+    public static byte[] GetBlob(this object obj, int? komprese)
       {
       if(obj == DBNull.Value)
         {
@@ -871,18 +877,18 @@ namespace AlriDor.Data
       return data;
       }
 
-    public static byte[] GetBlob(IDataReader reader, int p, int? komprese)
+    public static byte[] GetBlob(this IDataReader reader, int p, int? komprese)
       {
       object thing = GetDbBlob(reader, p, komprese);
       // Converts the DBNull from GetDbBlob back into a CLR null for callers that want byte[].
       return thing == DBNull.Value ? null : (byte[])thing;
       }
-    public static byte[] GetBlob(IDataReader reader, string name, int? komprese)
+    public static byte[] GetBlob(this IDataReader reader, string name, int? komprese)
       {
       return GetBlob(reader, reader.GetOrdinal(name), komprese);
       }
 
-    public static object GetDbBlobString(IDataReader reader, int p, short? komprese, int? kodovani)
+    public static object GetDbBlobString(this IDataReader reader, int p, short? komprese, int? kodovani)
       {
       object data = GetDbBlob(reader, p, komprese);
       if(data == DBNull.Value)
@@ -894,7 +900,7 @@ namespace AlriDor.Data
       // used as a code page number for Encoding.GetEncoding, which throws for an unknown number.
       return kodovani == null ? SqlPrikaz.ByteArrayToString((byte[])data) : System.Text.Encoding.GetEncoding(kodovani.Value).GetString((byte[])data);
       }
-    public static object GetDbBlobString(object data, int? kodovani)
+    public static object GetDbBlobString(this object data, int? kodovani)
       {
       if(data == DBNull.Value)
         {
@@ -908,7 +914,7 @@ namespace AlriDor.Data
 
       return kodovani == null ? SqlPrikaz.ByteArrayToString((byte[])data) : System.Text.Encoding.GetEncoding(kodovani.Value).GetString((byte[])data);
       }
-    public static string GetBlobString(byte[] informace, int? kodovani, short? komprese)
+    public static string GetBlobString(this byte[] informace, int? kodovani, short? komprese)
       {
       // Null and empty arrays both give null, before any unzip or decoding is attempted.
       if(informace == null || informace.Length == 0)
@@ -925,29 +931,29 @@ namespace AlriDor.Data
 
       return kodovani == null ? SqlPrikaz.ByteArrayToString(informace) : System.Text.Encoding.GetEncoding(kodovani.Value).GetString(informace);
       }
-    public static object GetDbBlobString(IDataReader reader, int p, bool removePadding, short? komprese, int? kodovani)
+    public static object GetDbBlobString(this IDataReader reader, int p, bool removePadding, short? komprese, int? kodovani)
       {
       object rp = GetDbBlobString(reader, p, komprese, kodovani);
       return rp is string && removePadding ? ((string)rp).TrimEnd(' ') : rp;
       }
-    public static string GetBlobString(IDataReader reader, int p, short? komprese, int? kodovani)
+    public static string GetBlobString(this IDataReader reader, int p, short? komprese, int? kodovani)
       {
       object rp = GetDbBlobString(reader, p, komprese, kodovani);
       return rp == DBNull.Value ? null : (string)rp;
       }
-    public static string GetBlobString(IDataReader reader, int p, bool removePadding, short? komprese, int? kodovani)
+    public static string GetBlobString(this IDataReader reader, int p, bool removePadding, short? komprese, int? kodovani)
       {
       string rp = GetBlobString(reader, p, komprese, kodovani);
       return removePadding ? rp?.TrimEnd(' ') : rp;
       }
-    public static string GetBlobString(IDataReader reader, int p, string empty, short? komprese, int? kodovani)
+    public static string GetBlobString(this IDataReader reader, int p, string empty, short? komprese, int? kodovani)
       {
       string rp = GetBlobString(reader, p, komprese, kodovani);
       return rp ?? empty;
       }
 
 
-    public static string GetBlobString(IDataReader reader, int p, string empty, bool removePadding, short? komprese, int? kodovani)
+    public static string GetBlobString(this IDataReader reader, int p, string empty, bool removePadding, short? komprese, int? kodovani)
       {
       string rp = GetBlobString(reader, p, removePadding, komprese, kodovani);
       return rp ?? empty;
@@ -955,7 +961,7 @@ namespace AlriDor.Data
     /// <summary>
     /// Zkusi z byte[] najít string a vrací ho v text. Pokud se nenajde, je text null
     /// </summary>
-    public static void GetBlobMischMaschToString(byte[] data, ref string text, int[] encodings, int i)
+    public static void GetBlobMischMaschToString(this byte[] data, ref string text, int[] encodings, int i)
       {
       if(data == null)
         {
@@ -1053,7 +1059,7 @@ namespace AlriDor.Data
 
 
     #region GetDbColor
-    public static object GetDbColor(IDataReader reader, int p)
+    public static object GetDbColor(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -1063,13 +1069,13 @@ namespace AlriDor.Data
       // numeric column type within the Int32 range is accepted.
       return reader.IsDBNull(p) ? DBNull.Value : (object)F_Drawing.Int32ToColor(Convert.ToInt32(reader.GetValue(p)));
       }
-    public static object GetDbColor(IDataReader reader, string name)
+    public static object GetDbColor(this IDataReader reader, string name)
       {
       return GetDbColor(reader, reader.GetOrdinal(name));
       }
     #endregion
     #region GetColor
-    public static Color? GetColor(IDataReader reader, int p)
+    public static Color? GetColor(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -1077,18 +1083,18 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? null : (Color?)F_Drawing.Int32ToColor(Convert.ToInt32(reader.GetValue(p)));
       }
-    public static Color? GetColor(object color)
+    public static Color? GetColor(this object color)
       {
       // Only a boxed Color is accepted. A stored integer throws here, so integers must be
       // converted through the reader overloads.
       return color != DBNull.Value && color != null ? (Color?)color : null;
       }
 
-    public static Color? GetColor(IDataReader reader, string name)
+    public static Color? GetColor(this IDataReader reader, string name)
       {
       return GetColor(reader, reader.GetOrdinal(name));
       }
-    public static Color GetColor(IDataReader reader, int p, Color empty)
+    public static Color GetColor(this IDataReader reader, int p, Color empty)
       {
       if(reader == null)
         {
@@ -1096,13 +1102,13 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? empty : F_Drawing.Int32ToColor(Convert.ToInt32(reader.GetValue(p)));
       }
-    public static Color GetColor(IDataReader reader, string name, Color empty)
+    public static Color GetColor(this IDataReader reader, string name, Color empty)
       {
       return GetColor(reader, reader.GetOrdinal(name), empty);
       }
     #endregion
     #region GetColorHtml
-    public static object GetDbColorHtml(IDataReader reader, int p)
+    public static object GetDbColorHtml(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -1110,11 +1116,11 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? DBNull.Value : (object)System.Drawing.ColorTranslator.ToHtml(F_Drawing.Int32ToColor(Convert.ToInt32(reader.GetValue(p))));
       }
-    public static object GetColorDbHtml(IDataReader reader, string name)
+    public static object GetColorDbHtml(this IDataReader reader, string name)
       {
       return GetDbColorHtml(reader, reader.GetOrdinal(name));
       }
-    public static string GetColorHtml(IDataReader reader, int p)
+    public static string GetColorHtml(this IDataReader reader, int p)
       {
       if(reader == null)
         {
@@ -1123,11 +1129,11 @@ namespace AlriDor.Data
       // A NULL column gives an empty string rather than null.
       return reader.IsDBNull(p) ? String.Empty : System.Drawing.ColorTranslator.ToHtml(F_Drawing.Int32ToColor(Convert.ToInt32(reader.GetValue(p))));
       }
-    public static string GetColorHtml(IDataReader reader, string name)
+    public static string GetColorHtml(this IDataReader reader, string name)
       {
       return GetColorHtml(reader, reader.GetOrdinal(name));
       }
-    public static string GetColorHtml(IDataReader reader, int p, string empty)
+    public static string GetColorHtml(this IDataReader reader, int p, string empty)
       {
       if(reader == null)
         {
@@ -1135,7 +1141,7 @@ namespace AlriDor.Data
         }
       return reader.IsDBNull(p) ? empty : System.Drawing.ColorTranslator.ToHtml(F_Drawing.Int32ToColor(Convert.ToInt32(reader.GetValue(p))));
       }
-    public static string GetColorHtml(IDataReader reader, string name, string empty)
+    public static string GetColorHtml(this IDataReader reader, string name, string empty)
       {
       return GetColorHtml(reader, reader.GetOrdinal(name), empty);
       }
@@ -1147,7 +1153,7 @@ namespace AlriDor.Data
     /// Nullable targets are converted to their underlying type first, because Convert.ChangeType
     /// cannot target Nullable&lt;T&gt;. The result is boxed, so the cast to T still works.
     /// </summary>
-    public static T GetValue<T>(object val, T empty)
+    public static T GetValue<T>(this object val, T empty)
       {
       if(IsNull(val))
         {
@@ -1171,7 +1177,7 @@ namespace AlriDor.Data
       return returnVal;
       }
 
-    public static T GetValue<T>(IDataReader reader, int index, T empty)
+    public static T GetValue<T>(this IDataReader reader, int index, T empty)
       {
       if(reader == null)
         {
@@ -1260,7 +1266,7 @@ namespace AlriDor.Data
       // Int64? and the other unlisted types reach Convert through GetValue(object).
       return GetValue(reader.GetValue(index), empty);
       }
-    public static T GetValue<T>(IDataReader reader, string columnName, T empty)
+    public static T GetValue<T>(this IDataReader reader, string columnName, T empty)
       {
       if(reader == null)
         {
@@ -1269,7 +1275,7 @@ namespace AlriDor.Data
       return GetValue(reader, reader.GetOrdinal(columnName), empty);
       }
 
-    public static object GetDbValue<T>(IDataReader reader, int index)
+    public static object GetDbValue<T>(this IDataReader reader, int index)
       {
       if(reader == null)
         {
@@ -1337,7 +1343,7 @@ namespace AlriDor.Data
 
       return returnVal;
       }
-    public static object GetDbValue<T>(IDataReader reader, string columnName)
+    public static object GetDbValue<T>(this IDataReader reader, string columnName)
       {
       if(reader == null)
         {
@@ -1349,7 +1355,7 @@ namespace AlriDor.Data
     #endregion
 
     #region ObjPlusLongRovnaseLong
-    public static long ObjPlusLongRovnaseLong(object obj, long cislo)
+    public static long ObjPlusLongRovnaseLong(this object obj, long cislo)
       {
       // DBNull counts as zero, so cislo is returned unchanged. A CLR null also converts to zero
       // through Convert.ToInt64. For example, 5 plus 3 gives 8, and DBNull plus 3 gives 3.

@@ -233,7 +233,7 @@ namespace AlriDor.Data
 
             try
             {
-                vystup = SqlPrikaz.ExecuteScalarInt32(sqlPrikaz);
+                vystup = SqlPrikaz.ExecuteScalarInt32(sqlPrikaz, 0);
             }
             catch (Exception ex)
             {
@@ -368,7 +368,7 @@ namespace AlriDor.Data
                     throw (new Exception("Databázová platforma nepodporuje použití sekvencí."));
             }
 
-            return SqlPrikaz.ExecuteScalarInt32(sqlPrikaz);
+            return SqlPrikaz.ExecuteScalarInt32(sqlPrikaz, 0);
         }
     }
 }

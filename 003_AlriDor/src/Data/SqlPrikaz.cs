@@ -2565,7 +2565,7 @@ namespace AlriDor.Data
                 }
                 catch (System.Exception x)
                 {
-                    BraneVio.WriteLine("Error Tracing Sql Command: " + x.HtmlEncode());
+                    BraneVio.WriteLine("Error Tracing Sql Command: " + x.ToString().HtmlEncode());
                     throw x;
                 }
                 finally
