@@ -30,6 +30,12 @@ namespace Ganss.XSS
             return new HashSet<string>(given ?? defaults, StringComparer.OrdinalIgnoreCase);
         }
 
+        /// <summary>The tags let through; a tag added here is allowed from then on.</summary>
+        public ISet<string> AllowedTags
+        {
+            get { return sanitizer.AllowedTags; }
+        }
+
         public string Sanitize(string html)
         {
             return sanitizer.Sanitize(html);
