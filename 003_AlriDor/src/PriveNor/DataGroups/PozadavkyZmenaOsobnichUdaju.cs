@@ -46,17 +46,17 @@ namespace AlriDor.PriveNor.DataGroups
 
         public override List<string> NoUpdateColumns { get { return new List<string> { "id_poz" }; } }
 
-        public override void AddingInitialValue(DataRow aRow, ref Item aItem)
+        public override void AddingInitialValue(InputData.DataRow aRow, ref Item aItem)
         {
          
         }
 
-        protected override void ItemCheck(DataRow aRow, Item aItem)
+        protected override void ItemCheck(InputData.DataRow aRow, Item aItem)
         {
           
         }
 
-        protected override void RowCheck(DataRow aRow)
+        protected override void RowCheck(InputData.DataRow aRow)
         {
            
         }
@@ -213,7 +213,7 @@ namespace AlriDor.PriveNor.DataGroups
         /// Creates one change request from the input row. Returns 1 when a request id was assigned
         /// and 0 otherwise.
         /// </summary>
-        protected override int InsertData(DataRow aRow)
+        protected override int InsertData(InputData.DataRow aRow)
         {
             int insertedRow = 0;
             // -1 is the "not created" marker. Insert sets it through ref, and only a positive id

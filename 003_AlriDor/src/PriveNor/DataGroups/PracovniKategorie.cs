@@ -22,7 +22,7 @@ namespace AlriDor.PriveNor.DataGroups
 
         public override List<string> NoUpdateColumns { get { return new List<string> { "cis_kat" }; } }
 
-        public override void AddingInitialValue(DataRow aRow, ref Item aItem)
+        public override void AddingInitialValue(InputData.DataRow aRow, ref Item aItem)
         {
             // Sloupec1 gets a default value when inserted. Category numbers up to 8 are copied
             // into it, and anything above 8 falls back to 1. For example, CisKat 5 gives 5, and
@@ -42,7 +42,7 @@ namespace AlriDor.PriveNor.DataGroups
 
         public override List<string> MandatoryItems => new List<string> { "NazKat", "DruhKat", "DruhMzdy" };
 
-        protected override void ItemCheck(DataRow aRow, Item aItem)
+        protected override void ItemCheck(InputData.DataRow aRow, Item aItem)
         {
             if(aItem.ItemName == "CisKat")
             {

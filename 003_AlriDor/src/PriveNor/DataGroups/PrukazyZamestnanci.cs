@@ -30,7 +30,7 @@ namespace AlriDor.PriveNor.DataGroups
 
         public override List<string> AreNotPseudoItems => new List<string> { "Id", "OsCislo", "CisPrukazu", "NazPrukazu", "Vydal", "DatVydani", "PlatnostDo", "Skupina", "Poznamka", "ChipCode", "SystemPouziti" };
 
-        protected override void ItemCheck(DataRow aRow, Item aItem)
+        protected override void ItemCheck(InputData.DataRow aRow, Item aItem)
         {
             // system_pouziti may only take the value "1".
             if (aItem.DbColumn == "system_pouziti")

@@ -50,7 +50,7 @@ namespace AlriDor.PriveNor.DataGroups
         /// Both Zastupce and Zastupovany are required for insert and delete alike, so InsertData
         /// and DeleteData can use .Value without a null check.
         /// </summary>
-        protected override void RowCheck(DataRow aRow)
+        protected override void RowCheck(InputData.DataRow aRow)
         {
             decimal? zastupce = aRow.GetItemValue<decimal?>("Zastupce", null);
             decimal? zastupovany = aRow.GetItemValue<decimal?>("Zastupovany", null);
@@ -74,7 +74,7 @@ namespace AlriDor.PriveNor.DataGroups
 
         }
 
-        protected override int InsertData(DataRow aRow)
+        protected override int InsertData(InputData.DataRow aRow)
         {
             int done = 0;
 

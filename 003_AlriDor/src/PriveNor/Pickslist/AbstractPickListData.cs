@@ -5,6 +5,7 @@ using System.Text;
 using AlriDor.Data;
 using AlriDor.Ciselniky;
 using AlriDor.PriveNor.Options;
+using DataRow = AlriDor.PriveNor.InputData.DataRow;
 
 namespace AlriDor.PriveNor.Pickslist
 {
