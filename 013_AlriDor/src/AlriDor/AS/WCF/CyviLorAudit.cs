@@ -12,6 +12,9 @@ namespace AlriDor.AS.WCF
     /// </summary>
     public class CyviLorAudit
     {
+        /// <summary>The server's audit log (its settings), which the members below write through.</summary>
+        private static readonly AlriDor.AS.ASClasses.Audit Audit = new AlriDor.AS.ASClasses.Audit();
+
         public static void Write(string aUserName, string aMessage, bool aIsErr = false)
         {
             if (!Audit.IsEnabled)
