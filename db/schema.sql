@@ -86,6 +86,12 @@ CREATE TABLE cis_notifikaci (
     specifikum_9    varchar(4000),
     specifikum_10   varchar(4000)
 );
+-- Next free values of serial columns (SqlPrikaz.NextVal), e.g. logarch.session_id.
+CREATE TABLE IF NOT EXISTS serial_cols2 (
+    tabname   varchar(30) NOT NULL,
+    colname   varchar(30) NOT NULL,
+    nextval2  integer NOT NULL
+);
 CREATE TABLE logarch (
     session_id      integer NOT NULL PRIMARY KEY,
     app_type        varchar(10),
