@@ -2582,7 +2582,7 @@ namespace AlriDor.AS.WCF
 
 
 
-            var result = this._ProcessRequest(parameters, AlriDor.PriveNor.OperationType.Modify, ver);
+            var result = this._ProcessRequest(parameters, AlriDor.PriveNor.OperationType.Update, ver);
             result.Data = parameters.JsonChangeData;
 
             return new JavaScriptSerializer().Serialize(result);

@@ -23,7 +23,7 @@ namespace WCFLib.CyviLor.MobileApp
             var dod = datumod.PrvniDen().Date;
             var ddo = datumdo.PosledniDen().Date;
 
-            BelvaRia wBelvaRia = new BelvaRia(APIType.BelvaRia, "");
+            BelvaRia wBelvaRia = new BelvaRia(APIType.CyviLor, "");
             AlriDor.AS.WCF.CyviLor_Parameters param = new AlriDor.AS.WCF.CyviLor_Parameters();
             param.ItemGroup = "SeznamPozadavku";
             param.Items = "OsCislo,IdPoz,Typ, Text, DatumOd, DatumDo, PulDen, Stav, Typp, Jmeno, Prijmeni";
@@ -57,7 +57,7 @@ namespace WCFLib.CyviLor.MobileApp
             var dod = datumod.PrvniDen().Date;
             var ddo = datumdo.PosledniDen().Date;
 
-            BelvaRia wBelvaRia = new BelvaRia(APIType.BelvaRia, "");
+            BelvaRia wBelvaRia = new BelvaRia(APIType.CyviLor, "");
             AlriDor.AS.WCF.CyviLor_Parameters param = new AlriDor.AS.WCF.CyviLor_Parameters();
             param.ItemGroup = "SeznamPozadavku";
             param.JsonOptions = 
@@ -89,7 +89,7 @@ namespace WCFLib.CyviLor.MobileApp
             var dod = datumod.PrvniDen().Date;
             var ddo = datumdo.PosledniDen().Date;
 
-            BelvaRia wBelvaRia = new BelvaRia(APIType.BelvaRia, "");
+            BelvaRia wBelvaRia = new BelvaRia(APIType.CyviLor, "");
             AlriDor.AS.WCF.CyviLor_Parameters param = new AlriDor.AS.WCF.CyviLor_Parameters();
             param.ItemGroup = "SeznamPozadavku";
             param.JsonOptions = "[{\"PozadavkyOsCisloZpr\": \"" + adc_os_cislo.ToString() + "\"},{\"PozadavkyZadatel\":\"primy\"}" +

@@ -54,7 +54,7 @@ namespace WCFLib.CyviLor.MobileApp
             param.JsonSearchCriteria = JsonSearchCriteria;
             param.JsonOptions = JsonOptions;
 
-            BelvaRia wBelvaRia = new BelvaRia(APIType.BelvaRia, "");
+            BelvaRia wBelvaRia = new BelvaRia(APIType.CyviLor, "");
             AlriDor.AS.WCF.CyviLor_Response response = new AlriDor.AS.WCF.CyviLor_Response();
             DataTable table = null;
             try
