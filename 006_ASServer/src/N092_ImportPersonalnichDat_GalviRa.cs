@@ -2,6 +2,7 @@ using AlriDor;
 using AlriDor.Data;
 
 using ASClasses;
+using static ASServer.Objects;
 using System;
 using System.Collections.Generic;
 using AlriDor.Prenosy;
