@@ -5,6 +5,7 @@ namespace ASServer
     using System.Linq;
 
     using ASClasses;
+    using static ASServer.Objects;
 
     using AlriDor.Data;
     using AlriDor.DbChangeData;

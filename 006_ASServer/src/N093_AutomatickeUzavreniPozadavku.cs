@@ -1,6 +1,7 @@
 using AlriDor;
 
 using ASClasses; 
+using static ASServer.Objects;
 using System; 
 using AlriDor.Extensions;
 using AlriDor.Pozadavky;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-using static ASServer.ASSQL;
 using static ASServer.Objects;
 
 using AlriDor.Extensions;

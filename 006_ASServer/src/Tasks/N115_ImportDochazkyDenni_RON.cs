@@ -9,7 +9,7 @@ namespace ASServer.Tasks
     /// <summary>
     /// Denní import s RON
      /// </summary>
-    class N115_ImportDochazkyDenni_RON : ASServer.Notifikace.Notification
+    class N115_ImportDochazkyDenni_RON : Notification
     {
         /// <summary>
         /// Konstruktor
@@ -21,7 +21,7 @@ namespace ASServer.Tasks
         /// <summary>
         /// Kód typu notifikace
         /// </summary>
-        public override AlriDor.Objects.ENotifikaceInfoKod KodInfo => AlriDor.Objects.ENotifikaceInfoKod.N115ImportDochazkyRON;
+        public override Objects.ENotifikaceInfoKod KodInfo => Objects.ENotifikaceInfoKod.N115ImportDochazkyRON;
 
         /// <summary>
         /// Název typu notifikace

@@ -10,7 +10,7 @@ namespace ASServer.Tasks
     /// <summary>
     /// Měsíční import s RON
     /// </summary>
-    class N116_ImportDochazkyMesicni_RON : ASServer.Notifikace.Notification
+    class N116_ImportDochazkyMesicni_RON : Notification
     {
         /// <summary>
         /// Konstruktor
@@ -22,7 +22,7 @@ namespace ASServer.Tasks
         /// <summary>
         /// Kód typu notifikace
         /// </summary>
-        public override AlriDor.Objects.ENotifikaceInfoKod KodInfo => AlriDor.Objects.ENotifikaceInfoKod.N116ImportDochazkyRON;
+        public override Objects.ENotifikaceInfoKod KodInfo => Objects.ENotifikaceInfoKod.N116ImportDochazkyRON;
 
         /// <summary>
         /// Název typu notifikace

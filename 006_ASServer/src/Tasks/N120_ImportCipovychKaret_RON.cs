@@ -10,7 +10,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Web;
-using static ASServer.Tasks.Objects;
 
 namespace ASServer.Tasks
 {
