@@ -11,7 +11,6 @@ using AlriDor.Funkce;
 using AlriDor.LekarskaEvidence;
 using AlriDor.AS.ASClasses;
 using System.Linq;
-using Telerik.WinControls.RichTextEditorUI.Commands;
 
 
 namespace ASServer

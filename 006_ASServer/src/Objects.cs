@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using AlriDor.Data;
 using AlriDor.AS.WCF;
-using Telerik.WinControls.UI;
 using AlriDor.AS.ASClasses;
 using System.Data;
 using System.Data.OracleClient;

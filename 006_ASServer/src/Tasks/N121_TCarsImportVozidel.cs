@@ -5,7 +5,6 @@ using AlriDor.Funkce;
 using AlriDor.Ciselniky;
 using AlriDor.Prenosy;
 using AlriDor.Prenosy.TCars;
-using Telerik.Web.UI;
 using System.Data.OleDb;
 using System.Security.Cryptography;
 using System.Data.OracleClient;

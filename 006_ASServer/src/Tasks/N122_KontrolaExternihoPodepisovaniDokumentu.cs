@@ -6,7 +6,6 @@ using AlriDor.Dokument;
 using AlriDor.Obecne;
 using AlriDor.Ciselniky;
 using AlriDor.Prenosy;
-using Telerik.Web.UI;
 using System;
 using System.Data.OleDb;
 using System.Security.Cryptography;
