@@ -1,0 +1,75 @@
+using System;
+using System.Data.Odbc;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace Backend.Tests.ASServer
+{
+    public class AsWinServiceTests
+    {
+        /// <summary>
+        /// mono-service runs ASServer.exe the way the README starts it, against a fresh database: the
+        /// service seeds the task catalogue and its sign-in record, and ends on SIGTERM.
+        /// </summary>
+        [Fact(Skip = "ASServer.exe builds once the core library 003_AlriDor compiles (Globals, SqlPrikaz, Zakaznik)")]
+        public void Mono_service_seeds_the_task_catalogue_and_stops()
+        {
+            string cs = TestDatabase.Fresh("mzdy_t006");
+            string dir = _ServerCopy("mzdy_t006");
+            var psi = new ProcessStartInfo("mono-service", "--no-daemon -l:" + Path.Combine(dir, "as.lock") + " -d:" + dir + " ASServer.exe")
+            {
+                WorkingDirectory = dir,
+                UseShellExecute = false,
+            };
+            using (Process server = Process.Start(psi))
+            {
+                int seeded = 0;
+                try
+                {
+                    for (DateTime until = DateTime.Now.AddMinutes(2); seeded < 79 && DateTime.Now < until && !server.HasExited; Thread.Sleep(500))
+                    {
+                        seeded = _Count(cs, "SELECT COUNT(*) FROM cis_notifikaci WHERE kod BETWEEN 1 AND 78 OR kod = 99");
+                    }
+                    Thread.Sleep(2000);
+                    Assert.False(server.HasExited, "the service ended by itself");
+                }
+                finally
+                {
+                    Process.Start("kill", server.Id.ToString()).WaitForExit();
+                }
+                Assert.True(server.WaitForExit(30000), "the service did not stop on SIGTERM");
+                Assert.Equal(79, seeded);
+                // every task class has its row too, e.g. the mobile application's web service (83)
+                Assert.Equal(1, _Count(cs, "SELECT COUNT(*) FROM cis_notifikaci WHERE kod = 83"));
+                Assert.Equal(1, _Count(cs, "SELECT COUNT(*) FROM logarch WHERE app_type = 'AS'"));
+            }
+        }
+
+        private static int _Count(string cs, string sql)
+        {
+            using (var connection = new OdbcConnection(cs))
+            using (var command = new OdbcCommand(sql, connection))
+            {
+                connection.Open();
+                return Convert.ToInt32(command.ExecuteScalar());
+            }
+        }
+
+        /// <summary>The built server in a folder of its own, its config naming the test database.</summary>
+        private static string _ServerCopy(string database)
+        {
+            string built = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "006_ASServer", "bin", "Debug"));
+            string dir = Path.Combine(Path.GetTempPath(), "asserver_t006_" + Process.GetCurrentProcess().Id);
+            Directory.CreateDirectory(dir);
+            foreach (string file in Directory.GetFiles(built))
+            {
+                File.Copy(file, Path.Combine(dir, Path.GetFileName(file)), true);
+            }
+            string config = Path.Combine(dir, "ASServer.exe.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("Database=mzdy;", "Database=" + database + ";"));
+            return dir;
+        }
+    }
+}
