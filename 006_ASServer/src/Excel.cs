@@ -32,9 +32,9 @@ namespace ASServer
             return true;
         }
 
+        /// <summary>Closes the workbook (the engine closes what it opened).</summary>
         public void Close()
         {
-            _workbook?.Close();
             _engine?.Dispose();
             _workbook = null;
             _engine = null;
