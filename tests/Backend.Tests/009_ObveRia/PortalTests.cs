@@ -1,0 +1,30 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using Xunit;
+
+namespace Backend.Tests.ObveRia
+{
+    /// <summary>The running portal, asked as a browser asks it.</summary>
+    public class PortalTests : IClassFixture<PortalFixture>
+    {
+        private readonly PortalFixture _portal;
+
+        public PortalTests(PortalFixture portal)
+        {
+            _portal = portal;
+        }
+
+        [Fact]
+        public void HomePageSendsAnAnonymousVisitorToTheLoginPage()
+        {
+            using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = _portal.BaseUri })
+            {
+                HttpResponseMessage home = browser.GetAsync("Default.aspx").Result;
+                Assert.Equal(HttpStatusCode.Found, home.StatusCode);
+                Assert.Contains("/LoginKarta.aspx?ReturnUrl=", home.Headers.Location.OriginalString);
+                Assert.EndsWith("Default.aspx", WebUtility.UrlDecode(home.Headers.Location.OriginalString));
+            }
+        }
+    }
+}
