@@ -26,5 +26,18 @@ namespace Backend.Tests.ObveRia
                 Assert.EndsWith("Default.aspx", WebUtility.UrlDecode(home.Headers.Location.OriginalString));
             }
         }
+
+        [Theory]
+        [InlineData("x=a%27b", "URL parameter x contains unsave character '")]
+        [InlineData("x=a%2527b", "Encoded URL parameter x contains unsave character '")]
+        public void QueryStringWithQuoteIsRefusedBeforeAnyPage(string query, string message)
+        {
+            using (var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = _portal.BaseUri })
+            {
+                HttpResponseMessage refused = browser.GetAsync("LoginKarta.aspx?" + query).Result;
+                Assert.Equal(HttpStatusCode.InternalServerError, refused.StatusCode);
+                Assert.Contains(message, WebUtility.HtmlDecode(refused.Content.ReadAsStringAsync().Result));
+            }
+        }
     }
 }
