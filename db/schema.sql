@@ -112,3 +112,30 @@ CREATE TABLE webapi_users (
     konektor  varchar(64),
     ch        varchar(128)
 );
+
+-- 009_ObveRia (the portal): its users (typ 'e' = external user, with a negative os_cislo) and the
+-- employees' cards, of which chip_code holds the hash of the card number (MD5, 20 characters).
+CREATE TABLE prtl_users (
+    login         varchar(64) NOT NULL PRIMARY KEY,
+    os_cislo      numeric(10),
+    typ           varchar(1),
+    heslo         varchar(128),
+    heslo_od      date,
+    zamek         varchar(1),
+    spatne_heslo  smallint,
+    p_kod         varchar(64)
+);
+CREATE TABLE prukazy (
+    id                integer NOT NULL PRIMARY KEY,
+    os_cislo          numeric(10),
+    id_externi_vazby  smallint,
+    poznamka          varchar(255),
+    chip_code         varchar(64),
+    cis_prukazu       varchar(40),
+    dat_vydani        date,
+    platnost_do       date,
+    vazba_osve        smallint,
+    naz_prukazu       varchar(60),
+    system_pouziti    smallint,
+    portal            varchar(1)
+);
