@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Backend.Tests.ObveRia
+{
+    /// <summary>Signing in on the running portal by card (LoginKarta.aspx), as a browser does it.</summary>
+    public class LoginKartaTests : IClassFixture<PortalFixture>
+    {
+        private readonly PortalFixture _portal;
+
+        public LoginKartaTests(PortalFixture portal)
+        {
+            _portal = portal;
+        }
+
+        private HttpClient NewBrowser()
+        {
+            var handler = new HttpClientHandler { AllowAutoRedirect = false, UseCookies = true, CookieContainer = new CookieContainer() };
+            return new HttpClient(handler) { BaseAddress = _portal.BaseUri, Timeout = TimeSpan.FromSeconds(120) };
+        }
+
+        /// <summary>Reads the login form and posts the card number the way the reader types it in.</summary>
+        private static HttpResponseMessage SwipeCard(HttpClient browser, string card)
+        {
+            string form = browser.GetStringAsync("LoginKarta.aspx").Result;
+            var fields = Regex.Matches(form, "<input[^>]*type=\"hidden\"[^>]*>")
+                .Cast<Match>()
+                .Select(m => new KeyValuePair<string, string>(Attribute(m.Value, "name"), WebUtility.HtmlDecode(Attribute(m.Value, "value") ?? "")))
+                .Where(f => f.Key != null && f.Key != "__EVENTTARGET")
+                .ToList();
+            string cardField = Regex.Match(form, "name=\"([^\"]*TB_Karta)\"").Groups[1].Value;
+            Assert.NotEqual("", cardField);
+            fields.Add(new KeyValuePair<string, string>("__EVENTTARGET", cardField));
+            fields.Add(new KeyValuePair<string, string>(cardField, card));
+            return browser.PostAsync("LoginKarta.aspx", new FormUrlEncodedContent(fields)).Result;
+        }
+
+        private static string Attribute(string tag, string name)
+        {
+            Match m = Regex.Match(tag, "\\b" + name + "=\"([^\"]*)\"");
+            return m.Success ? m.Groups[1].Value : null;
+        }
+
+        [Fact]
+        public void NewEmployeesCardSignsInAndOpensTheHomePage()
+        {
+            string card = "0011223344";
+            // The card's hash as the card management stores it in prukazy.chip_code.
+            string chip = AlriDor.HashAndCrypto.GetHash(card, AlriDor.HashAndCrypto.HashType.MD5, 20);
+            _portal.Sql(
+                "insert into pracovnici (os_cislo, id_podniku, prijmeni, jmeno, rodne_cislo) values (501, 1, 'Nováková', 'Jana', '8551011234');\n" +
+                "insert into prac_pom (os_cislo, cislo_pom, datum_nastupu) values (501, 1, current_date - 30);\n" +
+                "insert into prtl_users (login, os_cislo) values ('novakova', 501);\n" +
+                "insert into prukazy (id, os_cislo, vazba_osve, portal, chip_code, system_pouziti) values (1, 501, 0, 'p', '" + chip + "', 1);\n");
+
+            using (HttpClient browser = NewBrowser())
+            {
+                HttpResponseMessage signedIn = SwipeCard(browser, card);
+                Assert.Equal(HttpStatusCode.Found, signedIn.StatusCode);
+                Assert.EndsWith("/Default.aspx", signedIn.Headers.Location.OriginalString);
+
+                HttpResponseMessage home = browser.GetAsync("Default.aspx").Result;
+                Assert.Equal(HttpStatusCode.Found, home.StatusCode);
+                Assert.EndsWith("/Default2.aspx", home.Headers.Location.OriginalString);
+
+                HttpResponseMessage start = browser.GetAsync("Default2.aspx").Result;
+                Assert.Equal(HttpStatusCode.OK, start.StatusCode);
+                Assert.Contains("novakova", start.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void UnknownCardIsRefusedOnTheLoginPage()
+        {
+            using (HttpClient browser = NewBrowser())
+            {
+                HttpResponseMessage refused = SwipeCard(browser, "9999999999");
+                Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
+                Assert.Contains("Tato karta není vedena u žádého zaměstnance", refused.Content.ReadAsStringAsync().Result);
+
+                HttpResponseMessage home = browser.GetAsync("Default2.aspx").Result;
+                Assert.Equal(HttpStatusCode.Found, home.StatusCode);
+                Assert.Contains("LoginKarta.aspx", home.Headers.Location.OriginalString);
+            }
+        }
+
+        [Fact]
+        public void CardTextWithForbiddenCharacterIsRefusedBeforeTheDatabase()
+        {
+            using (HttpClient browser = NewBrowser())
+            {
+                HttpResponseMessage refused = SwipeCard(browser, "12' or '1'='1");
+                Assert.Equal(HttpStatusCode.OK, refused.StatusCode);
+                Assert.Contains("Vstup obsahuje nepovolené znaky", WebUtility.HtmlDecode(refused.Content.ReadAsStringAsync().Result));
+            }
+        }
+    }
+}
