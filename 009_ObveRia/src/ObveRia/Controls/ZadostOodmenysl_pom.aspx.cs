@@ -13,7 +13,6 @@ using AlriDor.Obecne;
 using AlriDor.Pozadavky;
 using System.Xml.Serialization;
 using System.Data;
-using Telerik.Web.UI.GridExcelBuilder;
 using Telerik.Web.UI.Calendar;
 using ObveRia.Controls;
 
