@@ -163,9 +163,10 @@ namespace BelnoTro.Services
                 ClarityResources.AddRange(resources);
             else
                 ok = false;
+            // XOG writes empty elements without a space before "/>", and callers look for that text.
             return Envelope("soapenv", new XElement("XOGOutput",
                 new XElement("Status", new XAttribute("state", ok ? "SUCCESS" : "FAILURE")),
-                new XElement("Statistics", new XAttribute("totalNumberOfRecords", resources.Count))));
+                new XElement("Statistics", new XAttribute("totalNumberOfRecords", resources.Count)))).Replace(" />", "/>");
         }
 
         /// <summary>Finds the proceedings of a person by birth number, or by name and birth date.</summary>
