@@ -305,7 +305,7 @@ namespace BelnoTro
                     {
                         rovinaMista = atrib;
                         Systemizace sys = new Systemizace();
-                        int? os_cislo = (int?)sys.VedouciZamestnanec(atrib);
+                        int? os_cislo = (int?)sys.VedouciZamestnanec(atrib, null, null);
                         if (os_cislo != null)
                         {
                             XElement vedZam = new XElement("VedZam");

@@ -66,7 +66,7 @@ namespace OKbaseService.ServiceReferenceZamestnanec
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://www.okbase.cz/XMLschema")]
     public partial class NarokNaDovolenouType
     {
-        [System.Xml.Serialization.XmlElementAttribute()] public int rok { get; set; }
+        [System.Xml.Serialization.XmlElementAttribute()] public long rok { get; set; }
         [System.Xml.Serialization.XmlElementAttribute()] public double vymera { get; set; }
         [System.Xml.Serialization.XmlElementAttribute()] public double lonskaDovolena { get; set; }
         [System.Xml.Serialization.XmlElementAttribute()] public string narok { get; set; }

@@ -1095,7 +1095,7 @@ namespace ServiceUtils
                     {
                         RalnoRia service = new RalnoRia(id_dbarch.Value);
                         dbatchOperace = service.ZpracujZaznam(data);
-                        if (service.ProcessState == ZpracStav.Count)
+                        if (service.ProcessState == ProcessState.NextRecord)
                         {
                             MiroRix.InnerAudit(id_dbarch.Value, "Dosud neproběhlo dokončení zpracování záznamu.");
                             continue;

@@ -5,7 +5,7 @@ namespace ServiceUtils.wsr_Isir
     public partial class IsirPub001Data
     {
         [System.Xml.Serialization.XmlElementAttribute(IsNullable = true)] public System.Nullable<System.DateTime> cas { get; set; }
-        public long id { get; set; }
+        public int id { get; set; }
         public string poznamka { get; set; }
         public int poradiVOddilu { get; set; }
         public string spisZnacka { get; set; }

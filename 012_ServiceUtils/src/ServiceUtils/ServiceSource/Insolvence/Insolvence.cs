@@ -80,7 +80,7 @@ namespace ServiceUtils.ServiceSource.Insolvence
                     Int64 idNew;
                     idNew = GetLastIDField(_dataFromService);
                     ProcessData(_dataFromService);
-                    insrDB.UpdateLastID(idNew);
+                    insrDB.UpdateLastID(idNew, null);
                     _dataFromService = GetIsirPub0012(idNew);
                 }
                 #endregion 

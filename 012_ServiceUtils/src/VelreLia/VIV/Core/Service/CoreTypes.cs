@@ -39,8 +39,8 @@ namespace VelreLia.VIV.Core.Service
         [System.Runtime.Serialization.DataMemberAttribute()] public System.Nullable<System.DateTime> ContractDate { get; set; }
         [System.Runtime.Serialization.DataMemberAttribute()] public int ContractID { get; set; }
         [System.Runtime.Serialization.DataMemberAttribute()] public int ContractNumber { get; set; }
-        [System.Runtime.Serialization.DataMemberAttribute()] public int ContractTypeID { get; set; }
-        [System.Runtime.Serialization.DataMemberAttribute()] public int DepartmentID { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()] public System.Nullable<int> ContractTypeID { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()] public System.Nullable<int> DepartmentID { get; set; }
         [System.Runtime.Serialization.DataMemberAttribute()] public System.Nullable<System.DateTime> DismissDate { get; set; }
         [System.Runtime.Serialization.DataMemberAttribute()] public int EmployeeID { get; set; }
         [System.Runtime.Serialization.DataMemberAttribute()] public bool IsActive { get; set; }
@@ -49,7 +49,7 @@ namespace VelreLia.VIV.Core.Service
         [System.Runtime.Serialization.DataMemberAttribute()] public System.Nullable<System.DateTime> PersonalRecordReturnDate { get; set; }
         [System.Runtime.Serialization.DataMemberAttribute()] public System.Nullable<int> ProbationTerm { get; set; }
         [System.Runtime.Serialization.DataMemberAttribute()] public System.Nullable<System.DateTime> StartDate { get; set; }
-        [System.Runtime.Serialization.DataMemberAttribute()] public int WorkLoadTypeID { get; set; }
+        [System.Runtime.Serialization.DataMemberAttribute()] public System.Nullable<int> WorkLoadTypeID { get; set; }
     }
 
     [System.Runtime.Serialization.DataContractAttribute(Name="ContractType", Namespace="http://www.services.example/dotnet/VIV/v1.0.0.1")]
