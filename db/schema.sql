@@ -112,3 +112,174 @@ CREATE TABLE webapi_users (
     konektor  varchar(64),
     ch        varchar(128)
 );
+
+-- 010_BelnoTro, 011_BelnoTroCommand, 012_ServiceUtils (BelnoTro syncs and exports): the employees, their
+-- contracts, positions, centres and systemisation they send, the change log they read (dbarch), their
+-- processing marks, and the insolvency results.
+CREATE TABLE pracovnici (
+    os_cislo        numeric(10) NOT NULL PRIMARY KEY,
+    id_podniku      integer,
+    jmeno           varchar(40),
+    prijmeni        varchar(60),
+    titul           varchar(30),
+    titul_za        varchar(30),
+    rodne_jmeno     varchar(60),
+    rodne_cislo     varchar(11),
+    datum_narozeni  date,
+    misto_narozeni  varchar(60),
+    rodin_stav      varchar(4),
+    st_prisl        varchar(4),
+    tr_ulice        varchar(60),
+    tr_cislo        varchar(20),
+    misto_trv       varchar(60),
+    psc_trv         varchar(10),
+    stat_adr        varchar(4),
+    kmen_str        varchar(20),
+    vypl_str        varchar(20),
+    druh_duchodu    varchar(4),
+    datum_vystupu   date
+);
+CREATE TABLE prac_pom (
+    os_cislo         numeric(10) NOT NULL,
+    cislo_pom        smallint NOT NULL,
+    druh_pom         varchar(4),
+    datum_nastupu    date,
+    datum_skut_nast  date,
+    datum_ukonc      date,
+    zk_doba          date,
+    id_pracmist      integer,
+    prac_str         varchar(20),
+    doba_uvazku      varchar(4),
+    hod_uvazek       numeric(6,2),
+    zak_uvazek       numeric(6,2),
+    typ_mzdy         smallint,
+    trida            smallint,
+    duvod_nast       varchar(4),
+    PRIMARY KEY (os_cislo, cislo_pom)
+);
+CREATE TABLE telefony (
+    os_cislo   numeric(10) NOT NULL,
+    tel_kam    varchar(40),
+    tel_cislo  varchar(100)
+);
+CREATE TABLE cis_druh_pom (
+    uziv_druh  varchar(4) NOT NULL PRIMARY KEY,
+    vyznam     varchar(60)
+);
+CREATE TABLE univ_cisel (
+    id      varchar(4) NOT NULL,
+    cislo   varchar(10) NOT NULL,
+    vyznam  varchar(60)
+);
+CREATE TABLE stred (
+    str       varchar(20) NOT NULL PRIMARY KEY,
+    nazev     varchar(60),
+    skup_str  varchar(20),
+    plati_do  date
+);
+CREATE TABLE skup_stred (
+    skup_str      varchar(20) NOT NULL PRIMARY KEY,
+    ident_prenos  varchar(20)
+);
+CREATE TABLE prac_mist (
+    id_pracmist     integer NOT NULL PRIMARY KEY,
+    cis_pracmist    varchar(20),
+    naz_pracmist    varchar(100),
+    systemovy_typ   smallint,
+    datum_od        date,
+    datum_do        date
+);
+CREATE TABLE prac_mist_atrib (
+    id_pracmist   integer NOT NULL,
+    cis_atributu  smallint NOT NULL,
+    hodnota       varchar(100),
+    platnost_od   date,
+    platnost_do   date
+);
+CREATE TABLE systemiz_podnik (
+    id_systemizace  integer NOT NULL PRIMARY KEY,
+    navrh           smallint,
+    datum_od        date,
+    datum_do        date
+);
+CREATE TABLE systemizace (
+    id_systemizace  integer NOT NULL,
+    id_pracmist     integer NOT NULL,
+    id_stromu       integer,
+    typ_polozky     smallint,
+    datum_od        date,
+    datum_do        date
+);
+CREATE TABLE system_stromy (
+    id_stromu       integer NOT NULL,
+    id_systemizace  integer,
+    zakladni        smallint
+);
+CREATE TABLE ciselnik (
+    kod      integer NOT NULL PRIMARY KEY,
+    ind_abs  smallint
+);
+CREATE TABLE absence (
+    os_cislo    numeric(10) NOT NULL,
+    cislo_pom   smallint,
+    kod         integer,
+    dat_od      date,
+    dat_do      date,
+    zpet_propl  varchar(1)
+);
+CREATE TABLE prac_postup (
+    os_cislo     numeric(10),
+    cislo_pom    smallint,
+    platnost_od  date
+);
+CREATE TABLE timer_sez (
+    id       integer NOT NULL PRIMARY KEY,
+    tabulka  varchar(30),
+    polozka  varchar(30)
+);
+CREATE TABLE timer_data (
+    id           integer NOT NULL,
+    id_budzmeny  integer,
+    os_cislo     numeric(10),
+    cislo_pom    smallint,
+    hodnota      varchar(100),
+    plati_od     date,
+    plati_do     date,
+    provedeno    varchar(1)
+);
+CREATE TABLE dbarch (
+    id            integer NOT NULL PRIMARY KEY,
+    druh_zmeny    varchar(1),
+    tabulka       varchar(30),
+    sloupec       varchar(30),
+    old_hodnota   varchar(255),
+    new_hodnota   varchar(255),
+    podminka      varchar(255),
+    datum_zmeny   date,
+    cas_zmeny     varchar(8),
+    v_obdobi      date,
+    verze         varchar(20),
+    zdroj_zmeny   varchar(20),
+    uzivatel      varchar(40),
+    os_cislo      numeric(10),
+    cislo_pom     smallint,
+    upres_zdroje  varchar(60),
+    zapis         smallint DEFAULT 0,
+    zpracovano    varchar(1),
+    h1h           varchar(64),
+    h2h           varchar(64)
+);
+CREATE TABLE dbarch_process (
+    id_dbarch   integer NOT NULL,
+    zpracovano  varchar(1),
+    aplikace    varchar(30)
+);
+CREATE TABLE insr_osoba (
+    rc              varchar(11),
+    spis_znacka     varchar(40),
+    druh_osoby      varchar(20),
+    id_osoby        varchar(40),
+    datum_zmeny     timestamp,
+    stav_konkurzu   varchar(60),
+    relevance_vysl  smallint
+);
