@@ -1,4 +1,3 @@
-using KSApp;
 using System;
 using System.Collections.Generic;
 using System.Data;

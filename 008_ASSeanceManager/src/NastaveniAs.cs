@@ -4,8 +4,6 @@ using AlriDor;
 using AlriDor.AS;
 using AlriDor.AS.WCF;
 using AlriDor.Data;
-using AlriDor.DB;
-using AlriDor.Udalosti;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -19,7 +17,6 @@ using System.Windows.Forms;
 using Telerik.WinControls;
 using Telerik.WinControls.Data;
 using Telerik.WinControls.UI;
-using ZdrojeExt;
 
 namespace ASSeanceManager
 {
