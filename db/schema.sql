@@ -210,6 +210,7 @@ CREATE TABLE slc_voz_blok (
     poznamka  varchar(100),
     ev_cislo  integer,
     vlozil    numeric(10,0)
+);
 
 -- 009_ObveRia (the portal): its users (typ 'e' = external user, with a negative os_cislo) and the
 -- employees' cards, of which chip_code holds the hash of the card number (MD5, 20 characters).
@@ -236,6 +237,7 @@ CREATE TABLE prukazy (
     naz_prukazu       varchar(60),
     system_pouziti    smallint,
     portal            varchar(1)
+);
 
 -- 010_BelnoTro, 011_BelnoTroCommand, 012_ServiceUtils (BelnoTro syncs and exports): the employees, their
 -- contracts, positions, centres and systemisation they send, the change log they read (dbarch), their
