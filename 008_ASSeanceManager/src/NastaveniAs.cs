@@ -22,6 +22,324 @@ namespace ASSeanceManager
 {
     public sealed partial class NastaveniAs : Form
     {
+        // Custom commands of the application server's service (AsWinService.OnCustomCommand).
+        private const int _customCommandEnableDatabaseMonitoring = 200;
+        private const int _customCommandDisableDatabaseMonitoring = 201;
+
+        private readonly List<CisNotificationConfig> _Ulohy = new List<CisNotificationConfig>();
+        private AsConfig _TempASConfig;
+        private CisNotificationConfig _TempUloha;
+        private int _TempKod;
+        private bool _IsLoad;
+        private bool _ZmenaVyberuUlohy;
+        private bool _newTemplate;
+        private string _skupina;
+        private bool _isDatabaseMonitoringEnabled;
+        private string _sqlApplicationName = string.Empty;
+        private int _UlohySortColumnIndex = -1;
+        private ListSortDirection _UlohySortDirection = ListSortDirection.Ascending;
+
+        // The task parameters (specifikum_1..10) that are shown encoded and so are never written back from the form.
+        private static readonly Dictionary<int, int[]> _KodovaneSpecifikum = new Dictionary<int, int[]>
+        {
+            { 3, new[] { 64, 119 } }, { 4, new[] { 102, 103, 115, 116, 117, 120 } }, { 7, new[] { 92 } }, { 10, new[] { 102 } }
+        };
+
+        public NastaveniAs()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// The application server that is set: its folder (appSettings ASPath) and service name (ASName), and the
+        /// connection string its ASServer.exe.config names.
+        /// </summary>
+        private void InitializeInstance()
+        {
+            _TempASConfig = new AsConfig
+            {
+                ASId = 1,
+                ASName = ConfigurationManager.AppSettings["ASName"] ?? "ASServer",
+                ASPath = ConfigurationManager.AppSettings["ASPath"] ?? string.Empty
+            };
+            var map = new ExeConfigurationFileMap { ExeConfigFilename = _TempASConfig.ASConfigPath.Replace('\\', System.IO.Path.DirectorySeparatorChar) };
+            System.Configuration.Configuration asConfig = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
+            _TempASConfig.ASConnectionStringName = asConfig.AppSettings.Settings["connectionString"]?.Value;
+            ConnectionStringSettings connection = asConfig.ConnectionStrings.ConnectionStrings[_TempASConfig.ASConnectionStringName ?? string.Empty];
+            if (connection == null)
+            {
+                throw new ConfigurationErrorsException($"{map.ExeConfigFilename}: chybí připojovací řetězec '{_TempASConfig.ASConnectionStringName}'.");
+            }
+            _TempASConfig.ASConnectionString = connection.ConnectionString;
+            _TempASConfig.ASProviderName = connection.ProviderName;
+        }
+
+        /// <summary>Connects to the server's database and shows its tasks.</summary>
+        private void Setting()
+        {
+            _TempASConfig.ToConnect();
+            Text = $"Nastavení aplikačního serveru {_TempASConfig.ASName}";
+            L_AS.Text = _TempASConfig.NazevZakaznik + _TempASConfig.ASConnectionStringhiddenPassword;
+            _NastaveniTypuEmailuPrijemcu();
+            RGV_Ulohy_DataBind(_TempASConfig);
+            cbSkupina.Items.Clear();
+            cbSkupina.Items.AddRange(_Ulohy.Select(x => x.Skupina?.Trim()).Where(x => !string.IsNullOrEmpty(x)).Distinct().OrderBy(x => x).Cast<object>().ToArray());
+            btnStartOrStop.Text = _StavAS() == System.ServiceProcess.ServiceControllerStatus.Running ? "Zastavit AS" : "Spustit AS";
+            if (_TempKod <= 0 && _Ulohy.Count > 0)
+            {
+                _TempKod = _Ulohy.Min(x => x.CisKod);
+            }
+            _ZmenaVyberuUlohy = true;
+            NastaveniVybraneUlohy();
+            ZobrazitUpozorneniNaZmenu(false, ZmenaNastaveniAkce.UlozitZmeny);
+        }
+
+        /// <summary>Shows or hides the warning that the settings were changed and what is left to do.</summary>
+        private void ZobrazitUpozorneniNaZmenu(bool aZobrazit, ZmenaNastaveniAkce aAkce)
+        {
+            // Values written by the form itself while it loads or shows a task are no change.
+            if (aZobrazit && (_IsLoad || _ZmenaVyberuUlohy))
+            {
+                return;
+            }
+            LBL_UpozorneniNaZmenu.Text = aAkce == ZmenaNastaveniAkce.UlozitZmeny
+                ? "Nastavení úlohy bylo změněno. Změny uložte."
+                : "Změna se projeví po restartu aplikačního serveru.";
+            LBL_UpozorneniNaZmenu.Visible = aZobrazit;
+        }
+
+        private void Nastaveni_Changed(object sender, EventArgs e)
+        {
+            ZobrazitUpozorneniNaZmenu(true, ZmenaNastaveniAkce.UlozitZmeny);
+        }
+
+        private void DGV_Ulohy_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        {
+            ZobrazitUpozorneniNaZmenu(true, ZmenaNastaveniAkce.UlozitZmeny);
+        }
+
+        /// <summary>The web service settings belong to the KS webAPI (73); the other services have none here.</summary>
+        private void _ShowControls_NastaveniWS(int aKod)
+        {
+            L_VerzeWebAPI.Visible = aKod == 73;
+            btnSpravaUziv.Visible = aKod == 73;
+            btnWebAPIPristup.Visible = aKod == 73;
+            BTN_WebAPI_RowPermit.Enabled = aKod == 73;
+        }
+
+        /// <summary>Whether the newest message of the task ended in an error.</summary>
+        private bool _IsChyba(int aKod)
+        {
+            try
+            {
+                var par = new ParametryPrikazu { new VelmeZo("kod", DbType.Int32, aKod) };
+                using (IDataReader dr = SqlPrikaz.ExecuteReader("SELECT z.chyba FROM zpravy z, zpr_notif n WHERE z.notif_id = n.id AND n.typ = @kod ORDER BY z.id DESC", par))
+                {
+                    return dr.Read() && !string.IsNullOrWhiteSpace(GetNullOrData.GetString(dr, "chyba", true));
+                }
+            }
+            catch (Exception ex)
+            {
+                ASSMAudit.Write(ex);
+                return false;
+            }
+        }
+
+        private DateTime? GetPristiSpusteni(bool aSpusteno, CisNotificationConfig aUloha)
+        {
+            if (!aSpusteno)
+            {
+                return null;
+            }
+#pragma warning disable CS0612
+            return ASTimer.GetPristiSpusteni(aUloha.CisKod, aUloha.PrvniSpusteni, aUloha.TypPeriody, aUloha.Perioda, aUloha.CisPrioritaMs);
+#pragma warning restore CS0612
+        }
+
+        /// <summary>Fills the controls with the settings of the task.</summary>
+        private void DisplayNotifikace(CisNotificationConfig aUloha)
+        {
+            if (aUloha == null)
+            {
+                return;
+            }
+            tbPrioritaNotif.Text = aUloha.CisPrioritaMs.ToString();
+            cbSkupina.Text = aUloha.Skupina?.Trim() ?? string.Empty;
+            _skupina = cbSkupina.Text;
+            comPeriodaTyp.SelectedItem = comPeriodaTyp.Items.Cast<ComboboxItem>().FirstOrDefault(x => string.Equals((string)x.Value, aUloha.TypPeriody?.Trim(), StringComparison.OrdinalIgnoreCase));
+            tbPerioda.Text = aUloha.Perioda?.ToString() ?? string.Empty;
+            dtpPrvniSpusteni.Checked = aUloha.PrvniSpusteni.HasValue;
+            dtpPrvniSpusteni.Value = aUloha.PrvniSpusteni ?? DateTime.Now;
+
+            string typy = SqlPrikaz.ExecuteScalarString("SELECT typ_email_prij FROM cis_notifikaci WHERE kod = @kod", new ParametryPrikazu { new VelmeZo("kod", DbType.Int16, aUloha.CisKod) }, string.Empty);
+            string[] typEmailu = (typy ?? string.Empty).Split(',');
+            ComboBox[] combos = { cbTypEmailuPrijemce1, cbTypEmailuPrijemce2, cbTypEmailuPrijemce3 };
+            for (int i = 0; i < combos.Length; i++)
+            {
+                combos[i].SelectedItem = i < typEmailu.Length ? typEmailu[i].Trim() : string.Empty;
+            }
+
+            DataTable parametry = new DataTable("Parametry");
+            parametry.Columns.Add("Cislo", typeof(int));
+            parametry.Columns.Add("Vyznam", typeof(string));
+            parametry.Columns.Add("Hodnota", typeof(string));
+            for (int i = 1; i <= 10; i++)
+            {
+                string vyznam = (string)typeof(CisNotificationConfig).GetProperty($"CisVyznam{i:00}").GetValue(aUloha);
+                if (!string.IsNullOrEmpty(vyznam))
+                {
+                    parametry.Rows.Add(i, vyznam, typeof(CisNotificationConfig).GetProperty($"CisSpecifikum{i:00}").GetValue(aUloha));
+                }
+            }
+            parametry.AcceptChanges();
+            DGV_Ulohy.DataSource = parametry;
+        }
+
+        /// <summary>Writes the settings of the selected task to cis_notifikaci.</summary>
+        private void btnSave_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                if (_TempUloha == null)
+                {
+                    return;
+                }
+                short kod = _TempUloha.CisKod;
+                if (!int.TryParse(tbPrioritaNotif.Text.Trim(), out int priorita))
+                {
+                    throw new FormatException("Priorita musí být celé číslo.");
+                }
+                decimal? perioda = null;
+                if (tbPerioda.Text.Trim().Length > 0)
+                {
+                    if (!decimal.TryParse(tbPerioda.Text.Trim(), out decimal p))
+                    {
+                        throw new FormatException("Perioda musí být číslo.");
+                    }
+                    perioda = p;
+                }
+                string typy = string.Join(",", new[] { cbTypEmailuPrijemce1, cbTypEmailuPrijemce2, cbTypEmailuPrijemce3 }.Select(x => x.SelectedItem as string ?? string.Empty)).TrimEnd(',');
+                var par = new ParametryPrikazu
+                {
+                    new VelmeZo("priorita", DbType.Int32, priorita),
+                    new VelmeZo("typ_periody", DbType.String, (comPeriodaTyp.SelectedItem as ComboboxItem)?.Value),
+                    new VelmeZo("perioda", DbType.Decimal, perioda),
+                    new VelmeZo("spustit", DbType.String, dtpPrvniSpusteni.Checked ? AlriDor.Funkce.F_DateTime.DateTimeToString17(dtpPrvniSpusteni.Value) : null),
+                    new VelmeZo("skupina", DbType.String, string.IsNullOrWhiteSpace(_skupina) ? null : _skupina.Trim()),
+                    new VelmeZo("typ_email_prij", DbType.String, typy.Length == 0 ? null : typy),
+                    new VelmeZo("kod", DbType.Int16, kod)
+                };
+                SqlPrikaz.ExecuteNonQuery("UPDATE cis_notifikaci SET priorita = @priorita, typ_periody = @typ_periody, perioda = @perioda, spustit = @spustit, skupina = @skupina, typ_email_prij = @typ_email_prij WHERE kod = @kod", false, par);
+
+                if (DGV_Ulohy.DataSource is DataTable parametry && parametry.GetChanges(DataRowState.Modified) is DataTable zmeny)
+                {
+                    foreach (DataRow row in zmeny.Rows)
+                    {
+                        int cislo = (int)row["Cislo"];
+                        if (_KodovaneSpecifikum.TryGetValue(cislo, out int[] kody) && kody.Contains(kod))
+                        {
+                            continue;
+                        }
+                        string hodnota = row["Hodnota"] as string;
+                        SqlPrikaz.ExecuteNonQuery($"UPDATE cis_notifikaci SET specifikum_{cislo} = @hodnota WHERE kod = @kod", false, new ParametryPrikazu
+                        {
+                            new VelmeZo("hodnota", DbType.String, string.IsNullOrEmpty(hodnota) ? null : hodnota),
+                            new VelmeZo("kod", DbType.Int16, kod)
+                        });
+                    }
+                }
+
+                RGV_Ulohy_DataBind(_TempASConfig);
+                _ZmenaVyberuUlohy = true;
+                NastaveniVybraneUlohy();
+                ZobrazitUpozorneniNaZmenu(_StavAS() == System.ServiceProcess.ServiceControllerStatus.Running, ZmenaNastaveniAkce.RestartAS);
+            }
+            catch (Exception ex)
+            {
+                ASSMAudit.Write(ex);
+                MessageBox.Show("Nastavení úlohy se nepodařilo uložit.\r\n\r\n" + ex.Message);
+            }
+        }
+
+        private void btnRefresh_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                Setting();
+            }
+            catch (Exception ex)
+            {
+                ASSMAudit.Write(ex);
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>A task runs while its priority (the period of its timer in seconds) is above zero.</summary>
+        private void btnActionStartStopNotif_Click(object sender, EventArgs e)
+        {
+            if (_TempUloha == null)
+            {
+                return;
+            }
+            int priorita = 0;
+            if (_TempUloha.CisPrioritaMs <= 0 && (!int.TryParse(tbPrioritaNotif.Text.Trim(), out priorita) || priorita <= 0))
+            {
+                priorita = 60;
+            }
+            SqlPrikaz.ExecuteNonQuery("UPDATE cis_notifikaci SET priorita = @priorita WHERE kod = @kod", false, new ParametryPrikazu
+            {
+                new VelmeZo("priorita", DbType.Int32, priorita),
+                new VelmeZo("kod", DbType.Int16, _TempUloha.CisKod)
+            });
+            RGV_Ulohy_DataBind(_TempASConfig);
+            _ZmenaVyberuUlohy = true;
+            NastaveniVybraneUlohy();
+            ZobrazitUpozorneniNaZmenu(_StavAS() == System.ServiceProcess.ServiceControllerStatus.Running, ZmenaNastaveniAkce.RestartAS);
+        }
+
+        private void btnStartOrStop_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                using (var service = new System.ServiceProcess.ServiceController(_TempASConfig.ASName))
+                {
+                    if (service.Status == System.ServiceProcess.ServiceControllerStatus.Running)
+                    {
+                        service.Stop();
+                        service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(60));
+                    }
+                    else
+                    {
+                        service.Start();
+                        service.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, TimeSpan.FromSeconds(60));
+                    }
+                }
+                btnStartOrStop.Text = _StavAS() == System.ServiceProcess.ServiceControllerStatus.Running ? "Zastavit AS" : "Spustit AS";
+                ZobrazitUpozorneniNaZmenu(false, ZmenaNastaveniAkce.RestartAS);
+            }
+            catch (Exception ex)
+            {
+                ASSMAudit.Write(ex);
+                MessageBox.Show("Službu aplikačního serveru se nepodařilo spustit ani zastavit.\r\n\r\n" + ex.Message);
+            }
+        }
+
+        /// <summary>The state of the server's service; stopped where no service manager knows it.</summary>
+        private System.ServiceProcess.ServiceControllerStatus _StavAS()
+        {
+            try
+            {
+                using (var service = new System.ServiceProcess.ServiceController(_TempASConfig.ASName))
+                {
+                    return service.Status;
+                }
+            }
+            catch (Exception)
+            {
+                return System.ServiceProcess.ServiceControllerStatus.Stopped;
+            }
+        }
+
         private void NastaveniAs_Load(object sender, EventArgs e)
         {
             try
