@@ -1,7 +1,7 @@
 using System.Data;
-using System.Data.Common;
 using System.Drawing;
 using System.Windows.Forms;
+using AlriDor.Data;
 
 namespace SablonovaciSystemV2
 {
@@ -18,20 +18,14 @@ namespace SablonovaciSystemV2
             Text = $"Šablona úlohy {aKod}";
             ClientSize = new Size(640, 240);
             Controls.Add(DGV_Sablona);
-            DbProviderFactory factory = DbProviderFactories.GetFactory(aProviderName);
-            using (DbConnection connection = factory.CreateConnection())
-            using (DbCommand command = connection.CreateCommand())
+            // The tool is connected to that database already (AsConfig.ToConnect), so the row is read through it.
+            DataTable sablona = new DataTable("cis_notifikaci");
+            using (IDataReader dr = SqlPrikaz.ExecuteReader("SELECT kod, nazev, skupina, typ_email_prij, email_od FROM cis_notifikaci WHERE kod = @kod",
+                new ParametryPrikazu { new VelmeZo("kod", DbType.Int16, aKod) }))
             {
-                connection.ConnectionString = aConnectionString;
-                command.CommandText = "SELECT kod, nazev, skupina, typ_email_prij, email_od FROM cis_notifikaci WHERE kod = " + aKod;
-                connection.Open();
-                DataTable sablona = new DataTable("cis_notifikaci");
-                using (DbDataReader dr = command.ExecuteReader())
-                {
-                    sablona.Load(dr);
-                }
-                DGV_Sablona.DataSource = sablona;
+                sablona.Load(dr);
             }
+            DGV_Sablona.DataSource = sablona;
         }
     }
 }
