@@ -5,8 +5,7 @@ using AlriDor.AS.ASClasses;
 namespace ASSeanceManager
 {
     /// <summary>
-    /// The log of the settings tool: its file ASSeanceManager.log in the log folder of <see cref="Audit"/>, and
-    /// errors also in the event log under the tool's source.
+    /// The log of the settings tool: its file ASSeanceManager.log in the log folder of <see cref="Audit"/>.
     /// </summary>
     public static class ASSMAudit
     {
@@ -14,8 +13,7 @@ namespace ASSeanceManager
 
         public static void Write(Exception aException)
         {
-            Audit audit = new Audit();
-            audit.WriteToLogFile(audit.Write(aException, LogFile, false, Audit.AuditSourceType.KSASSM), LogFile, true);
+            new Audit().Write(aException, LogFile, false, Audit.AuditSourceType.KSASSM);
         }
 
         public static void Write(string aMessage, bool aIsError)

@@ -62,6 +62,10 @@ namespace ASSeanceManager
             //
             this.RGV_Ulohy.Location = new Point(12, 32);
             this.RGV_Ulohy.Size = new Size(520, 520);
+            this.RGV_Ulohy.MasterTemplate.Columns.Add(new GridViewTextBoxColumn { Name = "Kod", FieldName = "Kod", HeaderText = "Kód", Width = 50 });
+            this.RGV_Ulohy.MasterTemplate.Columns.Add(new GridViewTextBoxColumn { Name = "Nazev", FieldName = "Nazev", HeaderText = "Název", Width = 220 });
+            this.RGV_Ulohy.MasterTemplate.Columns.Add(new GridViewTextBoxColumn { Name = "PristiSpusteni", FieldName = "PristiSpusteni", HeaderText = "Příští spuštění", Width = 120 });
+            this.RGV_Ulohy.MasterTemplate.Columns.Add(new GridViewTextBoxColumn { Name = "Skupina", FieldName = "Skupina", HeaderText = "Skupina", Width = 80 });
             this.RGV_Ulohy.CellFormatting += new CellFormattingEventHandler(this.RGV_Ulohy_CellFormatting);
             this.RGV_Ulohy.ViewCellFormatting += new CellFormattingEventHandler(this.RGV_Ulohy_ViewCellFormatting);
             this.RGV_Ulohy.RowFormatting += new RowFormattingEventHandler(this.RGV_Ulohy_RowFormatting);

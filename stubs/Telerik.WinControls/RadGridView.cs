@@ -52,6 +52,10 @@ namespace Telerik.WinControls.UI
         internal virtual DataGridViewColumn CreateColumn() => new DataGridViewTextBoxColumn();
     }
 
+    public class GridViewTextBoxColumn : GridViewDataColumn
+    {
+    }
+
     public class GridViewImageColumn : GridViewDataColumn
     {
         public ImageLayout ImageLayout { get; set; }
@@ -195,7 +199,11 @@ namespace Telerik.WinControls.UI
                 _currentRow = _grid.CurrentRow == null ? null : Rows.ElementAtOrDefault(_grid.CurrentRow.Index);
                 SelectionChanged?.Invoke(this, EventArgs.Empty);
             };
-            _grid.CellClick += (s, e) => CellClick?.Invoke(this, new GridViewCellEventArgs { Row = e.RowIndex < 0 ? MasterView.TableHeaderRow : Rows[e.RowIndex], ColumnIndex = e.ColumnIndex });
+            _grid.CellClick += (s, e) =>
+            {
+                CellClick?.Invoke(this, new GridViewCellEventArgs { Row = e.RowIndex < 0 ? MasterView.TableHeaderRow : Rows[e.RowIndex], ColumnIndex = e.ColumnIndex });
+                _FormatHeaders();
+            };
             _grid.CellFormatting += _Grid_CellFormatting;
             _grid.MouseUp += (s, e) => OnMouseUp(e);
         }
@@ -278,6 +286,12 @@ namespace Telerik.WinControls.UI
                 return;
             }
             _view.Sort = MasterTemplate.SortDescriptors.ToSort();
+            _FormatHeaders();
+        }
+
+        /// <summary>The header cells ask the owner for their sort arrow.</summary>
+        private void _FormatHeaders()
+        {
             foreach (DataGridViewColumn column in _grid.Columns)
             {
                 var header = new GridHeaderCellElement { ColumnInfo = Columns[column.Name], RowElement = new GridRowElement() };
