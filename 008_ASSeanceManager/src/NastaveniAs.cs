@@ -231,6 +231,11 @@ namespace ASSeanceManager
                 };
                 SqlPrikaz.ExecuteNonQuery("UPDATE cis_notifikaci SET priorita = @priorita, typ_periody = @typ_periody, perioda = @perioda, spustit = @spustit, skupina = @skupina, typ_email_prij = @typ_email_prij WHERE kod = @kod", false, par);
 
+                DGV_Ulohy.EndEdit();
+                if (DGV_Ulohy.DataSource != null)
+                {
+                    BindingContext[DGV_Ulohy.DataSource].EndCurrentEdit();
+                }
                 if (DGV_Ulohy.DataSource is DataTable parametry && parametry.GetChanges(DataRowState.Modified) is DataTable zmeny)
                 {
                     foreach (DataRow row in zmeny.Rows)
