@@ -1,0 +1,53 @@
+using System;
+using AlriDor;
+using AlriDor.Data;
+using AlriDor.Exceptions;
+using Microsoft.Practices.EnterpriseLibrary.Data;
+using Xunit;
+
+namespace Backend.Tests.Data
+{
+    /// <summary>Opening the payroll database over ODBC (PostgreSQL) and running SQL through SqlPrikaz.</summary>
+    public class DatabaseTests
+    {
+        [Fact]
+        public void Create_opens_the_configured_database_and_passes_the_version_check()
+        {
+            TestDatabase.Mzdy();
+
+            Database db = DatabasePodleParam.Create("mzdy");
+
+            Assert.Equal("mzdy", db.Name);
+            Globals.Db = db;
+            Assert.Equal("ODBC", Globals.DbPlatformaString);
+        }
+
+        [Fact]
+        public void SqlPrikaz_writes_and_reads_back_rows_with_named_parameters()
+        {
+            TestDatabase.Mzdy();
+            Globals.Db = DatabasePodleParam.Create("mzdy");
+
+            var zapis = new ParametryPrikazu
+            {
+                new VelmeZo("polozka", "sqlprikaz_test"),
+                new VelmeZo("hodnota", "ano"),
+                new VelmeZo("od", new DateTime(2024, 3, 1)),
+            };
+            SqlPrikaz.ExecuteNonQuery("insert into e_param (polozka, hodnota, plati_od) values (@polozka, @hodnota, @od)", ref zapis, false);
+
+            var cteni = new ParametryPrikazu { new VelmeZo("polozka", "sqlprikaz_test"), new VelmeZo("den", new DateTime(2024, 3, 15)) };
+            Assert.Equal("ano", SqlPrikaz.ExecuteScalarString("select hodnota from e_param where polozka = @polozka and plati_od <= @den", cteni));
+        }
+
+        [Fact]
+        public void A_database_newer_than_the_program_is_refused()
+        {
+            string cs = TestDatabase.Fresh("mzdy_tests_newer");
+            TestDatabase.Execute("mzdy_tests_newer", "update tabulky set verze = 'CS16.9001A', verze_zmena = 'CS16.9001A' where nazev = 'pracovnici'");
+            Database db = DatabaseFactory.CreateDatabase("mzdy_newer", cs, "System.Data.Odbc");
+
+            Assert.Throws<NoticeException>(() => DatabasePodleParam.CheckDbStructureAuto(db, "Tarsil portál", Globals.Verze));
+        }
+    }
+}

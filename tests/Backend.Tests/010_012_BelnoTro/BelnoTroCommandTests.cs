@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace Backend.Tests.BelnoTro
+{
+    /// <summary>
+    /// BelnoTroCommand's actions, each run as the README starts it (mono BelnoTroCommand.exe /z.. /c..) on
+    /// rows put in a fresh database, against the BelnoTro.Services stand-ins.
+    /// </summary>
+    public class BelnoTroCommandTests
+    {
+        private const string Employee =
+            "INSERT INTO pracovnici (os_cislo, jmeno, prijmeni, titul, rodne_cislo, datum_narozeni) VALUES (7, 'Jana', 'Nováková', 'Ing.', '8055121234', '1980-05-12');" +
+            "INSERT INTO prac_pom (os_cislo, cislo_pom, druh_pom, datum_nastupu, prac_str, zak_uvazek) VALUES (7, 1, '1', '2020-01-01', '100', 1);" +
+            "INSERT INTO cis_druh_pom (uziv_druh, vyznam) VALUES ('1', 'Hlavní pracovní poměr');";
+
+        [Fact]
+        public void Help_prints_the_usage()
+        {
+            using (var run = new BelnoTroRun("belnotro_help"))
+                Assert.Contains("Parametry:", run.Command("help"));
+        }
+
+        [Fact]
+        public void A_switch_without_z_or_c_is_refused()
+        {
+            using (var run = new BelnoTroRun("belnotro_switch"))
+            {
+                int exit;
+                string output = run.Command(out exit, "/xcmsscore", "/cwebservice");
+                Assert.NotEqual(0, exit);
+                Assert.Contains("Parametr musí začínat /z nebo /c", output);
+            }
+        }
+
+        [Fact]
+        public void Cmsscore_sends_a_new_employee_to_core_and_marks_the_change()
+        {
+            using (var run = new BelnoTroRun("belnotro_core"))
+            {
+                run.Sql(Employee + "INSERT INTO dbarch (id, druh_zmeny, tabulka, podminka, os_cislo, datum_zmeny, zapis) VALUES (1, 'I', 'pracovnici', 'os_cislo=7 ', 7, CURRENT_DATE, 0);");
+                run.Command("/zcmsscore", "/cwebservice");
+                var sent = run.Core.Employees.Single();
+                Assert.Equal(7, sent.PersonalNumber);
+                Assert.Equal("Nováková", sent.LastName);
+                Assert.Equal("1", run.Scalar("SELECT zpracovano FROM dbarch WHERE id = 1"));
+            }
+        }
+
+        [Fact]
+        public void Cmsscore_to_a_file_exports_the_employees()
+        {
+            using (var run = new BelnoTroRun("belnotro_corexml"))
+            {
+                run.Sql(Employee);
+                run.Command("/zcmsscore", "/ccore.xml");
+                var doc = XDocument.Load(run.PathOf("core.xml"));
+                Assert.Equal("7", doc.Descendants("Zamestnanec").Single().Element("OsobniCislo").Value);
+            }
+        }
+
+        [Fact]
+        public void Clarity_writes_the_changed_contract_as_a_resource()
+        {
+            using (var run = new BelnoTroRun("belnotro_clarity"))
+            {
+                run.Sql(Employee + "INSERT INTO dbarch (id, druh_zmeny, tabulka, podminka, os_cislo, cislo_pom, datum_zmeny, zapis) VALUES (1, 'I', 'prac_pom', 'os_cislo=7 AND cislo_pom=1', 7, 1, CURRENT_DATE, 0);");
+                run.Command("/zdravalio_clarity", "/cwebservice", "/fautoclose");
+                var resource = run.Soap.ClarityResources.Single();
+                Assert.Equal("7-1", (string)resource.Attribute("resourceId"));
+                Assert.Equal("2020-01-01", (string)resource.Attribute("hireDate"));
+                Assert.Equal("belnotro", run.Soap.ClarityLogins.Single());
+            }
+        }
+
+        [Fact]
+        public void Clarity_allcontracts_sends_every_contract()
+        {
+            using (var run = new BelnoTroRun("belnotro_clarity_all"))
+            {
+                run.Sql(Employee + "INSERT INTO prac_pom (os_cislo, cislo_pom, druh_pom, datum_nastupu) VALUES (7, 2, '1', '2021-01-01');");
+                run.Command("/zdravalio_clarity", "/cwebservice", "/fallcontracts");
+                Assert.Equal(new[] { "7-1", "7-2" }, run.Soap.ClarityResources.Select(r => (string)r.Attribute("resourceId")).OrderBy(x => x));
+            }
+        }
+
+        [Fact]
+        public void OKbase_to_a_directory_writes_the_three_csv_files()
+        {
+            using (var run = new BelnoTroRun("belnotro_okcsv"))
+            {
+                run.Sql(Employee);
+                Directory.CreateDirectory(run.PathOf("ok"));
+                run.Command("/zmivarixOKbase", "/c" + run.PathOf("ok") + "/", "/fautoclose");
+                Assert.Contains("Nováková", File.ReadAllText(run.PathOf("ok/zamestnanci.csv")));
+                Assert.True(File.Exists(run.PathOf("ok/pracovni_mista.csv")));
+                Assert.True(File.Exists(run.PathOf("ok/organizacni_jednotky.csv")));
+            }
+        }
+
+        [Fact]
+        public void Insolvence_asks_the_register_and_stores_a_found_proceeding()
+        {
+            using (var run = new BelnoTroRun("belnotro_isir"))
+            {
+                run.Sql(Employee);
+                run.Soap.IsirRegister.Add(XElement.Parse("<data xmlns='http://isirws.cca.cz/types/'><rc>8055121234</rc><datumNarozeni>1980-05-12</datumNarozeni>" +
+                    "<nazevOsoby>NOVÁKOVÁ</nazevOsoby><jmeno>JANA</jmeno><bcVec>12</bcVec><rocnik>2024</rocnik><druhStavKonkursu>KONKURS</druhStavKonkursu></data>"));
+                run.Command("/zInsolvence", "/cwebservice", "/fautoclose");
+                Assert.Contains(run.Soap.IsirQueries, q => q.Descendants().Any(e => e.Name.LocalName == "rc" && e.Value == "8055121234"));
+                Assert.Equal("INS 12/2024", ((string)run.Scalar("SELECT spis_znacka FROM insr_osoba WHERE rc = '8055121234'")).Trim());
+            }
+        }
+    }
+}
