@@ -1,6 +1,7 @@
 using AlriDor.Data;
 using AlriDor.Extensions;
 using System;
+using RegZec25;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

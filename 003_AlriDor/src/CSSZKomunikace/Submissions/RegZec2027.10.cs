@@ -5,7 +5,6 @@ using AlriDor.Data;
 using AlriDor.Extensions;
 using RegZec27;
 using DataTableExtensions = AlriDor.Extensions.DataTableExtensions;
-using XmlReflection = AlriDor.CSOSZ.Utils.XmlReflection;
 
 namespace AlriDor.CSSZKomunikace.Submissions
 {

@@ -1,4 +1,5 @@
 using System;
+using RegZec27;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

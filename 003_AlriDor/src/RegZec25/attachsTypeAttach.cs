@@ -1,0 +1,11 @@
+// Schema type of the CSSZ REGZEC 2025 submission (issue 6), written from the members its users set.
+namespace RegZec25
+{
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.cssz.cz/REGZEC/2025")]
+    public partial class attachsTypeAttach
+    {
+        public byte[] data { get; set; }
+        public string name { get; set; }
+        public string desc { get; set; }
+    }
+}

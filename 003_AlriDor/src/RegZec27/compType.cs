@@ -1,0 +1,11 @@
+// Schema type of the CSSZ REGZEC 2027 submission (issue 6), written from the members its users set.
+namespace RegZec27
+{
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.cssz.cz/REGZEC/2027")]
+    public partial class compType
+    {
+        public string vs { get; set; }
+        public string nam { get; set; }
+        public string nvs { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+// Schema type of the CSSZ REGZEC 2027 submission (issue 6), written from the members its users set.
+namespace RegZec27
+{
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.cssz.cz/REGZEC/2027")]
+    public partial class factType
+    {
+        public factTypeHealtrest healtrest { get; set; }
+        public simpleLType ztp { get; set; }
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool ztpSpecified { get; set; }
+        public string highedu { get; set; }
+    }
+}

@@ -1,0 +1,31 @@
+// Schema type of the CSSZ REGZEC 2027 submission (issue 6), written from the members its users set.
+namespace RegZec27
+{
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.cssz.cz/REGZEC/2027")]
+    public partial class nocitizenType
+    {
+        public simpleLType freeacc { get; set; }
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool freeaccSpecified { get; set; }
+        public string permtype { get; set; }
+        public string perm { get; set; }
+        public string issue { get; set; }
+        public string permid { get; set; }
+        [System.Xml.Serialization.XmlElementAttribute(DataType="date")]
+        public System.DateTime permfro { get; set; }
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool permfroSpecified { get; set; }
+        [System.Xml.Serialization.XmlElementAttribute(DataType="date")]
+        public System.DateTime permto { get; set; }
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool permtoSpecified { get; set; }
+        [System.Xml.Serialization.XmlElementAttribute(DataType="date")]
+        public System.DateTime stayvalidfro { get; set; }
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool stayvalidfroSpecified { get; set; }
+        [System.Xml.Serialization.XmlIgnoreAttribute()]
+        public bool stayvalidtoSpecified { get; set; }
+        [System.Xml.Serialization.XmlElementAttribute(DataType="date")]
+        public System.DateTime stayvalidto { get; set; }
+    }
+}
