@@ -35,7 +35,7 @@ namespace AlriDor.Prenosy.ISoSS
       /// InsertWithSerial.
       /// </summary>
       public static int SaveToISoSSPrenos(Modul aModul, string aEDruh, int aIdExt, string aIdZprava, DateTime aDate, string aState,
-          TransferMethod aMethod, TransferType aType, int? aIdBlob)
+          TransferMethod aMethod, TransferType aType, int? aIdBlob = null)
       {
          string method = "";
          switch (aMethod)

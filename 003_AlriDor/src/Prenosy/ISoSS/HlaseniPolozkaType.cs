@@ -1,0 +1,11 @@
+// ISoSS schema type (issue 6), written from the members its users set.
+namespace AlriDor.Prenosy.ISoSS
+{
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:cz:mvcr:isoss:schemas:Common:v1")]
+    public partial class HlaseniPolozkaType
+    {
+        public TypType Typ { get; set; }
+        public IdType Id { get; set; }
+        public TextType Text { get; set; }
+    }
+}

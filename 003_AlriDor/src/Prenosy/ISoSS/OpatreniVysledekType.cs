@@ -1,0 +1,11 @@
+// ISoSS schema type (issue 6), written from the members its users set.
+namespace AlriDor.Prenosy.ISoSS
+{
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:cz:mvcr:isoss:schemas:Common:v1")]
+    public partial class OpatreniVysledekType
+    {
+        public CisloType Cislo { get; set; }
+        public OpatreniKlicType Klic { get; set; }
+        public HlaseniType Hlaseni { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+// ISoSS schema type (issue 6), written from the members its users set.
+namespace AlriDor.Prenosy.ISoSS
+{
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:cz:mvcr:isoss:schemas:Common:v1")]
+    public partial class PusobisteType
+    {
+        public StatType Stat { get; set; }
+        public RegionType Region { get; set; }
+        public ObecKodType Obec { get; set; }
+    }
+}

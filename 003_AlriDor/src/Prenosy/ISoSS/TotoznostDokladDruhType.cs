@@ -1,0 +1,10 @@
+// ISoSS schema type (issue 6), written from the members its users set.
+namespace AlriDor.Prenosy.ISoSS
+{
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:cz:mvcr:isoss:schemas:Common:v1")]
+    public partial class TotoznostDokladDruhType
+    {
+        [System.Xml.Serialization.XmlTextAttribute()]
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+// ISoSS schema type (issue 6), written from the members its users set.
+namespace AlriDor.Prenosy.ISoSS
+{
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:cz:mvcr:isoss:schemas:Common:v1")]
+    public partial class ZamestnanecZmenaVysledekType1
+    {
+        public OpatreniVysledekType[] Opatreni { get; set; }
+        public ZamestnanecIdType ZamestnanecId { get; set; }
+        public HlaseniType Hlaseni { get; set; }
+        public ProvedeniPriznakType ProvedeniPriznak { get; set; }
+    }
+}
