@@ -20,6 +20,7 @@ using AlriDor.Funkce;
 using AlriDor.Obecne;
 using Newtonsoft.Json;
 using ServiceCEB;
+using HttpClient = System.Net.Http.HttpClient;
 
 namespace AlriDor.Prenosy.DALNEVIO_CEB
 {

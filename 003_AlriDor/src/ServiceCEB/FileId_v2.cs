@@ -1,0 +1,11 @@
+// Schema type of the CEBBCWS service (issue 6), written from the members its users set.
+namespace ServiceCEB
+{
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ceb-bc.dalnevio.cz/CEBBCWS")]
+    public partial class FileId_v2
+    {
+        public string Filename { get; set; }
+        public string Hash { get; set; }
+        public string NewFileId { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+// Schema type of the CEBBCWS service (issue 6), written from the members its users set.
+namespace ServiceCEB
+{
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ceb-bc.dalnevio.cz/CEBBCWS")]
+    public partial class FileStatus_v2
+    {
+        public FileStatus_v2Status Status { get; set; }
+        public string Filename { get; set; }
+    }
+}

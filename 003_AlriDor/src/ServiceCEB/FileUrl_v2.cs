@@ -1,0 +1,12 @@
+// Schema type of the CEBBCWS service (issue 6), written from the members its users set.
+namespace ServiceCEB
+{
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://ceb-bc.dalnevio.cz/CEBBCWS")]
+    public partial class FileUrl_v2
+    {
+        public string Filename { get; set; }
+        public string Hash { get; set; }
+        public string Url { get; set; }
+        public FileUrl_v2Status Status { get; set; }
+    }
+}
