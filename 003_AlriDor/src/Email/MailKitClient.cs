@@ -87,7 +87,7 @@ namespace AlriDor.Email
 		/// </summary>
 		public void Validate()
 		{
-			_cfg.UseSsl = (!String.IsNullOrEmpty(_cfg.Password) || _cfg.OAuthMethod != OAuth2Method.None) && _cfg.UseSsl;
+			_cfg.UseSsl = (!String.IsNullOrEmpty(_cfg.Password) || _cfg.OAuthMethod != OAuth2Method.Ne) && _cfg.UseSsl;
 
             _cfg.SslProtocols = _cfg.UseSsl ? _cfg.SslProtocols : null;
             _cfg.SslOptions = _cfg.UseSsl ? (_cfg.SslOptions == SecureSocketOptions.None ? SecureSocketOptions.Auto : _cfg.SslOptions) : SecureSocketOptions.None;
@@ -371,7 +371,7 @@ try {
 				return (int)Enum.Parse(typeof(OAuth2Method), method);
 			} catch
 			{
-				return (int)OAuth2Method.None;
+				return (int)OAuth2Method.Ne;
 			}
 		}
 		/// <summary>
@@ -383,7 +383,7 @@ try {
 			List<Tuple<int, string>> options = new List<Tuple<int, string>>();
 			foreach (OAuth2Method option in Enum.GetValues(typeof(OAuth2Method)))
 			{
-				if (option == OAuth2Method.None || option == OAuth2Method.MS_Graph_API) options.Add(new Tuple<int, string>((int)option, option.ToString())); else options.Add(new Tuple<int, string>((int)option, option.ToString() + " (beta)"));
+				if (option == OAuth2Method.Ne || option == OAuth2Method.MS_Graph_API) options.Add(new Tuple<int, string>((int)option, option.ToString())); else options.Add(new Tuple<int, string>((int)option, option.ToString() + " (beta)"));
 			}
 			return options;
 		}

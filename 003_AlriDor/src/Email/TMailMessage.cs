@@ -443,13 +443,13 @@ namespace AlriDor.Email
         [PBProxyMethod]
         public void AddAttachment(string as_file)
         {
-            _msg.Attachments.Add(new Attachment(as_file));
+            _msg.Attachments.Add(new System.Net.Mail.Attachment(as_file));
         }
 
         public void AddAttachment(byte[] file, string nazev, string pripona)
         {
             var memoryStream = new MemoryStream(file);
-            Attachment attachment = new Attachment(memoryStream, nazev + "." + pripona);
+            System.Net.Mail.Attachment attachment = new System.Net.Mail.Attachment(memoryStream, nazev + "." + pripona);
 
             _msg.Attachments.Add(attachment);
         }
@@ -527,7 +527,7 @@ namespace AlriDor.Email
                     prilohy[i] = Convert.FromBase64String(prilohy_Base64[i]);
                     if (!string.IsNullOrEmpty(hesloPDF) && prilohy[i].Length != 0)
                     {
-                        prilohy[i] = PDF.SetPassword(prilohy[i], hesloPDF, ref nazvy_priloh[i]);
+                        prilohy[i] = AlriDor.Dokument.PDF.SetPassword(prilohy[i], hesloPDF, ref nazvy_priloh[i]);
                     }
                 }
             }
@@ -689,7 +689,7 @@ namespace AlriDor.Email
                             MemoryStream stream = new MemoryStream(prilohy[i]);
                             string nazev = i < nazvy_priloh.Length ? nazvy_priloh[i] : "";
                             stream.Position = 0;
-                            msg.Message.Attachments.Add(new Attachment(stream, nazev));
+                            msg.Message.Attachments.Add(new System.Net.Mail.Attachment(stream, nazev));
                         }
                     }
 

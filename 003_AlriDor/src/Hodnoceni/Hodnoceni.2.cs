@@ -23,7 +23,7 @@ namespace AlriDor.Hodnoceni
 			{
 				return zalKompetence;
 			}
-			AlriDor.ParamsH p0 = new ParamsH();
+			ParamsH p0 = new ParamsH();
 			Mathematics.VazenyPrumer VP = new Mathematics.VazenyPrumer();
 			Mathematics.VazenyPrumer VPO = new Mathematics.VazenyPrumer();
 			Mathematics.VazenyPrumer VPJ = new Mathematics.VazenyPrumer();
@@ -361,7 +361,7 @@ namespace AlriDor.Hodnoceni
 							int original_idp, short original_sta_edt, string original_pozadavek, object original_body_obd, object original_body_join,
 							object original_poznamka, object original_poznamka_join)
 		{
-			AlriDor.ParamsH p0 = new ParamsH();
+			ParamsH p0 = new ParamsH();
 			// Plain note columns are checked as text input; blob notes skip this check.
 			if(p0["komp_poznamka_v"] != "2")
 			{
@@ -487,7 +487,7 @@ namespace AlriDor.Hodnoceni
 		/// </summary>
 		public static System.Data.DataTable TypyCilu(int Id, int? Druh, short sta_edt)
 		{
-			AlriDor.ParamsH p0 = new ParamsH();
+			ParamsH p0 = new ParamsH();
 			String prikaz = "SELECT k.typ_cilu, typy.nazev_typu, typy.skupina AS skupina_typu, typy.vaha AS vaha_typu " +
 			"FROM hz_hod_cil c " +
 			"LEFT OUTER JOIN hod_krit k ON k.cislo = c.cil " +

@@ -786,7 +786,7 @@ namespace AlriDor.LekarskaEvidence
         [System.ComponentModel.DataObjectMethod(System.ComponentModel.DataObjectMethodType.Select)]
         public static DataTable UrazyZamestnance()
         {
-            return AlriDor.LekarskaEvidence.Uraz.UrazZamestnance(null, null, null, AlriDor.Security.Globals.OsCislo, null, null, null, true, true);
+            return AlriDor.LekarskaEvidence.Uraz.UrazZamestnance(null, null, null, AlriDor.Globals.OsCislo, null, null, null, true, true);
         }
 
         /// <summary>
@@ -795,7 +795,7 @@ namespace AlriDor.LekarskaEvidence
         [System.ComponentModel.DataObjectMethod(System.ComponentModel.DataObjectMethodType.Select)]
         public static DataTable UrazZamestnance(int? Ident)
         {
-            return UrazZamestnance(Ident, null, null, AlriDor.Security.Globals.OsCislo, null, null, null, true, true);
+            return UrazZamestnance(Ident, null, null, AlriDor.Globals.OsCislo, null, null, null, true, true);
         }
 
         /// <summary>

@@ -2068,7 +2068,7 @@ namespace AlriDor.Premie
             {
                 // Only for the current customer LORVITO may a draw have no source; then only the
                 // amount and description are rewritten.
-                if (!AlriDor.Funkce.Zakaznik.IsCurrent("LORVITO"))
+                if (!AlriDor.Zakaznik.IsCurrent("LORVITO"))
                 {
                     errorMessage = AlriDor.Obecne.ReadGlobalResource.ZmenaTextu("[%Zdroj čerpání musí být vybrán%]");
                     return 0;
@@ -2078,7 +2078,7 @@ namespace AlriDor.Premie
 			Radek zdroj = new Radek();
             if (old.Typ == 3 || old.Typ == 4 || old.Typ >= 100)
 			{
-                if (!AlriDor.Funkce.Zakaznik.IsCurrent("LORVITO"))
+                if (!AlriDor.Zakaznik.IsCurrent("LORVITO"))
                 {
                     zdroj = GetRadek(id_zdroj, null);
                     if (zdroj.Id == 0)
@@ -2101,7 +2101,7 @@ namespace AlriDor.Premie
 				string sql2 = "UPDATE premie SET id_zdroj = " + AlriDor.Data.SqlPrikaz.ValueToString(zdroj.Id) + ", typ_org_j = " + AlriDor.Data.SqlPrikaz.ValueToString(zdroj.TypOj) + ", org_j = " + AlriDor.Data.SqlPrikaz.ValueToString(zdroj.Oj) + ", castka = " + AlriDor.Data.SqlPrikaz.ValueToString(-castka) + ", popis = " + AlriDor.Data.SqlPrikaz.ValueToString(popis) + " WHERE id = " + AlriDor.Data.SqlPrikaz.ValueToString(old.Id);
 				count += AlriDor.Data.SqlPrikaz.ExecuteNonQuery(sql2, saveDbArch, null);
 			}
-            else if (AlriDor.Funkce.Zakaznik.IsCurrent("LORVITO"))
+            else if (AlriDor.Zakaznik.IsCurrent("LORVITO"))
             {
                 string sql2 = "UPDATE premie SET castka = " +
                                 AlriDor.Data.SqlPrikaz.ValueToString(-castka) +
@@ -2215,7 +2215,7 @@ namespace AlriDor.Premie
 				errorMessage = AlriDor.Obecne.ReadGlobalResource.ZmenaTextu("[%Nelze vložit záznam zadaného typu%]");
 				return 0;
 			}
-			if (procento == null && AlriDor.Funkce.Zakaznik.IsCurrent("GALTATIA"))
+			if (procento == null && AlriDor.Zakaznik.IsCurrent("GALTATIA"))
 			{
 				errorMessage = AlriDor.Obecne.ReadGlobalResource.ZmenaTextu("[%Pro vložení čerpání je nutné uvést procento prémií%]");
 				return 0;
@@ -2241,7 +2241,7 @@ namespace AlriDor.Premie
 				errorMessage = AlriDor.Obecne.ReadGlobalResource.ZmenaTextu("[%Zadaný typ organizační jednotky neexistuje%]");
 				return 0;
 			}
-			if (!OrgJednTyp.NazvyOrgJedn(typ_org_j.Value).ContainsKey(org_j) && AlriDor.Funkce.Zakaznik.IsCurrent("GALTATIA"))
+			if (!OrgJednTyp.NazvyOrgJedn(typ_org_j.Value).ContainsKey(org_j) && AlriDor.Zakaznik.IsCurrent("GALTATIA"))
 			{
 				errorMessage = AlriDor.Obecne.ReadGlobalResource.ZmenaTextu("[%Zadaná organizační jednotka neexistuje%]");
 				return 0;

@@ -33,7 +33,7 @@ namespace AlriDor.SMSConnector {
             // request. The field is static, so every instance and thread shares it.
             lastCertificateValidationException = null;
             // The client disposes its handler too, so each send uses a fresh connection setup.
-            using (var client = new HttpClient(handler)) {
+            using (var client = new System.Net.Http.HttpClient(handler)) {
                 await HandleErrorResponse(await client.GetAsync(messageUri).ConfigureAwait(false)).ConfigureAwait(false);
             }
         }

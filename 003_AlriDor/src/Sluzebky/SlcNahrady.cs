@@ -21,7 +21,7 @@ namespace AlriDor.Sluzebky
         {
             DataTableSlcNahrady dtSlcNahrady = new DataTableSlcNahrady();
             if (ev_cislo > 0 &&
-                AlriDor.Data.Zakaznik.HasModul(AppModul.SluzebniCesty))
+                AlriDor.Zakaznik.HasModul(AppModul.SluzebniCesty))
             {
                 // hledat podle čísla cesty, druhu a měny
                 AlriDor.Data.ParametryPrikazu parametry = new AlriDor.Data.ParametryPrikazu() {
@@ -73,7 +73,7 @@ namespace AlriDor.Sluzebky
 
             // Without the module, or with ev_cislo of 0 or less, an empty table with all columns
             // comes back and no blank rows are added.
-            if (ev_cislo > 0 && AlriDor.Data.Zakaznik.HasModul(AppModul.SluzebniCesty))
+            if (ev_cislo > 0 && AlriDor.Zakaznik.HasModul(AppModul.SluzebniCesty))
             {
                 // hledat podle čísla cesty 
                 AlriDor.Data.ParametryPrikazu parametry = new AlriDor.Data.ParametryPrikazu() {
@@ -683,7 +683,7 @@ namespace AlriDor.Sluzebky
         [DataObjectMethod(DataObjectMethodType.Delete)]
         public static void DeleteAll(int ev_cislo)
         {
-            if (AlriDor.Data.Zakaznik.HasModul(AppModul.SluzebniCesty))
+            if (AlriDor.Zakaznik.HasModul(AppModul.SluzebniCesty))
             {
                 // Deleting row by row through Delete also removes each row's scans and splits.
                 // Without the module it does nothing. No blank rows are requested, so every id

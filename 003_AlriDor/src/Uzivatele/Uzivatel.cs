@@ -289,9 +289,9 @@ namespace AlriDor.Uzivatele
             {
                 // Failures reading the current employee number are ignored. A zero value means no
                 // Os_Cislo row is written.
-                if (AlriDor.Uzivatele.Globals.OsCisloAktUser != 0)
+                if (AlriDor.Globals.OsCisloAktUser != 0)
                 {
-                    PridruzeneInformace.Add(new Logarch_Prop() { Hodnota = AlriDor.Uzivatele.Globals.OsCisloAktUser.ToString(), Polozka = "Os_Cislo" });
+                    PridruzeneInformace.Add(new Logarch_Prop() { Hodnota = AlriDor.Globals.OsCisloAktUser.ToString(), Polozka = "Os_Cislo" });
                 }
             }
             catch

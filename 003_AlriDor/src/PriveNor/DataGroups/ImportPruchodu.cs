@@ -46,7 +46,7 @@ namespace AlriDor.PriveNor.DataGroups
                 // optional for a pass.
                 if (lCisloPom.HasValue)
                 {
-                    PracovniPomer lPickslist = new PracovniPomer();
+                    Pickslist.PracovniPomer lPickslist = new Pickslist.PracovniPomer();
                     lPickslist.CheckValidity(aRow, lOsCislo, lCisloPom);
                 }
             }

@@ -39,7 +39,7 @@ namespace AlriDor.PriveNor.DataGroups
             {
                 decimal lOsCislo = aRow.GetItemValue<decimal>("OsCislo");
                 short lCisloPom = aItem.GetValue<short>(-1);
-                PracovniPomer lPickslist = new PracovniPomer();
+                Pickslist.PracovniPomer lPickslist = new Pickslist.PracovniPomer();
                 lPickslist.CheckValidity(aRow, lOsCislo, lCisloPom);
             }
             else if (aItem.ItemName == "ZacatekSmeny")

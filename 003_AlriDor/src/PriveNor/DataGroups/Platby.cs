@@ -44,7 +44,7 @@ namespace AlriDor.PriveNor.DataGroups
 		{
 			// On any write the cached current period is dropped, so that later checks read it
 			// again.
-			if (Operation != OperationType.Get) CacheInfo.RemoveItemFromCache("AktObdobi");
+			if (Operation != OperationType.Select) CacheInfo.RemoveItemFromCache("AktObdobi");
 			// The parameter is compared case-insensitively with "a", and a missing parameter
 			// counts as false.
 			_rp_KontDuplPl = Parametr_cti.Get("KONT_DUPL_PL")?.ToLower() == "a";

@@ -278,7 +278,7 @@ namespace AlriDor.PriveNor.DataGroups
                             {
                                 decimal osCislo = GetNullOrData.GetDecimal(dr, "os_cislo", Decimal.Zero);
                                 short cislOfPom = GetNullOrData.GetInt16(dr, "cislo_pom", -1);
-                                short cislo = IndividualniKalendar.GetCislo(osCislo, cislOfPom, typKal);
+                                short cislo = Funkce.IndividualniKalendar.GetCislo(osCislo, cislOfPom, typKal);
                                 // -1 means no individual calendar exists for this employee,
                                 // contract and type, so the update cannot proceed.
                                 if (cislo == -1)
@@ -469,7 +469,7 @@ namespace AlriDor.PriveNor.DataGroups
             // number, and any shift sent in the input is overwritten.
             if (typKal == ((int)KalendarTyp.IndividualniWeb_OnlyHPP) || typKal == ((int)KalendarTyp.IndividualniWeb_All))
             {
-                short cislo = IndividualniKalendar.GetCislo(osCislo, cislOfPom, typKal);
+                short cislo = Funkce.IndividualniKalendar.GetCislo(osCislo, cislOfPom, typKal);
                 if (cislo == -1)
                     throw new RowException(aRow.RowNumber, $"Nepodařilo se určit číslo individuálního kalendáře pracovníka.", ErrCode.DataException);
 

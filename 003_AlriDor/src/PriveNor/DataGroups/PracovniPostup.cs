@@ -204,7 +204,7 @@ namespace AlriDor.PriveNor.DataGroups
                     {   // Individuální kalendáře
                         decimal osCislo = aRow.GetItemValue<decimal>("OsCislo", 0M, true);
                         short cisloPom = aRow.GetItemValue<short>("CisloPom", -1, true);
-                        short cisloKal = IndividualniKalendar.GetCislo(osCislo, cisloPom, typKal);
+                        short cisloKal = Funkce.IndividualniKalendar.GetCislo(osCislo, cisloPom, typKal);
 
                         if (cisloKal == -1)
                             throw new RowException(aRow.RowNumber, $"Nebylo zjištěno číslo individuálního kalendáře (os. číslo = {osCislo.ToString("F0")}, číslo pom. = {cisloPom}, typ kalendáře = {typKal}).", ErrCode.DataException);
