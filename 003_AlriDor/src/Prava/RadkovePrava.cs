@@ -54,7 +54,7 @@ namespace AlriDor.Prava
         {
             int TypRad = Convert.ToInt32(Parametry.ParametrCti("TypRadPravSystemiz"));  // typ systemizace 1,2 nebo 3
 
-            _param = Parametry.ParametrCti("RadPravSystemizPomery") == "a" ? RadpravaParam.PO_POMERECH : RadpravaParam.BEZ_POMERU;
+            _param = Parametry.ParametrCti("RadPravSystemizPomery") == "a" ? RadpravaParam.PO_POMERECH : RadpravaParam.NIC;
 
             List<StrPracPom> vsPodrizeni = new List<StrPracPom>();
             List<string> vsPracStred = new List<string>();
@@ -909,26 +909,26 @@ namespace AlriDor.Prava
                     {
                         _initRBPrava(os_cislo, keDni[i].Value);
                     }
-                    else if (typPrav == (int)RadpravaTyp.VICE_OBDOBI)
+                    else if (typPrav == (int)RadpravaTyp.VICE_ICO)
                     {
                         string uzivatel = SpravaUziv.UzivatelPodleOsobnihoCisla(os_cislo);
                         _initPravaViceIco(uzivatel, keDni[i].Value);
                         if (!UzivProfily.ModulProfily())
                             _initPrimePodrizene(os_cislo, keDni[i].Value);  // pokud se jde podle ADAM profilu, netreba
                     }
-                    else if (typPrav == (int)RadpravaTyp.ORGANIZACNISTRUKTURA)
+                    else if (typPrav == (int)RadpravaTyp.ORGSTRU)
                     {
                         _initOrganizacniStruktura(os_cislo, keDni[i].Value);
                     }
-                    else if (typPrav == (int)RadpravaTyp.EVIDENCNIPOLOZKA)
+                    else if (typPrav == (int)RadpravaTyp.EVIDENCNI_POLOZ)
                     {
                         _initEvidencniPolozka(os_cislo, keDni[i].Value);
                     }
-                    else if (typPrav == (int)RadpravaTyp.ALVEBEX02)
+                    else if (typPrav == (int)RadpravaTyp.ALVEBEX)
                     {
                         _initAlvebexPrava(os_cislo, keDni[i].Value);
                     }
-                    else if (typPrav == (int)RadpravaTyp.SYSTEMIZACE2)
+                    else if (typPrav == (int)RadpravaTyp.SYSTEMIZACE_PRAC)
                     {
                         _initSystemizace(os_cislo, keDni[i].Value);
                     }
@@ -946,7 +946,7 @@ namespace AlriDor.Prava
         private void _initAlvebexPrava(decimal os_cislo, DateTime datum)
         {
             SystemizaceAlvebex onew = new SystemizaceAlvebex();
-            var prim = onew.GetPodrizene(new OSC_POMER { Os_cislo = os_cislo }, datum, true);
+            var prim = onew.GetPodrizene(new OSC_POMER { Os_cislo = os_cislo }, datum, true, false);
             foreach (var p in prim)
             {
                 _os_cisloAddPrime(p.Os_cislo);
@@ -955,7 +955,7 @@ namespace AlriDor.Prava
                     _strediskoAdd(str, false);
             }
 
-            var vichni = onew.GetPodrizene(new OSC_POMER { Os_cislo = os_cislo }, datum, false);
+            var vichni = onew.GetPodrizene(new OSC_POMER { Os_cislo = os_cislo }, datum, false, false);
             foreach (var p in vichni)
             {
                 _os_cisloAdd(p.Os_cislo);
@@ -1564,13 +1564,13 @@ namespace AlriDor.Prava
                         profily_trp = 0;
                         break;
                     case 1:
-                        profily_trp = (int)RadpravaTyp.VICE_OBDOBI;  //(\"RP standard profil\"); 
+                        profily_trp = (int)RadpravaTyp.VICE_ICO;  //(\"RP standard profil\"); 
                         break;
                     case 11:
                         profily_trp = 2; //(\"RP systemizace profil\"); 
                         break;
                     case 21:
-                        profily_trp = (int)RadpravaTyp.ORGANIZACNISTRUKTURA; //(\"RP org. strukt. profil\"); 
+                        profily_trp = (int)RadpravaTyp.ORGSTRU; //(\"RP org. strukt. profil\"); 
                         break;
                     case 31:
                         profily_trp = (int)RadpravaTyp.ACTIVEDIRECTORY;  //(\"RP Active Directory profil\"); 
@@ -1582,7 +1582,7 @@ namespace AlriDor.Prava
                         profily_trp = 102; //(\"RP systemizace dle prac. místa");  
                         break;
                     case 5:
-                        profily_trp = (int)RadpravaTyp.EVIDENCNIPOLOZKA;    // (\"RP Evid. polozka");  
+                        profily_trp = (int)RadpravaTyp.EVIDENCNI_POLOZ;    // (\"RP Evid. polozka");  
                         break;
                     default:
                         _initPrava(os_cislo, keDni);
