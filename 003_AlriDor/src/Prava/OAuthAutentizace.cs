@@ -56,7 +56,7 @@ namespace AlriDor.Prava
          return false;
       }
 
-      public static void RedirectToAuthorizationService(HttpResponse Response)
+      public static void RedirectToAuthorizationService(System.Web.HttpResponse Response)
       {
          TempLogging("Url:" + HttpContext.Current.Request.Url.OriginalString);
 
@@ -215,7 +215,7 @@ namespace AlriDor.Prava
          return strRetVal;
       }
 
-      public static void Logout(HttpResponse Response)
+      public static void Logout(System.Web.HttpResponse Response)
       {
          //Read logout endpoint from web.config
          var logout_endpoint = AppConfiguration.GetRequiredAppSetting<String>("LogoutEndpoint").Trim();
