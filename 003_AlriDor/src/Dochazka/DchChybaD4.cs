@@ -155,7 +155,7 @@ namespace AlriDor.Dochazka{
             using(IDataReader dr = SqlPrikaz.ExecuteReader(sqlSelect, parameters)){
                 while(dr.Read()){
                     DchChybaD4 ch = new DchChybaD4();
-                    ch.Datum = GetNullOrData.GetDateTime(dr, 0);
+                    ch.Datum = (DateTime)GetNullOrData.GetDateTime(dr, 0);
                     string cas = GetNullOrData.GetString(dr, 1);
                     if(!string.IsNullOrEmpty(cas))
                         ch.Cas = F_DateTime.String15ToDateTime(cas);

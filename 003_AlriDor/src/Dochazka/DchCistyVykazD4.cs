@@ -374,7 +374,7 @@ namespace AlriDor.Dochazka
                     {
                         Kod = GetNullOrData.GetInt32(rdr, 0),
                         PracStr = ((string)GetNullOrData.GetString(rdr, 1)).SafeString(),
-                        DenPrislSmeny = GetNullOrData.GetDateTime(rdr, 5),
+                        DenPrislSmeny = (DateTime)GetNullOrData.GetDateTime(rdr, 5),
                         Interval = new TimeRange(GetNullOrData.GetDateTimeFromString15(rdr, 2), GetNullOrData.GetDateTimeFromString15(rdr, 3)),
                         Prizn = (DchCistyVykazTyp)typ
                     });
@@ -438,7 +438,7 @@ namespace AlriDor.Dochazka
                     {
                         Kod = GetNullOrData.GetInt32(rdr, 0),
                         PracStr = ((string)GetNullOrData.GetString(rdr, 1)).SafeString(),
-                        DenPrislSmeny = GetNullOrData.GetDateTime(rdr, 5),
+                        DenPrislSmeny = (DateTime)GetNullOrData.GetDateTime(rdr, 5),
                         Interval = new TimeRange(GetNullOrData.GetDateTimeFromString15(rdr, 2), GetNullOrData.GetDateTimeFromString15(rdr, 3)),
                         Prizn = (DchCistyVykazTyp)typ
                     });

@@ -1210,7 +1210,7 @@ namespace AlriDor.Dochazka
                     // cnt counts only 'r' and 'w' entries from midnight to the next midnight. With
                     // three or more such entries no branch below matches, so the row is not
                     // inserted.
-                    cnt = SqlPrikaz.ExecuteScalarInt32(msql);
+                    cnt = (int)SqlPrikaz.ExecuteScalarInt32(msql);
                     if (!zam.ParametryDochazky.GenCastDne && cnt > 0)
                     {
                         continue; /*Vždy jen jeden záznam zda máme už záznam, pokud ne vkládáme*/

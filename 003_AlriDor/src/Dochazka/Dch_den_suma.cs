@@ -204,7 +204,7 @@ namespace AlriDor.Dochazka
 
                     // Column indexes follow the SELECT list above. Reordering that list means
                     // renumbering these reads.
-                    d.datum = GetNullOrData.GetDateTime(dr, 0);
+                    d.datum = (DateTime)GetNullOrData.GetDateTime(dr, 0);
                     d.fond = GetNullOrData.GetInt32(dr, 1, 0);
                     // Only a stored 1 means a holiday. Null or any other value reads as false.
                     d.svatek = GetNullOrData.GetInt32(dr, 2, 0) == 1;
@@ -218,8 +218,8 @@ namespace AlriDor.Dochazka
                     d.saldo = GetNullOrData.GetInt32(dr, 10, 0);
                     d.prescas = GetNullOrData.GetInt32(dr, 11, 0);
                     d.os_cislo = GetNullOrData.GetDecimal(dr, 12, 0);
-                    d.cislo_pom = GetNullOrData.GetInt16(dr, 13);
-                    d.obdobi = GetNullOrData.GetDateTime(dr, 14);
+                    d.cislo_pom = (short)GetNullOrData.GetInt16(dr, 13);
+                    d.obdobi = (DateTime)GetNullOrData.GetDateTime(dr, 14);
                     d.prestavky = GetNullOrData.GetInt32(dr, 15, 0);
                     d.stravenky = GetNullOrData.GetInt32(dr, 16, 0);
 
@@ -297,7 +297,7 @@ namespace AlriDor.Dochazka
 
                     // Indexes follow this query's SELECT, which differs from the one in the other
                     // Retrieve. From index 15 on, the positions do not match.
-                    d.datum = GetNullOrData.GetDateTime(dr, 0);
+                    d.datum = (DateTime)GetNullOrData.GetDateTime(dr, 0);
                     d.fond = GetNullOrData.GetInt32(dr, 1, 0);
                     d.svatek = GetNullOrData.GetInt32(dr, 2, 0) == 1;
                     d.odprac = GetNullOrData.GetInt32(dr, 3, 0);
@@ -310,8 +310,8 @@ namespace AlriDor.Dochazka
                     d.saldo = GetNullOrData.GetInt32(dr, 10, 0);
                     d.prescas = GetNullOrData.GetInt32(dr, 11, 0);
                     d.os_cislo = GetNullOrData.GetDecimal(dr, 12, 0);
-                    d.cislo_pom = GetNullOrData.GetInt16(dr, 13);
-                    d.obdobi = GetNullOrData.GetDateTime(dr, 14);
+                    d.cislo_pom = (short)GetNullOrData.GetInt16(dr, 13);
+                    d.obdobi = (DateTime)GetNullOrData.GetDateTime(dr, 14);
 
                     d.stravne_sr = GetNullOrData.GetInt32(dr, 15);
                     d.stravne_ob = GetNullOrData.GetInt32(dr, 16);

@@ -66,7 +66,7 @@ namespace AlriDor.Dochazka
 			{
 				while (dr.Read())
 				{
-					DateTime densql = GetNullOrData.GetDateTime(dr, 0);
+					DateTime densql = (DateTime)GetNullOrData.GetDateTime(dr, 0);
 					string pracden = GetNullOrData.GetString(dr, 1, "").Trim();
 					string svatek = GetNullOrData.GetString(dr, 2, "").Trim();
 					obj.Add(new StrPlanovaciKalendar

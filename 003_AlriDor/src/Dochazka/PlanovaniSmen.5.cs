@@ -460,8 +460,8 @@ namespace AlriDor.Dochazka
                                 zaznamInd.kod = kod.kod;
                                 zaznamInd.zp = kod.zpusob; zaznamInd.zk = kod.zkratka;
 
-                                DateTime datum = AlriDor.Data.GetNullOrData.GetDateTime(reader, "kal_den");
-                                decimal pr = AlriDor.Data.GetNullOrData.GetDecimal(reader, "pocet_hodin");
+                                DateTime datum = (DateTime)AlriDor.Data.GetNullOrData.GetDateTime(reader, "kal_den");
+                                decimal pr = (decimal)AlriDor.Data.GetNullOrData.GetDecimal(reader, "pocet_hodin");
                                 // pocet_hodin is read as hours with a fraction: the whole part
                                 // becomes hod and the fraction is scaled by 60 and rounded up into
                                 // min. Example: 7.75 gives 7 and 45, and 7.51 gives 7 and 31

@@ -2442,11 +2442,11 @@ namespace AlriDor.Dochazka
             {
                 while (dr.Read())
                 {
-                    short kod = GetNullOrData.GetInt16(dr, 0);
+                    short kod = (short)GetNullOrData.GetInt16(dr, 0);
                     if (zam.ParametryDochazky.ParametryPrenosu.KodNadHodiny != kod)
                     {
-                        decimal dny = GetNullOrData.GetDecimal(dr, 1);
-                        decimal hodiny = GetNullOrData.GetDecimal(dr, 2);
+                        decimal dny = (decimal)GetNullOrData.GetDecimal(dr, 1);
+                        decimal hodiny = (decimal)GetNullOrData.GetDecimal(dr, 2);
                         decimal rozdil = 0;
                         if (zam.PracPom.Hod_uvazek != 0 && zam.PracPom.Hod_uvazek != null)
                         {

@@ -162,7 +162,7 @@ namespace AlriDor.Dochazka {
             }
             using(var dr = Data.SqlPrikaz.ExecuteReader(sql, pars)){
                 while(dr.Read()){
-                    lh.Add(GetNullOrData.GetInt32(dr, 0));
+                    lh.Add((int)GetNullOrData.GetInt32(dr, 0));
                 }
             }
             return lh;

@@ -208,7 +208,7 @@ namespace AlriDor.Dochazka
                     Prava.RadkovePrava OznaceniOperace = Globals.RadkovePrava;
                     while (reader.Read())
                     {
-                        os_cislo = AlriDor.Data.GetNullOrData.GetDecimal(reader, "os_cislo");
+                        os_cislo = (decimal)AlriDor.Data.GetNullOrData.GetDecimal(reader, "os_cislo");
                         cislo_pom = AlriDor.Data.GetNullOrData.GetInt16(reader, "cislo_pom", -1);
 
                         // Rows the user has no right to see for this person and employment are

@@ -305,7 +305,7 @@ namespace AlriDor.Funkce
                 sql = sql + "AND " + aPodminka.Trim();
             }
 
-            return SqlPrikaz.ExecuteScalarInt16(sql);
+            return (short)SqlPrikaz.ExecuteScalarInt16(sql);
         }
 
         /// <summary>

@@ -1015,7 +1015,7 @@ namespace AlriDor.Funkce
                 // of this instance's period.
                 var datOd = new DateTime(Globals.AktObdobi.Year, 1, 1);
                 
-                cerpana = SqlPrikaz.ExecuteScalarCastka("select sum(dny) from pichacky where os_cislo = " + _osCislo.ToString() + " and cislo_pom = " + _cisloPom.ToString()
+                cerpana = (decimal)SqlPrikaz.ExecuteScalarCastka("select sum(dny) from pichacky where os_cislo = " + _osCislo.ToString() + " and cislo_pom = " + _cisloPom.ToString()
                                                          + " and kod in (" + kody + ") and datum between " + SqlPrikaz.DateTimeToString(datOd) + " and " + SqlPrikaz.DateTimeToString(Globals.AktObdobi));
             }
 

@@ -331,7 +331,7 @@ namespace AlriDor.Funkce
                 while (reader.Read())
                 {
                     StrPlanovaciKalendar l_pk = new StrPlanovaciKalendar();
-                    l_pk.datum = GetNullOrData.GetDateTime(reader, 0);
+                    l_pk.datum = (DateTime)GetNullOrData.GetDateTime(reader, 0);
                     string s = AlriDor.Data.GetNullOrData.GetString(reader, 1).Trim();
                     // Only the code "p" marks a workday. Any other value reads as a non-working
                     // day.

@@ -1683,10 +1683,10 @@ namespace AlriDor.Funkce
                     // Calling .Value throws if the employment has no start date.
                     DateTime datumNastupu=GetNullOrData.GetDateTime(dr,"datum_nastupu").Value;
                     DateTime? datumUkonc=GetNullOrData.GetDateTime(dr,"datum_ukonc");
-                    actualDatumNastupuCount=SqlPrikaz.ExecuteScalarInt32("SELECT count(*) FROM prac_postup"+
+                    actualDatumNastupuCount=(int)SqlPrikaz.ExecuteScalarInt32("SELECT count(*) FROM prac_postup"+
                                                                      string.Format(" WHERE os_cislo = {0} AND cislo_pom = {1}",osCislo,cisloPom)+
                                                                      " AND platnost_od = "+SqlPrikaz.ValueToString(datumNastupu));
-                    actualDatumUkoncCount=SqlPrikaz.ExecuteScalarInt32("SELECT count(*) FROM prac_postup"+
+                    actualDatumUkoncCount=(int)SqlPrikaz.ExecuteScalarInt32("SELECT count(*) FROM prac_postup"+
                         string.Format(" WHERE os_cislo = {0} AND cislo_pom = {1}",osCislo,cisloPom)+
                         " AND platnost_do "+(datumUkonc==null ? "is " : "= ")+SqlPrikaz.ValueToString(datumUkonc));
                     if (actualDatumNastupuCount==0 && actualDatumUkoncCount == 0)

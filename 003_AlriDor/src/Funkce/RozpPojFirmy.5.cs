@@ -185,7 +185,7 @@ namespace AlriDor.Funkce
                   // The employer part is the rounded-up total premium minus the rounded-up
                   // employee premium. For example, a base of 20000 at 13.5 % and 4.5 % gives 2700
                   // − 900 = 1800.
-                  ll_castka = TCastka.Nahoru(ll_maxzaklad * idc_SazbaZPCelk.SafeDecimal()) - TCastka.Nahoru(ll_maxzaklad * idc_SazbaZPZam.SafeDecimal());
+                  ll_castka = TCastka.Nahoru(ll_maxzaklad * idc_SazbaZPCelk.SafeDecimal(0)) - TCastka.Nahoru(ll_maxzaklad * idc_SazbaZPZam.SafeDecimal(0));
 
                   if (ai_zpusob == 1) ls_str = ls_strzdrpoj;
                   else ls_str = ls_pracstr;
@@ -275,7 +275,7 @@ namespace AlriDor.Funkce
                       // Each piece is rounded on its own with the rate difference. The sum of
                       // pieces can therefore drift from the whole-base figure, and that drift is
                       // corrected further down.
-                      ll_castka = TCastka.Round(ll_castka2 * (idc_SazbaZPCelk.SafeDecimal() - idc_SazbaZPZam.SafeDecimal()));
+                      ll_castka = TCastka.Round(ll_castka2 * (idc_SazbaZPCelk.SafeDecimal(0) - idc_SazbaZPZam.SafeDecimal(0)));
                       ll_pocetdnuzam += ll_castka2;
                       ll_maxminmzda += ll_castka;
 
@@ -463,7 +463,7 @@ namespace AlriDor.Funkce
                     while (olr_pich.Read())
                     {
                       ls_str = GetNullOrData.GetString(olr_pich, 0).SafeTrim();
-                      ll_castka2 = GetNullOrData.GetDecimal(olr_pich, 1).SafeDecimal();
+                      ll_castka2 = GetNullOrData.GetDecimal(olr_pich, 1).SafeDecimal(0);
 
                       // A code-902 amount is employee premium, so dividing by the employee rate
                       // recovers its base. For example, 900 at 4.5 % gives a base of 20000, and at

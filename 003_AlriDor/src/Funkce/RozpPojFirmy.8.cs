@@ -425,7 +425,7 @@ namespace AlriDor.Funkce
                             decimal? ldc_main = null;
                             for (int ii = 0; ii < lnv_pom.Rows.Count; ii++)
                             {
-                                ldc_m = TCastka.ZdrPojSK((lnv_pom.Rows[ii]["zaklad"].SafeDecimal() * ldc_sazba));
+                                ldc_m = TCastka.ZdrPojSK((lnv_pom.Rows[ii]["zaklad"].SafeDecimal(0) * ldc_sazba));
                                 lnv_pom.Rows[ii]["castka"] = ldc_m;
                                 ldc_suma = ldc_suma + ldc_m;
                                 // Only a strictly larger amount replaces the candidate, so ties

@@ -59,7 +59,7 @@ namespace AlriDor.Funkce
 						result = 0;
 						while (lidr_data.Read())
 						{
-							decimal ldc_os_cislo = GetNullOrData.GetDecimal(lidr_data, 0);
+							decimal ldc_os_cislo = (decimal)GetNullOrData.GetDecimal(lidr_data, 0);
 							if (Globals.RadkovePrava.OsCislo(ldc_os_cislo))//zkontrolovani prav
 							{
 								++result;
@@ -86,7 +86,7 @@ namespace AlriDor.Funkce
 						result = 0;
 						while (lidr_data.Read())
 						{
-							decimal ldc_os_cislo = GetNullOrData.GetDecimal(lidr_data, 0);
+							decimal ldc_os_cislo = (decimal)GetNullOrData.GetDecimal(lidr_data, 0);
 							if (Globals.RadkovePrava.OsCislo(ldc_os_cislo))//zkontrolovani prav
 							{
 								++result;
@@ -136,7 +136,7 @@ namespace AlriDor.Funkce
 					result = 0;
 					while (lidr_data.Read())
 					{
-						decimal ldc_os_cislo = GetNullOrData.GetDecimal(lidr_data, 0);
+						decimal ldc_os_cislo = (decimal)GetNullOrData.GetDecimal(lidr_data, 0);
 						if (Globals.RadkovePrava.OsCislo(ldc_os_cislo))//zkontrolovani prav
 						{
 							++result;
@@ -160,7 +160,7 @@ namespace AlriDor.Funkce
 						result = 0;
 						while (lidr_data.Read())
 						{
-							decimal ldc_os_cislo = GetNullOrData.GetDecimal(lidr_data, 0);
+							decimal ldc_os_cislo = (decimal)GetNullOrData.GetDecimal(lidr_data, 0);
 							if (Globals.RadkovePrava.OsCislo(ldc_os_cislo))//zkontrolovani prav
 							{
 								++result;
@@ -180,7 +180,7 @@ namespace AlriDor.Funkce
 						result = 0;
 						while (lidr_data.Read())
 						{
-							decimal ldc_os_cislo = GetNullOrData.GetDecimal(lidr_data, 0);
+							decimal ldc_os_cislo = (decimal)GetNullOrData.GetDecimal(lidr_data, 0);
 							if (Globals.RadkovePrava.OsCislo(ldc_os_cislo))//zkontrolovani prav
 							{
 								++result;
@@ -234,7 +234,7 @@ namespace AlriDor.Funkce
 						result = 0;
 						while (lidr_data.Read())
 						{
-							decimal ldc_os_cislo = GetNullOrData.GetDecimal(lidr_data, 0);
+							decimal ldc_os_cislo = (decimal)GetNullOrData.GetDecimal(lidr_data, 0);
 							if (Globals.RadkovePrava.OsCislo(ldc_os_cislo))//zkontrolovani prav
 							{
 								++result;
@@ -255,7 +255,7 @@ namespace AlriDor.Funkce
 						result = 0;
 						while (lidr_data.Read())
 						{
-							decimal ldc_os_cislo = GetNullOrData.GetDecimal(lidr_data, 0);
+							decimal ldc_os_cislo = (decimal)GetNullOrData.GetDecimal(lidr_data, 0);
 							if (Globals.RadkovePrava.OsCislo(ldc_os_cislo))//zkontrolovani prav
 							{
 								++result;
@@ -305,7 +305,7 @@ namespace AlriDor.Funkce
 						result = 0;
 						while (lidr_data.Read())
 						{
-							decimal ldc_os_cislo = GetNullOrData.GetDecimal(lidr_data, 0);
+							decimal ldc_os_cislo = (decimal)GetNullOrData.GetDecimal(lidr_data, 0);
 							if (Globals.RadkovePrava.OsCislo(ldc_os_cislo))//zkontrolovani prav
 							{
 								++result;
@@ -327,7 +327,7 @@ namespace AlriDor.Funkce
 						result = 0;
 						while (lidr_data.Read())
 						{
-							decimal ldc_os_cislo = GetNullOrData.GetDecimal(lidr_data, 0);
+							decimal ldc_os_cislo = (decimal)GetNullOrData.GetDecimal(lidr_data, 0);
 							if (Globals.RadkovePrava.OsCislo(ldc_os_cislo))//zkontrolovani prav
 							{
 								++result;
@@ -379,7 +379,7 @@ namespace AlriDor.Funkce
 						result = 0;
 						while (lidr_data.Read())
 						{
-							decimal ldc_os_cislo = GetNullOrData.GetDecimal(lidr_data, 0);
+							decimal ldc_os_cislo = (decimal)GetNullOrData.GetDecimal(lidr_data, 0);
 							if (Globals.RadkovePrava.OsCislo(ldc_os_cislo))//zkontrolovani prav
 							{
 								++result;
@@ -402,7 +402,7 @@ namespace AlriDor.Funkce
 						result = 0;
 						while (lidr_data.Read())
 						{
-							decimal ldc_os_cislo = GetNullOrData.GetDecimal(lidr_data, 0);
+							decimal ldc_os_cislo = (decimal)GetNullOrData.GetDecimal(lidr_data, 0);
 							if (Globals.RadkovePrava.OsCislo(ldc_os_cislo))//zkontrolovani prav
 							{
 								++result;

@@ -74,13 +74,13 @@ namespace AlriDor.Dochazka.D4
                 {
                     // Values are stored as whole minutes, so 480 comes back as 8 hours. Any
                     // seconds dropped when saving are not restored.
-                    Odprac = TimeSpan.FromMinutes(GetNullOrData.GetInt32(rdr, 0));
-                    Absence = TimeSpan.FromMinutes(GetNullOrData.GetInt32(rdr, 1));
-                    Odpoledni = TimeSpan.FromMinutes(GetNullOrData.GetInt32(rdr, 2));
-                    Nocni = TimeSpan.FromMinutes(GetNullOrData.GetInt32(rdr, 3));
-                    Pohotovost = TimeSpan.FromMinutes(GetNullOrData.GetInt32(rdr, 4));
-                    Rozdil = TimeSpan.FromMinutes(GetNullOrData.GetInt32(rdr, 5));
-                    Prevedeno = TimeSpan.FromMinutes(GetNullOrData.GetInt32(rdr, 6));
+                    Odprac = TimeSpan.FromMinutes((int)GetNullOrData.GetInt32(rdr, 0));
+                    Absence = TimeSpan.FromMinutes((int)GetNullOrData.GetInt32(rdr, 1));
+                    Odpoledni = TimeSpan.FromMinutes((int)GetNullOrData.GetInt32(rdr, 2));
+                    Nocni = TimeSpan.FromMinutes((int)GetNullOrData.GetInt32(rdr, 3));
+                    Pohotovost = TimeSpan.FromMinutes((int)GetNullOrData.GetInt32(rdr, 4));
+                    Rozdil = TimeSpan.FromMinutes((int)GetNullOrData.GetInt32(rdr, 5));
+                    Prevedeno = TimeSpan.FromMinutes((int)GetNullOrData.GetInt32(rdr, 6));
                 }
             }
         }

@@ -5,6 +5,7 @@ using System.Text;
 using AlriDor.Ciselniky;
 using AlriDor.Data;
 using AlriDor.Funkce;
+using AlriDor.Extensions;
 
 namespace AlriDor.Dochazka.D4
 {
@@ -97,9 +98,9 @@ namespace AlriDor.Dochazka.D4
                 {
                     // A missing time is read as DateTime.MinValue, which the hour and day
                     // calculations below check for.
-                    DateTime casOd = GetNullOrData.GetDateTimeFromString17(dr, "cas_od");
-                    DateTime casDo = GetNullOrData.GetDateTimeFromString17(dr, "cas_do");
-                    short druhPoh = GetNullOrData.GetInt16(dr, "druh_pohotovosti");
+                    DateTime casOd = GetNullOrData.GetDateTimeFromString17(dr, "cas_od", DateTime.MinValue);
+                    DateTime casDo = GetNullOrData.GetDateTimeFromString17(dr, "cas_do", DateTime.MinValue);
+                    short druhPoh = (short)GetNullOrData.GetInt16(dr, "druh_pohotovosti");
                     
                     // Složení jména s titulem
                     string prijmeni = GetNullOrData.GetString(dr, "prijmeni", "");
@@ -115,10 +116,10 @@ namespace AlriDor.Dochazka.D4
                     
                     result.Add(new Pohotovost
                     {
-                        Id = GetNullOrData.GetInt32(dr, "id"),
-                        OsCislo = GetNullOrData.GetDecimal(dr, "os_cislo"),
+                        Id = (int)GetNullOrData.GetInt32(dr, "id"),
+                        OsCislo = (decimal)GetNullOrData.GetDecimal(dr, "os_cislo"),
                         Jmeno = celeJmeno,
-                        CisloPom = GetNullOrData.GetInt16(dr, "cislo_pom"),
+                        CisloPom = (short)GetNullOrData.GetInt16(dr, "cislo_pom"),
                         NazPracMist = string.Format("{0} - {1}", 
                             GetNullOrData.GetInt32(dr, "id_pracmist"),
                             GetNullOrData.GetString(dr, "naz_pracmist", "")),
@@ -179,11 +180,11 @@ namespace AlriDor.Dochazka.D4
                 {
                     return new Pohotovost
                     {
-                        Id = GetNullOrData.GetInt32(dr, "id"),
-                        OsCislo = GetNullOrData.GetDecimal(dr, "os_cislo"),
-                        CisloPom = GetNullOrData.GetInt16(dr, "cislo_pom"),
-                        CasOd = GetNullOrData.GetDateTimeFromString17(dr, "cas_od"),
-                        CasDo = GetNullOrData.GetDateTimeFromString17(dr, "cas_do")
+                        Id = (int)GetNullOrData.GetInt32(dr, "id"),
+                        OsCislo = (decimal)GetNullOrData.GetDecimal(dr, "os_cislo"),
+                        CisloPom = (short)GetNullOrData.GetInt16(dr, "cislo_pom"),
+                        CasOd = GetNullOrData.GetDateTimeFromString17(dr, "cas_od", DateTime.MinValue),
+                        CasDo = GetNullOrData.GetDateTimeFromString17(dr, "cas_do", DateTime.MinValue)
                     };
                 }
             }
