@@ -149,7 +149,11 @@ CREATE TABLE dch_kody (
     evidencni        smallint,
     ext_terminal     varchar(40),
     platnost_do      date,
-    ppd              smallint
+    ppd              smallint,
+    promenna         varchar(20),
+    pripl_dpp        smallint,
+    pripl_cas_celou  smallint,
+    mzdzpm           smallint
 );
 
 -- Absences of requests, rewritten on each state change of the request (Pozadavky.workfl_absence).

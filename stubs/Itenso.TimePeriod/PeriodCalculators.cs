@@ -70,8 +70,9 @@ namespace Itenso.TimePeriod
     {
         /// <param name="combinePeriods">true: the source periods are first joined, so the result covers their union;
         /// false: each source period keeps its own remainders.</param>
+        /// <param name="ignoreEmptyPeriods">false: a source period of no length stays in the result.</param>
         public virtual ITimePeriodCollection SubtractPeriods(ITimePeriodContainer sourcePeriods,
-            ITimePeriodCollection subtractingPeriods, bool combinePeriods = true)
+            ITimePeriodCollection subtractingPeriods, bool combinePeriods = true, bool ignoreEmptyPeriods = true)
         {
             if (sourcePeriods == null)
                 throw new ArgumentNullException(nameof(sourcePeriods));
@@ -95,7 +96,7 @@ namespace Itenso.TimePeriod
                         rests.Add(new KeyValuePair<DateTime, DateTime>(from, hole.Key));
                     from = hole.Value;
                 }
-                if (from < source.End)
+                if (from < source.End || (!ignoreEmptyPeriods && source.Start == source.End))
                     rests.Add(new KeyValuePair<DateTime, DateTime>(from, source.End));
             }
             return PeriodSweep.ToCollection<T>(rests);

@@ -71,6 +71,10 @@ namespace Itenso.TimePeriod
         {
         }
 
+        public TimeRange(DateTime start, TimeSpan duration) : this(start, start.Add(duration), false)
+        {
+        }
+
         public TimeRange(DateTime start, DateTime end, bool isReadOnly)
         {
             Setup(start, end);
@@ -225,6 +229,10 @@ namespace Itenso.TimePeriod
     public class TimeBlock : TimeRange
     {
         public TimeBlock(DateTime start, DateTime end, bool isReadOnly = false) : base(start, end, isReadOnly)
+        {
+        }
+
+        public TimeBlock(DateTime start, TimeSpan duration, bool isReadOnly = false) : base(start, start.Add(duration), isReadOnly)
         {
         }
 

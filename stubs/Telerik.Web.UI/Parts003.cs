@@ -173,7 +173,12 @@ namespace Telerik.Web.UI
     {
         public bool AllowEdit { get; set; } = true;
         public bool AllowDelete { get; set; } = true;
-        public List<Resource> Resources { get; } = new List<Resource>();
+        public ResourceCollection Resources { get; } = new ResourceCollection();
+    }
+
+    public class ResourceCollection : List<Resource>
+    {
+        public IEnumerable<Resource> GetResourcesByType(string type) { return this.Where(r => r.Type == type); }
     }
 
     public enum BarcodeType { QRCode }

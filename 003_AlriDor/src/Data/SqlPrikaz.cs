@@ -3267,5 +3267,11 @@ namespace AlriDor.Data
         }
 
         #endregion
+
+        /// <summary>Zápis parametru v textu příkazu (@jmeno); platforma ho převede v _addParameters.</summary>
+        public static string Parameter(string jmeno)
+        {
+            return "@" + jmeno;
+        }
     }
 }

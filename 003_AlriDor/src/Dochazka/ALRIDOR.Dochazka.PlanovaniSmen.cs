@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Data.Common;
 using System.Linq;
+using System.Linq.Dynamic.Core;
 using Itenso.TimePeriod;
 using AlriDor;
 using AlriDor.Ciselniky;

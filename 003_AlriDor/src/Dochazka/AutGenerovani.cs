@@ -377,7 +377,7 @@ namespace AlriDor.Dochazka
             Globals.ZpracDochazky.HromZprac = DochazkaStavZpracType.AutDoplneni;
             // Existing automatic rows for the period are deleted before inserting, so running Save
             // again replaces them instead of duplicating them.
-            Dch_Casy.DbDelete(0, zam.PracPom.Os_cislo, zam.PracPom.Cislo_pom, aod, ado, jenA: jen_a);
+            Dch_Casy.DbDelete(0, zam.PracPom.Os_cislo, zam.PracPom.Cislo_pom, aod, ado, jenA: jen_a, vcetneW: false);
             foreach (DataRow row in table.Rows)
             {
                 var z = new Dch_Casy.Str_Dch_Casy();
@@ -401,7 +401,7 @@ namespace AlriDor.Dochazka
                 // formatted; rows with neither value store no duration.
                 if (doba_min != null) z.Doba = F_DateTime.DobaDecNaDobaString((decimal)doba_min / 60);
 
-                Dch_Casy.DbInsert(z, prenos: true);
+                Dch_Casy.DbInsert(z, aplikujZmenuVcase: false);
             }
             Dch_Casy.ZmenaVCase(zam.Os_cislo, zam.PracPom.Cislo_pom, aod, false);
             // The processing state is reset only on success; an exception leaves AutDoplneni set.

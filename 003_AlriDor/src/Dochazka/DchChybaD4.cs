@@ -121,7 +121,7 @@ namespace AlriDor.Dochazka{
                     new VelmeZo("cislo_chyby", System.Data.DbType.Int32, CisloChyby),
                     new VelmeZo("text_chyby", System.Data.DbType.String, TextChyby)
                 };
-                SqlPrikaz.ExecuteNonQuery(sqlInsert, Dochazka.D4.DochazkaD4.ArchivujGenerovaneZaznamy, parameters);
+                SqlPrikaz.ExecuteNonQuery(sqlInsert, D4.DochazkaD4.ArchivujGenerovaneZaznamy, parameters);
             }catch{}
         }
 
@@ -137,7 +137,7 @@ namespace AlriDor.Dochazka{
                 new VelmeZoDatum("od", obdobi.PrvniDen()),
                 new VelmeZoDatum("do", obdobi.PosledniDen())
             };
-            SqlPrikaz.ExecuteNonQuery(sqlDelete, Dochazka.D4.DochazkaD4.ArchivujGenerovaneZaznamy, parameters);
+            SqlPrikaz.ExecuteNonQuery(sqlDelete, D4.DochazkaD4.ArchivujGenerovaneZaznamy, parameters);
         }
 
         public static List<DchChybaD4> Retrieve(decimal os_cislo, short cislo_pom, DateTime obdobi){
@@ -196,7 +196,7 @@ namespace AlriDor.Dochazka{
         /// overtime sums. GetChyby reads its result, so each call does the complete work.
         /// </summary>
         private static int _pocet(decimal os_cislo, short cislo_pom, DateTime obdobi, string[] chyby){
-            Dochazka.D4.DochazkaD4 doch = new Dochazka.D4.DochazkaD4(os_cislo, cislo_pom, obdobi);
+            D4.DochazkaD4 doch = new D4.DochazkaD4(os_cislo, cislo_pom, obdobi);
             doch.LoadParametrsZamData(true, false);
             doch.Prepare();
             doch.DataPoDnechFill();

@@ -75,6 +75,10 @@ namespace AlriDor.Dochazka
                     ExtTerminal = row["ext_terminal"] as string,
                     Evidencni = _short(row["evidencni"]) == 1,
                     PlatnostDo = row["platnost_do"] == DBNull.Value ? (DateTime?)null : Convert.ToDateTime(row["platnost_do"]),
+                    Promenna = Enum.TryParse(Convert.ToString(row["promenna"]).Trim(), out ParVystupSloupec promenna) ? promenna : ParVystupSloupec.nespecifikovano,
+                    PriplDPP = _short(row["pripl_dpp"]) ?? 0,
+                    PriplCasCelou = _short(row["pripl_cas_celou"]) ?? 0,
+                    Mzdzpm = _short(row["mzdzpm"]) ?? 0,
                 });
 
             par.KodPrac = par._prvni(7);

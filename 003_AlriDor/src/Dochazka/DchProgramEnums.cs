@@ -37,6 +37,11 @@ namespace AlriDor.Dochazka
 
     public enum DRUHY_PULDEN_FLOATING { Ne = 0, JenPokudZacatekSpadaDoIntervaluDruhehoPulDne = 1, Kdykoliv = 2 }
 
+    /// <summary>
+    /// Identifications of attendance codes (dch_kody.ident).
+    /// </summary>
+    public enum DchKodIdent : short { Odchod = 3, Preruseni = 13 }
+
     public enum MEZISMENNE_VOLNO_TYDENNI { OKNO_PO_MINUTACH, OD_KONCE_VYKAZU, TYDEN_OD_KONCE_VYKAZU }
 
     /// <summary>
@@ -52,9 +57,20 @@ namespace AlriDor.Dochazka
         PrevadetProplacetAPoStanovenchMesicichProplacet = 3,
     }
 
+    /// <summary>
+    /// Calendar kinds of prac_pom.typ_kal as D4 views them: 6 (no regular calendar) takes the shifts from the
+    /// terminal passes alone.
+    /// </summary>
+    public enum NahledKalendarnich { Ryze_terminal = 6 }
+
     public enum NvKontrolaCerpaniType { Neaplikovat, VyssiSazbouPrescasu, VsechnyPrescasy }
 
     public enum PrenasetOdpracDobuType { ne, ano, jen_dohody, podle_dch_polozky }
+
+    /// <summary>
+    /// Output column a code's time counts into (dch_kody.promenna, by name).
+    /// </summary>
+    public enum ParVystupSloupec { nespecifikovano, prac }
 
     public enum PrescasyMimoPlanSmenuType { Neaplikovat, MimoSmenu, JenVikend }
 

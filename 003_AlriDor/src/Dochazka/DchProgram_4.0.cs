@@ -85,6 +85,10 @@ namespace AlriDor.Dochazka
         POHOTOVOST = 5,
         PrestavkaZadana = 6,
         PRERUSENI_PRACE = 7,
+        // Names under which D4 reads the same kinds.
+        Neurceno = NESPECIFIKOVANO_ASI_CHYBA, NEDEFINOVANO = NESPECIFIKOVANO_ASI_CHYBA, Absence = ABSENCE, NV = NAHRADNI_VOLNO,
+        NEMOC_VYR_L = NAHRADNI_VOLNO, NVN = NAHRADNI_VOLNO_NARIZENY, NEMOC_VYR_N = NAHRADNI_VOLNO_NARIZENY, Prac = ODPRAC_DOBA,
+        Pohotovost = POHOTOVOST, Prest = PrestavkaZadana, PrerusPrace = PRERUSENI_PRACE,
     }
 
     /// <summary>
@@ -118,7 +122,9 @@ namespace AlriDor.Dochazka
     {
         NENASTAVENO_ASI_CHYBA = 0,
         MESICNE = 1,
-        ZKRACENE_UVAZKY_TYDENNE = 2
+        ZKRACENE_UVAZKY_TYDENNE = 2,
+        // Names under which D4 reads the same settings (parameter ZkraceneUvazky).
+        ZKUTECNENY_UVAZEK = ZKRACENE_UVAZKY_TYDENNE, ZAKLADNI_UVAZEK = MESICNE,
     }
 
     public enum WORKFLOW_DOCHAZKA
@@ -155,5 +161,7 @@ namespace AlriDor.Dochazka
         /// V této hodnotě se zpracování přesčasů vůbec neprovádí.
         /// </summary>
         BezPrescasu = 10,
+        // Names under which D4 reads the same settings.
+        Zadny = BezPrescasu, NEPOUZIVAT = BezPrescasu, ZbytekPrevest = VyberHodinZbytekPrevest,
     }
 }

@@ -637,7 +637,7 @@ namespace AlriDor.Dochazka
             // The old backup for the period is deleted before the insert, so repeated closing
             // replaces the backup instead of doubling it.
             CisDchModelyPd.DbDeleteZal(uzavir_obdobi);
-            CisDchModelyPd.DbInsertZaloha(CisDchModelyPd.DbSelect(uzavir_obdobi), uzavir_obdobi);
+            CisDchModelyPd.DbInsertZaloha(CisDchModelyPd.DbSelect(uzavir_obdobi, null, false), uzavir_obdobi);
             CisDchModelyPd.InsertStareZalohy();
 
             if (ParametryDochazky.DochazkaD4)
@@ -678,7 +678,7 @@ namespace AlriDor.Dochazka
                         // At the end of a balancing period measured in periods, the rest is
                         // dropped in the closed month. The same applies when the transfer date is
                         // the month's last day.
-                        if (vypocitanaVO.Jednotka == Jednotka.Obdobi) return; //u delky v období se vždy zůstává je zahazován v uzav. obd.
+                        if (vypocitanaVO.Jednotka == VYROVNAVACI_OBDOBI_TYP.MESICNI) return; //u delky v období se vždy zůstává je zahazován v uzav. obd.
                         if (uzavir_obdobi.PosledniDen() == dprevodu) return;// u data převodu zahazování probíhá normálně
                     }
                 }

@@ -191,7 +191,7 @@ namespace AlriDor.Dochazka {
                                                " and datum=@datum",
                                                default(int?), ref pd);
 
-        SqlPrikaz.SaveTextToInfoBlob(ref id_blobu, os_cislo, cislo_pom, BLOB_POUZITI_POZNAMKY, datum, datum, poznamka);
+        SqlPrikaz.SaveTextToInfoBlob(ref id_blobu, os_cislo, cislo_pom, BLOB_POUZITI_POZNAMKY, datum, datum, poznamka, true, null, null, null);
         // The full text has already gone to the blob above, so the column keeps only a preview for
         // the tooltip; a 300-character note is stored as its first 190 characters plus "...", 193
         // in all.

@@ -31,7 +31,7 @@ namespace AlriDor.Dochazka
             PrestavkyIntervaly = new TimePeriodCollection();
             PrestavkyIntervalyRucni = new TimePeriodCollection();
             IntervalyProZobrazeni = new List<PruchodD4>();
-            PohotovostIntervaly = new List<Pohotovost>();
+            PohotovostIntervaly = new List<Pohotovosti.Pohotovost>();
             // Set to null here, which overrides the initializer, so code that reads it must handle
             // null.
             ZkraceneUvazkyTydenni = null;
@@ -153,6 +153,9 @@ namespace AlriDor.Dochazka
         public decimal? RizikoZapocteneSmenyDec { get; set; }
         public bool Vikend { get; set; }
         public bool Oznaceno { get; set; }
+        public DateTime DatumPrislSmeny { get { return Den; } }
+        public DateTime DatDen { get { return Den; } }
+        public DateTime Datum { get { return Den; } }
         public PruchodZobrazeniD4.PruchodD4TypChyby? NarizenyPrescasChyba { get; internal set; }
         public DchChybaD4 MezismenneVolnoChyba { get; internal set; }
         public List<PruchodZobrazeniD4.PruchodD4TypChyby> Varovani { get; internal set; }

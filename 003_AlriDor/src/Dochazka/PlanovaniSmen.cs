@@ -12,7 +12,7 @@ namespace AlriDor.Dochazka
     [DataObject(true)]
     public static partial class PlanovaniSmen
     {
-        public static bool JeDostupny { get => Globals.RAActive("PLAN_SMEN") || Tools.Zakaznik.IsCurrent("BLANKYT") || Tools.Zakaznik.IsCurrent("ALRIDOR") || Tools.Zakaznik.IsCurrent("ALROREN") || Tools.Zakaznik.IsCurrent("TALVATRO_GROUP") || Tools.Zakaznik.IsCurrent("ZALOZNA ELRINOR") || Tools.Zakaznik.IsCurrent("BRAVONO") || Tools.Zakaznik.IsCurrent("OBVORO_GROUP"); }
+        public static bool JeDostupny { get => Globals.RAActive("PLAN_SMEN") || Zakaznik.IsCurrent("BLANKYT") || Zakaznik.IsCurrent("ALRIDOR") || Zakaznik.IsCurrent("ALROREN") || Zakaznik.IsCurrent("TALVATRO_GROUP") || Zakaznik.IsCurrent("ZALOZNA ELRINOR") || Zakaznik.IsCurrent("BRAVONO") || Zakaznik.IsCurrent("OBVORO_GROUP"); }
 
         /// <summary>
         /// 180/60 gives 3, the timeout for the organisation tree; the contract-data cache in

@@ -427,7 +427,7 @@ namespace AlriDor.Dochazka
                 }
                 // When writing to Vyrobak, c_pole1 and c_pole2 also become part of the grouping
                 // key.
-                if (ParametryDochazky.ZAPIS_DOCHAZKY == Vypocty.ZPUSOB_PRENOSU_DOCHAZKY.ZapisDchSumaceVyrobak)
+                if (ParametryDochazky.ZAPIS_DOCHAZKY == ZPUSOB_PRENOSU_DOCHAZKY.ZapisDchSumaceVyrobak)
                 {
                     if (c_pole1==null)
                     {

@@ -16,9 +16,9 @@ namespace AlriDor.Dochazka {
     /// creates every list, so none of them starts as null.
     /// </summary>
     public class PrescasyPrepareD4{
-        public Dochazka.D4.DochazkaD4 Dochazka { get; internal set; }
+        public D4.DochazkaD4 Dochazka { get; internal set; }
 
-        public PrescasyPrepareD4(Dochazka.D4.DochazkaD4 d){
+        public PrescasyPrepareD4(D4.DochazkaD4 d){
             this.Dochazka = d;
             HodinyNavic = new List<PrtlPrescasyD4Res>();
             KonsolidovaneRozdily = new List<PrtlPrescasyD4Res>();

@@ -43,7 +43,7 @@ namespace AlriDor.Dochazka
             // Without a balancing period only the single calendar month is examined; with one, the
             // closing run looks from the end of the balancing period to the end of the selected
             // period and other callers from the start of the selected period to its end.
-            if (r_vyr_obd.Jednotka != VyrovnavaciObdobi.Jedn.ZadneVyrovnavaci)
+            if (r_vyr_obd.Jednotka != VYROVNAVACI_OBDOBI_TYP.ZadneVyrovnavaci)
             {
                 if (zdroj == PrescasyZdrojVolani.Uzaverka)
                 {
@@ -57,7 +57,7 @@ namespace AlriDor.Dochazka
                 }
             }
 
-            var sumace = Dochazka.GetSumaci(interval_start, interval_konec, ref r_pracpom, true, ref DataSetSumace, false, false);
+            DataTable sumace = Dochazka.GetSumaci(interval_start, interval_konec, ref r_pracpom, true, ref DataSetSumace, false, false);
             var sumace_kody = DataSetSumace.Tables["sumace_kody"];
 
             var s_param_doch = new ParametryDochazky();
@@ -351,7 +351,7 @@ namespace AlriDor.Dochazka
         }
 
         [DataObjectMethod(DataObjectMethodType.Select)]
-        public static System.Data.DataTable GetPraceSvSrozdelenim(DateTime obd, decimal os_cislo, short cislo_pom, short? hod_svatek, short? min_svatek)
+        public static System.Data.DataTable GetPraceSvSrozdelenim(DateTime obd, decimal os_cislo, short cislo_pom, short? hod_svatek = null, short? min_svatek = null)
         {
             var tabSrozdelenim = GetPraceSvPodnech(obd, os_cislo, cislo_pom);
 

@@ -17,6 +17,7 @@ using AlriDor.Extensions;
 using System.Diagnostics.CodeAnalysis;
 using System.Data.Common;
 using AlriDor.Reminder;
+using static AlriDor.Reminder.ZamKalendar;
 using Itenso.TimePeriod;
 using static System.Collections.Specialized.BitVector32;
 using AlriDor.PracovniMista;

@@ -4,6 +4,7 @@ using System.Linq;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Reminder;
+using static AlriDor.Reminder.ZamKalendar;
 
 namespace AlriDor.Dochazka
 {

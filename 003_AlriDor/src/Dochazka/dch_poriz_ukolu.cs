@@ -10,7 +10,7 @@ namespace AlriDor.Dochazka
 {
     public class dch_poriz_ukolu
     {
-        public static readonly bool variantaBeltarixbezUkolu = Zakaznik.IsCurrent(ZakaznikEnum.RENLABEX_CZ) || Zakaznik.IsCurrent(ZakaznikEnum.LST);
+        public static readonly bool variantaBeltarixbezUkolu = Zakaznik.IsCurrent("RENLABEX_CZ") || Zakaznik.IsCurrent("LST");
         /// <summary>
         /// Builds the monthly grid for one employee: one row per project, task, work code and
         /// indicator ("w" locked, "z" editable), day columns d1 to d31, and the month total as text
@@ -200,7 +200,7 @@ namespace AlriDor.Dochazka
         public static string PodminkaProStatAPodnik(decimal os_cislo)
         {
             string podminka = "1=1";
-            if (Zakaznik.IsCurrent(ZakaznikEnum.BELTARIX))
+            if (Zakaznik.IsCurrent("BELTARIX"))
             {
                 var idPodniku = ViceIco.GetIdPodnikuZamestnance(os_cislo);
                 podminka = $"stat='{StatString()}' and id_podniku={idPodniku}";

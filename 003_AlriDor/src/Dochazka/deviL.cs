@@ -217,6 +217,14 @@ namespace AlriDor.Dochazka
 				return MesSumace && (PlatnostDo == null || PlatnostDo >= DateTime.Now.Date);
 			}
 		}
+		public string Chr_znacka { get => Zkratka; }
+		public int? MzdKod { get => MzdKod1; }
+		public bool PrichodKod { get => IsOdprac; }
+		public bool OdchodKod { get => IsOdchod; }
+		public ParVystupSloupec Promenna { get; set; }
+		public short PriplDPP { get; set; }
+		public short PriplCasCelou { get; set; }
+		public short Mzdzpm { get; set; }
 	}
 	[Serializable]
 	public class StrParDochazkyPrenos

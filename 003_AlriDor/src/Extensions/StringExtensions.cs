@@ -925,7 +925,7 @@ namespace AlriDor.Extensions
         /// </summary>
         /// <param name="str"></param>
         /// <param name="enums"></param>
-        public static string OnlyEnumerationElseNull(this string str, string[] enums)
+        public static string OnlyEnumerationElseNull(this string str, params string[] enums)
         {
             if(str == null)
             {
@@ -965,6 +965,25 @@ namespace AlriDor.Extensions
             item = "," + item + ",";
 
             return str.Contains(item);
+        }
+
+        /// <summary>Číslo z textu (F_String.StrDecNum); prázdný nebo nečíselný text dává null.</summary>
+        public static decimal? StrDecNum(this string str)
+        {
+            return F_String.StrDecNum(str);
+        }
+
+        /// <summary>Celé číslo z textu; prázdný nebo nečíselný text dává null.</summary>
+        public static int? ToIntNull(this string str)
+        {
+            int i;
+            return int.TryParse(str?.Trim(), out i) ? i : (int?)null;
+        }
+
+        /// <summary>Čas dne z textu hhmmss (Cas_na_min.String6ToDateTime).</summary>
+        public static TimeSpan String6ToDateTime(this string str)
+        {
+            return Cas_na_min.String6ToDateTime(str);
         }
 
     }

@@ -14,5 +14,5 @@ namespace AlriDor.Funkce
     /// <summary>
     /// Monthly is zero, so an unset value means a monthly balancing period.
     /// </summary>
-    public enum VYROVNAVACI_OBDOBI_TYP { MESICNI = 0, TYDENNI = 1 };
+    public enum VYROVNAVACI_OBDOBI_TYP { MESICNI = 0, TYDENNI = 1, CASNEUS = MESICNI, ZadneVyrovnavaci = -1 };
 }

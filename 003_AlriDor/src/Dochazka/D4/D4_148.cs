@@ -62,6 +62,10 @@ namespace AlriDor.Dochazka.D4
         List<Str_dch_den_suma> GetDenniSumy();
         void GetAndSaveMeziVypocty();
         void GetAndSaveZpracovani();
+        bool IsLORVARIX_DALLETOR { get; }
+        bool IsLORVARIX_HOLDING { get; }
+        bool IsLORVARIX_FACILITY { get; }
+        bool IsLORVARIX_INDUSTRY { get; }
     }
 
     internal enum StravnePelberexTypSmenyD4
@@ -140,5 +144,6 @@ namespace AlriDor.Dochazka.D4
     {
         CelyVykazPodleKalendarnihoDne = 0,
         CelyVykazPodleKonceSmeny = 1,
+        PodleDneSkutecnehoSpusteniVykazu = 2,
     }
 }

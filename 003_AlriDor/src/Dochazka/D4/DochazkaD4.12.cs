@@ -5,6 +5,7 @@ using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Obecne;
 using System;
+using static AlriDor.Dochazka.PruchodZobrazeniD4;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -450,7 +451,7 @@ namespace AlriDor.Dochazka.D4
 
                     try
                     {
-                        SqlPrikaz.ExecuteNonQuery(query, nastavDbFilJen: false, parametry);
+                        SqlPrikaz.ExecuteNonQuery(query, dbarch: false, parametry);
                     }
                     catch (Exception ex)
                     {

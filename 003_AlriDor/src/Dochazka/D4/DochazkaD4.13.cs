@@ -1,4 +1,5 @@
 using System;
+using Microsoft.Practices.EnterpriseLibrary.Common.Utility;
 using System.Collections.Generic;
 using System.Linq;
 using AlriDor.Extensions;
@@ -245,6 +246,16 @@ namespace AlriDor.Dochazka.D4
             });
 
             return res;
+        }
+
+        /// <summary>
+        /// One row of the wage code: the worked time of the records whose attendance code pays under it.
+        /// </summary>
+        private Dch_SumaceD4 _prepare_dch_sumace_merge(int mzdKod)
+        {
+            var kody = DchKody.Where(aa => aa.MzdKod == mzdKod).Select(aa => aa.Vyr_kod).ToList();
+            var doba = TimeSpan.FromMinutes(DataPrimarni.Where(aa => kody.Contains(aa.KodStart)).Sum(aa => aa.Odpracovano.TotalMinutes));
+            return new Dch_SumaceD4 { MzdKod = mzdKod, PracStr = Zamestnanec.PracPom.Prac_str, Typ = DchCistyVykazTyp.odpracovano, Doba = doba, Hodiny = (decimal)doba.TotalHours, DatOd = DatOd, DatDo = DatDo };
         }
 
         private List<Dch_SumaceD4> _stravenkyZpracovat()

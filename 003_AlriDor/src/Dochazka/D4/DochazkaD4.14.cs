@@ -172,12 +172,12 @@ namespace AlriDor.Dochazka.D4
             if (PrescasySetting.ZpusobZpracPrescasu == ZpusobZpracPrescasu.VsePrescas)
             {
                 List<PrtlPrescasyD4Res> plist = PrescasyUrceneKPropl.Clone();
-                aPrescas = _proplatitPrescasy(plist, bZaklad: false, SumaPrescasuEnum.vse);
+                aPrescas = _proplatitPrescasy(plist, zaklad: false, SumaPrescasuEnum.vse);
             }
             else if (PrescasySetting.ZpusobZpracPrescasu == ZpusobZpracPrescasu.VyberHodinZbytekZahod)
             {
                 List<PrtlPrescasyD4Res> plist2 = PrescasyUrceneKPropl.Clone();
-                aPrescas = _proplatitPrescasy(plist2, bZaklad: false, SumaPrescasuEnum.vse);
+                aPrescas = _proplatitPrescasy(plist2, zaklad: false, SumaPrescasuEnum.vse);
             }
             else if (PrescasySetting.PrescasTyp == SumaPrescasuEnum.podlelimitu)
             {
@@ -185,8 +185,8 @@ namespace AlriDor.Dochazka.D4
                 // The base coming from a negative carry-over from the previous period is paid
                 // together with this month's base.
                 list.Add(PrescasyPrepare.ZakladPrescasuZeZapornehoPrevoduZMinObdobi);
-                aPrescas = _proplatitPrescasy(PrescasyUrceneKPropl, bZaklad: false, PrescasySetting.PrescasTyp);
-                aZaklad = _proplatitPrescasy(list, bZaklad: true, PrescasySetting.PrescasTyp);
+                aPrescas = _proplatitPrescasy(PrescasyUrceneKPropl, zaklad: false, PrescasySetting.PrescasTyp);
+                aZaklad = _proplatitPrescasy(list, zaklad: true, PrescasySetting.PrescasTyp);
             }
 
             // Worked time is adjusted by the base in every mode before the early return below.

@@ -92,7 +92,7 @@ namespace AlriDor.Dochazka.D4
             }
 
             #region Prescas ignoruj
-            if (PrescasySetting.ZpusobZpracPrescasu == ZpusobZpracPrescasuEnum.Ingoruj)
+            if (PrescasySetting.ZpusobZpracPrescasu == ZpusobZpracPrescasu.BezPrescasu)
             {
                 if (PrescasyPrepare.KonsolidovaneRozdily.Sum(aa => aa.Delka) > 0)
                 {

@@ -27,7 +27,7 @@ namespace AlriDor.Dochazka.D4
             List<DchCistyVykazD4> lsig = new List<DchCistyVykazD4>();
             // An empty list is returned when there is no holiday entitlement, no holiday bonus
             // code or no holidays in the period.
-            if (Zamestnanec.ParametryDochazky.NarokNaPriplZaPraciVeSvatek == NarokNaPriplatekZaPraciVeSvatek_Enum.Zadne || PriplatekSvatekSettings.KodPriplatkuSvatek.HasValue == false || Svatky.Count() == 0) return lsig;
+            if (Zamestnanec.ParametryDochazky.NarokNaPriplZaPraciVeSvatek == NarokZaPraciVeSvatek.Nic || PriplatekSvatekSettings.KodPriplatkuSvatek.HasValue == false || Svatky.Count() == 0) return lsig;
 
             foreach (IntervaloveD4 d4 in DataPrimarni.Where(aa => aa.SvatekIntervaly.Count > 0).Select(aa => aa))
             {
@@ -206,7 +206,7 @@ namespace AlriDor.Dochazka.D4
             // Records are ordered by the day they belong to, so the pass below walks them
             // chronologically; appended split pieces end up after that order.
             DataPrimarni = DataPrimarni.OrderBy(aa => aa.DenPrislSmeny).ToList();
-            ParametryDochazky.PRISL_SMENY_TYP pstyp = ParametryDochazky.PRISL_SMENY;
+            PRISL_SMENY_TYP pstyp = ParametryDochazky.PRISL_SMENY;
             TimePeriodIntersector<TimeRange> ti = new TimePeriodIntersector<TimeRange>();
             TimePeriodCollection timePeriodsSmeny = new TimePeriodCollection();
             timePeriodsSmeny.AddAll(from aa in Smeny select aa.Interval);
@@ -304,11 +304,11 @@ namespace AlriDor.Dochazka.D4
                                 d2.PrestavkyIntervaly = new TimePeriodCollection();
                                 // The piece's day follows the shift day rule; for any other rule
                                 // DenPrislSmeny keeps its default value.
-                                if (pstyp == ParametryDochazky.PRISL_SMENY_TYP.DEN_PODLE_POCATKU_SMENY)
+                                if (pstyp == PRISL_SMENY_TYP.DEN_PODLE_POCATKU_SMENY)
                                 {
                                     d2.DenPrislSmeny = periodOk.Start.Date;
                                 }
-                                else if (pstyp == ParametryDochazky.PRISL_SMENY_TYP.DEN_PODLE_KONCE_SMENY)
+                                else if (pstyp == PRISL_SMENY_TYP.DEN_PODLE_KONCE_SMENY)
                                 {
                                     d2.DenPrislSmeny = periodOk.End.Date;
                                 }
@@ -393,7 +393,7 @@ namespace AlriDor.Dochazka.D4
             bool oznac = DataPoDnech.Dny.FirstOrDefault(aa => aa.DatumPrislSmeny == adDen)?.Oznaceno ?? false;
             // Passes with code 9999 and operation 0 are left out; the calendar day runs from
             // midnight up to, but not including, the next midnight.
-            foreach (Dch_Casy.Str_Dch_Casy p in _ist_casy.Where(aa => !(aa.Kod == 9999 && aa.Operace == 0) &&
+            foreach (Dch_Casy.Str_Dch_Casy p in _ist_casy.Where(aa => !(aa.Kod == 9999 && aa.Operace == "0") &&
                                 aa.Cas.Date >= adDen.Date && aa.Cas.Date < adDen.AddDays(1).Date))
             {
                 lsIntervaly.Add(new PruchodZobrazeniD4 { Cas = p.Cas, Id = p.Id, Kod = p.Kod, Operace = p.Operace, IsWf = p.IdPozadavku != null, Oznaceno = oznac, Poznamka = p.Poznamka
@@ -425,7 +425,7 @@ namespace AlriDor.Dochazka.D4
                 // than DatOd.
                 if (lsIntervaly.Count > 0)
                     lsIntervaly[0].TypChyby = anotherError;
-                else if (PRISL_SMENY == ParametryDochazky.PRISL_SMENY_TYP.DEN_PODLE_KONCE_SMENY)
+                else if (PRISL_SMENY == PRISL_SMENY_TYP.DEN_PODLE_KONCE_SMENY)
                 {
                     // try find last of previous day
                     int dayback = -1;

@@ -42,7 +42,7 @@ namespace AlriDor.Dochazka.D4
             // Both interval lists are fetched up front, so the Saturday and Sunday blocks below
             // read the same data.
             var smenySvVikendu0psMesiceNocniPrdMorning = this.IntervalPredNocniSmenouEltavel();
-            var psNocniBezVikend0 = this.IntervalyPoPulnociEltavel(vikendNula: true);
+            var psNocniBezVikend0 = this.IntervalyPoPulnociEltavel(pouzeVikend: true);
 
             int sTotal = 0;
             int nTotal = 0;

@@ -13,7 +13,7 @@ namespace AlriDor.Dochazka.D4
     public partial class DochazkaD4 : IDochazkaD4
     {
         /// <summary>
-        /// Builds the day's primary interval list from records with Zustatek on or before adDen,
+        /// Builds the day's primary interval list from records of the shifts belonging to adDen,
         /// sorted by Start. From the DB clean report when UseDbCistyVykaz is set, otherwise from
         /// DataPrimarni with adjacent same-code pieces merged and breaks optionally added.
         /// </summary>
@@ -26,7 +26,7 @@ namespace AlriDor.Dochazka.D4
             {
                 // The DB branch returns early, so pridat_prestavky, aKodyPulDny and ts_fond have
                 // no effect on it; breaks come only from rows marked prestavka.
-                foreach(var vec in CistyVykaz.Where(aa=> aa.Zustatek <= adDen).ToList())
+                foreach(var vec in CistyVykaz.Where(aa=> aa.DenPrislSmeny == adDen).ToList())
                 {
                     var ld = new PruchodD4
                     {
@@ -75,7 +75,7 @@ namespace AlriDor.Dochazka.D4
 
             // Each record may split into several pieces around its breaks; every piece becomes its
             // own entry before the merge below.
-            var pulDnyV = DataPrimarni.Where(aa => aa.Zustatek <= adDen).ToList();
+            var pulDnyV = DataPrimarni.Where(aa => aa.DenPrislSmeny == adDen).ToList();
             foreach(var vec in pulDnyV)
             {
 
@@ -151,7 +151,7 @@ namespace AlriDor.Dochazka.D4
             // the list is sorted again to put breaks in place.
             if (pridat_prestavky)
             {
-                foreach (var x in DataPrimarni.Where(aa => aa.Zustatek <= adDen).ToList())
+                foreach (var x in DataPrimarni.Where(aa => aa.DenPrislSmeny == adDen).ToList())
                 {
                     foreach (var y in x.PrestavkyIntervaly)
                     {
@@ -196,7 +196,7 @@ namespace AlriDor.Dochazka.D4
 
             if (UseDbCistyVykaz)
             {  
-                foreach (var vec in CistyVykaz.Where(aa => aa.Zustatek <= adDen).ToList())
+                foreach (var vec in CistyVykaz.Where(aa => aa.DenPrislSmeny == adDen).ToList())
                 {
                     var ld = new PruchodD4
                     {
@@ -221,7 +221,7 @@ namespace AlriDor.Dochazka.D4
             }
 
             // Secondary records are not split at breaks or merged; each record gives one interval.
-            var pulDnyV = DataSekundarni.Where(aa => aa.Zustatek <= adDen);
+            var pulDnyV = DataSekundarni.Where(aa => aa.DenPrislSmeny == adDen);
             foreach (var vec in pulDnyV)
             {               
                 var ld = new PruchodD4

@@ -1,4 +1,5 @@
 using System;
+using static AlriDor.Dochazka.PruchodZobrazeniD4;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
@@ -111,11 +112,11 @@ namespace AlriDor.Dochazka.D4
                     den.Stravenky = cv.stravenky;
 
                     den.NahradniVolnoTS = TimeSpan.FromMinutes(CistyVykaz
-                        .Where(bb => bb.DenPrislSmeny == aa && bb.Prizn == AlriDor.Dochazka.D4.DchCistyVykazD4.DchCistyVykazTyp.nahradniVolno)
+                        .Where(bb => bb.DenPrislSmeny == aa && bb.Prizn == DchCistyVykazTyp.nahradniVolno)
                         .Sum(bb => bb.Interval.Duration.TotalMinutes));
 
                     den.NahradniVolnoNarizenyTS = TimeSpan.FromMinutes(CistyVykaz
-                        .Where(bb => bb.DenPrislSmeny == aa && bb.Prizn == AlriDor.Dochazka.D4.DchCistyVykazD4.DchCistyVykazTyp.nahradniVolno)
+                        .Where(bb => bb.DenPrislSmeny == aa && bb.Prizn == DchCistyVykazTyp.nahradniVolno)
                         .Sum(bb => bb.Interval.Duration.TotalMinutes));
 
                     if (StravnePelberexAktivni)
@@ -327,7 +328,7 @@ namespace AlriDor.Dochazka.D4
         /// </summary>
         private D4.StravnePelberexTypSmenyD4 _stravnePelberexTypSmeny(TimeRange interval)
         {
-            var typSmeny = TypSmenyPodlePrekryvu(new D4.IntervalSPrirazenim()
+            var typSmeny = TypSmenyPodlePrekryvu(new IntervalSPrirazenim()
             {
                 Interval = interval
             }).Item1;

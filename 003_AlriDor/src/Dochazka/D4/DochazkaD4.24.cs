@@ -345,7 +345,7 @@ namespace AlriDor.Dochazka.D4
             this._pruchodyTerminal = new List<PruchodZobrazeniTerminalD4>();
             // The list is emptied before the check, so with display off the day lookups return
             // nothing.
-            if (!this.ParametryDochazky.TerminalovePruchodyZobrazit)
+            if (!ParametryDochazky.TerminalovePruchodyZobrazit)
             {
                 return;                
             }

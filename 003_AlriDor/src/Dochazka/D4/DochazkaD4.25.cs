@@ -426,7 +426,7 @@ namespace AlriDor.Dochazka.D4
                 schvalovani.IdPoz = idPoz;
                 schvalovani.OsCislo = os_cislo;
                 schvalovani.CisloPom = cislo_pom;
-                WorkflowMaster wf = new(idPoz, "dochazka");
+                WorkflowMaster wf = new(idPoz, "dochazka", null);
                 schvalovani.EditForm = EditablePodleWF(wf, idPoz, out bool riziko_visible, out bool riziko_editable);
                 string panelzmenastavu_str = wf.Get_UN(string.Empty, "PanelZmenaStavu", "Visible");
                 schvalovani.PanelZmenaStavu = panelzmenastavu_str == "true";
@@ -451,7 +451,7 @@ namespace AlriDor.Dochazka.D4
         public static bool EditablePodleWF(WorkflowMaster wf, int id_poz, out bool riziko_visible, out bool riziko_editable)
         {
             // A null wf is replaced by a new one for id_poz of type dochazka.
-            if (wf == null) {wf = new(id_poz, "dochazka"); }
+            if (wf == null) {wf = new(id_poz, "dochazka", null); }
             string form_editable = wf.Get_UN(string.Empty, "form_editable", "Enabled");
 
             var riziko_visible_str = wf.Get_UN(string.Empty, "Riziko R3", "Visible");

@@ -45,7 +45,7 @@ namespace AlriDor.Dochazka.D4
                 // Rows count only when the shift type by overlap is night, the row has worked
                 // time, and the day the shift belongs to falls inside the period; a given
                 // dayOfWeek also requires a known day the shift belongs to.
-                if (TypSmenyPodlePrekryvu(intervalSPrirazenim).TypSmeny == DochazkaD4.TypSmeny.Nocni && row.Interval != null && row.Odpracovano.TotalMinutes > 0 && !(row.DenPrislSmeny > Obdobi.PosledniDen()) && !(row.DenPrislSmeny < Obdobi) &&                        
+                if (TypSmenyPodlePrekryvu(intervalSPrirazenim).typ_smeny == DochazkaD4.TypSmeny.Nocni && row.Interval != null && row.Odpracovano.TotalMinutes > 0 && !(row.DenPrislSmeny > Obdobi.PosledniDen()) && !(row.DenPrislSmeny < Obdobi) &&                        
                         (dayOfWeek == null || (row.DenPrislSmeny != null && (row.DenPrislSmeny?.Date).Value.DayOfWeek == dayOfWeek.Value)))
                 {
 
@@ -127,14 +127,14 @@ namespace AlriDor.Dochazka.D4
                     var typ = TypSmenyPodlePrekryvu(new IntervalSPrirazenim { DenPrislSmeny = row.DenPrislSmeny, Interval = interval });
                     // Only shifts whose type by overlap is afternoon are taken; their part after
                     // the end of the matched shift range is the night part.
-                    if (typ.TypSmeny == DochazkaD4.TypSmeny.Odpol)
+                    if (typ.typ_smeny == DochazkaD4.TypSmeny.Odpol)
                     {
                         DateTime zacatek = od.Date + SmennePriplSettings.NocniOd;
                         // A shift that ends at or before the night start on its start date has no
                         // night part.
                         if (doo <= zacatek)
                             continue; //nemá vliv pokud jeho interval je nižší než hodina začatku noční směny
-                        DateTime konec = typ.TimeRange.End;
+                        DateTime konec = typ.interval.End;
                         // The night part runs from the end of the shift range matched by overlap
                         // to the real end of work, e.g. range ending 22:00 and work ending 23:30
                         // gives 22:00–23:30 before breaks.
@@ -260,7 +260,7 @@ namespace AlriDor.Dochazka.D4
             PrtlPrescasySumaD4Res prt = new PrtlPrescasySumaD4Res();
             // When overtime is not processed, all results stay zero, but the balance to date is
             // still built.
-            if (PrescasySetting.ZpusobZpracPrescasu == PrescasyD4Settings.ZpusobZpracPrescasuVyber.Nezpracovavat)
+            if (PrescasySetting.ZpusobZpracPrescasu == ZpusobZpracPrescasu.BezPrescasu)
             {
                 prt.DelkaKProplaceni = 0;
                 prt.DelkaLimitNeplacenych = 0;

@@ -329,7 +329,7 @@ namespace AlriDor.Dochazka.D4
                         new VelmeZoString("id_vlastnik", "id_poz=" + idPoz.ToString()),
                         new VelmeZoString("id_vlastnik_dw", "idPruchodu=" + idPruchodu.ToString())
                     };
-                    int pocet = Convert.ToInt32(SqlPrikaz.ExecuteScalar<int>(sqlquery2, EnumSpravceTransakci.Default, ref pars));
+                    int pocet = Convert.ToInt32(SqlPrikaz.ExecuteScalar<int>(sqlquery2, ref pars));
                     if (pocet == 0)
                     {
                         DchChybaD4 chyba = new DchChybaD4()

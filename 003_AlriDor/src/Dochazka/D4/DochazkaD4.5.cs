@@ -138,13 +138,13 @@ namespace AlriDor.Dochazka.D4
             OdpracovaneIntervalyOkolniObdobi.Retrieve();
             DenniSumyOkolniObdobi = new DenniSumyD4(OsCislo, CisloPom, Obdobi, true);
             DenniSumyOkolniObdobi.Retrieve();
-            DenniSumyObdobi = UseDbCistyVykaz ? Dch_den_suma.Retrieve(OsCislo, CisloPom, Obdobi) : new List<DochazkaAJ.Str_dch_den_suma>();
+            DenniSumyObdobi = UseDbCistyVykaz ? Dch_den_suma.Retrieve(OsCislo, CisloPom, Obdobi) : new List<Str_dch_den_suma>();
             PrenosOdpracDobySetting = new PrenosOdprDobySettingD4(this);
             RizikoPorizovaniSetting = new RizikoPorizovaniSettingD4(this);
 
             SluzcestyUsekyKody = FunkceD4.SlcUsekyToDchKody();
             if(StravnePelberexAktivni)
-                _stravnePelberex.NactiRucni(Battery.DchDenRucneD4.RetrieveStravnePelberex(OsCislo,CisloPom,Obdobi, Obdobi.PosledniDen()));
+                _stravnePelberex.NactiRucni(DchDenRucneD4.RetrieveStravnePelberex(OsCislo,CisloPom,Obdobi, Obdobi.PosledniDen()));
             else
                 _stravnePelberex.NactiRucni(null);
 

@@ -316,7 +316,7 @@ namespace AlriDor.Dochazka.D4
                     // generování přestávek
                     _int_s_prestavkama = _generujPrestavky();
                     _prirazeniSmenyDni();
-                    _upravaRawData(DataPrimarni);
+                    _upravaRawData(DataPrimarni, _int_s_prestavkama);
                     }
                     
                     // upravíme intervaly podle nastavení zaokrouhlení

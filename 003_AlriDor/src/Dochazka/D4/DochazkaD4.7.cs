@@ -41,7 +41,7 @@ namespace AlriDor.Dochazka.D4
 
 			var data = new DchCistyVykazD4(OsCislo, CisloPom);
 			var view = FunkceD4.DchCistyVykazTableOrView(Obdobi, Obdobi.PosledniDen());
-			CistyVykaz = data.Retrieve(Obdobi, Obdobi.PosledniDen(), chybaNacteni: true, tableName: view);
+			CistyVykaz = data.Retrieve(Obdobi, Obdobi.PosledniDen(), all_zaznamy: true, table: view);
 			var neupraveneData = DchChybaD4.Retrieve(OsCislo, CisloPom, Obdobi);
 
 			for (var ld_den = Obdobi; ld_den <= Obdobi.PosledniDen(); ld_den = ld_den.AddDays(1))

@@ -73,7 +73,7 @@ namespace AlriDor.Dochazka.D4
             });
             StrZam mStrZam = new StrZam();
             int kod_ho = CisDchKody.GetKodHomeOffice();
-            int kod_prestavka = CisDchKody.GetPrestavka(kod_ho);
+            var kod_prestavka = CisDchKody.GetPrestavka(kod_ho);
             int ld_kod_odchod = CisDchKody.GetKodOdchodu();
 
             PlanovaciKalendar kalendar = new PlanovaciKalendar(adOd);
@@ -250,7 +250,7 @@ namespace AlriDor.Dochazka.D4
                                     {
                                         if (mStrZam.ParametryDochazky?.Zac_smeny > -1)
                                         {
-                                            cas_ho_od = row.Datum.AddMinutes(mStrZam.ParametryDochazky.Zac_smeny.Value);
+                                            cas_ho_od = row.Datum.AddMinutes(mStrZam.ParametryDochazky.Zac_smeny);
                                         }
                                     }
                                     else

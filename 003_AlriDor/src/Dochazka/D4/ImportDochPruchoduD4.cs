@@ -182,16 +182,16 @@ namespace AlriDor.Dochazka.D4
                 // to the model's interval. The model is read for the month of the clamped time.
                 if (modelZam.PrichodZaokr!=null && modelZam.PrichodZaokr > 0 && Globals.DchKody.KodOdchod != dchCasData.Kod)
                 {
-                    var zao = modelZam.PrichodZaokr.Value.ZaokrouhleniPruchoduGetSettings();
-                    dchCasData.Cas = dchCasData.Cas.RemoveSeconds().RoundToUpMinute(zao.Interval, zao.RoundToClosest);
+                    var zao = FunkceD4.ZaokrouhleniPruchoduGetSettings(modelZam.PrichodZaokr.Value);
+                    dchCasData.Cas = dchCasData.Cas.RemoveSeconds().RoundToUpMinute(zao.min, zao.krat5);
                 }
                 if (modelZam.OdchodZaokr != null && modelZam.OdchodZaokr > 0 && Globals.DchKody.KodOdchod == dchCasData.Kod)
                 {
                     //zaokrouhli průchod odchodem
-                    var zao = modelZam.OdchodZaokr.Value.ZaokrouhleniPruchoduGetSettings();
+                    var zao = FunkceD4.ZaokrouhleniPruchoduGetSettings(modelZam.OdchodZaokr.Value);
                     // Departure rounding goes down. For example, with a 15-minute interval, 16:07
                     // becomes 16:00 unless RoundToClosest is set.
-                    dchCasData.Cas = dchCasData.Cas.RemoveSeconds().RoundToDownMinute(zao.Interval, zao.RoundToClosest);
+                    dchCasData.Cas = dchCasData.Cas.RemoveSeconds().RoundToDownMinute(zao.min, zao.krat5);
                 }
 
                 var parDoch = new ParametryDochazky();

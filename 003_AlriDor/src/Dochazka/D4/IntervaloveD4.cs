@@ -52,6 +52,7 @@ namespace AlriDor.Dochazka.D4
         public int KodStart { get; set; }
 
         public int? KodKonec { get; set; }
+        public int KodEnd { get { return KodKonec ?? 0; } set { KodKonec = value; } }
 
         public string PracStr { get; set; }
 

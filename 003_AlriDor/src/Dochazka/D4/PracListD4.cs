@@ -282,7 +282,7 @@ namespace AlriDor.Dochazka.D4
                 Pozadavky.Str_workfl_proc wfl_form;
                 wfl_form = new Pozadavky.Str_workfl_proc();
                 Pozadavky.Pozadavekdochazka poz = new Pozadavky.Pozadavekdochazka();
-                if (poz.IsFinischedOK(idposp, out wfl_form))
+                if (poz.IsFinischedOK(idposp, ref wfl_form))
                 {
                     if (wfl_form.resitel != null) { lbl.Text = Funkce.Pracovnik.PrijmeniJmeno(wfl_form.resitel.Value); }
                 }

@@ -117,7 +117,7 @@ namespace AlriDor.Dochazka.D4
 				if (StravneMimoSmenuANaSLCSetting.Modul_SLUZCESTY)
 				{
 					// If the trip earns a travel allowance, the same day gets no voucher.
-					if (StravneMimoSmenuANaSLCSetting.GetSazbu(den.Den, "", (decimal)den.OdpracProStravneSlcTS.TotalHours, out _) > 0)
+					if (StravneMimoSmenuANaSLCSetting.GetSazbu(den.Den, "", (decimal)den.OdpracProStravneSlcTS.TotalHours, out _, false) > 0)
 					{
 						return (0, null);
 					}
