@@ -40,7 +40,7 @@ namespace AlriDor.Dochazka
     /// <summary>
     /// Identifications of attendance codes (dch_kody.ident).
     /// </summary>
-    public enum DchKodIdent : short { Odchod = 3, Preruseni = 13 }
+    public enum DchKodIdent : short { Odchod = 3, Prichod = 7, Preruseni = 13 }
 
     public enum MEZISMENNE_VOLNO_TYDENNI { OKNO_PO_MINUTACH, OD_KONCE_VYKAZU, TYDEN_OD_KONCE_VYKAZU }
 

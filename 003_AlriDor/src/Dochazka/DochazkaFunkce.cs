@@ -764,12 +764,12 @@ namespace AlriDor.Dochazka
             List<string> projekty = new List<string>();
             if (ev_cislo > 0)
             {
-                DataTable sluzc = SlcNahrady.Select(ev_cislo);
+                DataTable sluzc = SlcNahrady.Select(ev_cislo, 0);
                 for (int i = 0; i < sluzc.Rows.Count; i++)
                 {
                     int id_slc_pol = Convert.ToInt32(sluzc.Rows[i]["id"]);
 
-                    DataTableSlcNahradyRozp sluzcSazbyRozp = SlcNahradyRozp.Select(ev_cislo, id_slc_pol);
+                    DataTableSlcNahradyRozp sluzcSazbyRozp = SlcNahradyRozp.Select(ev_cislo, id_slc_pol, 0);
 
                     for (int j = 0; j < sluzcSazbyRozp.Rows.Count; j++)
                     {

@@ -76,7 +76,7 @@ namespace AlriDor.Dochazka {
             _cislo_pom = cislo_pom;
             if (useIntervaly){
                 TimeInterval int1, int2;
-                Dochazka.MezismennaVolnaSettingsD4.GetIntervaly(obdobi, out int1, out int2);
+                MezismennaVolnaSettingsD4.GetIntervaly(obdobi, out int1, out int2);
                 _obdobi = null;
                 _int1 = int1;
                 _int2 = int2;

@@ -317,7 +317,7 @@ namespace AlriDor.Funkce
                     bool isAccesing = Globals.IsDbConected && (Globals.RAActive("STYLOVANI_PORTALU") || Zakaznik.IsCurrent("BLANKYT") || Zakaznik.IsCurrent("ALRIDOR"));
 
                     if (isAccesing)
-                        Parametry.ParametrCti(key, out value);
+                        value = Parametry.ParametrCti(key);
 
                     // An empty database value falls through to app settings rather than returning
                     // empty.

@@ -885,7 +885,7 @@ namespace AlriDor.Funkce
 
             //Ziskání datumu kalendáře - použije se pro výpočty
 
-            PlanovaciKalendar kalendar = new PlanovaciKalendar(aod);
+            Dochazka.PlanovaciKalendar kalendar = new Dochazka.PlanovaciKalendar(aod);
 
             //Určení parametrů období
 
@@ -1977,11 +1977,11 @@ namespace AlriDor.Funkce
                 hod = 24.0m;
             }
 
-            List<DateTime> svatky = new PlanovaciKalendar(ld_od).Svatky(ld_od, ld_do);
+            List<DateTime> svatky = new Dochazka.PlanovaciKalendar(ld_od).Svatky(ld_od, ld_do);
             // Across a year boundary, holidays for the whole end year are added as well.
             if (ld_od.Year != ld_do.Year)
             {
-                List<DateTime> svatky2 = new PlanovaciKalendar(ld_do).Svatky(ld_do.Year);
+                List<DateTime> svatky2 = new Dochazka.PlanovaciKalendar(ld_do).Svatky(ld_do.Year);
                 svatky.AddRange(svatky2);
             }
             DateTime ld_pom = ld_od.Date;

@@ -283,7 +283,7 @@ public class Pracovnik
 				// Caching runs before the in-memory filter. After an unfiltered read, every loaded
 				// employee is cached, not only the requested ones.
 				res.ForEach(x => Data.CacheInfo.AddItemToCache(cachePrefix + x.os_cislo.ToString(),
-							x.jmeno + "_" + x.prijmeni + "_" + x.titul + "_" + x.titul_za, minutes));
+							x.jmeno + "_" + x.prijmeni + "_" + x.titul + "_" + x.titul_za, minutes, System.Web.Caching.CacheItemPriority.Normal));
 			}
 
 			// pokud nebyla použita podmínka "WHERE IN (:os_cislo)" tak musíme profiltrovat pouze ty potřebné
