@@ -140,6 +140,14 @@ namespace AlriDor.Dochazka
             [JsonProperty]
             public short pl { get; set; }
 
+            /// <summary>Kind of the record: 0 planned by hand, 2 generated automatically.</summary>
+            [JsonProperty]
+            public short typ { get; set; }
+
+            /// <summary>Request the record was planned by (dch_plan.id_poz); null for a record planned directly.</summary>
+            [JsonProperty]
+            public int? idProv { get; set; }
+
             [JsonProperty]
             public short pr { get; set; }
 

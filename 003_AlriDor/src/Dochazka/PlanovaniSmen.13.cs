@@ -21,7 +21,11 @@ namespace AlriDor.Dochazka
             export_dochazka,
             export_externi,
             update_plan,
-            update_smeny
+            update_smeny,
+            IP_Insert,
+            EP_Insert,
+            delete_week,
+            delete_all,
         }
 
         /// <summary>

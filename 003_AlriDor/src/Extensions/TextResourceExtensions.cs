@@ -11,5 +11,10 @@ namespace AlriDor.Extensions
         {
             return ReadGlobalResource.ZmenaTextu(text);
         }
+
+        public static string ZmenaTextu(this string text, params object[] args)
+        {
+            return ReadGlobalResource.ZmenaTextu(text, args);
+        }
     }
 }
