@@ -96,5 +96,13 @@ namespace AlriDor.Ciselniky
 			SqlPrikaz.AddInParametr(param, "cislo", DbType.String, cislo);
 			return (SqlPrikaz.ExecuteNonQuery(sqlPrikaz, true, param) > 0 ? true : false);
 		}
+
+		/// <summary>
+		/// Ids of the code lists in univ_cisel.
+		/// </summary>
+		public enum CIS_UNIV : short
+		{
+			ProfSkupinaPracovnich = 21,
+		}
 	}
 }

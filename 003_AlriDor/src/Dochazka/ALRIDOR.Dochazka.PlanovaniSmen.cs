@@ -61,7 +61,7 @@ namespace AlriDor.Dochazka
             try
             {
                 IEnumerable<decimal> oscisla_ids = os_cisla?.Select(x => x.os_c).Distinct();
-                IEnumerable<decimal> pom_pristup_ids = primi.Value ? Globals.RadkovePrava.GetPristupnaOscislaPrimychList() : Globals.RadkovePrava.GetPristupnaOsCislaList();
+                IEnumerable<decimal> pom_pristup_ids = primi.Value ? Globals.RadkovePrava.GetPristupnaOscislaPrimychList(null) : Globals.RadkovePrava.GetPristupnaOsCislaList();
                 pom_pristup_ids = pom_pristup_ids.Count() == 0 ? null : pom_pristup_ids;
 
                 if (pom_pristup_ids != null)

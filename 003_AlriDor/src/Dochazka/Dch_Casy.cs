@@ -1654,7 +1654,7 @@ and (status is null or status<>'D')";
             return ldt_dox;
         }
 
-        public static void DbDelete(int id_pozadavku, decimal os_cislo, short cislo_pom, DateTime aod, DateTime ado, bool jenA, bool vcetneW)
+        public static void DbDelete(int id_pozadavku, decimal os_cislo, short cislo_pom, DateTime aod, DateTime ado, bool jenA = false, bool vcetneW = false)
         {
             if (id_pozadavku > 0)
             {

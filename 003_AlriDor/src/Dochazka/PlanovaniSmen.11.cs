@@ -148,7 +148,7 @@ namespace AlriDor.Dochazka
         /// </summary>
         /// <param name="den">List záznamů v rámci právě ukládaného dne</param>
         /// <param name="model">Kontrola omezení dané kódem</param>
-        public static TimeSpan zaznamToSpan(dch_zaznam zaznam, List<dch_kod> dchKody, List<StrPracPomValues> pom_zal_values, List<dch_zaznam> den, ParDoch model)
+        public static TimeSpan zaznamToSpan(dch_zaznam zaznam, List<dch_kod> dchKody, List<StrPracPomValues> pom_zal_values, List<dch_zaznam> den, ParDoch model = null)
         {
             if (zaznam.uv!=null && zaznam.HasStart)//pokud je v záznamu uv
             {

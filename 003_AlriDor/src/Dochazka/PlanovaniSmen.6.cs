@@ -234,9 +234,9 @@ namespace AlriDor.Dochazka
         {
             short ret = 0;
 
-            if (GetNullOrData.GetInt16((prac_pom_oc.Count() > 0) ? prac_pom_oc[0]["typ_kal"] : null, ((short?)0)) == 9)
+            if (GetNullOrData.GetInt16((prac_pom_oc.Count() > 0) ? prac_pom_oc[0]["typ_kal"] : null, ((short)0)) == 9)
             {
-                ret = GetNullOrData.GetInt16((prac_pom_oc.Count() > 0) ? prac_pom_oc[0]["smena"] : null, ((short?)0));
+                ret = GetNullOrData.GetInt16((prac_pom_oc.Count() > 0) ? prac_pom_oc[0]["smena"] : null, ((short)0));
                 if (ret != 0)
                 {
                     DateTime od = obdobi.PrvniDen();

@@ -212,6 +212,19 @@ namespace AlriDor.Dochazka
             return GetDochKody(typ, null, null, false, false);
         }
 
+        /// <summary>
+        /// Codes of the kind; aktivni 1 keeps only codes valid today, vAplikaciZadano 1 only codes entered in the
+        /// application (not at a terminal).
+        /// </summary>
+        public static List<dch_kod> GetDochKody(string typ, short aktivni, short vAplikaciZadano = 0)
+        {
+            return GetDochKody(typ).FindAll(x =>
+            {
+                var k = Globals.DchKody.Polozky.FirstOrDefault(p => p.Vyr_kod == x.kod);
+                return k != null && (aktivni != 1 || k.PlatnostDo == null || k.PlatnostDo >= DateTime.Today) && (vAplikaciZadano != 1 || !k.Terminal);
+            });
+        }
+
         [DataObjectMethod(DataObjectMethodType.Select)]
         public static List<dch_kod> GetDochKody(string typ, short? portal, short? prestavka = null, bool jenVybrane = false, bool emptyRow = false)
         {

@@ -28,7 +28,7 @@ namespace AlriDor.Dochazka
             planSmen = SmenaListToHash(list, dchKodyBreak, dchKodyWorkPlan);
         }
 
-        private static void pridejPrestavkyDoMesice(ref List<dch_zaznam> list, ParDoch model, decimal os_cislo, Int16 cislo_pom, List<dch_kod> dchKodyGenPr, List<dch_kod> dchKodyBreak, List<dch_kod> dchKodyWorkPlan, Boolean nadstavDelkuSmeny)
+        private static void pridejPrestavkyDoMesice(ref List<dch_zaznam> list, ParDoch model, decimal os_cislo, Int16 cislo_pom, List<dch_kod> dchKodyGenPr, List<dch_kod> dchKodyBreak, List<dch_kod> dchKodyWorkPlan, Boolean nadstavDelkuSmeny = false)
         {
             DateTime dat;
             if (DateTime.TryParse(Parametry.ParametrCti("plan_smen_gen_prest"), out dat))
@@ -48,7 +48,7 @@ namespace AlriDor.Dochazka
             }
         }
 
-        public static void pridejPrestavkyDoZaznamu(dch_zaznam zaznam, ref List<dch_zaznam> den, ParDoch model, decimal os_cislo, Int16 cislo_pom, List<dch_kod> dchKodyGenPr, List<dch_kod> dchKodyBreak, Boolean nadstavDelkuSmeny, Int16 opravSmenu, dch_kod prestavka = null, Int32 iterace = 1, dch_kod work = null)
+        public static void pridejPrestavkyDoZaznamu(dch_zaznam zaznam, ref List<dch_zaznam> den, ParDoch model, decimal os_cislo, Int16 cislo_pom, List<dch_kod> dchKodyGenPr, List<dch_kod> dchKodyBreak, Boolean nadstavDelkuSmeny, Int16 opravSmenu = 0, dch_kod prestavka = null, Int32 iterace = 1, dch_kod work = null)
         {
             var datum = zaznam.hod_od.Value.Date.PrvniDen();
             model = model ?? _getModel(datum, _getModelPd(datum, os_cislo, cislo_pom));
