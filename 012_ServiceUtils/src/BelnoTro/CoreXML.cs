@@ -34,7 +34,7 @@ namespace BelnoTro
 			XElement docXml = new XElement("DalbeRex",
 			                               new XElement("Zahlavi",
 			                                            new XElement("Podnik", "Spolecnost"),
-			                                            new XElement("Obdobi", Funkce.Akt_obdobi.Get().ToString("yyyy-MM")),
+			                                            new XElement("Obdobi", AlriDor.Funkce.Akt_obdobi.Get().ToString("yyyy-MM")),
 			                                            new XElement("DatCas", DateTime.Now.ToString("s"))
 			                                           ),
 			                               new XElement("Data",
@@ -138,7 +138,7 @@ namespace BelnoTro
 						DateTime? dtVyneti = null;
 						DateTime? dtNavratu = null;
 						
-						DateTime obdobi = Funkce.Akt_obdobi.Get();
+						DateTime obdobi = AlriDor.Funkce.Akt_obdobi.Get();
 						DateTime poslden = obdobi.PosledniDen();
 						
 						if(ZdrojZprac.MimoStav(os_cislo, obdobi, poslden, ref dtVyneti, ref dtNavratu))
@@ -161,7 +161,7 @@ namespace BelnoTro
 					int zkusebni_doba = 0;
 					if(dtZkusebniDoba != null && datum_nastupu != null)
 					{
-						zkusebni_doba = Funkce.F_DateTime.MonthsAfter((DateTime)datum_nastupu, (DateTime)dtZkusebniDoba);
+						zkusebni_doba = AlriDor.Funkce.F_DateTime.MonthsAfter((DateTime)datum_nastupu, (DateTime)dtZkusebniDoba);
 					}
 					
 					// zjisteni pracovniho mista

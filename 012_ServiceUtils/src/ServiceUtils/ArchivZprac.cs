@@ -197,7 +197,7 @@ namespace ServiceUtils
                     old_hodnota = AlriDor.Data.GetNullOrData.GetString(reader, "old_hodnota");
                     new_hodnota = AlriDor.Data.GetNullOrData.GetString(reader, "new_hodnota");
                     podminka = AlriDor.Data.GetNullOrData.GetString(reader, "podminka");
-                    datum_zmeny = AlriDor.Data.GetNullOrData.GetDateTime(reader, "datum_zmeny");
+                    datum_zmeny = (DateTime)AlriDor.Data.GetNullOrData.GetDateTime(reader, "datum_zmeny");
                     cas_zmeny = AlriDor.Data.GetNullOrData.GetString(reader, "cas_zmeny", "");
                     polZpracovano = AlriDor.Data.GetNullOrData.GetString(reader, "zpracovano");
                     vObdobi = AlriDor.Data.GetNullOrData.GetDateTime(reader, "v_obdobi", DateTime.MinValue);
@@ -718,7 +718,7 @@ namespace ServiceUtils
                     old_hodnota = AlriDor.Data.GetNullOrData.GetString(reader, "old_hodnota");
                     new_hodnota = AlriDor.Data.GetNullOrData.GetString(reader, "new_hodnota");
                     podminka = AlriDor.Data.GetNullOrData.GetString(reader, "podminka");
-                    DateTime dtZmeny = AlriDor.Data.GetNullOrData.GetDateTime(reader, "datum_zmeny");
+                    DateTime dtZmeny = (DateTime)AlriDor.Data.GetNullOrData.GetDateTime(reader, "datum_zmeny");
                     cas_zmeny = AlriDor.Data.GetNullOrData.GetString(reader, "cas_zmeny", "");
                     polZpracovano = AlriDor.Data.GetNullOrData.GetString(reader, "zpracovano");
 
@@ -916,7 +916,7 @@ namespace ServiceUtils
                     old_hodnota = AlriDor.Data.GetNullOrData.GetString(reader, "old_hodnota");
                     new_hodnota = AlriDor.Data.GetNullOrData.GetString(reader, "new_hodnota");
                     podminka = AlriDor.Data.GetNullOrData.GetString(reader, "podminka");
-                    datum_zmeny = AlriDor.Data.GetNullOrData.GetDateTime(reader, "datum_zmeny");
+                    datum_zmeny = (DateTime)AlriDor.Data.GetNullOrData.GetDateTime(reader, "datum_zmeny");
                     cas_zmeny = AlriDor.Data.GetNullOrData.GetString(reader, "cas_zmeny", "");
                     upres_zdroje = AlriDor.Data.GetNullOrData.GetString(reader, "upres_zdroje");
 

@@ -126,7 +126,7 @@ namespace ServiceUtils.ServiceSource.Insolvence
             {
                 // If the table holds more than 10000 rows, it is emptied and prechodNaCUZK is set
                 // before any check runs.
-                int countInsrOsoba = Data.SqlPrikaz.ExecuteScalarInt32("SELECT COUNT(*) FROM insr_osoba");
+                int countInsrOsoba = (int)Data.SqlPrikaz.ExecuteScalarInt32("SELECT COUNT(*) FROM insr_osoba");
                 prechodNaCUZK = false;
                 if (countInsrOsoba > 10000)
                 {
@@ -279,7 +279,7 @@ namespace ServiceUtils.ServiceSource.Insolvence
             }
             // The final row count and the sync time are written only after every employee has been
             // processed.
-            int countInsrOsoba = Data.SqlPrikaz.ExecuteScalarInt32("SELECT COUNT(*) FROM insr_osoba");
+            int countInsrOsoba = (int)Data.SqlPrikaz.ExecuteScalarInt32("SELECT COUNT(*) FROM insr_osoba");
             insrDB.UpdateParamsInsr(countInsrOsoba, DateTime.Now, casSynchronizace, "");
         }
 

@@ -526,14 +526,14 @@ namespace ServiceUtils.ServiceSource.MIVARIX_RalnoRia
                 return;
 
             DateTime datum = DateTime.Today.Date;
-            foreach (StrPracPom pp in Funkce.Prac_pom.GetPomeryPodleMista(aIdPracMist, datum))
+            foreach (StrPracPom pp in AlriDor.Funkce.Prac_pom.GetPomeryPodleMista(aIdPracMist, datum))
             {
                 decimal osCislo = pp.OsCislo;
                 short cisloPom = pp.CisloPom;
 
                 DateTime platnostEvidencniZaznam_zac;
                 DateTime? platnostEvidencniZaznam_kon;
-                Funkce.Prac_pom.Get_datum_nastupu_ukonc(osCislo, cisloPom, out platnostEvidencniZaznam_zac, out platnostEvidencniZaznam_kon);
+                AlriDor.Funkce.Prac_pom.Get_datum_nastupu_ukonc(osCislo, cisloPom, out platnostEvidencniZaznam_zac, out platnostEvidencniZaznam_kon);
 
                 if (platnostEvidencniZaznam_zac > datum)
                 {
