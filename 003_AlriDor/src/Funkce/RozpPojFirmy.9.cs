@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
+using static AlriDor.Funkce.F_DataWindow;
 
 namespace AlriDor.Funkce
 {

@@ -592,5 +592,79 @@ namespace AlriDor.Funkce
             return this.RozdelA(ai_kod, as_co, ai_zpusob, ad_datum, ab_dlepk, ab_dlezp, ab_prictizaokrrozd, as_strzaokrrozd,
                     String.Empty, ref anv_data, ref as_err);
         }
+
+        /// <summary>
+        /// The empty table of a split per employment: employee, employment, centre, category, insurer, base, amount
+        /// and links, the company when there are several, and the insurance kind when sPriznakem.
+        /// </summary>
+        private DataTable _vytvorTableColumns(bool sPriznakem)
+        {
+            DataTable dt = new DataTable();
+            dt.Columns.Add("os_cislo", typeof(decimal));
+            dt.Columns.Add("cislo_pom", typeof(short));
+            dt.Columns.Add("str", typeof(string));
+            dt.Columns.Add("prac_kateg", typeof(int));
+            dt.Columns.Add("zp", typeof(int));
+            dt.Columns.Add("zaklad", typeof(decimal));
+            dt.Columns.Add("castka", typeof(decimal));
+            dt.Columns.Add("jen_duchpoj", typeof(string));
+            dt.Columns.Add("id_vazby", typeof(int));
+            dt.Columns.Add("typ_vazby", typeof(string));
+            dt.Columns.Add("id_vazby2", typeof(int));
+            dt.Columns.Add("typ_vazby2", typeof(string));
+            if (Globals.IsViceIco) dt.Columns.Add("id_podniku", typeof(int));
+            if (sPriznakem) dt.Columns.Add("typ_sp_prizn", typeof(string));
+            return dt;
+        }
+
+        /// <summary>
+        /// RozdelnaPP over several companies: the same split per insurance kind, with _rozdelnaPP_ViceIco.
+        /// </summary>
+        private bool RozdelnaPP_ViceIco(int ai_kod, int ai_zpusob, DateTime ad_datum, bool dle_pk, bool dle_zp, bool ab_pricistzaokrrozd, string as_strzaokrrozd, string typ_soc_poj,
+            ref DataTable anv_data, ref String as_err)
+        {
+            if (ai_kod == 998 && !(Zakaznik.IsSR()))
+            {
+                bool jenJeden = !String.IsNullOrEmpty(typ_soc_poj);
+                DataTable anv_data_celk = _vytvorTableColumns(true);
+                foreach (var druh in new[] { Tuple.Create("z", "z"), Tuple.Create("s", "ss"), Tuple.Create("v", "sv"), Tuple.Create("r", "sr") })
+                {
+                    if (String.IsNullOrEmpty(typ_soc_poj) || typ_soc_poj.Contains(druh.Item1))
+                    {
+                        DataTable anv_data_cast = _vytvorTableColumns(false);
+                        _rozdelnaPP_ViceIco(ai_kod, ai_zpusob, ad_datum, dle_pk, dle_zp, ab_pricistzaokrrozd, as_strzaokrrozd, druh.Item2, ref anv_data_cast, ref as_err);
+                        _sectiDataTables(ref anv_data_celk, anv_data_cast, druh.Item2, jenJeden);
+                    }
+                }
+                anv_data = anv_data_celk;
+            }
+            else
+            {
+                _rozdelnaPP_ViceIco(ai_kod, ai_zpusob, ad_datum, dle_pk, dle_zp, ab_pricistzaokrrozd, as_strzaokrrozd, String.Empty, ref anv_data, ref as_err);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// With one company the Slovak split is the per-company split over every company of the database.
+        /// </summary>
+        private bool RozdelNaPPSK(int ai_kod, int ai_zpusob, DateTime ad_datum, bool dle_pk, bool dle_zp, bool ab_pricistzaokrrozd, string as_strzaokrrozd, ref DataTable anv_data, ref string as_err)
+        {
+            int min = id_min_podnik, max = id_max_podnik;
+            id_min_podnik = int.MinValue; id_max_podnik = int.MaxValue;
+            try { return RozdelNaPPSK_ViceIco(ai_kod, ai_zpusob, ad_datum, dle_pk, dle_zp, ab_pricistzaokrrozd, as_strzaokrrozd, ref anv_data, ref as_err); }
+            finally { id_min_podnik = min; id_max_podnik = max; }
+        }
+
+        /// <summary>
+        /// With one company the split of code 999 is the per-company split over every company of the database.
+        /// </summary>
+        private bool Rozdelnapp999(int ai_kod, int ai_zpusob, DateTime ad_datum, bool dle_pk, bool dle_zp, bool ab_pricistzaokrrozd, string as_strzaokrrozd, ref DataTable anv_data, ref string as_err)
+        {
+            int min = id_min_podnik, max = id_max_podnik;
+            id_min_podnik = int.MinValue; id_max_podnik = int.MaxValue;
+            try { return Rozdelnapp999_ViceIco(ai_kod, ai_zpusob, ad_datum, dle_pk, dle_zp, ab_pricistzaokrrozd, as_strzaokrrozd, ref anv_data, ref as_err); }
+            finally { id_min_podnik = min; id_max_podnik = max; }
+        }
     }
 }
