@@ -86,8 +86,8 @@ namespace AlriDor.Dochazka
                     dny[casOd.Date][1] += (decimal)delka / 60;
                     if (detaily) DetailSumace.PridatOdprac(ref ds, casOd.Date, z.Kod, delka, z.Prac_str, z.Castka, z.C_pole1, z.C_pole2);
                     StrSmena sm = new StrSmena { Kod = z.Kod, CasOd = casOd, CasDo = casDo, PracStr = z.Prac_str, C_pole1 = z.C_pole1, C_pole2 = z.C_pole2, Castka = z.Castka, Doba = (short?)doba };
-                    int typ = 0;
-                    _zIntervaluZjistiSmeny(ref zam, casOd.Date, ref sm, ref typ);
+                    int minut = 0;
+                    _zIntervaluZjistiSmeny(ref zam, casOd.Date, ref sm, ref minut);
                     smeny.Add(sm);
                 }
                 else if (pd.IsKodAbs(z.Kod))
@@ -121,10 +121,10 @@ namespace AlriDor.Dochazka
         }
 
         /// <summary>
-        /// Délka směny v minutách a její minuty ranní, odpolední a noční podle hranic modelu (ranni_od, odpol_od,
-        /// nocni_od, minuty od půlnoci; nenastavené 6:00, 14:00, 22:00). typ je 1, 2 nebo 3 podle části, ve které směna začíná.
+        /// Minuty ranní, odpolední a noční intervalu sm (CasOd–CasDo) podle hranic modelu (ranni_od, odpol_od, nocni_od,
+        /// minuty od půlnoci; nenastavené 6:00, 14:00, 22:00); delka je jejich součet (i v sm.Delka).
         /// </summary>
-        public static void _zIntervaluZjistiSmeny(ref StrZam zam, DateTime den, ref StrSmena sm, ref int typ)
+        public static void _zIntervaluZjistiSmeny(ref StrZam zam, DateTime den, ref StrSmena sm, ref int delka)
         {
             ParDoch par = zam.ParametryDochazky;
             int ranni = par != null && par.Ranni_od > 0 ? par.Ranni_od : 360;
@@ -142,8 +142,7 @@ namespace AlriDor.Dochazka
             sm.Ranni = (short)r;
             sm.Odpoledni = (short)o;
             sm.Nocni = (short)n;
-            int zac = (int)sm.CasOd.TimeOfDay.TotalMinutes;
-            typ = zac >= ranni && zac < odpol ? 1 : zac >= odpol && zac < nocni ? 2 : 3;
+            delka = r + o + n;
         }
 
         /// <summary>
