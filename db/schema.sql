@@ -413,3 +413,38 @@ CREATE TABLE insr_osoba (
     stav_konkurzu   varchar(60),
     relevance_vysl  smallint
 );
+
+-- Own entries of the staff calendar (Reminder.ZamKalendar; the scheduler's inserts, edits and deletes).
+CREATE TABLE kalendar_plan (
+    id              integer NOT NULL PRIMARY KEY,
+    os_cislo        numeric(10,0) NOT NULL,
+    cislo_pom       smallint,
+    typ             varchar(20),
+    kod             smallint,
+    predmet         varchar(255),
+    popis           varchar(2000),
+    cas_od          timestamp NOT NULL,
+    cas_do          timestamp NOT NULL,
+    description_id  integer
+);
+
+-- Benefit leave of an employment per period and wage code (Personal.BenefitniVolno): unit 'd' days or 'h' hours.
+CREATE TABLE benefitni_volno (
+    os_cislo         numeric(10,0) NOT NULL,
+    cislo_pom        smallint NOT NULL,
+    datum            date NOT NULL,
+    kod              smallint NOT NULL,
+    nazev            varchar(60),
+    jednotka         char(1),
+    kod_cerpani      smallint,
+    kod_proplaceni   smallint,
+    narok_zakl       numeric(8,2),
+    narok_letos      numeric(8,2),
+    zust_minul       numeric(8,2),
+    cerpana          numeric(8,2),
+    zustatek         numeric(8,2),
+    prizn_naroku     varchar(10),
+    prizn_proplaceni varchar(10),
+    prizn_prevodu    varchar(10),
+    prizn_kontroly   varchar(10)
+);
