@@ -5,13 +5,15 @@ using System.Linq;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
+using AlriDor.Obecne;
 
 namespace AlriDor.Dochazka
 {
     /// <summary>
     /// Výpočet docházky ze záznamů dch_casy (program 3.x): průchody se párují do intervalů (příchod s kódem
     /// až do dalšího průchodu), záznamy s dobou platí samy za sebe. Výsledek jde do tabulek DetailSumace
-    /// (sumace_kody, odprac, absence ...) a do tabulky "radkove"; vrací se denní přehled fond/odprac/absence v hodinách.
+    /// (sumace_kody, odprac, absence ...) a do tabulky "radkove"; vrací se denní přehled v minutách (fond, odprac, odpoledni,
+    /// nocni, absence, pohotovost, rozdil = odprac + absence - fond) s chybami dne (chyba).
     /// </summary>
     public static class Dochazka
     {
@@ -49,8 +51,10 @@ namespace AlriDor.Dochazka
             DateTime prvni = od.Date, posledni = @do.Date;
             ParametryDochazky pd = new ParametryDochazky();
             smeny = new List<StrSmena>();
-            var dny = new SortedDictionary<DateTime, decimal[]>();
-            for (DateTime d = prvni; d <= posledni; d = d.AddDays(1)) dny[d] = new decimal[3];
+            // Per day in minutes: fond, odprac, odpoledni, nocni, absence, pohotovost; and the day's errors.
+            var dny = new SortedDictionary<DateTime, int[]>();
+            var chyby = new Dictionary<DateTime, string>();
+            for (DateTime d = prvni; d <= posledni; d = d.AddDays(1)) dny[d] = new int[6];
 
             List<Dch_Casy.Str_Dch_Casy> zaznamy = Dch_Casy.Get(new List<decimal> { zam.Os_cislo }, zam.PracPom.Cislo_pom, null, null, prvni, posledni.AddDays(2))
                 .OrderBy(aa => aa.Cas).ToList();
@@ -66,7 +70,11 @@ namespace AlriDor.Dochazka
                          && zaznamy[i + 1].DobaHod == null && zaznamy[i + 1].DobaMin == null)
                     casDo = zaznamy[i + 1].Cas;
                 else
+                {
+                    if (!pd.IsKodOdchod(z.Kod) && i + 1 == zaznamy.Count)
+                        chyby[casOd.Date] = ReadGlobalResource.ZmenaTextu("[%Chybí odchod%]") + " " + casOd.ToString("HH:mm");
                     continue;
+                }
                 int delka = (int)(casDo - casOd).TotalMinutes;
                 if (delka <= 0) continue;
 
@@ -83,16 +91,18 @@ namespace AlriDor.Dochazka
                 DetailSumace.PridatSumaceKody(ref ds, z.Kod, (short)delka, casOd.Date, z.Prac_str, z.C_pole1, z.C_pole2, z.Castka);
                 if (pd.IsKodPrac(z.Kod))
                 {
-                    dny[casOd.Date][1] += (decimal)delka / 60;
+                    dny[casOd.Date][1] += delka;
                     if (detaily) DetailSumace.PridatOdprac(ref ds, casOd.Date, z.Kod, delka, z.Prac_str, z.Castka, z.C_pole1, z.C_pole2);
                     StrSmena sm = new StrSmena { Kod = z.Kod, CasOd = casOd, CasDo = casDo, PracStr = z.Prac_str, C_pole1 = z.C_pole1, C_pole2 = z.C_pole2, Castka = z.Castka, Doba = (short?)doba };
                     int minut = 0;
                     _zIntervaluZjistiSmeny(ref zam, casOd.Date, ref sm, ref minut);
+                    dny[casOd.Date][2] += sm.Odpoledni;
+                    dny[casOd.Date][3] += sm.Nocni;
                     smeny.Add(sm);
                 }
                 else if (pd.IsKodAbs(z.Kod))
                 {
-                    dny[casOd.Date][2] += (decimal)delka / 60;
+                    dny[casOd.Date][4] += delka;
                     if (detaily)
                     {
                         DataRow a = ds.Tables["absence"].Rows.Add();
@@ -104,19 +114,26 @@ namespace AlriDor.Dochazka
                         if (z.Castka != null) a["castka"] = z.Castka;
                     }
                 }
+                else if (pd.IsKodPohot(z.Kod))
+                {
+                    dny[casOd.Date][5] += delka;
+                }
             }
 
             StrPracdnySvatky fond = new PracdnySvatky(prvni, posledni, prvni, zam.PracPom.Typ_kal, zam.PracPom.Smena, zam.PracPom.Zak_uvazek, zam.PracPom.Hod_uvazek).Get();
             foreach (StrDelkySmen sm in fond.Ddny ?? new List<StrDelkySmen>())
-                if (dny.ContainsKey(sm.Datum.Date)) dny[sm.Datum.Date][0] += sm.Delka ?? 0;
+                if (dny.ContainsKey(sm.Datum.Date)) dny[sm.Datum.Date][0] += (int)Math.Round((sm.Delka ?? 0) * 60);
 
             TDataTable ret = new TDataTable();
-            ret.Columns.Add("datum", typeof(DateTime));
-            ret.Columns.Add("fond", typeof(decimal));
-            ret.Columns.Add("odprac", typeof(decimal));
-            ret.Columns.Add("absence", typeof(decimal));
+            ret.Columns.Add("den", typeof(DateTime));
+            foreach (string sloupec in new[] { "fond", "odprac", "odpoledni", "nocni", "absence", "pohotovost", "rozdil" })
+                ret.Columns.Add(sloupec, typeof(int));
+            ret.Columns.Add("chyba", typeof(string));
             foreach (var den in dny)
-                ret.Rows.Add(den.Key, den.Value[0], den.Value[1], den.Value[2]);
+            {
+                int[] m = den.Value;
+                ret.Rows.Add(den.Key, m[0], m[1], m[2], m[3], m[4], m[5], m[1] + m[4] - m[0], chyby.ContainsKey(den.Key) ? chyby[den.Key] : null);
+            }
             return ret;
         }
 
