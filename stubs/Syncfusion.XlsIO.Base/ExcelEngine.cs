@@ -49,6 +49,16 @@ namespace Syncfusion.XlsIO
 
     public interface IWorksheet
     {
+        /// <summary>Cells by address, e.g. Range["A1"].</summary>
+        IRange Range { get; }
+    }
+
+    public interface IRange
+    {
+        IRange this[string address] { get; }
+
+        /// <summary>The cell's value as text; an empty cell gives an empty string.</summary>
+        string Value { get; }
     }
 
     internal sealed class ExcelApplication : IApplication, IWorkbooks
@@ -106,6 +116,33 @@ namespace Syncfusion.XlsIO
         public Worksheet(IXLWorksheet sheet)
         {
             Sheet = sheet;
+        }
+
+        public IRange Range
+        {
+            get { return new CellRange(Sheet, "A1"); }
+        }
+    }
+
+    internal sealed class CellRange : IRange
+    {
+        private readonly IXLWorksheet sheet;
+        private readonly string address;
+
+        public CellRange(IXLWorksheet sheet, string address)
+        {
+            this.sheet = sheet;
+            this.address = address;
+        }
+
+        public IRange this[string address]
+        {
+            get { return new CellRange(sheet, address); }
+        }
+
+        public string Value
+        {
+            get { return sheet.Cell(address).Value.ToString(); }
         }
     }
 }

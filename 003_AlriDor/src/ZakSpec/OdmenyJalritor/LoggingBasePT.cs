@@ -24,6 +24,16 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             }
         }
 
+        public void Loguj(string message)
+        {
+            Loguj(message, LogTyp.Adresar);
+        }
+
+        public void Loguj(string message, LogTyp typ)
+        {
+            Loguj(message, (int)typ);
+        }
+
         private string _tabs(int pocet){
             string stringTabs = "";
             for(int i = 0; i < pocet; i++){

@@ -213,7 +213,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             }
             string seznam = string.Empty;
             adr_sesk.OsCislaPodriz.ForEach(aa => seznam = seznam + Pracovnik.CeleJmeno(aa) + ", ");
-            body.UrlOdkaz = Funkce.Parametr_cti.Get("portal_url") + "/ZakSpec/ModulOdmenovani.aspx?dbname=" + Uri.EscapeDataString(Globals.DBName);
+            body.UrlOdkaz = AlriDor.Funkce.Parametr_cti.Get("portal_url") + "/ZakSpec/ModulOdmenovani.aspx?dbname=" + Uri.EscapeDataString(Globals.DBName);
             // Left cuts the trailing ", "; this relies on OsCislaPodriz being nonempty, which the
             // grouping always ensures.
             body.Duvod = seznam.Left(seznam.Length - 2);

@@ -144,7 +144,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                         {
                             // A failure on one sheet does not stop the loop. Only the last failure
                             // survives in mess, because each one overwrites the previous message.
-                            sabPT.AktualizacePodlePichacek((decimal)sabPT.OsCislo, (int)sabPT.CisloPom);
+                            sabPT.AktualizacePodlePichacek((decimal)sabPT.OsCislo, (short)sabPT.CisloPom);
                         }
                         catch (Exception ex)
                         {
@@ -218,7 +218,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                         var sabPT = SablonaPT.Create(id_poz);
                         try
                         {
-                            sabPT.DoplneniPocatecnichDat((decimal)sabPT.OsCislo, (int)sabPT.CisloPom,
+                            sabPT.DoplneniPocatecnichDat((decimal)sabPT.OsCislo, (short)sabPT.CisloPom,
                                                          id_poz, SablonaPTCollection.InicializaceNeboAktualizaceSablonyPT.Aktualizace);
                             // The guarantee refresh applies only to sheets that have a
                             // garancecastka column. The cast assumes every such sheet derives from

@@ -49,12 +49,12 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
         /// </summary>
         public decimal? Pausalnikompenzodecet
         {
-            get { return IsJalritor ? Funkce.F_String.StrDecNum(Parametry.ParametrCti("PausalniKompenzOdecet")) : (decimal?)null; }
+            get { return IsJalritor ? AlriDor.Funkce.F_String.StrDecNum(Parametry.ParametrCti("PausalniKompenzOdecet")) : (decimal?)null; }
         }
         public decimal OsohPoradekSrazka
         {
             // Falls back to 0 both for other customers and when the parameter does not parse.
-            get { return IsJalritor ? Funkce.F_String.StrDecNum(Parametry.ParametrCti("OsohPoradekSrazka")).GetValueOrDefault() : 0; }
+            get { return IsJalritor ? AlriDor.Funkce.F_String.StrDecNum(Parametry.ParametrCti("OsohPoradekSrazka")).GetValueOrDefault() : 0; }
         }
 
         public List<int> PPKody
@@ -72,7 +72,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                     // values are skipped, so the list may be shorter than 20 or empty.
                     for (int i = 1; i <= 20; i++)
                     {
-                        string pp_kod_s = Funkce.Parametr_cti.Get(String.Format("pp_kod{0}", i), Obdobi.Value, 0).SafeTrim();
+                        string pp_kod_s = AlriDor.Funkce.Parametr_cti.Get(String.Format("pp_kod{0}", i), Obdobi.Value, 0).SafeTrim();
                         int pp_kod;
                         if (Int32.TryParse(pp_kod_s, out pp_kod)) //je to cislo
                             res.Add(pp_kod);

@@ -13,6 +13,7 @@ using AlriDor.Funkce;
 using AlriDor.Obecne;
 using AlriDor.Pozadavky;
 using AlriDor.Systemizace;
+using static AlriDor.ZakSpec.OdmenyJalritor.SablonaPTCollection;
 
 namespace AlriDor.ZakSpec.OdmenyJalritor
 {

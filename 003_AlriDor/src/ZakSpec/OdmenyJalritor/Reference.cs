@@ -124,5 +124,16 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
 
         /// <remarks/>
         rucne,
+        Portal,
+    }
+
+    /// <summary>
+    /// Úroveň řádku v logu importu; hodnota je počet odsazení.
+    /// </summary>
+    public enum LogTyp
+    {
+        Adresar,
+        FilePath,
+        Radek,
     }
 }

@@ -159,7 +159,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
         {
             if (!sazba.HasValue)
                 return null;
-            Funkce.PracdnySvatky info = new Funkce.PracdnySvatky(os_cislo, cislo_pom, this.Obdobi.Value, this.Obdobi.Value.PosledniDen(), false);
+            AlriDor.Funkce.PracdnySvatky info = new AlriDor.Funkce.PracdnySvatky(os_cislo, cislo_pom, this.Obdobi.Value, this.Obdobi.Value.PosledniDen(), false);
             // The rate is multiplied by the working days of the month; e.g. 50 per day with 21
             // working days gives 1050. Missing day data counts as zero days, while a missing rate
             // stays null.
@@ -214,7 +214,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
         {
             OdmenySettingsPT settins = new OdmenySettingsPT(this.Obdobi.Value);
             Int16 cislo_atributu = settins.CisloVlastnostiTarifSobota;
-            decimal? tarif = Funkce.F_String.StrDecNum(AlriDor.PracovniMista.PracMisto.AtributPM(os_cislo, cislo_pom, cislo_atributu, this.Obdobi.Value));
+            decimal? tarif = AlriDor.Funkce.F_String.StrDecNum(AlriDor.PracovniMista.PracMisto.AtributPM(os_cislo, cislo_pom, cislo_atributu, this.Obdobi.Value));
             // A missing or non-numeric attribute is stored as zero, not as null.
             _updatePolozky(os_cislo, cislo_pom, this.TableName, tarif ?? 0, "odmenysobotatarif");
         }
@@ -223,7 +223,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
         {
             OdmenySettingsPT settins = new OdmenySettingsPT(this.Obdobi.Value);
             Int16 cislo_atributu = settins.CisloVlastnostiTarifAktivita;
-            decimal? tarif = Funkce.F_String.StrDecNum(AlriDor.PracovniMista.PracMisto.AtributPM(os_cislo, cislo_pom, cislo_atributu, this.Obdobi.Value));
+            decimal? tarif = AlriDor.Funkce.F_String.StrDecNum(AlriDor.PracovniMista.PracMisto.AtributPM(os_cislo, cislo_pom, cislo_atributu, this.Obdobi.Value));
             _updatePolozky(os_cislo, cislo_pom, this.TableName, tarif ?? 0, "aktivitatarif");
         }
 
@@ -392,7 +392,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                 ids_prmis.Add(item.IdPracmist);
 
                 //Poměry ve vybraném období na mých...
-                foreach (var pom in Funkce.Prac_pom.GetPomeryPodleMista(ids_prmis, obdobi, true))
+                foreach (var pom in AlriDor.Funkce.Prac_pom.GetPomeryPodleMista(ids_prmis, obdobi, true))
                 {
                     DateTime den_nastup;
                     DateTime? den_ukonceni;
@@ -698,7 +698,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                 new Data.VelmeZo("parafa", System.Data.DbType.String, parafa),
                 new Data.VelmeZo("ids", System.Data.DbType.Int32, ids),
                 new Data.VelmeZo("datum", System.Data.DbType.Date, this.Obdobi),
-                new Data.VelmeZo("cas", System.Data.DbType.String, Funkce.F_DateTime.DateTimeToString17(DateTime.Now)),
+                new Data.VelmeZo("cas", System.Data.DbType.String, AlriDor.Funkce.F_DateTime.DateTimeToString17(DateTime.Now)),
                 new Data.VelmeZoString("user", Globals.User)
             };
 
@@ -729,7 +729,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                 new Data.VelmeZo("parafa", System.Data.DbType.String, parafa),
                 new Data.VelmeZo("ids", System.Data.DbType.Int32, ids),
                 new Data.VelmeZo("datum", System.Data.DbType.Date, this.Obdobi),
-                new Data.VelmeZo("cas", System.Data.DbType.String, Funkce.F_DateTime.DateTimeToString17(DateTime.Now)),
+                new Data.VelmeZo("cas", System.Data.DbType.String, AlriDor.Funkce.F_DateTime.DateTimeToString17(DateTime.Now)),
                 new Data.VelmeZoString("user", Globals.User)
             };
 
