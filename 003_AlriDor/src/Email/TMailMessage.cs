@@ -863,5 +863,10 @@ namespace AlriDor.Email
 
             return false;
         }
+
+        public TMailMessage(TMailAddress to, string subject)
+            : this(to, subject, string.Empty, VariantaMailu.Nespecifikovano)
+        {
+        }
     }
 }

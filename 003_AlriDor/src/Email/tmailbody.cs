@@ -981,5 +981,11 @@ namespace AlriDor.Email
         }
 
         #endregion
+
+        public TMailBody(String Titulek)
+        {
+            _titulek = Titulek;
+            _style = Styles.helpdesk;
+        }
     }
 }

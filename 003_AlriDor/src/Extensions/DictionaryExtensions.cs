@@ -13,5 +13,13 @@ namespace AlriDor.Extensions
             dict.ForEach(aa => res += "[" + aa.Key + "=" + aa.Value + "]");
             return res;
         }
+
+        /// <summary>
+        /// Hodnota ke klíči, null když klíč chybí.
+        /// </summary>
+        public static TValue GetValueOrNull<TKey, TValue>(this Dictionary<TKey, TValue> dict, TKey key) where TValue : class
+        {
+            return dict.TryGetValue(key, out TValue value) ? value : null;
+        }
     }
 }

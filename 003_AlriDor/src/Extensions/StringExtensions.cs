@@ -967,5 +967,12 @@ namespace AlriDor.Extensions
             return str.Contains(item);
         }
 
+        /// <summary>
+        /// Datum a čas z textu o 17 znacích (F_DateTime.String17ToDateTime).
+        /// </summary>
+        public static DateTime String17ToDateTime(this string str)
+        {
+            return F_DateTime.String17ToDateTime(str);
+        }
     }
 }

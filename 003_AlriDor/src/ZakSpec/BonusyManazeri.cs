@@ -105,7 +105,7 @@ namespace AlriDor.ZakSpec
                 lRdr = SqlPrikaz.ExecuteReader(lSQL);
                 while (lRdr.Read())
                 {
-                    var lOsCislo = GetNullOrData.GetDecimal(lRdr, "os_cislo");
+                    var lOsCislo = (decimal)GetNullOrData.GetDecimal(lRdr, "os_cislo");
                     var lCisloPom = GetNullOrData.GetInt16(lRdr, "cislo_pom").Value;
 
                     // The signed-in user never sees or edits their own bonus row.
@@ -360,7 +360,7 @@ namespace AlriDor.ZakSpec
 				lRdr = SqlPrikaz.ExecuteReader(lSQLText);
 				while (lRdr.Read())
 				{
-					var lOsCislo = GetNullOrData.GetDecimal(lRdr, "os_cislo");
+					var lOsCislo = (decimal)GetNullOrData.GetDecimal(lRdr, "os_cislo");
                     var lCisloPom = GetNullOrData.GetInt16(lRdr, "cislo_pom").Value;
 
 					// Rows the user may not see are skipped, and so is the user's own employment.
@@ -371,7 +371,7 @@ namespace AlriDor.ZakSpec
 						continue;
 
 					// Column index 3 is tarif in the select list above.
-					var lTarif = GetNullOrData.GetCastka(lRdr, 3);
+					var lTarif = (decimal)GetNullOrData.GetCastka(lRdr, 3);
 					var lDatum = GetNullOrData.GetDateTime(lRdr, "datum").Value;
 					// Months with any days outside employment are left out of the sum entirely,
 					// not prorated.

@@ -121,7 +121,7 @@ namespace AlriDor.ZakSpec
         {
           var os_cislo = GetNullOrData.GetDecimal(dr, 0).Value;
           // Rows the current user may not see are dropped unless rights checking is switched off.
-          if (RadkovePrava.OsCislo(os_cislo) || args.OAB1)
+          if (Globals.RadkovePrava.OsCislo(os_cislo) || args.OAB1)
           {
             var lname = GetNullOrData.GetString(dr, 1, string.Empty).Trim();
             var fname = GetNullOrData.GetString(dr, 2, string.Empty).Trim();
@@ -199,7 +199,7 @@ namespace AlriDor.ZakSpec
         {
           var os_cislo = GetNullOrData.GetDecimal(dr, 0).Value;
           // Non-short-circuit OR: the rights check always runs, even when rights are switched off.
-          if (RadkovePrava.OsCislo(os_cislo) | potlacit_prava)
+          if (Globals.RadkovePrava.OsCislo(os_cislo) | potlacit_prava)
           {
             var id_podniku = GetNullOrData.GetInt32(dr, 7, 0);
             // Company name is looked up by id; with no match, podnik stays unset instead of
@@ -215,7 +215,7 @@ namespace AlriDor.ZakSpec
             dr_table["cislo_pom"] = GetNullOrData.GetInt16(dr, 4, 0);
             dr_table["stred"] = GetNullOrData.GetString(dr, 5, string.Empty).Trim();
             dr_table["prac_misto"] = GetNullOrData.GetString(dr, 6, string.Empty).Trim();
-            var cas_pruchodu = GetNullOrData.GetDateTimeFromString17(dr, 8);
+            var cas_pruchodu = (DateTime)GetNullOrData.GetDateTimeFromString17(dr, 8);
             dr_table["cas"] = cas_pruchodu;
             dr_table["datum"] = cas_pruchodu.Date;
             dr_table["kod"] = GetNullOrData.GetString(dr, 9, "");

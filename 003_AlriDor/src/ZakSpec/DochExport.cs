@@ -57,10 +57,10 @@ public class DochExport
 		    while (rdr.Read())
 		    {
 			    var row = lTable.NewRow();
-			    var lOs_cislo = GetNullOrData.GetDecimal(rdr, "os_cislo");
+			    var lOs_cislo = (decimal)GetNullOrData.GetDecimal(rdr, "os_cislo");
 			    var lCislo_pom = GetNullOrData.GetInt16(rdr, "cislo_pom", 0);
-			    var lKod = GetNullOrData.GetInt32(rdr, "kod");
-			    var lHodiny = GetNullOrData.GetDecimal(rdr, "hodiny");
+			    var lKod = (int)GetNullOrData.GetInt32(rdr, "kod");
+			    var lHodiny = (decimal)GetNullOrData.GetDecimal(rdr, "hodiny");
 			    // Detail absences and shift parameters are reloaded only on a new employee or
 			    // employment; later rows of the same pair reuse them.
 			    if (lOsCislo != lOs_cislo || lPom != lCislo_pom)
@@ -239,15 +239,15 @@ public class DochExport
 				while (rdr.Read())
 				{
 					var row = lTable.NewRow();
-					row["PERNR"] = GetNullOrData.GetDecimal(rdr, "os_cislo").ToString("00000000");
-					var lKod = GetNullOrData.GetInt32(rdr, "kod");
+					row["PERNR"] = ((decimal)GetNullOrData.GetDecimal(rdr, "os_cislo")).ToString("00000000");
+					var lKod = (int)GetNullOrData.GetInt32(rdr, "kod");
 					row["SHIFT"] = _konvertujKod(lKod).ToString("0000");
 					var datum_od = GetNullOrData.GetDateTime(rdr, "dat_od");
 					// Missing dates default to the period start and the last day of its month.
 					row["BEGDA"] = datum_od == null ? obd.ToString("yyyyMMdd") : datum_od.Value.ToString("yyyyMMdd");
 					var datum_do = GetNullOrData.GetDateTime(rdr, "dat_do");
 					row["ENDDA"] = datum_do == null ? dat_od_mesic.ToString("yyyyMMdd") : datum_do.Value.ToString("yyyyMMdd");
-					row["HOURS"] = GetNullOrData.GetDecimal(rdr, "hodiny").ToString("000.00", System.Globalization.CultureInfo.InvariantCulture);
+					row["HOURS"] = ((decimal)GetNullOrData.GetDecimal(rdr, "hodiny")).ToString("000.00", System.Globalization.CultureInfo.InvariantCulture);
 					row["PRICE"] = "";
 					lTable.Rows.Add(row);
 				}
@@ -299,7 +299,7 @@ public class DochExport
 			    while (rdr.Read())
 			    {
 				    var row = lTable.NewRow();
-				    row["PERSON_NO"] = GetNullOrData.GetDecimal(rdr, 0).ToString("00000000");
+				    row["PERSON_NO"] = ((decimal)GetNullOrData.GetDecimal(rdr, 0)).ToString("00000000");
 				    row["ACTVTY_QTY"] = GetNullOrData.GetDecimal(rdr, 2);
 				    row["ACTVITYUN"] = "HOD";
 				    row["REC_WBS_EL"] = GetNullOrData.GetDbString(rdr, 1);

@@ -179,7 +179,7 @@ order by os_cislo, cislo_pom, cas";
                     dch.Kod = dr.GetInt32(2, -1);
                     // cas is stored as a 17-character string and parsed here. Grouping by Datum
                     // later treats each distinct value as a separate day.
-                    dch.Datum = dr.GetDateTimeFromString17(3);
+                    dch.Datum = (DateTime)dr.GetDateTimeFromString17(3);
                     dch.Minuty = dr.GetInt32(4, 0);
 
                     _ist_data.Add(dch);
@@ -519,7 +519,7 @@ select P.os_cislo, P.cislo_pom, C.cas, C.kod, R.prijmeni, R.jmeno, 3, P.prac_str
             {
                 while (dr.Read())
                 {
-                    DateTime ld_cas = dr.GetDateTimeFromString17(2);
+                    DateTime ld_cas = (DateTime)dr.GetDateTimeFromString17(2);
                     // A NULL start counts as MinValue and a NULL end as MaxValue.Date, so a
                     // missing bound never flags a record.
                     var ld_nastupu = dr.GetDateTime(6, DateTime.MinValue);
@@ -601,7 +601,7 @@ select P.os_cislo, P.cislo_pom, C.cas, C.kod, R.prijmeni, R.jmeno, 3, P.prac_str
                         decimal ldc_os_cislo_n = dr.GetDecimal(0, 0.00M);
                         Int16 lic_cislo_pom_n = dr.GetInt16(1, -1);
 
-                        DateTime ld_den = dr.GetDateTimeFromString17(2);
+                        DateTime ld_den = (DateTime)dr.GetDateTimeFromString17(2);
 
                         string prac_str = dr.GetString(5, "").Trim();
 
@@ -688,7 +688,7 @@ select P.os_cislo, P.cislo_pom, C.cas, C.kod, R.prijmeni, R.jmeno, 3, P.prac_str
                 {
                     decimal ldc_os_cislo_n = dr.GetDecimal(0, 0.00M);
                     Int16 lic_cislo_pom_n = dr.GetInt16(1, -1);
-                    DateTime ld_den = dr.GetDateTimeFromString17(2);
+                    DateTime ld_den = (DateTime)dr.GetDateTimeFromString17(2);
                     Int32 li_kod = dr.GetInt32(3, -1);
                     // doba is converted to minutes on the client here, while other queries convert
                     // it in SQL with sf_cas_na_min.

@@ -297,7 +297,7 @@ namespace AlriDor.ZakSpec
                 {
                     while (r.Read())
                     {
-                        data.Add(new Tuple<long, DateTime>(Data.GetNullOrData.GetInt32(r, 0, 0), Data.GetNullOrData.GetDateTime(r, 1)));
+                        data.Add(new Tuple<long, DateTime>(Data.GetNullOrData.GetInt32(r, 0, 0), (DateTime)Data.GetNullOrData.GetDateTime(r, 1)));
                     }
                 }
 

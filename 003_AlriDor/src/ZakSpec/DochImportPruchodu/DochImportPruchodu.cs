@@ -119,7 +119,7 @@ namespace AlriDor.ZakSpec.DochImportPruchodu
             using (IDataReader idr = SqlPrikaz.ExecuteReader(sSelect, ref parDb)) {
 
                 while (idr.Read()) {
-                    _ciselnik.Add(GetNullOrData.GetInt32(idr, 0));
+                    _ciselnik.Add((int)GetNullOrData.GetInt32(idr, 0));
                 }
             }
         }
@@ -442,7 +442,7 @@ namespace AlriDor.ZakSpec.DochImportPruchodu
             List<int> retVal = new List<int>();
             using (IDataReader idr = SqlPrikaz.ExecuteReader("select vyr_kod from dch_kody where ident=3 or ident2=3 or ident3=3", null)) {
                 while (idr.Read()) {
-                    retVal.Add(GetNullOrData.GetInt32(idr, 0));
+                    retVal.Add((int)GetNullOrData.GetInt32(idr, 0));
                 }
             }
             return retVal;
@@ -776,7 +776,7 @@ namespace AlriDor.ZakSpec.DochImportPruchodu
                     // Item1 is schval_ne equal to 1, Item2 the model id, and Item3 is true when
                     // def_model is 0; _shouldStartWFDochazka reads Item3 as the decision to start
                     // a request.
-                    Tuple<bool, int, bool> mm = new Tuple<bool, int, bool>(GetNullOrData.GetInt32(idr, 0) == 1, GetNullOrData.GetInt32(idr, 1), GetNullOrData.GetInt32(idr, 2) == 0);
+                    Tuple<bool, int, bool> mm = new Tuple<bool, int, bool>(GetNullOrData.GetInt32(idr, 0) == 1, (int)GetNullOrData.GetInt32(idr, 1), GetNullOrData.GetInt32(idr, 2) == 0);
                     retVal.Add(mm);
                 }
             }
@@ -824,8 +824,8 @@ namespace AlriDor.ZakSpec.DochImportPruchodu
             using (IDataReader idr = SqlPrikaz.ExecuteReader(sSelect, ref parDC)) {
 
                 while (idr.Read()) {
-                    int id = GetNullOrData.GetInt32(idr, 0);
-                    int kod = GetNullOrData.GetInt32(idr, 1);
+                    int id = (int)GetNullOrData.GetInt32(idr, 0);
+                    int kod = (int)GetNullOrData.GetInt32(idr, 1);
                     DateTime cas = GetNullOrData.GetDateTimeFromString15(idr, 2);
                     if (id > 0) {
                         Dch_Casy.DbDelete(id);
@@ -948,7 +948,7 @@ namespace AlriDor.ZakSpec.DochImportPruchodu
             using (IDataReader idr = SqlPrikaz.ExecuteReader(sSelect, parDb)) {
                 while (idr.Read()) {
                     DateTime cas = GetNullOrData.GetDateTimeFromString15(idr, 0);
-                    int kod = GetNullOrData.GetInt32(idr, 1);
+                    int kod = (int)GetNullOrData.GetInt32(idr, 1);
                     // The break is recalculated only for records less than 20 hours back;
                     // otherwise it comes from the model's break length below.
                     if (d.Cas - cas < TimeSpan.FromHours(20)) {
@@ -1085,12 +1085,12 @@ namespace AlriDor.ZakSpec.DochImportPruchodu
             using (IDataReader idr = SqlPrikaz.ExecuteReader(sSelect, p)) {
 
                 while (idr.Read()) {
-                    int den = GetNullOrData.GetInt32(idr, 7);
-                    decimal os_cislo = GetNullOrData.GetDecimal(idr, 0);
+                    int den = (int)GetNullOrData.GetInt32(idr, 7);
+                    decimal os_cislo = (decimal)GetNullOrData.GetDecimal(idr, 0);
                     short cislo_pom = GetNullOrData.GetInt16(idr, 1, -1);
-                    int id_poz = GetNullOrData.GetInt32(idr, 2);
+                    int id_poz = (int)GetNullOrData.GetInt32(idr, 2);
                     DateTime dat_od_baze = GetNullOrData.GetDateTime(idr, 3, new DateTime());
-                    DateTime dat_do_baze = GetNullOrData.GetDateTime(idr, 4);
+                    DateTime dat_do_baze = (DateTime)GetNullOrData.GetDateTime(idr, 4);
                     DateTime cas_pozadavku = GetNullOrData.GetString(idr, 5, "").Replace(":", "").Trim().String17ToDateTime();
                     string typ = GetNullOrData.GetString(idr, 6, "").Trim();
                     if (!Pozadavekdochazka.IsUzavrenaProPozadavky(os_cislo, cislo_pom, dat_od_baze.PrvniDen())) {
@@ -1200,7 +1200,7 @@ namespace AlriDor.ZakSpec.DochImportPruchodu
                                                               " and cas<=@cas_end and cas>=@cas_start " +
                                                               " order by cas desc ", p)) {
                 if (idr.Read()) {
-                    id = GetNullOrData.GetInt32(idr, 0);
+                    id = (int)GetNullOrData.GetInt32(idr, 0);
                     cas = GetNullOrData.GetDateTimeFromString15(idr, 1);
                     idr.Close();
                 }
@@ -1229,7 +1229,7 @@ namespace AlriDor.ZakSpec.DochImportPruchodu
                                                              " and kod<>@kod_odchod " +
                                                              " order by cas asc ", p)) {
                 if (idr.Read()) {
-                    id = GetNullOrData.GetInt32(idr, 0);
+                    id = (int)GetNullOrData.GetInt32(idr, 0);
                     cas = GetNullOrData.GetDateTimeFromString15(idr, 1);
                     idr.Close();
                 }

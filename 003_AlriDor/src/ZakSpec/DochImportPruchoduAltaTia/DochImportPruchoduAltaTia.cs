@@ -105,7 +105,7 @@ public class DochImportPruchoduAltaTia : ASUlohaAbstract
             while (rdr.Read())
             {
                 decimal os_cislo = GetNullOrData.GetDecimal(rdr, 0, 0);
-                DateTime cas = GetNullOrData.GetDateTime(rdr, 1);
+                DateTime cas = (DateTime)GetNullOrData.GetDateTime(rdr, 1);
                 // Seconds are dropped so a pass compares against stored times at minute precision,
                 // for example 08:15:42 becomes 08:15:00.
                 cas = new DateTime(cas.Year, cas.Month, cas.Day, cas.Hour, cas.Minute, 0);

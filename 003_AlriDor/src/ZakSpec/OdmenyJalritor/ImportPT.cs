@@ -461,7 +461,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             //udělal jsem tedy kontrolu, že pokud je to zkompletnění = nahr. vše a spadne to, je to připsané na pamět (je to)
             //v tomto případě ale nezběhne update dle id_poz souboru, který to psal.. takže pouze pro tento soubor udělat vlastní akci, zkompletnění skončí neúspěchem a datum xx nebudou,
             //příští zkompletnění je opraví a vše dolní části si automaticky načtou stav
-            if (fatr.Varianta.CilImportu == CilImportu.Objem)
+            if (fatr.Varianta.CilImportu == CilImportuEnum.PorizovaniOdmen)
                 _zneplatni_predchozi_davku(fatr);
 
             try

@@ -1,5 +1,6 @@
 using AlriDor.Data;
 using AlriDor.Extensions;
+using AlriDor.Obecne;
 using AlriDor.ZakSpec.OdmenyJalritor;
 using System;
 using System.Collections.Generic;

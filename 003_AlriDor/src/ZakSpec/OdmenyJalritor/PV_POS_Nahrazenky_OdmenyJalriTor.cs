@@ -238,8 +238,8 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                        "smluv_pom_uv"
                     }, Obdobi.Value, out hodnoty);
 
-            tarif = hodnoty[0].SafeDecimal();
-            os_hodn = hodnoty[1].SafeDecimal();
+            tarif = (decimal)hodnoty[0].SafeDecimal();
+            os_hodn = (decimal)hodnoty[1].SafeDecimal();
             // Convert.ToDateTime gives DateTime.MinValue for null but throws on DBNull, so a start
             // date is expected.
             datum_nastupu = Convert.ToDateTime(hodnoty[2]);

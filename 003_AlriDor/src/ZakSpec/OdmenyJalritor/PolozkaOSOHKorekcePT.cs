@@ -15,7 +15,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             ObsahHodnoty = ObsahHodnotyPTEnum.CASTKA;
             SecondHeader = SecondHeaderEnum.osoh;
             Typ = TypPolozkyEnum.EDITOVATELNA;
-            NumericValidation = new NumericValidationPT(0, MaxDuvodKorekceOsoh);
+            NumericValidation = new NumericValidationPT((decimal?)0, MaxDuvodKorekceOsoh);
             Sablona = s;
         }
     }

@@ -23,7 +23,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             SecondHeader = sh;
             Typ = TypPolozkyEnum.EDITOVATELNA;
             DuvodValidation = new DuvodValidationPremiePoKorekciPT();
-            NumericValidation = new NumericValidationPT(0, MaxDuvodKorekce);
+            NumericValidation = new NumericValidationPT((decimal?)0, MaxDuvodKorekce);
         }
     }
 }

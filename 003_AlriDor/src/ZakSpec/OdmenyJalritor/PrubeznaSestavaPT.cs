@@ -58,8 +58,8 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             {
                 while (reader.Read())
                 {
-                    decimal os_cislo = GetNullOrData.GetDecimal(reader, 0);
-                    short cislo_pom = GetNullOrData.GetInt16(reader, 1);
+                    decimal os_cislo = (decimal)GetNullOrData.GetDecimal(reader, 0);
+                    short cislo_pom = (short)GetNullOrData.GetInt16(reader, 1);
                     string kmen_str = GetNullOrData.GetString(reader, 16, string.Empty).Trim();
 
                     // Rows the current user has no row-level right to see are skipped before
@@ -69,7 +69,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                         continue;
                     }
 
-                    int faze = GetNullOrData.GetInt32(reader, 5);
+                    int faze = (int)GetNullOrData.GetInt32(reader, 5);
                     string stav = GetNullOrData.GetString(reader, 4, "").Trim();
 
                     // A description for the exact phase and state pair is preferred. If there is
@@ -87,8 +87,8 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                     string prijmeni = GetNullOrData.GetString(reader, 2, string.Empty).Trim();
                     string jmeno = GetNullOrData.GetString(reader, 3, string.Empty).Trim();
                     string adresat = GetNullOrData.GetString(reader, 12);
-                    int id_poz = GetNullOrData.GetInt32(reader, 9);
-                    DateTime cas = GetNullOrData.GetDateTime(reader, 13);
+                    int id_poz = (int)GetNullOrData.GetInt32(reader, 9);
+                    DateTime cas = (DateTime)GetNullOrData.GetDateTime(reader, 13);
                     string cas_s = GetNullOrData.GetString(reader, 14, string.Empty).Trim();
                     string sys_stav = GetNullOrData.GetString(reader, 10, string.Empty).Trim();
                     string sablona = GetNullOrData.GetString(reader, 15, string.Empty).Trim();
@@ -118,7 +118,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
 
                     row["duvod"] = GetNullOrData.GetString(reader, 17, string.Empty).Trim();
 
-                    decimal os_cislo_resitele = GetNullOrData.GetDecimal(reader, 6);
+                    decimal os_cislo_resitele = (decimal)GetNullOrData.GetDecimal(reader, 6);
 
                     // Only a personal number above zero counts as a recorded handler. For zero or
                     // null, both handler columns stay DBNull.

@@ -136,4 +136,22 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
         FilePath,
         Radek,
     }
+
+    /// <summary>
+    /// Typ mzdy poměru (prac_pom.typ_mzdy).
+    /// </summary>
+    public enum TypMzdyEnum
+    {
+        mesicni = 0,
+        casovka = 1,
+    }
+
+    /// <summary>
+    /// Mzdové kódy, pod kterými se položky šablon zapisují do mezd.
+    /// </summary>
+    public enum MzdokodyPTEnum
+    {
+        OSOHFINAL = 175,
+        GARANCEDOPOCET = 340,
+    }
 }

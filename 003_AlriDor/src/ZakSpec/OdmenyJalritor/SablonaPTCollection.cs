@@ -35,6 +35,14 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             return this.FirstOrDefault(aa => aa.NameId == nameId)?.NameIdDb ?? SablonaPT.Create(nameId).NameIdDb;
         }
 
+        /// <summary>
+        /// První položka s tímto názvem v šablonách kolekce.
+        /// </summary>
+        public PolozkaPT FindPolozku(string polozka)
+        {
+            return this.SelectMany(aa => aa.Polozky).FirstOrDefault(aa => aa.NameId == polozka);
+        }
+
         public string GetPopisek(string nameId)
         {
             return this.FirstOrDefault(aa => aa.NameId == nameId)?.Popisek;

@@ -216,7 +216,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                 MzdyZapis = new MzdyZapisPT(330, TypHodnotyZapisMzdyPTEnum.SAZBA),
                 Typ = TypPolozkyEnum.EDITOVATELNA,
                 DuvodValidation = new DuvodValidationPT(true, true),
-                NumericValidation = new NumericValidationPT(0.0M, zakladNoveho)
+                NumericValidation = new NumericValidationPT((decimal?)0.0M, zakladNoveho)
             });
             Polozky.AddRange(new PolozkyMimoOdmenyPT(this));
             Polozky.Add(new PolozkaGaranceDopocetPT(this));

@@ -190,9 +190,9 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             Prac_pom.GetPolozky(os_cislo, cislo_pom, new string[] { "tarif", "zak_uvazek", "hod_uvazek" }, Obdobi.Value, out hodnoty, null);
             // The indexes into hodnoty follow the order of the requested column names: wage,
             // contracted hours, own hours.
-            tarif = hodnoty[0].SafeDecimal();
-            decimal zak_uvazek = hodnoty[1].SafeDecimal();
-            decimal hod_uvazek = hodnoty[2].SafeDecimal();
+            tarif = (decimal)hodnoty[0].SafeDecimal();
+            decimal zak_uvazek = (decimal)hodnoty[1].SafeDecimal();
+            decimal hod_uvazek = (decimal)hodnoty[2].SafeDecimal();
 
             // The check runs only after the payroll values have been read. A rate that fails to
             // parse becomes 0 in the constructor, and both cases stop the whole fill here.

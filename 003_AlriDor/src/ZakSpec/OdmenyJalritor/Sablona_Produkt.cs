@@ -53,7 +53,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                 ObsahHodnoty = ObsahHodnotyPTEnum.CASTKA,
                 SecondHeader = SecondHeaderEnum.produktoveodd,
                 Typ = TypPolozkyEnum.EDITOVATELNA,
-                DuvodValidation = new DuvodValidationPT(cislo: false, duvod: true)
+                DuvodValidation = new DuvodValidationPT(false, true)
             });
             #endregion
             #region premie

@@ -55,7 +55,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                 ObsahHodnoty = ObsahHodnotyPTEnum.CASTKA,
                 SecondHeader = SecondHeaderEnum.projektoveodd,
                 Typ = TypPolozkyEnum.EDITOVATELNA,
-                DuvodValidation = new DuvodValidationPT(cislo: false, duvod: true, povoleneZaporne: false)
+                DuvodValidation = new DuvodValidationPT(false, true)
             });
             #endregion
             #region premie

@@ -217,7 +217,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             {
                 while (dr.Read())
                 {
-                    decimal castka = GetNullOrData.GetDecimal(dr, 0);
+                    decimal castka = (decimal)GetNullOrData.GetDecimal(dr, 0);
                     _updatePolozky(os_cislo, cislo_pom, TableName, castka, "priplatekdoprava");
                 }
             }
@@ -268,8 +268,8 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                 // not a while.
                 if (dr.Read())
                 {
-                    decimal os_cislo = GetNullOrData.GetDecimal(dr, 0);
-                    short cislo_pom = GetNullOrData.GetInt16(dr, 1);
+                    decimal os_cislo = (decimal)GetNullOrData.GetDecimal(dr, 0);
+                    short cislo_pom = (short)GetNullOrData.GetInt16(dr, 1);
                     string prac_str = GetNullOrData.GetString(dr, 2).Trim();
                     decimal? osohfinal = GetNullOrData.GetDecimal(dr, 3);
                     decimal? premie = GetNullOrData.GetDecimal(dr, 4);
