@@ -149,7 +149,11 @@ CREATE TABLE dch_kody (
     evidencni        smallint,
     ext_terminal     varchar(40),
     platnost_do      date,
-    ppd              smallint
+    ppd              smallint,
+    promenna         varchar(20),
+    pripl_dpp        smallint,
+    pripl_cas_celou  smallint,
+    mzdzpm           smallint
 );
 
 -- Absences of requests, rewritten on each state change of the request (Pozadavky.workfl_absence).
@@ -408,4 +412,39 @@ CREATE TABLE insr_osoba (
     datum_zmeny     timestamp,
     stav_konkurzu   varchar(60),
     relevance_vysl  smallint
+);
+
+-- Own entries of the staff calendar (Reminder.ZamKalendar; the scheduler's inserts, edits and deletes).
+CREATE TABLE kalendar_plan (
+    id              integer NOT NULL PRIMARY KEY,
+    os_cislo        numeric(10,0) NOT NULL,
+    cislo_pom       smallint,
+    typ             varchar(20),
+    kod             smallint,
+    predmet         varchar(255),
+    popis           varchar(2000),
+    cas_od          timestamp NOT NULL,
+    cas_do          timestamp NOT NULL,
+    description_id  integer
+);
+
+-- Benefit leave of an employment per period and wage code (Personal.BenefitniVolno): unit 'd' days or 'h' hours.
+CREATE TABLE benefitni_volno (
+    os_cislo         numeric(10,0) NOT NULL,
+    cislo_pom        smallint NOT NULL,
+    datum            date NOT NULL,
+    kod              smallint NOT NULL,
+    nazev            varchar(60),
+    jednotka         char(1),
+    kod_cerpani      smallint,
+    kod_proplaceni   smallint,
+    narok_zakl       numeric(8,2),
+    narok_letos      numeric(8,2),
+    zust_minul       numeric(8,2),
+    cerpana          numeric(8,2),
+    zustatek         numeric(8,2),
+    prizn_naroku     varchar(10),
+    prizn_proplaceni varchar(10),
+    prizn_prevodu    varchar(10),
+    prizn_kontroly   varchar(10)
 );
