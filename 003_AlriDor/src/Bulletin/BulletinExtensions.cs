@@ -113,7 +113,7 @@ namespace AlriDor.Bulletin
                         case Adresat.TypOrgJ.Skupina:
                             // Skupina is matched as text on the comma-separated k_skup_str,
                             // without integer parsing.
-                            cache = cache.Where(c => c.k_skup_str != null && c.k_skup_str.Split(',').Any(k => org_js.Adresats.Contains(k)));
+                            cache = cache.Where(c => c.k_skup_str != null && c.k_skup_str.ToString().Split(',').Any(k => org_js.Adresats.Contains(k)));
                             i++;
                             break;
                         case Adresat.TypOrgJ.Kmen:
@@ -125,7 +125,7 @@ namespace AlriDor.Bulletin
                             // of the inner_only branch.
                             cache = cache.Where(c => (inner_only
                                 ? c.id_podniku != null && c.id_podniku.ToInt().Any(k => org_js.Adresats.ToInt().Contains(k))
-                                : c.id_podniku != null && c.id_podniku.OfType<int?>().Any(k => k.HasValue && org_js.Adresats.ToInt().Contains(k.Value)))
+                                : c.id_podniku != null && c.id_podniku.ToInt().OfType<int?>().Any(k => k.HasValue && org_js.Adresats.ToInt().Contains(k.Value)))
                                 || (c.k_pobocka != null && c.k_pobocka.ToInt().Any(k => org_js.Adresats.ToInt().Contains(k))));
                             i++;
                             break;
@@ -188,7 +188,7 @@ namespace AlriDor.Bulletin
 
             return GetZamestnanci(cache);
         }
-        public static List<decimal> GetOsCisla(this IEnumerable<Adresat> adresats, DateTime? platna_od, DateTime? platna_do)
+        public static List<decimal> GetOsCisla(this IEnumerable<Adresat> adresats, DateTime? platna_od = null, DateTime? platna_do = null)
         {
             // Duplicates are removed; the fallback yields an empty list rather than null.
             return adresats.GetZamestnanci(platna_od, platna_do)?.Select(x => x.os_cislo)?.Distinct()?.ToList() ?? new List<decimal>();
@@ -276,6 +276,21 @@ namespace AlriDor.Bulletin
                 if (int.TryParse(r, out var value)) ret.Add(value);
             });
             return ret;
+        }
+
+        private static List<int> ToInt(this IEnumerable<int?> list)
+        {
+            return list.Where(r => r.HasValue).Select(r => r.Value).ToList();
+        }
+
+        private static List<int> ToInt(this int? value)
+        {
+            return new List<int?> { value }.ToInt();
+        }
+
+        private static List<int> ToInt(this string list)
+        {
+            return list.Split(',').Select(r => r.Trim()).ToInt();
         }
 
         private static List<decimal> ToDecimal(this IEnumerable<string> list)

@@ -19,7 +19,7 @@ namespace AlriDor.LekarskaEvidence
     [DataObject]
     public class LekProhlidky
     {
-        private struct StrLekProhlidka
+        internal struct StrLekProhlidka
         {
             public int druh;
             public string nazev;
@@ -335,7 +335,7 @@ namespace AlriDor.LekarskaEvidence
         /// <param name="osCislo">Zaměstnanec.</param>
         /// <param name="kDatu">Datum.</param>
         /// <returns>Požadované lékařské prohlídky jednotlivého zaměstnance.</returns>
-        private List<StrLekProhlidka> Pozadovane(decimal osCislo, DateTime kDatu)
+        internal List<StrLekProhlidka> Pozadovane(decimal osCislo, DateTime kDatu)
         {
             // Position-based requirements come first, so extra events below compete with them
             // under the same earlier-due-date rule.

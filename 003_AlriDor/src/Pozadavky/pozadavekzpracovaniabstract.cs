@@ -2316,7 +2316,7 @@ namespace AlriDor.Pozadavky
         /// <summary>
         /// Metoda vrací určenou instanci požadavku podle parametru id_poz nebo typ
         /// </summary>
-        public static IPozadavek GenerujInstanciPozadavkuPodleTypu(int id_poz)
+        public static PozadavekZpracovaniAbstract GenerujInstanciPozadavkuPodleTypu(int id_poz)
         {
             return PozadavekZpracovaniAbstract.GenerujInstanciPozadavkuPodleTypu(String.Empty, id_poz);
         }
@@ -2328,7 +2328,7 @@ namespace AlriDor.Pozadavky
         /// <param name="id_poz">Primarni klíč hlavičky požadavku (workfl_hl->'id_poz')</param>
         /// <param name="typ">Požadavek lze vytvořit i podle typu</param>
         /// <returns></returns>
-        public static IPozadavek GenerujInstanciPozadavkuPodleTypu(string typ, int id_poz)
+        public static PozadavekZpracovaniAbstract GenerujInstanciPozadavkuPodleTypu(string typ, int id_poz)
         {
             // Either a type or a positive id must be given. With an id and no type, the type is
             // read from the header.
@@ -2346,7 +2346,7 @@ namespace AlriDor.Pozadavky
             // have a constructor taking the id.
             System.Reflection.Assembly a = System.Reflection.Assembly.Load("Zdroje");
             string url2 = "AlriDor.Pozadavky.Pozadavek" + typ;
-            return (IPozadavek)Activator.CreateInstance(a.GetType(url2), new object[] { id_poz });
+            return (PozadavekZpracovaniAbstract)Activator.CreateInstance(a.GetType(url2), new object[] { id_poz });
         }
 
         public string GetSysStav()
