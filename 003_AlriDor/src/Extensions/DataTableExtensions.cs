@@ -568,5 +568,15 @@ namespace AlriDor.Extensions
 
             return JsonConvert.SerializeObject(table, settings);
         }
+
+        /// <summary>
+        /// Adds a new row to the collection and lets fill set its values.
+        /// </summary>
+        public static DataRow Newrow(this DataRowCollection rows, Action<DataRow> fill)
+        {
+            DataRow row = rows.Add();
+            fill(row);
+            return row;
+        }
     }
 }

@@ -55,23 +55,23 @@ WHERE {SqlPrikaz.WhereInClausule("h.id IN ({0})", ids, 100)}";
             // every requested id has an entry.
             while (reader.Read())
             {
-                int id = GetNullOrData.GetInt32(reader, "id");
+                int id = (int)GetNullOrData.GetInt32(reader, "id");
                 // A NULL date is read as 1900-01-01 so it can be compared against the same
                 // sentinel further down.
                 DateTime ldDatumHodnoceni = GetNullOrData.GetDateTime(reader, "datum_hodnoceni",new DateTime(1900,1,1));
-                short locked = GetNullOrData.GetInt16(reader, "zamknuto");
+                short locked = (short)GetNullOrData.GetInt16(reader, "zamknuto");
                 // The sums are NULL when no matching rows exist. They are read through
                 // GetNullOrData, and the checks below treat them only as "greater than zero".
-                int ldcBodyObdKomp = GetNullOrData.GetInt32(reader, "ldcBodyObdKomp");
-                int ldcBodyObdCil = GetNullOrData.GetInt32(reader, "ldcBodyObdCil");
-                int ldcBodyObdKompS = GetNullOrData.GetInt32(reader, "ldcBodyObdKompS");
-                int ldcBodyObdCilS = GetNullOrData.GetInt32(reader, "ldcBodyObdCilS");
-                int llCountIndKomp = GetNullOrData.GetInt32(reader, "llCountIndKomp");
-                int llCountIndCil = GetNullOrData.GetInt32(reader, "llCountIndCil");
-                int llZaznamu = GetNullOrData.GetInt32(reader, "llZaznamu");
-                int llZaznamu2 = GetNullOrData.GetInt32(reader, "llZaznamu2");
-                int llCountPrenos = GetNullOrData.GetInt32(reader, "llCountPrenos");
-                int llCountSkoleni = GetNullOrData.GetInt32(reader, "llCountSkoleni");
+                int ldcBodyObdKomp = (int)GetNullOrData.GetInt32(reader, "ldcBodyObdKomp");
+                int ldcBodyObdCil = (int)GetNullOrData.GetInt32(reader, "ldcBodyObdCil");
+                int ldcBodyObdKompS = (int)GetNullOrData.GetInt32(reader, "ldcBodyObdKompS");
+                int ldcBodyObdCilS = (int)GetNullOrData.GetInt32(reader, "ldcBodyObdCilS");
+                int llCountIndKomp = (int)GetNullOrData.GetInt32(reader, "llCountIndKomp");
+                int llCountIndCil = (int)GetNullOrData.GetInt32(reader, "llCountIndCil");
+                int llZaznamu = (int)GetNullOrData.GetInt32(reader, "llZaznamu");
+                int llZaznamu2 = (int)GetNullOrData.GetInt32(reader, "llZaznamu2");
+                int llCountPrenos = (int)GetNullOrData.GetInt32(reader, "llCountPrenos");
+                int llCountSkoleni = (int)GetNullOrData.GetInt32(reader, "llCountSkoleni");
                 short lde_doplneno = 0;
                 // The appraisal counts as completed only when it has at least one assessed item
                 // and none of those items is missing its score. For example, 5 items with 0 blank
@@ -282,8 +282,8 @@ FROM hz_akce_plan a
                 reader = SqlPrikaz.ExecuteReader(sql, null);
                 while (reader.Read())
                 {
-                    decimal os_cislo = GetNullOrData.GetDecimal(reader, "os_cislo");
-                    short cislo_pom = GetNullOrData.GetInt16(reader, "cislo_pom");
+                    decimal os_cislo = (decimal)GetNullOrData.GetDecimal(reader, "os_cislo");
+                    short cislo_pom = (short)GetNullOrData.GetInt16(reader, "cislo_pom");
                     // Rows for employees that the current user's row rights do not allow are
                     // skipped. They are never added to the table, so the states below are computed
                     // only for visible rows.
@@ -395,7 +395,7 @@ FROM hz_akce_plan a
                         string nazevSql = "SELECT nazev FROM hz_akce_plan WHERE id = " + dr.GetInt32(dr.GetOrdinal("id_ha"));
                         nr["nazev_akce"] = SqlPrikaz.ExecuteScalarStringPreklad(nazevSql, string.Empty);
                     }
-                    decimal os_cislo = GetNullOrData.GetDecimal(dr, "os_cislo");
+                    decimal os_cislo = (decimal)GetNullOrData.GetDecimal(dr, "os_cislo");
                     nr["zamestnanec"] = Funkce.Pracovnik.CeleJmeno(os_cislo);
                     nr["os_cislo"] = os_cislo;
                     nr["cislo_pom"] = GetNullOrData.GetDbInt32(dr, "cislo_pom");
@@ -421,9 +421,9 @@ FROM hz_akce_plan a
                     nr["datum_do"] = GetNullOrData.GetDbDateTime(dr, "obdobi_do");
                     nr["vyjimka_od"] = GetNullOrData.GetDbDateTime(dr, "vyjimka_od");
                     nr["vyjimka_do"] = GetNullOrData.GetDbDateTime(dr, "vyjimka_do");
-                    decimal hodnotil = GetNullOrData.GetDecimal(dr, dr.GetOrdinal("hodnotil"));
+                    decimal hodnotil = (decimal)GetNullOrData.GetDecimal(dr, dr.GetOrdinal("hodnotil"));
                     nr["hodnotil"] = Funkce.Pracovnik.CeleJmeno(hodnotil);
-                    nr["schvalil"] = Funkce.Pracovnik.CeleJmeno(GetNullOrData.GetDecimal(dr, dr.GetOrdinal("schvalil")));
+                    nr["schvalil"] = Funkce.Pracovnik.CeleJmeno((decimal)GetNullOrData.GetDecimal(dr, dr.GetOrdinal("schvalil")));
                     int? lcnperioda = GetNullOrData.GetInt32(dr, dr.GetOrdinal("perioda"));
                     if (lcnperioda != null)
                         nr["perioda"] = lcnperioda.ToString() + " " + F_String.SkloneniPodleCisla((double)lcnperioda, "měsíc", "měsíce", "měsíců");

@@ -162,7 +162,7 @@ namespace AlriDor.Pozadavky
             {
                 if ((typyWf == null) || (typyWf.IndexOf(pozadavekTyp.ToString()) != -1))
                 {
-                    if (AlriDor.Data.Zakaznik.IsCurrent("DALRANIA"))
+                    if (AlriDor.Zakaznik.IsCurrent("DALRANIA"))
                     {
                         if (pozadavekTyp == PozadavekTyp.plandovol) continue;
                     }
@@ -440,7 +440,7 @@ namespace AlriDor.Pozadavky
             AlriDor.Data.SqlPrikaz.ValueToString(str.Nazev) + "," +
             AlriDor.Data.SqlPrikaz.ValueToString(str.KodOS) + "," +
             AlriDor.Data.SqlPrikaz.ValueToString(sCas) + "," +
-            AlriDor.Data.SqlPrikaz.ValueToString(AlriDor.Data.Globals.OsCisloAktUser) +
+            AlriDor.Data.SqlPrikaz.ValueToString(AlriDor.Globals.OsCisloAktUser) +
             ")", true);
         }
         public static void Insert(Str_workfl_master str_m, List<Str_workfl_faze> str_f, List<Str_workfl_stavy> str_st, Str_workfl_spolecne str_spol)

@@ -402,7 +402,7 @@ namespace AlriDor.Pozadavky {
 					arow["typ"] = AlriDor.Data.GetNullOrData.GetDbString(reader, 2);
 					arow["agenda"] = AlriDor.Data.GetNullOrData.GetDbString(reader, 3, true);
 					arow["verze"] = AlriDor.Data.GetNullOrData.GetDbInt32(reader, 4);
-					DateTime aDatum_od = AlriDor.Data.GetNullOrData.GetDateTime(reader, 5);
+					DateTime aDatum_od = (System.DateTime)AlriDor.Data.GetNullOrData.GetDateTime(reader, 5);
 					arow["datum_od"] = aDatum_od;
 					arow["datum_do"] = AlriDor.Data.GetNullOrData.GetDbDateTime(reader, 6);
 					// The result of this read is not used; the flag is read again on the next
@@ -551,7 +551,7 @@ namespace AlriDor.Pozadavky {
 				parameters.Add(new VelmeZo("id_poz", DbType.Int32, id_pozadavku));
 				using (IDataReader reader = SqlPrikaz.ExecuteReader(sqlstr, ref parameters)) {
 					if (reader.Read()) {
-						datum_od = GetNullOrData.GetDateTime(reader, 0);
+						datum_od = (System.DateTime)GetNullOrData.GetDateTime(reader, 0);
 						datum_do = GetNullOrData.GetDateTime(reader, 1, datum_od);
 					}
 				}

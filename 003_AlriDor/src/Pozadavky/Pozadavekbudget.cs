@@ -81,7 +81,7 @@ namespace AlriDor.Pozadavky
                     row["typ"] = GetNullOrData.GetDbString(objReader, 2);
                     row["agenda"] = GetNullOrData.GetDbString(objReader, 3);
                     row["verze"] = GetNullOrData.GetDbInt32(objReader, 4);
-                    DateTime startDateLimited = GetNullOrData.GetDateTime(objReader, 5);
+                    DateTime startDateLimited = (System.DateTime)GetNullOrData.GetDateTime(objReader, 5);
                     row["datum_od"] = startDateLimited;
                     row["datum_do"] = GetNullOrData.GetDbDateTime(objReader, 6); ;
                     // The half-day column is read and dropped; pul_dne stays empty.
@@ -399,7 +399,7 @@ namespace AlriDor.Pozadavky
                     DateTime prvni_mesic_do = new DateTime(((DateTime)datum_do).Year, ((DateTime)datum_do).Month, 1);
 
                     // The version is read but not used later.
-                    int verze = SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz.ToString());
+                    int verze = (int)SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz.ToString());
                     int new_id = -1;
 
                     ParametryPrikazu parametry = new ParametryPrikazu();
@@ -926,9 +926,9 @@ namespace AlriDor.Pozadavky
             cerpano = 0;
             if (dt != null && dt.Rows.Count > 0)
             {
-                zustatek = dt.Rows[0]["zustatek"].SafeDecimal();
-                cerpano = dt.Rows[0]["cerpano"].SafeDecimal();
-                rezerva = dt.Rows[0]["rezerva"].SafeDecimal();
+                zustatek = (decimal)dt.Rows[0]["zustatek"].SafeDecimal();
+                cerpano = (decimal)dt.Rows[0]["cerpano"].SafeDecimal();
+                rezerva = (decimal)dt.Rows[0]["rezerva"].SafeDecimal();
             }
         }
         /// <summary>
@@ -1960,7 +1960,7 @@ namespace AlriDor.Pozadavky
             // reserved incoming money, so it reports what can safely be spent. Rows with the given
             // guid are excluded so a reservation being rewritten is not counted against itself;
             // rows with a null or empty guid are always counted.
-            return SqlPrikaz.ExecuteScalarCastka("select sum(castka * smer_pohybu) from budgety_pohyby where id_budgetu=" + id_budgetu + " and (rezervace=0 or smer_pohybu=-1)" + " and (guid != '" + (guid ?? "").Replace("'", "''") + "' or guid is null or guid = '')");
+            return (decimal)SqlPrikaz.ExecuteScalarCastka("select sum(castka * smer_pohybu) from budgety_pohyby where id_budgetu=" + id_budgetu + " and (rezervace=0 or smer_pohybu=-1)" + " and (guid != '" + (guid ?? "").Replace("'", "''") + "' or guid is null or guid = '')");
         }
         public static List<string> PravaNaKodyBudgetu(bool proCerpani = false)
         {

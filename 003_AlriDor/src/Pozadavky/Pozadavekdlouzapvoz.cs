@@ -176,7 +176,7 @@ namespace AlriDor.Pozadavky
                     row["vyriz_datum"] = GetNullOrData.GetDbDateTime(reader, 7);
                     row["vyriz_uzivatel"] = Pracovnik.PrijmeniJmeno((decimal)GetNullOrData.GetDecimal(reader, 8));
                     row["vyridit_do"] = GetNullOrData.GetDbDateTime(reader, 9);
-                    int faze = GetNullOrData.GetInt32(reader, 10);
+                    int faze = (int)GetNullOrData.GetInt32(reader, 10);
                     row["faze"] = faze;
                     row["stav"] = stavy.GetStavText(stav, faze);
                     row["obdobi"] = GetNullOrData.GetDbDateTime(reader, 11);

@@ -124,7 +124,7 @@ namespace AlriDor.Pozadavky
                     row["jmeno"] = Pracovnik.OsCisloPrijmeniJmeno(osCisl);
                     string txt = GetNullOrData.GetString(dr, 13, "").Trim();
                     int faze = GetNullOrData.GetInt32(dr, 14, 0);
-                    obdobi = GetNullOrData.GetDateTime(dr, 12);
+                    obdobi = (System.DateTime)GetNullOrData.GetDateTime(dr, 12);
                     row["obdobi"] = obdobi;
                 }
             }
@@ -192,7 +192,7 @@ namespace AlriDor.Pozadavky
             {
                 try
                 {
-                    verze = SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz);
+                    verze = (int)SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz);
                     verze++;
                     long new_id_body = SqlPrikaz.InsertWithSerial("insert into workfl_body (id, id_poz, verze, datum_od, datum_do, vyridit_do, obdobi, datum, zapsal) values({0},"
                              + id_poz + ","

@@ -81,8 +81,8 @@ namespace AlriDor.Pozadavky
                 // process rows. With no row, the returned table has columns but no rows.
                 if (prirReader.Read())
                 {
-                    decimal os_cislo = GetNullOrData.GetDecimal(prirReader, 1);
-                    DateTime obdobi = GetNullOrData.GetDateTime(prirReader, 5);
+                    decimal os_cislo = (decimal)GetNullOrData.GetDecimal(prirReader, 1);
+                    DateTime obdobi = (System.DateTime)GetNullOrData.GetDateTime(prirReader, 5);
                     var row = tabVysled.Rows.Add();
                     row["id_poz"] = GetNullOrData.GetDbInt32(prirReader, 0);
                     row["os_cislo"] = os_cislo;
@@ -121,7 +121,7 @@ namespace AlriDor.Pozadavky
                     row["fond_delka"] = fond_delka;
                     row["fond_cas"] = Cas_na_min.GetCas(fond_delka);
                     row["fond_dny"] = Convert.ToString(Convert.ToDecimal(fond.Rows[0]["prac"]) + Convert.ToDecimal(fond.Rows[0]["svat"]));
-                    int faze = GetNullOrData.GetInt32(prirReader, 12);
+                    int faze = (int)GetNullOrData.GetInt32(prirReader, 12);
                     row["faze"] = faze;
                     row["stav"] = workFlStavy.GetStavText(GetNullOrData.GetString(prirReader, 8), faze);
                 }
@@ -198,7 +198,7 @@ namespace AlriDor.Pozadavky
             {
                 if (reader.Read())
                 {
-                    id_poz = GetNullOrData.GetInt32(reader, 0);
+                    id_poz = (int)GetNullOrData.GetInt32(reader, 0);
                     // The reader is closed before the update so the same connection can run the
                     // next command.
                     reader.Close();
@@ -1045,7 +1045,7 @@ namespace AlriDor.Pozadavky
                     Dochazka.D4.DochazkaD4 dochazkaD4 = new Dochazka.D4.DochazkaD4(hl.os_cislo, hl.cislo_pom.Value, body.obdobi);
                     // For one client three extra codes are watched in addition to the default
                     // ones.
-                    if (AlriDor.Obecne.Zakaznik.IsCurrent("ELTAVEL_GROUP"))
+                    if (AlriDor.Zakaznik.IsCurrent("ELTAVEL_GROUP"))
                     {
                         dochazkaD4.SledovaneKody.Add(521);
                         dochazkaD4.SledovaneKody.Add(525);

@@ -47,8 +47,8 @@ namespace AlriDor.Pozadavky
         /// </summary>
         public static bool ExtraTypy(int index)
         {
-            if (AlriDor.Obecne.Zakaznik.IsCurrent("BLANKYT") ||
-                AlriDor.Obecne.Zakaznik.IsCurrent("ALRIDOR") ||
+            if (AlriDor.Zakaznik.IsCurrent("BLANKYT") ||
+                AlriDor.Zakaznik.IsCurrent("ALRIDOR") ||
                 Globals.RAActive("BOARDING"))
                 return true;
             return false;

@@ -821,7 +821,7 @@ namespace AlriDor.Pozadavky
                         if (cislo_p > -1)
                             cislo_pom = cislo_p;
                     }
-                    id_poz = Pozadavek.PozadavekZpracovaniAbstract.Workfl_hl_insert("dovol", os_cislo, cislo_pom, "workfl_body", ref typ_pozadavku, ref verze);
+                    id_poz = PozadavekZpracovaniAbstract.Workfl_hl_insert("dovol", os_cislo, cislo_pom, "workfl_body", ref typ_pozadavku, ref verze);
                     //
                     if (poznamka != null)
                         poznamka = StringExtensions.Left(poznamka, 999);
@@ -836,7 +836,7 @@ namespace AlriDor.Pozadavky
                     if (!String.IsNullOrEmpty(novy_stav))
                         stav = novy_stav;
                     //
-                    Pozadavek.WorkflowProces.KrokProcesu(id_poz, stav, adresat, duvod, "");
+                    WorkflowProces.KrokProcesu(id_poz, stav, adresat, duvod, "");
                     //
                     SqlPrikaz.Commit();
                 }
@@ -862,7 +862,7 @@ namespace AlriDor.Pozadavky
             String novy_stav,
             String duvod)
 		{
-            Decimal os_cislo = Pozadavek.PozadavekZpracovaniAbstract.VydavatelProNovyPoz();
+            Decimal os_cislo = PozadavekZpracovaniAbstract.VydavatelProNovyPoz();
             Insert(ref id_poz, os_cislo, cislo_pom, pul_dne, zbytek_hodin, datum_od, datum_do, poznamka, vyridit_do, adresat, novy_stav, duvod);
 		}
  
@@ -1373,7 +1373,7 @@ namespace AlriDor.Pozadavky
                 wa.doba = System.Convert.ToInt32(Math.Round(wa.hodiny * 60, 0));
                 wa.stav = poz.ProcesStav.stav;
                 wa.sys_stav = poz.ProcesStav.sys_stav;
-                wa.popis = Pozadavek.WorkflowProces.GetStavText(poz.Hlavicka.id_poz, wa.stav, poz.ProcesStav.faze);
+                wa.popis = WorkflowProces.GetStavText(poz.Hlavicka.id_poz, wa.stav, poz.ProcesStav.faze);
                 wa.workfl_proc_id = poz.ProcesStav.id;
                 lwa.Add(wa);
             }

@@ -171,7 +171,7 @@ namespace AlriDor.Pozadavky
                   sys_stav = GetNullOrData.GetString(re, 1);
                   adresat = GetNullOrData.GetString(re, 2);
                   oznam = GetNullOrData.GetString(re, 3);
-                  faze = GetNullOrData.GetInt16(re, 4);
+                  faze = (short)GetNullOrData.GetInt16(re, 4);
               }
           // An empty stav means no live process row was found, and the else branch throws.
           if (!string.IsNullOrEmpty(stav))

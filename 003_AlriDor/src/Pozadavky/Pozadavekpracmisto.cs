@@ -51,7 +51,7 @@ namespace AlriDor.Pozadavky
         {
             // Created before reading so GetStavText can turn the raw state and phase into display
             // text.
-            _stav = new WorkflowStavy(id_pozadavku, boolIDagendy: false);
+            _stav = new WorkflowStavy(id_pozadavku, id_je_master: false);
 
             DataTable dt = new DataTable();
             dt.Columns.Add("id_poz", typeof(int));
@@ -150,7 +150,7 @@ namespace AlriDor.Pozadavky
                                     values({0}, @id_poz, @verze, @vyridit_do, @obdobi, @datum, @zapsal)";
                     var pars = new ParametryPrikazu() {
                         new AlriDor.Data.VelmeZo("id_poz", id_poz),
-                        new AlriDor.Data.VelmeZo("verze", 1, 1, dbType: DbType.Int16),
+                        new AlriDor.Data.VelmeZo("verze", 1, 1, typ: DbType.Int16),
                         new AlriDor.Data.VelmeZo("vyridit_do", vyridit_do),
                         new AlriDor.Data.VelmeZo("obdobi", DateTime.Now.Date.PrvniDen()),
                         new AlriDor.Data.VelmeZo("datum", DateTime.Now.Date),
@@ -177,7 +177,7 @@ namespace AlriDor.Pozadavky
                     
                     // Stores the position id against the request as well, so Delete, the e-mail
                     // text and zapsat can find it later without querying prac_mist by request.
-                    workfl_hodnoty.Save(id_poz, "id_pracmist", id_pracmist, bCislaJakoDecimal: true);
+                    workfl_hodnoty.Save(id_poz, "id_pracmist", (decimal)id_pracmist);
 
                     SqlPrikaz.Commit();
                 } catch {
@@ -230,7 +230,7 @@ namespace AlriDor.Pozadavky
         /// <returns></returns>
         public DataTable NavrhyMist()
         {
-            var s = PracMista.SeznamPMall(Globals.OsCisloAktUser, null, bJenNavrhy:true);
+            var s = PracMista.SeznamPMall(Globals.OsCisloAktUser, null, navrh: true);
 
             var r = new PozadavekSeznam();
             // Loads requests of type "pracmisto" in phases n, r and o across the full date range.
@@ -275,7 +275,7 @@ namespace AlriDor.Pozadavky
                 // Odvazbím případně navázanou položku v číselníku pracovních míst
                 const string SQL_update = @"UPDATE prac_mist SET id_pozadavku = @id_poz WHERE id_pracmist = @id_pracmist";
                 var par = new ParametryPrikazu() {
-                    new VelmeZo("id_poz", null, dbType: DbType.Int32),
+                    new VelmeZo("id_poz", null, typ: DbType.Int32),
                     new VelmeZo("id_pracmist", id_pracmist.Value),
                 };
                 SqlPrikaz.ExecuteNonQuery(SQL_update, ref par, true);

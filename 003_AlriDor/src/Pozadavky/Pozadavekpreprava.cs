@@ -219,7 +219,7 @@ namespace AlriDor.Pozadavky
             {
                 // The next version is max+1. Insert always starts at 1, and the first row written
                 // gives max 1, so the first update writes version 2.
-                verze = SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz.ToString()); verze++;
+                verze = (int)SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz.ToString()); verze++;
             }
 
             string q = "insert into workfl_body (id, id_poz, verze, popis2, datum_od, datum_do, vyridit_do, obdobi, datum, zapsal) VALUES({0}, @id_poz, @verze, @popis2, @datum_od, @datum_do, @vyridit_do, @obdobi, @datum, @zapsal)";

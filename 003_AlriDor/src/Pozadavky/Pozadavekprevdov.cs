@@ -215,7 +215,7 @@ namespace AlriDor.Pozadavky
                 {
                     // The version is computed inside the transaction, then all other versions are
                     // archived so the new row is the only live one.
-                    verze = SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz.ToString()); verze++;
+                    verze = (int)SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz.ToString()); verze++;
 
                     int id_new = UlozObsah(id_poz, verze, duvod, vyridit_do, Globals.AktObdobi, Globals.AktObdobi.PosledniDenRoku());
 

@@ -95,7 +95,7 @@ namespace AlriDor.Pozadavky
                     row["verze"] = GetNullOrData.GetDbInt32(dr, 4);
                     // faze is read before stav because GetStavText needs it to produce the state
                     // text.
-                    int faze = GetNullOrData.GetInt32(dr, 11);
+                    int faze = (int)GetNullOrData.GetInt32(dr, 11);
                     // obdobi is stored as January 1 of the declaration year, so only its Year is
                     // shown.
                     DateTime obdobi = GetNullOrData.GetDateTime(dr, 5, default(DateTime));
@@ -222,7 +222,7 @@ namespace AlriDor.Pozadavky
                     // Reading max(verze) and inserting the next version happen in one transaction,
                     // so the archive update below sees the new row. Example: versions 1 and 2
                     // exist, so 3 is inserted and 1 and 2 are archived.
-                    verze = SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz);
+                    verze = (int)SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz);
                     verze++;
                     long id = SqlPrikaz.InsertWithSerial("insert into workfl_body (id, id_poz, verze, datum_od,  vyridit_do, obdobi, datum,  zapsal) values({0},"
                         + id_poz.ToString() + ","

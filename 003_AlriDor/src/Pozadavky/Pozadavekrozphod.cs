@@ -380,12 +380,12 @@ namespace AlriDor.Pozadavky
             {
                 while (reader.Read())
                 {
-                    int id_poz = AlriDor.Data.GetNullOrData.GetInt32(reader, 0);
+                    int id_poz = (int)AlriDor.Data.GetNullOrData.GetInt32(reader, 0);
                     DateTime from = AlriDor.Data.GetNullOrData.GetDateTime(reader, 1, new DateTime());
                     DateTime to = AlriDor.Data.GetNullOrData.GetDateTime(reader, 2, new DateTime());
                     _testujDatumy(from, to);
 
-                    int faze = AlriDor.Data.GetNullOrData.GetInt32(reader, 3);
+                    int faze = (int)AlriDor.Data.GetNullOrData.GetInt32(reader, 3);
                     // The state text is looked up with a fixed workflow id and the trimmed state
                     // code.
                     string stav = workfl_stavy.GetStavText(44, faze, AlriDor.Data.GetNullOrData.GetString(reader, 4, "").Trim());

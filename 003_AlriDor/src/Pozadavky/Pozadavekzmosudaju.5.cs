@@ -56,7 +56,7 @@ namespace AlriDor.Pozadavky
                         string colupdate = "";
 
                         {//datum_nastupu 
-                            var b = GetDateTime(prm[0]["datum_nastupu"]);
+                            var b = GetNullOrData.GetDateTime(prm[0]["datum_nastupu"]);
                             string t = "";
                             if (b != item.datum_nastupu)
                             {
@@ -69,7 +69,7 @@ namespace AlriDor.Pozadavky
                             }
                         }
                         { //datum_ukonc 
-                            var b =  GetDateTime(prm[0]["datum_ukonc"]);
+                            var b =  GetNullOrData.GetDateTime(prm[0]["datum_ukonc"]);
                             string t = "";
                             if (b != item.datum_ukonc)
                             {
@@ -82,7 +82,7 @@ namespace AlriDor.Pozadavky
                             }
                         }
                         { //naz_org 
-                            var b = GetString(prm[0]["naz_org"]);
+                            var b = GetNullOrData.GetString(prm[0]["naz_org"]);
                             string t = "";
                             // Passing true makes null and empty compare as equal, so clearing a
                             // field that was already empty does not produce an update.
@@ -97,7 +97,7 @@ namespace AlriDor.Pozadavky
                             }
                         }
                         { //pozice 
-                            var b = GetString(prm[0]["pozice"]);
+                            var b = GetNullOrData.GetString(prm[0]["pozice"]);
                             string t = "";
                             if (!b.NullOrEmptyEquals(item.pozice, true, StringComparison.Ordinal))
                             {
@@ -110,7 +110,7 @@ namespace AlriDor.Pozadavky
                             }
                         }
                         { //duvod 
-                            var b = GetString(prm[0]["duvod"]);
+                            var b = GetNullOrData.GetString(prm[0]["duvod"]);
                             string t = "";
                             if (!b.NullOrEmptyEquals(item.duvod, true, StringComparison.Ordinal))
                             {
@@ -123,7 +123,7 @@ namespace AlriDor.Pozadavky
                             }
                         }
                         { //obor 
-                            var b = GetInt32(prm[0]["obor"]);
+                            var b = GetNullOrData.GetInt32(prm[0]["obor"]);
                             string t = "";
                             if (b != item.obor)
                             {
@@ -137,7 +137,7 @@ namespace AlriDor.Pozadavky
                         }
                         
                         { //pocet_podriz 
-                            var b = GetInt32(prm[0]["pocet_podriz"]);
+                            var b = GetNullOrData.GetInt32(prm[0]["pocet_podriz"]);
                             string t = "";
                             if (b != item.pocet_podriz)
                             {
@@ -150,7 +150,7 @@ namespace AlriDor.Pozadavky
                             }
                         }
                         { //popis 
-                            var b = GetString(prm[0]["popis"]);
+                            var b = GetNullOrData.GetString(prm[0]["popis"]);
                             string t = "";
                             if (!b.NullOrEmptyEquals(item.popis, true, StringComparison.Ordinal))
                             {
@@ -233,8 +233,8 @@ namespace AlriDor.Pozadavky
             DataRow dr = dt.Rows[0];
             {//duchod
                 var b = "";
-                string t = GetString(dr["druh_duchodu"]) ?? "";
-                string d = GetString(dr["platce_duchodu"]) ?? "";
+                string t = GetNullOrData.GetString(dr["druh_duchodu"]) ?? "";
+                string d = GetNullOrData.GetString(dr["platce_duchodu"]) ?? "";
                 // Payer and kind are compared as one joined string, e.g. payer "A" and kind "B"
                 // give "AB", and that joined value is what gets written to druh_duchodu.
                 t = d + t;
@@ -264,7 +264,7 @@ namespace AlriDor.Pozadavky
                     b += q + ",";
                 }
 
-                var s = GetDateTime(dr["duchod_od"]);
+                var s = GetNullOrData.GetDateTime(dr["duchod_od"]);
                 q = "";
                 if (s != po.duchod_od)
                 {
@@ -609,25 +609,25 @@ namespace AlriDor.Pozadavky
                 {
                     Pozadavekzmosudaju.StrVzdelani st = new Pozadavekzmosudaju.StrVzdelani();
                     {
-                        st.stupen = GetString(sqlreader, 1, true);
-                        st.obor = GetString(sqlreader, 2, true);
-                        string iv = GetString(sqlreader, 3, true);
+                        st.stupen = GetNullOrData.GetString(sqlreader, 1, true);
+                        st.obor = GetNullOrData.GetString(sqlreader, 2, true);
+                        string iv = GetNullOrData.GetString(sqlreader, 3, true);
                         if (iv == null)
                         {
                             iv = "";
                         }
                         // Stored as "a" or "n"; any other value, null included, reads as false.
                         st.ved_kval = iv.Trim().ToLower() == "a" ? true : false;
-                        st.druh_zkousky = GetString(sqlreader, 4, true);
-                        st.rok_ukonc = GetInt32(sqlreader, 5);
-                        st.titul = GetString(sqlreader, 6, true);
-                        st.skola = GetString(sqlreader, 7, true);
-                        st.zamereni = GetString(sqlreader, 8, true);
-                        st.id_vzdelani = GetInt32(sqlreader, 9);
-                        st.kod_oboru_trex = GetString(sqlreader, 10, true);
+                        st.druh_zkousky = GetNullOrData.GetString(sqlreader, 4, true);
+                        st.rok_ukonc = GetNullOrData.GetInt32(sqlreader, 5);
+                        st.titul = GetNullOrData.GetString(sqlreader, 6, true);
+                        st.skola = GetNullOrData.GetString(sqlreader, 7, true);
+                        st.zamereni = GetNullOrData.GetString(sqlreader, 8, true);
+                        st.id_vzdelani = GetNullOrData.GetInt32(sqlreader, 9);
+                        st.kod_oboru_trex = GetNullOrData.GetString(sqlreader, 10, true);
                         // A null decimal1 reads as 0, so rows written without the flag count as
                         // not deleted.
-                        st.smazano = GetDecimal(sqlreader, 11, 0) == 1;
+                        st.smazano = GetNullOrData.GetDecimal(sqlreader, 11, 0) == 1;
                     }
                     lst.Add(st);
                 }
@@ -707,10 +707,10 @@ namespace AlriDor.Pozadavky
                     Pozadavekzmosudaju.StrJazyky st = new Pozadavekzmosudaju.StrJazyky();
                     {
                         
-                        st.jazyk = GetString(sqlreader, 0, true);
-                        st.stupen = GetString(sqlreader, 1, true);
-                        st.druh_zkousky = GetString(sqlreader, 2, true);
-                        st.id_jaz_znal = GetInt32(sqlreader, 3);
+                        st.jazyk = GetNullOrData.GetString(sqlreader, 0, true);
+                        st.stupen = GetNullOrData.GetString(sqlreader, 1, true);
+                        st.druh_zkousky = GetNullOrData.GetString(sqlreader, 2, true);
+                        st.id_jaz_znal = GetNullOrData.GetInt32(sqlreader, 3);
                     }
                     lst.Add(st);
                 }
@@ -774,19 +774,19 @@ namespace AlriDor.Pozadavky
                     Pozadavekzmosudaju.StrPrubehZam st = new Pozadavekzmosudaju.StrPrubehZam();
                     {
 
-                        st.naz_org = GetString(sqlreader, 0, true);
-                        st.pozice = GetString(sqlreader, 1, true);
-                        st.datum_nastupu = GetDateTime(sqlreader, 2);
-                        st.datum_ukonc = GetDateTime(sqlreader, 3);
-                        st.duvod = GetString(sqlreader, 4, true);
+                        st.naz_org = GetNullOrData.GetString(sqlreader, 0, true);
+                        st.pozice = GetNullOrData.GetString(sqlreader, 1, true);
+                        st.datum_nastupu = GetNullOrData.GetDateTime(sqlreader, 2);
+                        st.datum_ukonc = GetNullOrData.GetDateTime(sqlreader, 3);
+                        st.duvod = GetNullOrData.GetString(sqlreader, 4, true);
                         // A null id reads as 0, which ZapisPrubehZam treats as a new row to
                         // insert.
-                        st.id = GetInt32(sqlreader, 5,0);
-                        st.obor =  GetInt32(sqlreader, 6);
-                        st.pocet_podriz = (int?)GetDecimal(sqlreader, 7);
-                        st.popis = GetString(sqlreader, 8, true);
+                        st.id = GetNullOrData.GetInt32(sqlreader, 5,0);
+                        st.obor =  GetNullOrData.GetInt32(sqlreader, 6);
+                        st.pocet_podriz = (int?)GetNullOrData.GetDecimal(sqlreader, 7);
+                        st.popis = GetNullOrData.GetString(sqlreader, 8, true);
                         // Only the value 1 marks the row as deleted; null reads as 0.
-                        st.smazano = GetDecimal(sqlreader, 9,0) == 1;
+                        st.smazano = GetNullOrData.GetDecimal(sqlreader, 9,0) == 1;
                     }
                     lst.Add(st);
                     

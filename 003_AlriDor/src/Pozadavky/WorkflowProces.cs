@@ -52,7 +52,7 @@ namespace AlriDor.Pozadavky
         /// Convenience overload: it sets no explicit resolver, writer or time and always sends
         /// mail.
         /// </summary>
-        public static Boolean KrokProcesu(int id_poz, string as_stav, decimal adc_adresat, string as_duvod, string as_adresat = "")
+        public static Boolean KrokProcesu(int id_poz, string as_stav, decimal adc_adresat = 0, string as_duvod = "", string as_adresat = "")
         {
             return KrokProcesu(id_poz, as_stav, adc_adresat, as_duvod, as_adresat, null, null, null, null, true);
         }

@@ -26,7 +26,7 @@ namespace AlriDor.Pozadavky
         /// With id_je_master false, id is read as a workfl_hl record and its id_master is used;
         /// with true, id is taken as the master id directly.
         /// </summary>
-        public WorkflowStavy(int id, bool id_je_master)
+        public WorkflowStavy(int id, bool id_je_master = false)
         {
             workfl_stavy ws = null;
 

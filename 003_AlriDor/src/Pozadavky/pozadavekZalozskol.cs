@@ -384,7 +384,7 @@ namespace AlriDor.Pozadavky
                 int? proc_rada = null;
                 id_poz = Workfl_hl_insert("zalozskol", "workfl_body", ref stav, ref proc_rada);
 
-                DateTime obdobi = AlriDor.Obecne.Globals.AktObdobi;
+                DateTime obdobi = AlriDor.Globals.AktObdobi;
                 // The period is the deadline when one is given, otherwise the current global
                 // period.
                 if (vyridit_do != null)
@@ -404,7 +404,7 @@ namespace AlriDor.Pozadavky
                     new VelmeZo("id_vazba", DbType.Int32, cislo_akce.TryParse<int?>()),
                     new VelmeZo("obdobi", DbType.Date, obdobi),
                     new VelmeZo("datum", DbType.Date, DateTime.Today),
-                    new VelmeZo("zapsal", DbType.Decimal, AlriDor.Obecne.Globals.OsCisloAktUser)
+                    new VelmeZo("zapsal", DbType.Decimal, AlriDor.Globals.OsCisloAktUser)
                 };
                 SqlPrikaz.InsertWithSerial(sqlWorkflBody, "workfl_body", "id", ref parametry);
 
@@ -476,7 +476,7 @@ namespace AlriDor.Pozadavky
                     // update v tabulce workfl_body
                     verze = SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz.ToString(), 0);
                     verze++;
-                    DateTime obdobi = AlriDor.Obecne.Globals.AktObdobi;
+                    DateTime obdobi = AlriDor.Globals.AktObdobi;
                     if (vyridit_do != null)
                     {
                         obdobi = vyridit_do.Value;
@@ -493,7 +493,7 @@ namespace AlriDor.Pozadavky
                         new VelmeZo("id_vazba", DbType.Int32, cislo_akce.TryParse<int?>()),
                         new VelmeZo("obdobi", DbType.Date, obdobi),
                         new VelmeZo("datum", DbType.Date, DateTime.Today),
-                        new VelmeZo("zapsal", DbType.Decimal, AlriDor.Obecne.Globals.OsCisloAktUser)
+                        new VelmeZo("zapsal", DbType.Decimal, AlriDor.Globals.OsCisloAktUser)
                     };
                     int idLastWorkflBody = SqlPrikaz.InsertWithSerial(sqlWorkflBody, "workfl_body", "id", ref parametry);
                     ParametryPrikazu parametryArchiv = new ParametryPrikazu()

@@ -230,12 +230,12 @@ namespace AlriDor.Pozadavky
                     // rows exist, the rest are ignored. When no row matches, the table is returned
                     // with its columns and no rows.
                     if (rd.Read()) {
-                        decimal cislo_os = GetNullOrData.GetDecimal(rd, 1); // je povinne
+                        decimal cislo_os = (decimal)GetNullOrData.GetDecimal(rd, 1); // je povinne
                         // The row is added to the table before it is filled, so values are set
                         // directly on the row that is returned.
                         DataRow newRow = dt.Rows.Add();
 
-                        int id = GetNullOrData.GetInt32(rd, 0);
+                        int id = (int)GetNullOrData.GetInt32(rd, 0);
                         newRow["id_poz"] = id;
                         newRow["os_cislo"] = cislo_os;
                         newRow["jmeno"] = Pracovnik.PrijmeniJmeno(cislo_os);
@@ -244,7 +244,7 @@ namespace AlriDor.Pozadavky
                         newRow["agenda"] = GetNullOrData.GetDbString(rd, 3);
                         newRow["verze"] = GetNullOrData.GetDbInt32(rd, 4);
                         newRow["datum"] = GetNullOrData.GetDbDateTime(rd, 5);
-                        int faze = GetNullOrData.GetInt32(rd, 10);
+                        int faze = (int)GetNullOrData.GetInt32(rd, 10);
                         newRow["faze"] = faze;
                         newRow["stav"] = _stav.GetStavText(GetNullOrData.GetString(rd, 6), faze);
                         newRow["vyriz_datum"] = GetNullOrData.GetDbDateTime(rd, 7);

@@ -254,7 +254,7 @@ namespace AlriDor.Pozadavky
 			parametry.Add(new VelmeZo("popis", System.Data.DbType.String, s.popis));
 			parametry.Add(new VelmeZo("id_sablony", System.Data.DbType.Int32, s.id_sablony));
 			parametry.Add(new VelmeZo("cas", System.Data.DbType.String, cas));
-			parametry.Add(new VelmeZo("zapsal", System.Data.DbType.String, AlriDor.Data.Globals.OsCisloAktUser));
+			parametry.Add(new VelmeZo("zapsal", System.Data.DbType.String, AlriDor.Globals.OsCisloAktUser));
 			AlriDor.Data.SqlPrikaz.ExecuteNonQuery("insert into workfl_faze (id_master, faze, popis, id_sablony, cas, zapsal) values (@id_master, @faze, @popis, @id_sablony, @cas, @zapsal)", true, parametry);
 			string adresat = _ValuesToString(s.id_master, s.ui_adresat);
 			string spravce = _ValuesToString(s.id_master, s.ui_spravce);

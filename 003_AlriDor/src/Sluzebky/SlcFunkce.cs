@@ -805,7 +805,7 @@ namespace AlriDor.Sluzebky
 
                 if (lb_na_b_hm)
                 {
-                    spz_uzivatel = SlcVozidla.SoukromyUzivatel(spz, null);
+                    spz_uzivatel = (decimal)SlcVozidla.SoukromyUzivatel(spz, null);
                     lb_run = (spz_uzivatel == ld_os_cislo);
                 } 
             }

@@ -208,7 +208,7 @@ namespace AlriDor.Sluzebky
                 // Only a null code triggers the default from the expense kind, and only for
                 // home-currency expenses. Passing an empty string means no VAT at all, and a
                 // foreign expense gets VAT only if a code is passed in.
-                if (dphKod == null && vydaj_mena == AlriDor.Data.Globals.KodMeny)
+                if (dphKod == null && vydaj_mena == AlriDor.Globals.KodMeny)
                 {
                     dphKod = SlcCisCn.DPHKod(druh);
                 }

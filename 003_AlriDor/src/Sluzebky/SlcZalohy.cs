@@ -411,7 +411,7 @@ namespace AlriDor.Sluzebky {
 						}
 						else
 						{
-							suma += AlriDor.Funkce.TCastka.MenaPrevod(castka, mena, Globals.KodMeny, kurz_ke_dni);
+							suma += AlriDor.TCastka.MenaPrevod(castka, mena, Globals.KodMeny, kurz_ke_dni);
 						}
 					}
 					r.Close();

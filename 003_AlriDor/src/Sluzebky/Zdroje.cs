@@ -197,24 +197,24 @@ namespace AlriDor.Sluzebky
                 while (dr.Read())
                 {
                     SazbyStravnehoTuzemskoItem it = new SazbyStravnehoTuzemskoItem();
-                    it.platnost_od = GetNullOrData.GetDateTime(dr, 0);
-                    it.sazba1_min = GetNullOrData.GetDecimal(dr, 1);
-                    it.sazba1_max = GetNullOrData.GetDecimal(dr, 2);
-                    it.sazba1 = GetNullOrData.GetDecimal(dr, 3);
+                    it.platnost_od = (System.DateTime)GetNullOrData.GetDateTime(dr, 0);
+                    it.sazba1_min = (decimal)GetNullOrData.GetDecimal(dr, 1);
+                    it.sazba1_max = (decimal)GetNullOrData.GetDecimal(dr, 2);
+                    it.sazba1 = (decimal)GetNullOrData.GetDecimal(dr, 3);
                     it.kraceni1s = GetNullOrData.GetInt32(dr, 4, 0);
                     it.kraceni1 = GetNullOrData.GetInt32(dr, 5, 0);
                     it.kraceni1v = GetNullOrData.GetInt32(dr, 6, 0);
 
-                    it.sazba2_min = GetNullOrData.GetDecimal(dr, 7);
-                    it.sazba2_max = GetNullOrData.GetDecimal(dr, 8);
-                    it.sazba2 = GetNullOrData.GetDecimal(dr, 9);
+                    it.sazba2_min = (decimal)GetNullOrData.GetDecimal(dr, 7);
+                    it.sazba2_max = (decimal)GetNullOrData.GetDecimal(dr, 8);
+                    it.sazba2 = (decimal)GetNullOrData.GetDecimal(dr, 9);
                     it.kraceni2s = GetNullOrData.GetInt32(dr, 10, 0);
                     it.kraceni2 = GetNullOrData.GetInt32(dr, 11, 0);
                     it.kraceni2v = GetNullOrData.GetInt32(dr, 12, 0);
 
-                    it.sazba3_min = GetNullOrData.GetDecimal(dr, 13);
-                    it.sazba3_max = GetNullOrData.GetDecimal(dr, 14);
-                    it.sazba3 = GetNullOrData.GetDecimal(dr, 15);
+                    it.sazba3_min = (decimal)GetNullOrData.GetDecimal(dr, 13);
+                    it.sazba3_max = (decimal)GetNullOrData.GetDecimal(dr, 14);
+                    it.sazba3 = (decimal)GetNullOrData.GetDecimal(dr, 15);
                     it.kraceni3s = GetNullOrData.GetInt32(dr, 16, 0);
                     it.kraceni3 = GetNullOrData.GetInt32(dr, 17, 0);
                     it.kraceni3v = GetNullOrData.GetInt32(dr, 18, 0);
@@ -424,10 +424,10 @@ namespace AlriDor.Sluzebky
                 while (dr.Read())
                 {
                     SazbyStravnehoZahraniciItem it = new SazbyStravnehoZahraniciItem();
-                    it.platnost_od = GetNullOrData.GetDateTime(dr, 0);
+                    it.platnost_od = (System.DateTime)GetNullOrData.GetDateTime(dr, 0);
                     it.zeme = GetNullOrData.GetString(dr, 1);
-                    it.sazbazak = GetNullOrData.GetDecimal(dr, 2);
-                    it.sazba = GetNullOrData.GetDecimal(dr, 3);
+                    it.sazbazak = (decimal)GetNullOrData.GetDecimal(dr, 2);
+                    it.sazba = (decimal)GetNullOrData.GetDecimal(dr, 3);
                     it.mena = GetNullOrData.GetString(dr, 4);
                     it.kapesne = GetNullOrData.GetDecimal(dr, 5);
                     it.id_podniku = GetNullOrData.GetInt32(dr, 6, 0);
