@@ -428,7 +428,7 @@ namespace AlriDor.Bulletin {
                 cache = SqlPrikaz.ExecuteCommand(@"SELECT z.os_cislo, z.jmeno, z.prijmeni, z.titul, z.titul_za, pp.posledni_prihl, z.datum_nastupu AS k_datum_nastupu, p.datum_nastupu AS p_datum_nastupu, z.datum_vystupu, p.datum_ukonc, p.id_pracmist, z.kmen_str, p.prac_str, ks.cis_divize AS k_cis_divize, ps.cis_divize AS p_cis_divize, ks.skup_str AS k_skup_str, ps.skup_str AS p_skup_str, ks.pobocka AS k_pobocka, ps.pobocka AS p_pobocka, z.id_podniku FROM pracovnici z LEFT OUTER JOIN prac_pom p ON p.os_cislo = z.os_cislo LEFT OUTER JOIN stred ks ON ks.str = z.kmen_str LEFT OUTER JOIN stred ps ON ps.str = p.prac_str LEFT OUTER JOIN ( SELECT p.hodnota AS os_cislo, MAX(a.dat_prihlaseni) AS posledni_prihl FROM logarch a INNER JOIN logarch_prop p ON a.session_id = p.session_id AND p.polozka = 'Os_Cislo' GROUP BY p.hodnota) pp ON CAST(z.os_cislo AS VARCHAR) = pp.os_cislo ", true)
                 .ToList<ItemZamSestava>();
 
-                CacheInfo.AddItemToCache("cacheZamForBulletinSest",cache,10d,System.Web.Caching.CacheItemPriority.Normal);
+                CacheInfo.AddItemToCache("cacheZamForBulletinSest",cache,10);
             };
 
             return cache;

@@ -17,6 +17,7 @@ namespace AlriDor.Data
         public void Add(string nazev, object hodnota) { Add(new VelmeZo(nazev, hodnota)); }
 
         public void Add(string nazev, object hodnota, DbType typ) { Add(new VelmeZo(nazev, hodnota, typ)); }
+        public void Add(string nazev, DbType typ, object hodnota) { Add(new VelmeZo(nazev, typ, hodnota)); }
 
         public VelmeZo Find(string nazev)
         {

@@ -2695,7 +2695,7 @@ namespace AlriDor.Data
         public static void SaveTextToInfoBlob(ref int? id, decimal? os_cislo, short? cislo_pom, short pouziti, DateTime? datum_od, DateTime? datum_do,
                                                 string tInformace,
                                                 bool deleteIfNull,
-                                                int? kodovani, short? komprese, string pripona, bool dbarch = true)
+                                                int? kodovani = null, short? komprese = null, string pripona = null, bool dbarch = true)
         {
             System.Text.Encoding encoding;
             

@@ -967,5 +967,20 @@ namespace AlriDor.Extensions
             return str.Contains(item);
         }
 
+        public static string TrimNoNull(this string s)
+        {
+            return F_String.TrimNoNull(s);
+        }
+
+        public static string TrimNoNull(this object s)
+        {
+            return F_String.TrimNoNull(s);
+        }
+
+        public static decimal? StrDecNum(this string vstup)
+        {
+            return F_String.StrDecNum(vstup);
+        }
+
     }
 }

@@ -340,7 +340,7 @@ namespace AlriDor.Hodnoceni
 				{
 					// Columns that only served as filter keys are removed so the result holds just
 					// the step data; with no match the result is an empty table without columns.
-					result = x.CopyToDataTable();
+					result = System.Data.DataTableExtensions.CopyToDataTable(x);
 					result.Columns.Remove("kompetence");
 					result.Columns.Remove("kompetence_vyznam");
 					result.Columns.Remove("kompetence_popis");

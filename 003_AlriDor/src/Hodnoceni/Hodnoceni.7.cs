@@ -113,16 +113,16 @@ namespace AlriDor.Hodnoceni
                         p_id_poznamky = SqlPrikaz.ExecuteScalar<Int32?>(
                             "SELECT id_poznamky FROM hz_hod_cil WHERE druh = @druh AND idp = @idp AND pc = @pc", null, ref parametry);
                         SqlPrikaz.SaveTextToInfoBlob(
-                            id_info: ref p_id_poznamky,
-                            noteId: Globals.OsCislo,
-                            casovyPomer: Globals.OsCisloPomer.CisloPom,
-                            typ: 7,
-                            datum_od: null,
-                            datum_do: null,
-                            text: poznamka,
-                            save: true,
-                            maxnote_length: null,
-                            oscislopom: null);
+                            ref p_id_poznamky,
+                            Globals.OsCislo,
+                            Globals.OsCisloPomer.CisloPom,
+                            7,
+                            null,
+                            null,
+                            poznamka,
+                            true,
+                            null,
+                            null);
                     }
 
                     parametry = new ParametryPrikazu() { idParam, druhParam, cilePcParam };
@@ -131,16 +131,16 @@ namespace AlriDor.Hodnoceni
                     Int32? p_id_kroky = SqlPrikaz.ExecuteScalar<Int32?>(
                         "SELECT id_kroky FROM hz_hod_cil WHERE druh = @druh AND idp = @idp AND pc = @pc", null, ref parametry);
                     SqlPrikaz.SaveTextToInfoBlob(
-                        id_info: ref p_id_kroky,
-                        noteId: Globals.OsCislo,
-                        casovyPomer: Globals.OsCisloPomer.CisloPom,
-                        typ: 60,
-                        datum_od: null,
-                        datum_do: null,
-                        text: kroky,
-                        save: true,
-                        maxnote_length: null,
-                        oscislopom: null);
+                        ref p_id_kroky,
+                        Globals.OsCislo,
+                        Globals.OsCisloPomer.CisloPom,
+                        60,
+                        null,
+                        null,
+                        kroky,
+                        true,
+                        null,
+                        null);
 
 
                     // Without self-assessment only one row is written, and it is always forced to
@@ -245,7 +245,7 @@ namespace AlriDor.Hodnoceni
             {
                 // A locked action blocks the insert even when the input is valid; the reason is
                 // returned only through error.
-                if (!VzdelavaniAkceZamknuto(idp))
+                if (!VzdelavaniAkceZamknuto(idp, "hz_hod_hla"))
                 {
                     // The order number is the next one after the highest for this idp, so it is 1
                     // for the first row.
@@ -257,16 +257,16 @@ namespace AlriDor.Hodnoceni
                     if (Dopl["rozv_poznamka_v", null] == "2")
                     {
                         SqlPrikaz.SaveTextToInfoBlob(
-                            id_info: ref pom,
-                            noteId: Globals.OsCislo,
-                            casovyPomer: Globals.OsCisloPomer.CisloPom,
-                            typ: 50,
-                            datum_od: null,
-                            datum_do: null,
-                            text: poznamka,
-                            save: true,
-                            maxnote_length: null,
-                            oscislopom: null);
+                            ref pom,
+                            Globals.OsCislo,
+                            Globals.OsCisloPomer.CisloPom,
+                            50,
+                            null,
+                            null,
+                            poznamka,
+                            true,
+                            null,
+                            null);
                     }
                     string ins;
                     if (Dopl["rozv_poznamka_v", null] != "2")
@@ -360,14 +360,14 @@ namespace AlriDor.Hodnoceni
                 // The blob and the row are written only when the trimmed text actually changed.
                 if (oldPoznamka?.Trim() != poznamka?.Trim())
                 {
-                    SqlPrikaz.SaveTextToInfoBlob(id_info: ref id_txt,
-                                                 noteId: Globals.OsCislo,
-                                                 casovyPomer: Globals.OsCisloPomer.CisloPom,
-                                                 typ: 10,
-                                                 datum_od: null,
-                                                 datum_do: null,
-                                                 text: poznamka,
-                                                 save: true);
+                    SqlPrikaz.SaveTextToInfoBlob(ref id_txt,
+                                                 Globals.OsCislo,
+                                                 Globals.OsCisloPomer.CisloPom,
+                                                 10,
+                                                 null,
+                                                 null,
+                                                 poznamka,
+                                                 true);
                     parametry = new ParametryPrikazu() { pozadavekParam };
                     // The blob id returned by the save is written back and may be null.
                     SqlPrikaz.ExecuteNonQuery("UPDATE hz_hod_slo SET id_blobu = " + (id_txt == null ? "null" : id_txt.ToString())

@@ -11,7 +11,7 @@ using Telerik.Web.UI;
 
 namespace AlriDor.Hodnoceni
 {
-    [Authoring.Author("XY", "2010-08-24")]
+    [Author("XY", "2010-08-24")]
     [System.ComponentModel.DataObject()]
     public partial class Hodnoceni
     {              

@@ -150,7 +150,7 @@ namespace AlriDor.Pozadavky
         {
             get
             {
-                Str_workfl_akce akcezapsat;
+                Str_workfl_akce akcezapsat = new Str_workfl_akce();
                 akcezapsat.Typ = Workfl_akce_typy.exe;
                 akcezapsat.Akce = "zapsat";
                 // "zapsat" is placed first, ahead of the actions the base class supplies.

@@ -2020,7 +2020,7 @@ namespace AlriDor.Pozadavky
 
             DataTable dt = SqlPrikaz.ExecuteCommand(prikaz, true, ref prm, null);
             Seznamy s = new Seznamy();
-            s.Zamestnanci();
+            s.Zamestnanci(null);
 
             DataTable vratit = new DataTable();
             vratit.Columns.Add("os_cislo");

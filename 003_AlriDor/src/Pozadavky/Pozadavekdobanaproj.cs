@@ -163,7 +163,7 @@ namespace AlriDor.Pozadavky
                     + SqlPrikaz.ValueToString(obdobi) + ","
                     + SqlPrikaz.ValueToString(DateTime.Today.Date) + ","
                     + SqlPrikaz.ValueToString(Globals.OsCisloAktUser) + ")"
-                    , "workfl_body");
+                    , "workfl_body", "id");
 
                     WorkflowProces.KrokProcesu(id_poz, id_proc, adresat, null, "");
 
@@ -203,7 +203,7 @@ namespace AlriDor.Pozadavky
                              + SqlPrikaz.ValueToString(obdobi) + ","
                              + SqlPrikaz.ValueToString(DateTime.Today.Date) + ","
                              + SqlPrikaz.ValueToString(Globals.OsCisloAktUser) + ")"
-                             , "workfl_body");
+                             , "workfl_body", "id");
 
                     // Archiving by id rather than by version leaves exactly one live row even if
                     // earlier rows were left unarchived.
@@ -226,10 +226,10 @@ namespace AlriDor.Pozadavky
         public static List<DobaNaProj> InitDobaNaProjektech(int PozId)
         {
             if (PozId > 0)
-                return Projekty.Projekty.DobaNaProjektech(null, null, null, null, null, PozId);
+                return Projekty.Projekty.DobaNaProjektech(null, null, (decimal?)null, null, null, PozId, null, false);
             else
                 return Projekty.Projekty.DobaNaProjektech(null, DateTime.Now, Globals.OsCisloPomer.OsCislo
-                , Globals.OsCisloPomer.CisloPom, null);
+                , Globals.OsCisloPomer.CisloPom, null, null, null, false);
         }
 
         /// <summary>

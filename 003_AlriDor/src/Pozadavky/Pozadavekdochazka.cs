@@ -151,7 +151,7 @@ namespace AlriDor.Pozadavky
         public static void TestAndCreate(decimal os_cislo, short cislo_pom, DateTime obdobi, int obd_dopredu = 0)
         {
             // With attendance workflow not introduced, nothing is created at all.
-            if (Globals.ParDochazky.WorkflowDochazka == WORKFLOW_DOCHAZKA.NeniZavedena)
+            if (Globals.ParDochazky.WorkflowDochazka == WORKFLOW_DOCHAZKA.Nevyuzivat)
             {
                 //Dochazka neni v evidenci, takze po dochazce nechci nic ani zakladat.
                 return;

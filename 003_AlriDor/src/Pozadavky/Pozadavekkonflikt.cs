@@ -734,7 +734,7 @@ namespace AlriDor.Pozadavky
             }
             // najít zaměstnance podle atributu
             Systemizace.StrPracPom[] pomery =
-                PracovniMista.PracMista.GetPomeryPodleAtributu(den, cislo_atributu, aas_hodnoty);
+                PracovniMista.PracMista.GetPomeryPodleAtributu(den, cislo_atributu, aas_hodnoty).ToArray();
             foreach (Systemizace.StrPracPom pom in pomery)
             {
                 string jmeno = "";

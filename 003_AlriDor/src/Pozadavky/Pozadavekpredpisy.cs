@@ -161,7 +161,7 @@ namespace AlriDor.Pozadavky {
         }
 
         [DataObjectMethod(DataObjectMethodType.Insert)]
-        public static void Insert(ref int id_poz, decimal adc_os_cislo, DateTime obdobi, DateTime vyridit_do, decimal adresat) {
+        public static void Insert(ref int id_poz, decimal adc_os_cislo, DateTime obdobi, DateTime vyridit_do, decimal adresat = 0) {
             string faze = "";
             int? skupina = null;
             // The header row, the workfl_body row and the first workflow step are written in one

@@ -19,7 +19,7 @@ namespace AlriDor.Pozadavky
 {
     public partial class Pozadavekzmppv : PozadavekZpracovaniAbstract
     {
-        public static List<priplatek> getPriplatky(int id_poz, int? id_pracmist, decimal? os_cislo, short? cislo_pom, DateTime? ke_dni)
+        public static List<priplatek> getPriplatky(int id_poz, int? id_pracmist = null, decimal? os_cislo = null, short? cislo_pom = null, DateTime? ke_dni = null)
         {
             string kc = "NZdataPripl_" + Globals.OsCisloAktUser + "_" + id_poz;
             List<priplatek> vcache = AlriDor.Data.CacheInfo.GetItemFromCache(kc) as List<priplatek> ?? (new List<priplatek>());

@@ -295,7 +295,7 @@ int id_poz, bool isInsert, short typ_zadosti, decimal? os_cislo, short? cislo_po
 
 				// Allowances for a new employee are looked up by workplace and plati_od only. No
 				// employee or employment number is passed, because none exists yet.
-				savePriplatkyToWorkflow(getPriplatky(isInsert ? 0 : id_poz, id_pracmist, plati_od: plati_od), id_poz, false);
+				savePriplatkyToWorkflow(getPriplatky(isInsert ? 0 : id_poz, id_pracmist, ke_dni: plati_od), id_poz, false);
 			} else {
 				// The current values must be read before any save in this branch. The comparisons
 				// below decide field by field whether to keep or delete each value.

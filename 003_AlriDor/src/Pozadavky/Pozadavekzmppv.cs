@@ -362,7 +362,7 @@ namespace AlriDor.Pozadavky
 				// every centre rebuilt in that form to recover the code. When nothing matches,
 				// "xxx" is passed instead of null, so the division comes from CisDivize's handling
 				// of an unknown code.
-				return CisStredisko.CisDivize(cisStredisko.VsechnaStrediska()
+				return CisStredisko.CisDivize(cisStredisko.VsechnaStrediska(new DateTime(1900, 1, 1), new DateTime(2100, 1, 1))
 								.AsEnumerable()
 								.Where(str => (GetNullOrData.GetString(str["str"], true) + " - " + GetNullOrData.GetString(str["nazev"], true)) == prac_str)
 								.Select(str => GetNullOrData.GetString(str["str"])).FirstOrDefault() ?? "xxx");
@@ -401,7 +401,7 @@ namespace AlriDor.Pozadavky
 
 				// Same "code - name" lookup as getPracDiv. An unmatched text falls back to "xxx",
 				// and a group of 0 is reported as null so the caller's fallback applies.
-				string mojeStredisko = cisStredisko.VsechnaStrediska()
+				string mojeStredisko = cisStredisko.VsechnaStrediska(new DateTime(1900, 1, 1), new DateTime(2100, 1, 1))
 								.AsEnumerable()
 								.Where(str => (GetNullOrData.GetString(str["str"], true) + " - " + GetNullOrData.GetString(str["nazev"], true)) == prac_str)
 								.Select(str => GetNullOrData.GetString(str["str"])).FirstOrDefault() ?? "xxx";

@@ -1377,7 +1377,7 @@ namespace AlriDor.Pozadavky
                     var pom = uloha.Split('=');
                     if (pom.Length == 2)
                     {
-                        Uloha lstr = new Uloha(Convert.ToInt32(pom[0]));
+                        Uloha lstr = new Uloha(Convert.ToInt32(pom[0]), null);
                         lstr.Oznameni = pom[1].SafeTrim();
                         lst.Add(lstr);
                     }

@@ -130,7 +130,7 @@ namespace AlriDor.Pozadavky
             return false;
         }
 
-        public static List<Adresat> GetAdresati(int? id_poz, AdresatZdrojVolani zdroj_volani, string adresat, OSC_POMER adc_vydavatel, int? id_os, bool zastupy_osc, bool zastupy_pm, bool bez_mimevi, DateTime? referencni_datum = null)
+        public static List<Adresat> GetAdresati(int? id_poz, AdresatZdrojVolani zdroj_volani, string adresat, OSC_POMER adc_vydavatel, int? id_os, bool zastupy_osc, bool zastupy_pm, bool bez_mimevi = false, DateTime? referencni_datum = null)
         {
             BraneVio.WriteLine("AlriDor.WorkflAdresat", "GetAdresati(string adresat, decimal adc_vydavatel, int? id_os, bool zastupy) start");
             List<Str_workfl_adresat> adrList = NactiHodnotu(adresat);

@@ -23,7 +23,7 @@ namespace AlriDor.Pozadavky
             SqlPrikaz.InsertWithSerial("insert into workfl_zazn (id, id_poz, klic, datum1, datum2, string1, string2, string3, string4, string5, string6, string7, string8, string9, string10, string11, castka1, castka2, celcislo1, celcislo2, decimal1)  values ({0}," + SqlPrikaz.ValueToString(str.id_poz) + "," + SqlPrikaz.ValueToString(str.klic) + "," + SqlPrikaz.ValueToString(str.datum1) + "," + SqlPrikaz.ValueToString(str.datum2) + "," + SqlPrikaz.ValueToString(str.string1) +
             "," + SqlPrikaz.ValueToString(str.string2) + "," + SqlPrikaz.ValueToString(str.string3) + "," + SqlPrikaz.ValueToString(str.string4) + "," + SqlPrikaz.ValueToString(str.string5) + "," + SqlPrikaz.ValueToString(str.string6) +
             "," + SqlPrikaz.ValueToString(str.string7) + "," + SqlPrikaz.ValueToString(str.string8) + "," + SqlPrikaz.ValueToString(str.string9) + "," + SqlPrikaz.ValueToString(str.string10) + "," + SqlPrikaz.ValueToString(str.string11) + "," + SqlPrikaz.ValueToString(str.castka1) +
-             "," + SqlPrikaz.ValueToString(str.castka2) + "," + SqlPrikaz.ValueToString(str.celcislo1) + "," + SqlPrikaz.ValueToString(str.celcislo2) + "," + SqlPrikaz.ValueToString(str.decimal1) + ")", "workfl_zazn");
+             "," + SqlPrikaz.ValueToString(str.castka2) + "," + SqlPrikaz.ValueToString(str.celcislo1) + "," + SqlPrikaz.ValueToString(str.celcislo2) + "," + SqlPrikaz.ValueToString(str.decimal1) + ")", "workfl_zazn", "id");
         }
 
         /// <summary>

@@ -2356,5 +2356,14 @@ namespace AlriDor.Prava
                 }
             }
         }
+
+        /// <summary>
+        /// Rights checked by name; the values are the action ids registered above.
+        /// </summary>
+        public enum TypAkce
+        {
+            /// <summary>"Nastavení;Povolení zástupu:editace": substitutions of any employee.</summary>
+            UmoznitZastupAZmenaClovekaZdroje = 511,
+        }
     }
 }

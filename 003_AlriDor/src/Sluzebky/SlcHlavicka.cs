@@ -270,7 +270,7 @@ namespace AlriDor.Sluzebky
                             dr["cil_zeme"] = SlcCisZemi.TUZEMSKO();
                         }
 
-                        dr["cil_zeme_display"] = Slovnik.GetPreklad((string)dr["cil_zeme"], null);
+                        dr["cil_zeme_display"] = Slovnik.GetPreklad((string)dr["cil_zeme"], (System.Globalization.CultureInfo)null);
 
 
                         dr["ucel"] = GetNullOrData.GetDbString(dreader, "ucel", true);

@@ -1445,7 +1445,7 @@ namespace AlriDor.Sluzebky
                     ldc = idc_proc_kapesneZahrPM;
                 else
                 {
-                    SazbyStravneZahranici.SazbaStravne sazba = io_SazbyStravneZahranici.GetItem(ad_datum, as_zeme, this.il_idPodniku, this.is_stravne_typ);
+                    SazbyStravnehoZahraniciItem sazba = io_SazbyStravneZahranici.GetItem(ad_datum, as_zeme, this.il_idPodniku, this.is_stravne_typ);
                     if (sazba != null && sazba.kapesne != null) //rest vracel null
                         ldc = (decimal?)sazba.kapesne;
                     else

@@ -75,7 +75,7 @@ namespace AlriDor.Sluzebky
 
                             decimal os_cislo = GetNullOrData.GetDecimal(dr, "os_cislo", 0);
 
-                            nakl_str = GetNullOrData.GetDbString(dr, "nakl_str", true);
+                            nakl_str = GetNullOrData.GetString(dr, "nakl_str", true);
                             drowData["nakl_str"] = nakl_str;
 
                             drowData["vyuct_dne"] = GetNullOrData.GetDbDateTime(dr, "vyuct_dne");

@@ -23,7 +23,7 @@ namespace AlriDor.Sluzebky
 			decimal lay_zaokr_nakl;
 			KurzMeny lde_kurz_dne = new KurzMeny();
 			KurzMeny lde_kurz_orig = new KurzMeny();
-			MenaPrevod lnv_menaprevod = new MenaPrevod(true);
+			MenaPrevod lnv_menaprevod = new MenaPrevod(true, false);
 			decimal? nakl_tuz;
 			decimal? dph_tuz;
 			String ls_err0 = "Přepočet částek na tuzemskou měnu pro účetnictví skončil chybou: ";

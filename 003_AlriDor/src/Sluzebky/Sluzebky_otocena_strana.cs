@@ -337,7 +337,7 @@ namespace AlriDor.Sluzebky
         }
 
         [DataObjectMethod(DataObjectMethodType.Insert)]
-        public static void Insert(out int id_rozp, int? id_par, decimal? procento, string str, string zakazka, string reklamace, string projekt)
+        public static void Insert(out int id_rozp, int? id_par, decimal? procento, string str, string zakazka, string reklamace = null, string projekt = null)
         {
             // The {0} placeholder stands where id_rozp goes; InsertWithSerial supplies the new id
             // for the slc_nahrady_rozp.id_rozp column and returns it.

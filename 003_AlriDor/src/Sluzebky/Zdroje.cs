@@ -715,7 +715,7 @@ namespace AlriDor.Sluzebky
             if (dr.Any())
             {
                 // A missing VAT code becomes an empty string.
-                return GetNullOrData.GetString(dr[0]["dphkod"], string.Empty);
+                return GetNullOrData.GetString(dr[0]["dphkod"], string.Empty, true);
             }
             else
             {
@@ -741,8 +741,8 @@ namespace AlriDor.Sluzebky
                 foreach (DataRow dr in tab.Rows)
                 {
                     druhy.Add((string)dr["druh"]);
-                    jvn.Add(GetNullOrData.GetString(dr["jvn"], "n"));
-                    dpkkod.Add(GetNullOrData.GetString(dr["dphkod"], string.Empty));
+                    jvn.Add(GetNullOrData.GetString(dr["jvn"], "n", true));
+                    dpkkod.Add(GetNullOrData.GetString(dr["dphkod"], string.Empty, true));
                 }
             }
         }
