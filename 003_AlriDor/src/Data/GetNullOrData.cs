@@ -1194,6 +1194,11 @@ namespace AlriDor.Data
       return returnVal;
       }
 
+    public static T GetValue<T>(this IDataReader reader, int index)
+      {
+      return GetValue<T>(reader, index, default(T));
+      }
+
     public static T GetValue<T>(this IDataReader reader, int index, T empty)
       {
       if(reader == null)

@@ -42,6 +42,20 @@ namespace AlriDor.Funkce
             return GetPolozky(os_cislo, cislo_pom, polozky, obdobi, out hodnoty, null);
         }
 
+        /// <summary>
+        /// Hodnoty položek prvního pracovního poměru zaměstnance platného ke dni (období dne).
+        /// </summary>
+        public static int GetPolozky(decimal os_cislo, string[] polozky, DateTime den, out object[] hodnoty)
+        {
+            List<StrPracPom> pomery = GetPomery(os_cislo, den);
+            if (pomery.Count == 0)
+            {
+                hodnoty = Enumerable.Repeat((object)DBNull.Value, polozky.Length).ToArray();
+                return 0;
+            }
+            return GetPolozky(os_cislo, pomery[0].CisloPom, polozky, den.PrvniDen(), out hodnoty);
+        }
+
         /// <param name="aktObdobi">První den aktuálního období; null = Globals.AktObdobi.</param>
         public static int GetPolozky(decimal os_cislo, short cislo_pom, string[] polozky, DateTime? obdobi, out object[] hodnoty, DateTime? aktObdobi)
         {
@@ -276,6 +290,15 @@ namespace AlriDor.Funkce
         {
             return _strPracPom("p.id_pracmist = @id_pracmist", new ParametryPrikazu() { { "id_pracmist", id_pracmist } }, den)
                 .Where(p => Get_id_mista_den(p.OsCislo, p.CisloPom, den) == id_pracmist).ToList();
+        }
+
+        /// <summary>
+        /// Poměry na pracovních místech platné ke dni; prava = jen zaměstnanci, ke kterým má uživatel řádková práva.
+        /// </summary>
+        public static List<StrPracPom> GetPomeryPodleMista(List<int> id_pracmist, DateTime den, bool prava)
+        {
+            return (id_pracmist ?? new List<int>()).Distinct().SelectMany(id => GetPomeryPodleMista(id, den))
+                .Where(p => !prava || Globals.RadkovePrava.OsCislo(p.OsCislo, p.CisloPom)).ToList();
         }
 
         private static List<StrPracPom> _strPracPom(string podminka, ParametryPrikazu par, DateTime den)

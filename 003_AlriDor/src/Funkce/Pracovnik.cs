@@ -1271,4 +1271,12 @@ public class Pracovnik
 			ReducePhoto(oscis, maxWidth, maxHeight);
 		}
 	}
+
+	/// <summary>
+	/// Agendas of GetEmailProAgendu (MailCfg4Agenda): signed documents are agenda 19, as for requests of type podpis.
+	/// </summary>
+	public static class CO_AGENDA
+	{
+		public const short PODEPSANE_DOKUMENTY = 19;
+	}
 }

@@ -482,6 +482,7 @@ namespace AlriDor.Pozadavky
         InfoOzmeneStavu = 2,
         Info = 3,
         UpominkaAdresatovi = 4,
+        UpominkaNotifikace = 5,
     }
 
     /// <summary>
@@ -498,6 +499,7 @@ namespace AlriDor.Pozadavky
     {
         exe = 0,
         prop = 1,
+        akce = 2,
     }
 
     /// <summary>

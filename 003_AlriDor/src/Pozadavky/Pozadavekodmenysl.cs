@@ -3,6 +3,7 @@ using System.Configuration;
 using System.ComponentModel;
 using System.Data;
 using System.Linq;
+using System.Linq.Dynamic.Core;
 using System.Web;
 using System.Web.Security;
 using System.Web.UI;

@@ -1067,7 +1067,7 @@ namespace AlriDor.Pozadavky
 
             // Returns the first matching id_poz, or 0 when there is none. TestAndCreate only
             // checks for a value below 1.
-            id = SqlPrikaz.ExecuteScalarInt32(SQL, 0, pp);
+            id = SqlPrikaz.ExecuteScalarInt32(SQL, pp, 0);
 
             return id;
         }

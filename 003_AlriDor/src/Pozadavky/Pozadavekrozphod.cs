@@ -320,7 +320,7 @@ namespace AlriDor.Pozadavky
                     DateTime to = AlriDor.Data.GetNullOrData.GetDateTime(reader, 2, new DateTime());
                     _testujDatumy(from, to);
 
-                    range = Tuple.Create(AlriDor.Data.GetNullOrData.GetInt32(reader, 0), new TimeRange(from, to));
+                    range = Tuple.Create((int)AlriDor.Data.GetNullOrData.GetInt32(reader, 0), new TimeRange(from, to));
                 }
             }
 

@@ -277,7 +277,7 @@ public class Pozadavekzavazek : PozadavekZpracovaniAbstract
                 }
 
                 CreateBodyCommon(koho_osc.Value, koho_cislo_pom.Value,
-                    duvod: duvod, vyridit_do: vyridit_do);
+                    poznamka: duvod, vyridit_do: vyridit_do);
                 // The items must be saved after the body is created, because the save deletes and
                 // inserts under the IdPoz set by CreateHlavicku.
                 SaveZazkyDoTela();

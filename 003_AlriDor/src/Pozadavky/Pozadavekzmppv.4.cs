@@ -344,7 +344,7 @@ namespace AlriDor.Pozadavky
                 var plati = workfl_hodnoty.GetDbDateTime(id_poz, "plati_od").GetDateTime();
                 string jmeno = null;
                 if (osCislo != null) jmeno = Funkce.Pracovnik.CeleJmeno(osCislo.Value, "{prijmeni} {jmeno}");
-                assignment = new cache_radek(id_poz: id_poz, jmeno: jmeno, plati_od: plati, zapsano_extern: null);
+                assignment = new cache_radek(id_poz: id_poz, jmeno: jmeno, plati_od: plati, zapsan_od: null);
                 strings.Add(assignment);
                 _setPozadavekTextCache(strings);
             }

@@ -449,7 +449,7 @@ namespace AlriDor.Pozadavky
                 workfl_hodnoty.Save(id_poz, "cena_na_osobu", (decimal)(cena / (1 + count)));
 
                 // nove rozesleme
-                WorkflowProces.KrokProcesu(id_poz, stav, adresatPoz: adresat);
+                WorkflowProces.KrokProcesu(id_poz, stav, adc_adresat: adresat);
                 AlriDor.Data.SqlPrikaz.Commit();
                 }
                 catch

@@ -502,7 +502,7 @@ namespace AlriDor.Pozadavky
                 // These lines assume the header has an employment number. The result is true when
                 // the hours already allocated cover all overtime in the request's period, and
                 // false only when hod < del.
-                DataTable dtCerpani = Dochazka.RozdeleniPrescasu.GetPrescasySrozdelenim(Dochazka.PrescasyZdrojVolani.KontrolaNV, strBody.obdobi, strHL.os_cislo, strHL.cislo_pom.Value);
+                DataTable dtCerpani = Dochazka.RozdeleniPrescasu.GetPrescasySrozdelenim(Dochazka.PrescasyZdrojVolani.KontrolaNV, strBody.obdobi, strHL.os_cislo, strHL.cislo_pom.Value, null, null, null, null);
                 DataTable dtPrescasy = Dochazka.Prescasy.GetPrescasy(strBody.obdobi, strHL.os_cislo, strHL.cislo_pom.Value);
                 
                 object o = dtCerpani.Compute("Sum(hodiny)", "");
@@ -733,7 +733,7 @@ namespace AlriDor.Pozadavky
             // id. The type name is formed as "AlriDor.Pozadavky.Pozadavek" + type, so the class
             // name must match the stored type exactly.
             PozadavekZpracovaniAbstract poz = (PozadavekZpracovaniAbstract)Activator.CreateInstance(Type.GetType("AlriDor.Pozadavky.Pozadavek" + ds.Typ), idPoz);
-            if (strStavy.stav.IsNOTNullOrEmpty())
+            if (!string.IsNullOrEmpty(strStavy.stav))
             {
                 if (poz.LimitCas.HasValue)
                 {
@@ -1395,7 +1395,7 @@ namespace AlriDor.Pozadavky
                 workfl_faze ADO = new workfl_faze(idtyp, faze);
                 List<Str_workfl_UI> lst = null;
 
-                if (spec_adresata == SpecPristupu.normalni) lst = ADO.UN_Adresat;
+                if (spec_adresata == SpecPristupu.adresat) lst = ADO.UN_Adresat;
                 else if (spec_adresata == SpecPristupu.ostatni) lst = ADO.UN_Ostatni;
                 else if (spec_adresata == SpecPristupu.spravce) lst = ADO.UN_Spravce;
                 else if (spec_adresata == SpecPristupu.vydavatel) lst = ADO.UN_Vydavat;

@@ -691,7 +691,7 @@ namespace AlriDor.Pozadavky
             Globals.OsCisloAktUser = adresat;
 
             // A teď provedeme akci nad procesem podle stavu, který jsme předali
-            WorkflowProces.KrokProcesuTrans(idPoz, stavToExec);
+            WorkflowProces.KrokProcesuTrans(idPoz, stavToExec, "", 0);
             // This line is not reached if KrokProcesuTrans throws, so OsCisloAktUser then keeps
             // the recipient's number.
             Globals.OsCisloAktUser = oldUser;
