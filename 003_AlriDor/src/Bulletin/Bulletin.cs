@@ -455,6 +455,14 @@ namespace AlriDor.Bulletin {
             public DateTime? datum_vystupu { get; set; }            
             public DateTime? datum_ukonc { get; set; }
             public DateTime? posledni_prihl { get; set; }
+            public List<int?> id_mista => new List<int?> { id_pracmist };
+            public List<int?> id_je { get; set; }
+            public List<int?> id_str { get; set; }
+            public List<int?> id_str_podniku { get; set; }
+            public List<string> VPDivize { get; set; }
+            public List<string> VPSkupina { get; set; }
+            public List<string> VPUsek { get; set; }
+            public List<string> VPUtvar { get; set; }
         }
         /// <summary>
         /// Two null items never compare equal, while both still hash to 0.

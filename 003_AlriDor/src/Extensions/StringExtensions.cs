@@ -986,6 +986,12 @@ namespace AlriDor.Extensions
         /// <summary>Čas dne z textu hhmmss (Cas_na_min.String6ToDateTime).</summary>
         public static TimeSpan String6ToDateTime(this string str)
             return Cas_na_min.String6ToDateTime(str);
+        public static string TrimNoNull(this string s)
+            return F_String.TrimNoNull(s);
+        public static string TrimNoNull(this object s)
+            return F_String.TrimNoNull(s);
+        public static decimal? StrDecNum(this string vstup)
+            return F_String.StrDecNum(vstup);
 
     }
 }

@@ -110,6 +110,7 @@ namespace AlriDor.Pozadavky
         OnKrokProcesu = 0,
         UpominaciNotifikace = 1,
         Nespecifikovano = 2,
+        VSeminariPoznamka = 3,
     }
 
     /// <summary>
@@ -481,6 +482,7 @@ namespace AlriDor.Pozadavky
         InfoOzmeneStavu = 2,
         Info = 3,
         UpominkaAdresatovi = 4,
+        UpominkaNotifikace = 5,
     }
 
     /// <summary>
@@ -497,6 +499,7 @@ namespace AlriDor.Pozadavky
     {
         exe = 0,
         prop = 1,
+        akce = 2,
     }
 
     /// <summary>
