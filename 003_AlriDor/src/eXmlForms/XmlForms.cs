@@ -2,6 +2,7 @@
 
 namespace eXmlForms {
     using System.Xml.Serialization;
+    using Timesheet.Bol.Reference.TypPliStr;
 
     /// <remarks/>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "4.8.3928.0")]

@@ -1,5 +1,6 @@
 using AlriDor.Data;
 using AlriDor.Extensions;
+using eXmlForms;
 using System;
 using System.Collections.Generic;
 using System.Data;

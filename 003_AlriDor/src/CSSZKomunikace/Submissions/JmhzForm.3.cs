@@ -25,7 +25,6 @@ namespace AlriDor.CSSZKomunikace.Submissions
     public partial class JmhzForm : IDisposable
     {
 
-        public string xml { get; set; }
 
         /// <summary>
         /// Returns one status per submission ID, in the order of the input array, holding the
@@ -55,7 +54,7 @@ namespace AlriDor.CSSZKomunikace.Submissions
                 SqlPrikaz.ExecuteScalar(
                     "SELECT id_info_blob FROM epodani_stavy WHERE typ_zpravy = 'resp' AND id_podani = @id_podani", paramBlob);
 
-                CSSZ.Cssz.AktualniStav(id, out var stavPrace, null);
+                Cssz.AktualniStav(id, out var stavPrace, null);
 
                 ParametryPrikazu paramStav = new ParametryPrikazu();
                 paramStav.Add(new VelmeZo("id_podani", id));

@@ -3,6 +3,7 @@ using AlriDor.Data;
 using AlriDor.Diagnostics;
 using AlriDor.Extensions;
 using AlriDor.Obecne;
+using eXmlForms;
 using System;
 using System.Data;
 using System.IO;

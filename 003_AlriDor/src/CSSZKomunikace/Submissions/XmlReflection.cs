@@ -9,7 +9,7 @@ namespace AlriDor.CSSZKomunikace.Submissions
 {
     public static class XmlReflection
     {
-        public static bool AreAllXmlPropertiesEmpty(object obj)
+        public static bool AreAllXmlPropertiesEmpty(this object obj)
         {
             return !IsAnyXmlPropertyFilled(obj, out _);
         }

@@ -283,12 +283,12 @@ namespace AlriDor.CSSZKomunikace.Submissions
                 // "A" wins when both letters occur. For example, "AN" maps to A.
                 if (formData["10090"].First().Contains("A"))
                 {
-                    fact.ztp = REGZEC20.RegZec27.simpleLType.A;
+                    fact.ztp = RegZec27.simpleLType.A;
                     fact.ztpSpecified = true;
                 }
                 else if (formData["10090"].First().Contains("N"))
                 {
-                    fact.ztp = REGZEC20.RegZec27.simpleLType.N;
+                    fact.ztp = RegZec27.simpleLType.N;
                     fact.ztpSpecified = true;
                 }
                 else
@@ -867,12 +867,12 @@ namespace AlriDor.CSSZKomunikace.Submissions
             // registration scenario. Here "A" or "N" must be stored on its own.
             if (formData.ContainsKey("10090") && formData["10090"].Contains("A"))
             {
-                fact.ztp = REGZEC20.RegZec27.simpleLType.A;
+                fact.ztp = RegZec27.simpleLType.A;
                 fact.ztpSpecified = true;
             }
             else if (formData.ContainsKey("10090") && formData["10090"].Contains("N"))
             {
-                fact.ztp = REGZEC20.RegZec27.simpleLType.N;
+                fact.ztp = RegZec27.simpleLType.N;
                 fact.ztpSpecified = true;
             }
             else
