@@ -1643,7 +1643,7 @@ namespace AlriDor.CSSZKomunikace.Submissions
                 if (!(_obdobi.Year == 2026 && _obdobi.Month >= 1 && _obdobi.Month <= 3 && DateTime.Today <= new DateTime(2026, 6, 30)))
                 {
                     DateTime LimitDatum1 = DateTimeExtensions.PosledniDen(_obdobi).AddDays(20);
-                    var calendar = new PlanovaciKalendar(_obdobi);
+                    var calendar = new AlriDor.Dochazka.PlanovaciKalendar(_obdobi);
                     if (!calendar.JePracovniDen(LimitDatum1))
                         LimitDatum1 = calendar.NejblizsiPracovniDenPo(LimitDatum1);
 
