@@ -3267,5 +3267,16 @@ namespace AlriDor.Data
         }
 
         #endregion
+
+        /// <summary>
+        /// Writes bytes to INFO_BLOB by the names the attachment code uses: InfoTypeCislo is the use
+        /// (pouziti), Pouziti the employment number, DatumCas/soubor_vytvoren the dates; no data deletes
+        /// the record, data_komprimovana stores it compressed.
+        /// </summary>
+        public static void SaveByteToInfoBlob(ref int? id, decimal? os_cislo = null, short? Pouziti = null, short InfoTypeCislo = 0,
+                                               DateTime? DatumCas = null, DateTime? soubor_vytvoren = null, byte[] data = null, bool data_komprimovana = false)
+        {
+            SaveByteToInfoBlob(ref id, os_cislo, Pouziti, InfoTypeCislo, DatumCas, soubor_vytvoren, data, true, null, data_komprimovana ? (short?)1 : null, null);
+        }
     }
 }

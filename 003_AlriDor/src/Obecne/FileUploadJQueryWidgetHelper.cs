@@ -93,8 +93,8 @@ namespace AlriDor.Obecne
                 {
                     if (dr.Read())
                     {
-                        DateTime cas = GetNullOrData.GetDateTimeFromString17(dr, 0);
-                        int kod = GetNullOrData.GetInt32(dr, 1);
+                        DateTime cas = (DateTime)GetNullOrData.GetDateTimeFromString17(dr, 0);
+                        int kod = (int)GetNullOrData.GetInt32(dr, 1);
                         string nazev = Globals.DchKody.Polozky.Where(aa => aa.Vyr_kod == kod).FirstOrDefault()?.Nazev;
 
                         text = cas.ToString("d.M.yyyy HH:mm") + " " + nazev;

@@ -49,7 +49,7 @@ namespace AlriDor.Obecne
         public static string GetNazevPodniku(int idPodniku)
         {
             if (idPodniku <= 0) return "";
-            const string sql = "SELECT o.nazev " +
+            string sql = "SELECT o.nazev " +
                                "FROM osoby o " +
                                "INNER JOIN osoby_typ t ON o.id_osoby = t.id_osoby AND t.typ IN ('vl', 'sh')" +
                                "WHERE o.id_podniku = " + SqlPrikaz.ValueToString(idPodniku);
@@ -460,7 +460,7 @@ namespace AlriDor.Obecne
             // more than seven days ago, excluding trips already linked to a non-discussion 'stabs'
             // workflow.
             DateTime dtTyden = DateTime.Today.AddDays(-7);
-            int failCount = SqlPrikaz.ExecuteScalarInt32("Select count(h.id_poz) from workfl_hl h, workfl_proc p, workfl_body b" +
+            int failCount = (int)SqlPrikaz.ExecuteScalarInt32("Select count(h.id_poz) from workfl_hl h, workfl_proc p, workfl_body b" +
                 " where h.id_poz=p.id_poz and h.id_poz=b.id_poz" +
                 " and h.os_cislo=" + Globals.OsCisloAktUserNeboZastupovany +
                 " and h.typ='sluzc' and (p.archiv is null or p.archiv='')" +

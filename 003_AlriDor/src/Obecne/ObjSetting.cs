@@ -58,7 +58,7 @@ namespace AlriDor.Obecne
 
             SqlPrikaz.SaveTextToInfoBlob(
                 ref id_blobu,
-                os_cislo, null, ID_POUZITI, null, null, hodnota, true, null, null
+                os_cislo, null, ID_POUZITI, null, null, hodnota, true, null, null, null
             );
 
             // Runs before the empty check, so an empty value still updates the row before it is
@@ -140,7 +140,7 @@ namespace AlriDor.Obecne
                 SqlPrikaz.ExecuteNonQuery("delete from prtl_obj_setting  where os_cislo=" + SqlPrikaz.ValueToString(os_cislo) + " and objekt=" + SqlPrikaz.ValueToString(obj) + " and klic=" + SqlPrikaz.ValueToString(klic), true);
                 return;
             }
-            int li = SqlPrikaz.ExecuteScalarInt32("select count(*) from prtl_obj_setting  where os_cislo=" + SqlPrikaz.ValueToString(os_cislo) + " and objekt=" + SqlPrikaz.ValueToString(obj) + " and klic=" + SqlPrikaz.ValueToString(klic));
+            int li = (int)SqlPrikaz.ExecuteScalarInt32("select count(*) from prtl_obj_setting  where os_cislo=" + SqlPrikaz.ValueToString(os_cislo) + " and objekt=" + SqlPrikaz.ValueToString(obj) + " and klic=" + SqlPrikaz.ValueToString(klic));
             string cs_sql = "";
             if (li == 0)
             {

@@ -290,13 +290,13 @@ namespace AlriDor.Obecne
                 while (dr.Read())
                 {
                     StrPrilohy p = new StrPrilohy();
-                    p.Id = AlriDor.Data.GetNullOrData.GetInt32(dr, 0);
-                    p.Pouziti = AlriDor.Data.GetNullOrData.GetInt16(dr, 1);
+                    p.Id = (int)AlriDor.Data.GetNullOrData.GetInt32(dr, 0);
+                    p.Pouziti = (short)AlriDor.Data.GetNullOrData.GetInt16(dr, 1);
                     p.Vlastnik = AlriDor.Data.GetNullOrData.GetString(dr, 2).Trim();
                     p.Vazba_vlastnik = AlriDor.Data.GetNullOrData.GetString(dr, 3).Trim();
                     p.Vazba_vlastnik_dw = AlriDor.Data.GetNullOrData.GetString(dr, 4).Trim();
-                    p.Id_vlastnik = AlriDor.Data.GetNullOrData.GetInt32(dr, 5);
-                    p.Id_info_blob = AlriDor.Data.GetNullOrData.GetInt32(dr, 6);
+                    p.Id_vlastnik = (int)AlriDor.Data.GetNullOrData.GetInt32(dr, 5);
+                    p.Id_info_blob = (int)AlriDor.Data.GetNullOrData.GetInt32(dr, 6);
                     p.Nazev = AlriDor.Data.GetNullOrData.GetString(dr, 7).Trim();
                     p.Datum_porizeni = AlriDor.Data.GetNullOrData.GetDateTime(dr, 8);
                     p.Poridil = AlriDor.Data.GetNullOrData.GetString(dr, 9).Trim();
@@ -402,7 +402,7 @@ namespace AlriDor.Obecne
                 while (dr.Read())
                 {
                     // Owners without attachments are absent from the dictionary, not zero.
-                    dict[AlriDor.Data.GetNullOrData.GetInt32(dr, 0)] = AlriDor.Data.GetNullOrData.GetInt32(dr, 1);
+                    dict[(int)AlriDor.Data.GetNullOrData.GetInt32(dr, 0)] = (int)AlriDor.Data.GetNullOrData.GetInt32(dr, 1);
                 }
             }
             return dict;

@@ -204,7 +204,7 @@ namespace AlriDor.Obecne
 			else if (Globals.RadkovePrava.TypPrav== Prava.RadpravaTyp.ALVEBEX)
 			{
 				SystemizaceAlvebex sys= new SystemizaceAlvebex();
-				foreach (var item in sys.GetNadrizene(os_cislo))
+				foreach (var item in sys.GetNadrizene(os_cislo, zastupy))
 				{
 					lst.Add(item);
 				}
@@ -446,7 +446,7 @@ namespace AlriDor.Obecne
 				List<string> skupiny = new List<string>();
 				// The application's own structures return employment numbers as well as personal
 				// numbers. The ORGSTRU, AD and RENVENOR branches return personal numbers only.
-				NajdiPodrizeneZam.get(os_cislo.Os_cislo, datum, ref Podrizeni, true, ref skupiny, false, jenPrime);
+				NajdiPodrizeneZam.get(os_cislo.Os_cislo, datum, ref Podrizeni, true, ref skupiny, false, jenPrime, 0);
 				foreach (StrPracPom zam in Podrizeni)
 				{
 					lst.Add(new Funkce.OSC_POMER() { Os_cislo = zam.OsCislo, Cislo_pom = zam.CisloPom });

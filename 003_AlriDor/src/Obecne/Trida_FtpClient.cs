@@ -7,19 +7,7 @@ using System.IO;
 
 namespace AlriDor.Obecne
 {
-    /// <summary>
-    /// The operations FtpFactory can set up. Only some constructors handle each value.
-    /// </summary>
-    public enum FtpParam
-    {
-        ListDirectory,
-        ListDirectoryDetails,
-        DownLoadFile,
-        DeleteFile,
-        UploadFile,
-        GetDateTimeStamp,
-
-    }
+    // FtpParam, the operations FtpFactory can set up, is declared once, in GxeIndexRS.cs.
 
     /// <summary>
     /// Wraps one FtpWebRequest. Each instance serves a single request and response.
