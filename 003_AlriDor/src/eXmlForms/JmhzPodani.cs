@@ -115,7 +115,20 @@ namespace eXmlForms {
     // Form members that the classes of XmlForms.cs name; no caller fills them in.
     [Serializable]
     [XmlType(Namespace="http://schemas.cssz.cz/JMHZ/form/1.0")]
-    public partial class identifikaceType { }
+    public partial class identifikaceType {
+        [XmlElement("datumNarozeni", typeof(DateTime), DataType="date")]
+        [XmlElement("datumNastupu", typeof(DateTime), DataType="date")]
+        [XmlElement("druhCinnosti", typeof(string))]
+        [XmlElement("idPpv", typeof(string))]
+        [XmlElement("ikMpsv", typeof(string))]
+        [XmlElement("jmeno", typeof(string))]
+        [XmlElement("prijmeni", typeof(string))]
+        [XmlChoiceIdentifier("ItemsElementName")]
+        public object[] Items { get; set; }
+        [XmlElement("ItemsElementName")]
+        [XmlIgnore]
+        public ItemsChoiceTypeIdentifikace[] ItemsElementName { get; set; }
+    }
 
     [Serializable]
     [XmlType(Namespace="http://schemas.cssz.cz/JMHZ/form/1.0")]
