@@ -409,3 +409,103 @@ CREATE TABLE insr_osoba (
     stav_konkurzu   varchar(60),
     relevance_vysl  smallint
 );
+
+-- JMHZ (monthly employer report to CSSZ): a batch (package) of forms, their items and attachments,
+-- and the errors of the office's answer (JmhzForm, DZMH25).
+CREATE TABLE jmhz_podani (
+    id_baliku          integer NOT NULL PRIMARY KEY,
+    guid_podani        varchar(40),
+    var_symbol         varchar(10),
+    typ_podani         varchar(1),
+    obdobi             date,
+    balik_cislo        smallint,
+    baliku_celkem      smallint,
+    formularu_vbaliku  smallint,
+    formularu_celkem   smallint,
+    vyplneno_kdy       varchar(19)
+);
+CREATE TABLE jmhz_formulare (
+    id_formulare      integer NOT NULL PRIMARY KEY,
+    id_baliku         integer,
+    guid_formulare    varchar(40),
+    os_cislo          numeric(10),
+    cislo_pom         smallint,
+    poradi_form       varchar(10),
+    obdobi            date,
+    typ_formulare     varchar(1),
+    primarni_ppv      smallint,
+    datovy_scenar     varchar(30),
+    typ_akce_regzec   varchar(10),
+    dat_platn_regzec  date,
+    stav              varchar(1),
+    duvod_odmitnuti   varchar(4000),
+    chyba_odpovedi    varchar(1),
+    zpracovano_kdy    timestamp
+);
+CREATE TABLE jmhz_udaje (
+    id_formulare  integer NOT NULL,
+    cis_polozky   varchar(10) NOT NULL,
+    sada          smallint,
+    hodnota       varchar(4000)
+);
+CREATE TABLE jmhz_prilohy (
+    id_formulare  integer NOT NULL,
+    nazev         varchar(255),
+    popis         varchar(255),
+    id_blobu      integer
+);
+CREATE TABLE jmhz_chyby (
+    id_formulare  integer,
+    cis_polozky   varchar(10),
+    poradi_form   varchar(10),
+    typ_chyby     varchar(20),
+    podtyp        varchar(20),
+    cislo_chyby   integer,
+    popis         varchar(4000),
+    id_baliku     integer,
+    cas_brany     timestamp,
+    varovani      smallint
+);
+
+-- Electronic submissions to CSSZ (Cssz): the submission and every message of it (ack, resp, error).
+CREATE TABLE epodani (
+    id_podani      varchar(60) NOT NULL PRIMARY KEY,
+    id_podniku     integer,
+    id_baliku      integer,
+    etype          varchar(20),
+    var_symbol     varchar(10),
+    nazev_souboru  varchar(255),
+    testovaci      smallint,
+    datum          timestamp,
+    id_info_blob   integer
+);
+CREATE TABLE epodani_stavy (
+    id_stavu      integer NOT NULL PRIMARY KEY,
+    id_podani     varchar(60) NOT NULL,
+    typ_zpravy    varchar(10),
+    popis         varchar(4000),
+    datum         timestamp,
+    id_info_blob  integer
+);
+
+-- eDNP: the sick-leave documents CSSZ returned (Cssz.UlozDznp) and their details by path.
+CREATE TABLE ednp_odpoved (
+    id_odpovedi       integer NOT NULL PRIMARY KEY,
+    varsymb_podniku   varchar(10),
+    cislo_rozhodnuti  varchar(20),
+    status_kod        varchar(20),
+    status_popis      varchar(4000),
+    typ_podani        varchar(10),
+    id_podani         varchar(60),
+    opravne           varchar(5),
+    datum_vystaveni   timestamp,
+    datum_prijeti     varchar(30),
+    zpracovano        smallint,
+    id_podani_nase    varchar(60),
+    zapsano           varchar(30)
+);
+CREATE TABLE ednp_odpoved_udaje (
+    id_odpovedi  integer NOT NULL,
+    typ          varchar(100) NOT NULL,
+    hodnota      varchar(4000)
+);
