@@ -21,7 +21,7 @@ using AlriDor.Data;
 
 namespace AlriDor.Obecne
 {
-    public class SignProcessing
+    public partial class SignProcessing
     {
         /// <summary>
         /// Vrací seznam dokumentů k podpisu
