@@ -3272,6 +3272,14 @@ namespace AlriDor.Data
         public static string Parameter(string jmeno)
         {
             return "@" + jmeno;
+        /// <summary>
+        /// Writes bytes to INFO_BLOB by the names the attachment code uses: InfoTypeCislo is the use
+        /// (pouziti), Pouziti the employment number, DatumCas/soubor_vytvoren the dates; no data deletes
+        /// the record, data_komprimovana stores it compressed.
+        /// </summary>
+        public static void SaveByteToInfoBlob(ref int? id, decimal? os_cislo = null, short? Pouziti = null, short InfoTypeCislo = 0,
+                                               DateTime? DatumCas = null, DateTime? soubor_vytvoren = null, byte[] data = null, bool data_komprimovana = false)
+            SaveByteToInfoBlob(ref id, os_cislo, Pouziti, InfoTypeCislo, DatumCas, soubor_vytvoren, data, true, null, data_komprimovana ? (short?)1 : null, null);
         }
     }
 }
