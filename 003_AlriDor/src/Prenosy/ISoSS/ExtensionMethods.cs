@@ -28,5 +28,14 @@ namespace AlriDor.Prenosy.ISoSS
          }
          return result;
       }
+
+      /// <summary>
+      /// ISoSS_Transfer writes its SQL values in extension form; these hand on to SqlPrikaz.
+      /// </summary>
+      public static string StringToDbString(this string hodnota) { return SqlPrikaz.StringToDbString(hodnota); }
+
+      public static string IntToDbString(this int? cislo) { return SqlPrikaz.IntToDbString(cislo); }
+
+      public static string ShortToDbString(this short? cislo) { return SqlPrikaz.ShortToDbString(cislo); }
    }
 }
