@@ -568,7 +568,7 @@ namespace AlriDor.BankID
                 ["request_uri"] = requestUri,
                 ["redirect_uri"] = callbackUri
             };
-            var redirectUri = AlriDor.Funkce.QueryStringHelper.AddQueryString(_configuration.AauthorizeEndpoint, queryToAdd);
+            var redirectUri = AlriDor.BankID.QueryStringHelper.AddQueryString(_configuration.AauthorizeEndpoint, queryToAdd);
             return redirectUri;
         }
 

@@ -10,6 +10,10 @@ public class SigningRequest
 
     public DocumentObject DocumentObject { get; set; }
 
+    public SigningRequest()
+    {
+    }
+
     public SigningRequest(DocumentObjects documentObjects, DocumentObject documentObject)
     {
         this.DocumentObject = documentObject;

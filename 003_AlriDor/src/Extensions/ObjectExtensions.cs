@@ -27,6 +27,16 @@ namespace AlriDor.Extensions
 			bf.Serialize(ms, o);
 			return ms.ToArray();
 		}
+
+		/// <summary>
+		/// The reverse of ToByteArray (BinaryFormatter). Null or empty input gives null.
+		/// </summary>
+		public static object ToObject(this byte[] data)
+		{
+			if (data == null || data.Length == 0)
+				return null;
+			return new BinaryFormatter().Deserialize(new MemoryStream(data));
+		}
 		/// <summary>
 		/// Returns null when serialization fails or the JSON is not an object, for example for an
 		/// array or a plain number.

@@ -2068,7 +2068,7 @@ namespace AlriDor.Prenosy
                     else
                         obsah = os_cislo.ToString("0");
                 }
-                Poznamky.Set(_curEmpInfo.OC, cislo_pom, prog_jmeno, hlavicka, "", obsah);
+                Poznamky.Set(_curEmpInfo.OC, cislo_pom, prog_jmeno, hlavicka, "", obsah, null);
                 return true;
             }
             catch (InvalidItemException e) {

@@ -59,7 +59,7 @@ namespace AlriDor.Prenosy.SelteVel
                     && cislo_pom == lnv_DataSP.Rows[i]["cislo_pom"].SafeInt16()
                     )
                 {
-                    socPoj = lnv_DataSP.Rows[i]["castka"].SafeDecimal();
+                    socPoj = (decimal)lnv_DataSP.Rows[i]["castka"].SafeDecimal();
                 }
 
             }
@@ -71,7 +71,7 @@ namespace AlriDor.Prenosy.SelteVel
                     && cislo_pom == lnv_DataZP.Rows[i]["cislo_pom"].SafeInt16()
                     )
                 {
-                    zdravPoj = lnv_DataZP.Rows[i]["castka"].SafeDecimal();
+                    zdravPoj = (decimal)lnv_DataZP.Rows[i]["castka"].SafeDecimal();
                 }
 
             }

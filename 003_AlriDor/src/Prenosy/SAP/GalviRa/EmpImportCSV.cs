@@ -13,7 +13,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Telerik.Web.UI.Calendar.Provider;
 using Telerik.Windows.Documents.Spreadsheet.FormatProviders.OpenXml.Xlsx;
 using Telerik.Windows.Documents.Spreadsheet.Model;
 
@@ -127,7 +126,7 @@ namespace AlriDor.Prenosy.SAP.GalviRa
             try
             {
                 _LogMessage(LogMessageType.Message, "SFTP: Připojuji k " + _is_sftp_server + ":" + _is_sftp_port + "..");
-                sftp.of_Connect(_is_sftp_server, port, _is_sftp_login, _is_sftp_pwd);
+                sftp.of_Connect(_is_sftp_server, port, _is_sftp_login, _is_sftp_pwd, "");
                 _LogMessage(LogMessageType.Message, "SFTP: Připojeno");
                 if (!string.IsNullOrWhiteSpace(_is_sftp_subfolder))
                 {
@@ -187,7 +186,7 @@ namespace AlriDor.Prenosy.SAP.GalviRa
         private void _inicializacePomocnychObjektu()
         {
             _api = new AlriDor.PriveNor.BelvaRia(PriveNor.APIType.PriveNor);
-            _dataParser = new AlriDor.PriveNor.DataParser(PriveNor.APIType.PriveNor);
+            _dataParser = new AlriDor.PriveNor.DataParser(PriveNor.APIType.PriveNor, null);
             Ciselniky.CisStredisko strediska = new Ciselniky.CisStredisko();
             strediska.RadkovePrava = false;
             Data.TDataTable _dt_strediska = strediska.VsechnaStrediskaAll(DateTime.Today, false);
@@ -198,7 +197,7 @@ namespace AlriDor.Prenosy.SAP.GalviRa
         ///Resultfile soubory do outputDir, + navrat jako result
         ///Zalohovat zpracovane original i vysledny soubor
         /// </summary>
-        public AlriDor.PriveNor.Response Import(out List<string> resultFiles)
+        public AlriDor.Prenosy.Response Import(out List<string> resultFiles)
         {
             _LogMessage(LogMessageType.Message, "IMPORT-ZAČÁTEK");
 
@@ -750,7 +749,7 @@ namespace AlriDor.Prenosy.SAP.GalviRa
                 cmd += " and druh_pom_j=@dpj";
                 pars.Add(new VelmeZo("dpj", druh_pom_j));
             }
-            cislo_pom = this._execScalar<short?>(cmd, null, pars);
+            cislo_pom = _execScalar<short?>(cmd, null, pars);
             if (!cislo_pom.HasValue)
             {
                 DateTime d1 = datNastupu.AddDays(-7);
@@ -762,7 +761,7 @@ namespace AlriDor.Prenosy.SAP.GalviRa
                     cmd += " and druh_pom_j=@dpj";
                     pars.Add(new VelmeZo("dpj", druh_pom_j));
                 }
-                cislo_pom = this._execScalar<short?>(cmd, null, pars);
+                cislo_pom = _execScalar<short?>(cmd, null, pars);
             }
             return cislo_pom;
         }

@@ -415,7 +415,7 @@ namespace AlriDor.Prenosy.SAP.Mirotra
     {
       List<JobPlacement> retList = new List<JobPlacement>();
 
-      DataTable pracPostup = AlriDor.Funkce.Prac_postup.Get(aPersonalNumber, aContractNumber);
+      DataTable pracPostup = AlriDor.Funkce.Prac_postup.Get(aPersonalNumber, aContractNumber, null);
       DataTable pracPostupZgrouped = pracPostup.Clone();
       DataRow lastRecord = null;
 

@@ -62,7 +62,7 @@ namespace AlriDor.Prenosy.SAP.MIVARIX.DataGroups
                 string lRodneCislo = GetNullOrData.GetString(_RowPPV["rodne_cislo"]);
                 decimal lOsCislo = GetNullOrData.GetDecimal(_RowPPV["os_cislo"], 0);
                 short lCisloPom = GetNullOrData.GetInt16(_RowPPV["cislo_pom"], -1);
-                DateTime lDatumVystupu = GetNullOrData.GetDateTime(_RowPPV["datum_vystupu"]);
+                DateTime lDatumVystupu = GetNullOrData.GetDateTime(_RowPPV["datum_vystupu"], DateTime.MinValue);
 
                 // Computed before filling the row. The result depends on several columns of the
                 // same shared-data row.

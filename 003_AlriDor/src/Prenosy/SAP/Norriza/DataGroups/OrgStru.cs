@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Web;
+using AlriDor.Systemizace;
 
 namespace AlriDor.Prenosy.SAP.Norriza.DataGroups
 {
