@@ -162,10 +162,16 @@ namespace AlriDor
             SqlPrikaz.SaveTextToInfoBlob(ref id, os_cislo, null, slot, null, null, heslo, true, 65001, 0, null, false);
         }
 
-        public static void HesloSmaz(decimal os_cislo, short slot)
+        /// <summary>
+        /// Smaže heslo ve slotu; vrací počet smazaných hesel (0, když žádné uložené není).
+        /// </summary>
+        public static int HesloSmaz(decimal os_cislo, short slot)
         {
             int? id = _hesloId(os_cislo, slot);
+            if (id == null)
+                return 0;
             SqlPrikaz.SaveTextToInfoBlob(ref id, os_cislo, null, slot, null, null, null, true, 65001, 0, null, false);
+            return 1;
         }
 
         private static int? _hesloId(decimal os_cislo, short slot)

@@ -3267,5 +3267,21 @@ namespace AlriDor.Data
         }
 
         #endregion
+
+        /// <summary>
+        /// Uloží soubor agendy (např. certifikát) do INFO_BLOB: aTypAgBlobu je použití, aTypBlobu přípona souboru.
+        /// aCheckAtributBlobu ověří, že použití je v popisu INFO_BLOB a smí nést libovolná data (typ 0).
+        /// aTmpFile: obsah se předává v paměti, dočasný soubor se nevytváří.
+        /// </summary>
+        public static void SaveByteToInfoBlob(ref int? id, decimal? os_cislo, short aTypAgBlobu, byte[] aBytes, bool aTmpFile, string aTypBlobu, bool aCheckAtributBlobu)
+        {
+            if (aCheckAtributBlobu)
+            {
+                InfoBlob.InfoBlob.InfoBlobPopis popis = InfoBlob.InfoBlob.InfoBlobPopis.GetPopis(aTypAgBlobu);
+                if (popis == null || popis.typ != 0)
+                    throw new Exception("Použití " + aTypAgBlobu + " nelze pro soubor v INFO_BLOB použít.");
+            }
+            SaveByteToInfoBlob(ref id, os_cislo, null, aTypAgBlobu, null, null, aBytes, false, null, 0, aTypBlobu);
+        }
     }
 }

@@ -108,11 +108,11 @@ namespace AlriDor.PriveNor
                     // default connector key is used instead of a per-user lookup.
                     if (Zakaznik.IsCurrent("ALRATO") && string.IsNullOrEmpty(aUserName))
                     {
-                        _connector = DefautConnector.Key;
+                        _connector = Connectors.DefautConnector.Key;
                     }
                     else
                     {
-                        Connectors.Connectors lConnectors = new Connectors.Connectors();
+                        Connectors lConnectors = new Connectors();
                         _connector = lConnectors.GetConnector(aUserName);
                     }
                 }
@@ -225,11 +225,11 @@ namespace AlriDor.PriveNor
                 {
                     if (Zakaznik.IsCurrent("ALRATO") && string.IsNullOrEmpty(aUserName))
                     {
-                        _connector = DefautConnector.Key;
+                        _connector = Connectors.DefautConnector.Key;
                     }
                     else
                     {
-                        Connectors.Connectors lConnectors = new Connectors.Connectors();
+                        Connectors lConnectors = new Connectors();
                         _connector = lConnectors.GetConnector(aUserName);
                     }
                 }

@@ -19,6 +19,7 @@ namespace AlriDor.PriveNor
         public DataWrite(APIType aAPIType) : base(aAPIType)
         {
             _apiType = aAPIType;
+            CanBeInsert = true;
             CanBeUpdate = true;
             CanBeDelete = false;
             DeleteOnlyOneRow = true;
@@ -41,12 +42,14 @@ namespace AlriDor.PriveNor
         /// <summary>Položky, které musí vkládaný řádek obsahovat.</summary>
         public virtual List<string> MandatoryItems => new List<string>();
 
-        /// <summary>Doplní hodnotu položky z InitialValues, která ve vkládaném řádku chybí.</summary>
-        public abstract void AddingInitialValue(InputData.DataRow aRow, ref Item aItem);
+        /// <summary>Doplní hodnotu položky z InitialValues, která ve vkládaném řádku chybí (skupina bez výchozích hodnot nic nedoplní).</summary>
+        public virtual void AddingInitialValue(InputData.DataRow aRow, ref Item aItem) { }
 
         public OperationType Operation { get; private set; }
 
         public bool DataValidationOnly { get; set; }
+
+        public bool CanBeInsert { get; set; }
 
         public bool CanBeUpdate { get; set; }
 
@@ -54,6 +57,9 @@ namespace AlriDor.PriveNor
 
         /// <summary>Výmaz smí zasáhnout nejvýš jeden řádek.</summary>
         public bool DeleteOnlyOneRow { get; set; }
+
+        /// <summary>Skupina bez vlastní tabulky (zápis řeší potomek), počet řádků k výmazu se v tabulce nezjišťuje.</summary>
+        public bool IsPseudoItemGroup { get; set; }
 
         /// <summary>Změna se řídí klíčovými sloupci řádku místo search criteria.</summary>
         public bool IgnoreSearchCriteriaUpdate { get; set; }
@@ -105,6 +111,8 @@ namespace AlriDor.PriveNor
                 case OperationType.Insert:
                     permission = PermissionType.INSERT;
                     Options.CheckAllowedOptions(AllowedOptionsForInsertData);
+                    if (!CanBeInsert)
+                        throw new DataException(ItemGroup, "Do skupiny údajů nelze vkládat.");
                     break;
                 case OperationType.Update:
                     permission = PermissionType.UPDATE;
@@ -214,7 +222,7 @@ namespace AlriDor.PriveNor
             DeleteSearchConditionCheck(SearchCondition);
             foreach (Item item in SearchCondition.ItemList)
                 DeleteSearchConditionItemCheck(item);
-            if (DeleteOnlyOneRow)
+            if (DeleteOnlyOneRow && !IsPseudoItemGroup)
             {
                 ParametryPrikazu par = _kopie(SearchCondition.CommandParameters);
                 int pocet = Convert.ToInt32(SqlPrikaz.ExecuteScalar("SELECT COUNT(*) FROM " + Table + " WHERE " + SearchCondition.SQLWhereClause, ref par));

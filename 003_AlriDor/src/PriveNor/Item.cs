@@ -254,6 +254,21 @@ namespace AlriDor.PriveNor
                     return aEmpty;
                 return GetNullOrData.GetValue<T>(sItem.DbValue, aEmpty);
             }
+
+            /// <summary>
+            /// Like GetItemValue, but a missing item throws a RowException when ifMissingRaiseException is set.
+            /// </summary>
+            public T GetItemValue<T>(string aItemName, T defaultValue, bool ifMissingRaiseException, bool aOnlyInputData = true)
+            {
+                var sItem = this.GetItem(aItemName, aOnlyInputData);
+                if (sItem == null)
+                {
+                    if (ifMissingRaiseException)
+                        throw new RowException(this.RowNumber, "Chybí položka " + aItemName + ".");
+                    return defaultValue;
+                }
+                return GetNullOrData.GetValue<T>(sItem.DbValue, defaultValue);
+            }
         }
     }
 

@@ -166,7 +166,7 @@ namespace AlriDor.PriveNor
             // is given.
             if (_APIType == APIType.CyviLor || (String.IsNullOrEmpty(aConnector) == false))
             {
-                Connectors.Connectors lConnectors = new Connectors.Connectors();
+                Connectors lConnectors = new Connectors();
                 List<object> lConnectorItems = lConnectors.GetItemGroups(aConnector).ToList();
 
                 lSqlSkupinaUdaju += " AND " + SqlPrikaz.GetINclause(DbSloupec, lConnectorItems);

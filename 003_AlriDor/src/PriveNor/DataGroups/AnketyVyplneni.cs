@@ -44,10 +44,10 @@ namespace AlriDor.PriveNor.DataGroups
             {
                 while (reader.Read())
                 {
-                    int idBulletin = GetNullOrData.GetInt32(reader, "id");
+                    int idBulletin = (int)GetNullOrData.GetInt32(reader, "id");
                     var datumOd = GetNullOrData.GetDbDateTime(reader, "datum_od");
                     var datumDo = GetNullOrData.GetDbDateTime(reader, "datum_do");
-                    int idBuliterinTelo = GetNullOrData.GetInt32(reader, "id_telo");
+                    int idBuliterinTelo = (int)GetNullOrData.GetInt32(reader, "id_telo");
 
                     bool hasBeenFilled = false;
                     // Addressees are resolved for the survey's validity window, so the same survey
@@ -79,7 +79,7 @@ namespace AlriDor.PriveNor.DataGroups
                             if (reader2.Read())
                             {
                                 DateTime? precteno = GetNullOrData.GetDateTime(reader2, "precteno");
-                                int idOdpovedi = GetNullOrData.GetInt32(reader2, "id_odpovedi");
+                                int idOdpovedi = (int)GetNullOrData.GetInt32(reader2, "id_odpovedi");
 
                                 // Counted as filled only when the survey was opened and an answer
                                 // record is linked; an opened but unanswered survey stays "n".

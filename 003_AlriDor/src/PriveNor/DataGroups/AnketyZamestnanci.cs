@@ -62,7 +62,7 @@ namespace AlriDor.PriveNor.DataGroups
 
             if (_odpovedi == null)
             {
-                _odpovedi = _dataAPI.GetData("AnketyOdpovedi", new string[] { "Id", "IdOtazky", "IdAnkety", "Nazev" });
+                _odpovedi = _dataAPI.GetData("AnketyOdpovedi", new string[] { "Id", "IdOtazky", "IdAnkety", "Nazev" }, null);
             }
 
             int idOdpovedi = aRow.GetItemValue<int>("IdOdpovedi", defaultValue: 0, ifMissingRaiseException: true);
@@ -98,11 +98,11 @@ namespace AlriDor.PriveNor.DataGroups
                 // list is trimmed to that survey.
                 if (ankJustUpdated && _odpovedi != null)
                 {
-                    int idOtazky = GetNullOrData.GetInt32(rows[0]["IdOtazky"]);
+                    int idOtazky = (int)GetNullOrData.GetInt32(rows[0]["IdOtazky"]);
                     var dt = _dataAPI.GetData("AnketyOtazky", new[] { "Id", "IdAnkety" }, $"[{{'Item': 'Id', 'Operator': '=', 'Value': '{idOtazky}'}}]".Replace("'", "\""));
                     if (dt.Rows.Count > 0)
                     {
-                        _idAnkety = GetNullOrData.GetInt32(dt.Rows[0]["IdAnkety"]);
+                        _idAnkety = (int)GetNullOrData.GetInt32(dt.Rows[0]["IdAnkety"]);
 
                         var odpovediToRemove = _odpovedi.Select($"IdAnkety<>{_idAnkety}");
                         foreach (var row in odpovediToRemove)
@@ -154,10 +154,10 @@ namespace AlriDor.PriveNor.DataGroups
             {
                 while (reader.Read())
                 {
-                    int idAnkety = GetNullOrData.GetInt32(reader, "id");
+                    int idAnkety = (int)GetNullOrData.GetInt32(reader, "id");
                     var datumOd = GetNullOrData.GetDbDateTime(reader, "datum_od");
                     var datumDo = GetNullOrData.GetDbDateTime(reader, "datum_do");
-                    int idTelo = GetNullOrData.GetInt32(reader, "id_telo");
+                    int idTelo = (int)GetNullOrData.GetInt32(reader, "id_telo");
 
                     Ankety.Anketa otazky = AnketyOtazky.GetOtazkyId(idAnkety, idTelo);
                     // Surveys without questions are skipped entirely.

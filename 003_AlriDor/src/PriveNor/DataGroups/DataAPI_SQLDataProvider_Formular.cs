@@ -107,7 +107,7 @@ namespace AlriDor.PriveNor.DataGroups
                     row["DatumOd"] = AlriDor.Data.GetNullOrData.GetDbDateTime(reader, "datum_od");
                     row["DatumDo"] = AlriDor.Data.GetNullOrData.GetDbDateTime(reader, "datum_do");
 
-                    int id = AlriDor.Data.GetNullOrData.GetInt32(reader, "id");
+                    int id = (int)AlriDor.Data.GetNullOrData.GetInt32(reader, "id");
                     // info je typu blob  => jiný přístup
                     ParametryPrikazu param = new ParametryPrikazu
                     {

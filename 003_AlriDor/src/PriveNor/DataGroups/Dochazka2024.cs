@@ -78,7 +78,7 @@ namespace AlriDor.PriveNor.DataGroups
             ResultD4 lResultD4 = new ResultD4(lDochazkaD4);
             // The steps below run in a fixed order, each filling data the next one reads;
             // reordering them changes the totals and recapitulation.
-            lDochazkaD4.LoadParametrsZamData();
+            lDochazkaD4.LoadParametrsZamData(true, false);
             lDochazkaD4.PrestavkyDoIntervaluProZobrazeni = true;   // tj. že se do datasetu budou načítat nulové záznamy z tabulky DOCHADKA_PRESTAVKY
             lDochazkaD4.Prepare();
             lDochazkaD4.DataPoDnechFill();

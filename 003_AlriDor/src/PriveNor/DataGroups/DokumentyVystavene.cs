@@ -42,7 +42,7 @@ namespace AlriDor.PriveNor.DataGroups
             {
                 foreach (DataRow dr in aData.Rows)
                 {
-                    int lId = GetNullOrData.GetInt32(dr["IdBlobDok"]);
+                    int lId = (int)GetNullOrData.GetInt32(dr["IdBlobDok"]);
                     if (lId > 0)
                     {
                         ParametryPrikazu lPars = new ParametryPrikazu()

@@ -101,7 +101,7 @@ namespace AlriDor.PriveNor.DataGroups
             _rp_Dov21TypVyp = Parametr_cti.Get("dov21_typ_vyp");
 
             // smazání období udržovaného v cache
-            if (Operation != KSPServerLib.COM.KSPCOM_SrvAgentOperation.csao_Load)
+            if (Operation != OperationType.Select)
             {
                 AlriDor.Data.CacheInfo.RemoveItemFromCache("AktObdobi");
             }

@@ -131,7 +131,7 @@ namespace AlriDor.PriveNor.DataGroups
                 {
                     DataRow dr = lVrat.NewRow();
 
-                    decimal lOsCislo = GetNullOrData.GetDecimal(lSqlIDataReader, "os_cislo");
+                    decimal lOsCislo = (decimal)GetNullOrData.GetDecimal(lSqlIDataReader, "os_cislo");
                     dr["OsCislo"] = lOsCislo;
 
                     string lStav = "n";

@@ -360,7 +360,7 @@ namespace AlriDor.PriveNor.DataGroups
                     // The number is formatted with the invariant culture, so the decimal separator
                     // in the SQL text is always a dot.
                     string cmdS = $"SELECT COUNT(pouzite_os_cislo) FROM pouzita_os_cisla WHERE pouzite_os_cislo = {os_cislo_hodnota.ToString(CultureInfo.InvariantCulture)}";
-                    short pocet_pouzite_OC = Data.SqlPrikaz.ExecuteScalarInt16(cmdS);
+                    short pocet_pouzite_OC = (short)Data.SqlPrikaz.ExecuteScalarInt16(cmdS);
                     if (pocet_pouzite_OC > 0)
                     {
                         throw new ItemException(aItem, $"Zvolené osobní číslo již bylo použito.", ErrCode.DataException);
@@ -463,7 +463,7 @@ namespace AlriDor.PriveNor.DataGroups
 
                         if (Operation == OperationType.Insert)
                         {
-                            pocet = Data.SqlPrikaz.ExecuteScalarInt16(cmdText);
+                            pocet = (short)Data.SqlPrikaz.ExecuteScalarInt16(cmdText);
                         }
                         else if (Operation == OperationType.Update)
                         {
@@ -500,7 +500,7 @@ namespace AlriDor.PriveNor.DataGroups
 
                         if (Operation == OperationType.Insert)
                         {
-                            pocet = Data.SqlPrikaz.ExecuteScalarInt16(cmdText);
+                            pocet = (short)Data.SqlPrikaz.ExecuteScalarInt16(cmdText);
                         }
                         else if (Operation == OperationType.Update)
                         {
@@ -978,13 +978,13 @@ namespace AlriDor.PriveNor.DataGroups
             // The next number is one above the highest in pracovnici. With an empty table this
             // gives 1 only if ExecuteScalarDecimal turns a NULL MAX into zero. Two inserts running
             // at the same time can both read the same maximum.
-            decimal os_cislo = Data.SqlPrikaz.ExecuteScalarDecimal($"SELECT MAX(os_cislo) FROM pracovnici") + 1;
+            decimal os_cislo = (decimal)Data.SqlPrikaz.ExecuteScalarDecimal($"SELECT MAX(os_cislo) FROM pracovnici") + 1;
             // When used numbers are kept, the result must also be above every number in
             // pouzita_os_cisla, so a number that was used before is never handed out again. For
             // example, a table maximum of 120 gives 121, but a used maximum of 150 gives 151.
             if (_rp_PouzitaOsCisla)
             {
-                decimal pouzite_os_cislo = Data.SqlPrikaz.ExecuteScalarDecimal($"SELECT MAX(pouzite_os_cislo) FROM pouzita_os_cisla") + 1;
+                decimal pouzite_os_cislo = (decimal)Data.SqlPrikaz.ExecuteScalarDecimal($"SELECT MAX(pouzite_os_cislo) FROM pouzita_os_cisla") + 1;
                 if (pouzite_os_cislo > os_cislo)
                 {
                     os_cislo = pouzite_os_cislo;

@@ -23,7 +23,7 @@ namespace AlriDor.PriveNor.DataGroups
             result.Columns.Add("Nazev", typeof(String));
             result.Columns.Add("Ico", typeof(String));
 
-            foreach (str_podnik row in CisPodniky.VsechnyPodniky())
+            foreach (str_podnik row in CisPodniky.VsechnyPodniky(false))
             {
                 var wrk = result.NewRow();
                 wrk["IdPodniku"] = row.id_podniku;

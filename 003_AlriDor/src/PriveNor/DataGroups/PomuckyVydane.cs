@@ -274,7 +274,7 @@ namespace AlriDor.PriveNor.DataGroups
             var lCena = aRow.GetItemValue("Cena", 0.0m, true);
             // Exactly one issue id is expected to come from the search condition. The WHERE clause
             // is pasted in without parameters.
-            int lIdVydej = SqlPrikaz.ExecuteScalarInt32("SELECT id_vydeje FROM pomucky_vydej WHERE " + aSearchCondition.SQlWhereClauseWithoutParams);
+            int lIdVydej = (int)SqlPrikaz.ExecuteScalarInt32("SELECT id_vydeje FROM pomucky_vydej WHERE " + aSearchCondition.SQlWhereClauseWithoutParams);
 
             switch (lStav)
             {

@@ -1,4 +1,5 @@
 using AlriDor.Data;
+using AlriDor.Extensions;
 using AlriDor.PriveNor.Options;
 using AlriDor.Personal;
 using System;

@@ -337,7 +337,7 @@ namespace AlriDor.PriveNor.DataGroups
 
             // id_poz starts at -1 and is set by Insert. The value 0 is passed for a parameter
             // whose meaning is not shown.
-            Pozadavekabsence.Insert(ref id_poz, oscislo, cislo_pom, kod_absence, doba_min, doba_hodin, min_od, hboda_od, min_do, hboda_do, datumOdDoBool, datum_od, datum_do, Duvod, VyriditDo, 0, datumy);
+            Pozadavekabsence.Insert(ref id_poz, oscislo, cislo_pom, kod_absence, doba_min, doba_hodin, min_od, hboda_od, min_do, hboda_do, datumOdDoBool, datum_od, datum_do, Duvod, VyriditDo, 0, datumy, null, null, null);
 
             if (id_poz > 0)
             {

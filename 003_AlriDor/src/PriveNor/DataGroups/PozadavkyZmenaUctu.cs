@@ -50,7 +50,7 @@ namespace AlriDor.PriveNor.DataGroups
 
         protected override void ItemCheck(InputData.DataRow aRow, Item aItem)
         {
-            var platby = new Platby();
+            var platby = new AlriDor.Personal.Platby();
             switch (aItem.ItemName)
             {
                 case "VarSymbol":
@@ -174,7 +174,7 @@ namespace AlriDor.PriveNor.DataGroups
 
             // The final check also takes the effective date, so whether the default account can
             // change depends on PlatiOd; its message is passed on in the error.
-            if (!Platby.CanUpdateVychoziUcet(osCislo, out var msg, out var pocetUctu, platiOd))
+            if (!AlriDor.Personal.Platby.CanUpdateVychoziUcet(osCislo, out var msg, out var pocetUctu, platiOd))
             {
                 throw new RowException(aRow.RowNumber, "Žádost nelze vytvořit: " + msg + ".");
             }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 
 using AlriDor.Data;
+using AlriDor.Extensions;
 using AlriDor.PriveNor.Options;
 using AlriDor.PriveNor.Pickslist;
 using AlriDor.Personal;

@@ -217,7 +217,7 @@ namespace AlriDor.PriveNor.DataGroups
 
             DMLAPI.SearchCondition pSearchCondition = SearchCondition;
  
-            int id_rod_prisl = Data.GetNullOrData.GetInt32(aRow.GetItemByDbColumn("id_rod_prisl")?.DbValue);
+            int id_rod_prisl = (int)Data.GetNullOrData.GetInt32(aRow.GetItemByDbColumn("id_rod_prisl")?.DbValue);
             // sleva_od, sleva_do, sleva and poradi are looked up through the current search
             // condition, while id_rod_prisl is read directly by its database column.
             DateTime? sleva_od = Data.GetNullOrData.GetDateTime((aRow.GetItem(ItemGroup, Table, "sleva_od", pSearchCondition))?.DbValue);

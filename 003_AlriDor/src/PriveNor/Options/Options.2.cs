@@ -203,7 +203,7 @@ namespace AlriDor.PriveNor.Options
         /// and then joins the rows with OR. For example, "os_cislo=5 x=2" with column os_cislo
         /// gives "(os_cislo=5)". Rows left empty are skipped.
         /// </summary>
-        public string GetDbarchPodminkaDleDBZmeny(OperationType aOperationType, string aTable, DateTime? aDateFrom, DateTime? aDateTo, List<string> aConditionColumns, List<object> aColumnsList = null)
+        public string GetDbarchPodminkaDleDBZmeny(OperationType aOperationType, string aTable, DateTime? aDateFrom, DateTime? aDateTo, List<string> aConditionColumns = null, List<object> aColumnsList = null)
         {
             string lPodminkaDbarch = string.Empty;
             const string cSQL = "SELECT podminka FROM dbarch WHERE {0}";
