@@ -167,7 +167,7 @@ namespace AlriDor.PriveNor
             if (_APIType == APIType.CyviLor || (String.IsNullOrEmpty(aConnector) == false))
             {
                 Connectors lConnectors = new Connectors();
-                List<object> lConnectorItems = lConnectors.GetItemGroups(aConnector).ToList();
+                List<object> lConnectorItems = lConnectors.GetItemGroups(aConnector).ToList<object>();
 
                 lSqlSkupinaUdaju += " AND " + SqlPrikaz.GetINclause(DbSloupec, lConnectorItems);
             }

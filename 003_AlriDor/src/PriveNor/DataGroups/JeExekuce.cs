@@ -44,7 +44,7 @@ namespace AlriDor.PriveNor.DataGroups
             {
                 _lNazevyExekuce += ", 'Výživné'";
             }
-            lKody = SqlPrikaz.ExecuteScalarList<object>("SELECT kod FROM cis_pojmy WHERE kod IS NOT NULL AND nazev IN (" + _lNazevyExekuce + ")");
+            lKody = SqlPrikaz.ExecuteScalarList<object>("SELECT kod FROM cis_pojmy WHERE kod IS NOT NULL AND nazev IN (" + _lNazevyExekuce + ")", null);
 
 
             // ZENNONIA D-Bonus

@@ -282,7 +282,7 @@ namespace AlriDor.PriveNor.DataGroups
 			{
 			    // Pridani polozky Id do aRow                
                 DataParser vDataParser = new DataParser(_APIType, AreNotPseudoItems);
-                InputData.Item vNewItem = vDataParser.GetItemByItemName(ItemGroup, "Id", vIdAtributu, aRow.RowNumber);
+                Item vNewItem = vDataParser.GetItemByItemName(ItemGroup, "Id", vIdAtributu, aRow.RowNumber);
                 aRow.Items.Add(vNewItem);
 
                 vWriteRows = 1;

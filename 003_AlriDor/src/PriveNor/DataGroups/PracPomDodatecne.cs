@@ -183,7 +183,7 @@ namespace AlriDor.PriveNor.DataGroups
                 throw new DataException(ItemGroup, "Chybné zadání vyhledávací podmínky. Operací UPDATE mohou být aktualizovány záznamy pouze jednoho typu položky.", ErrCode.DataException);
             if (vDataTable.Rows.Count == 1)
             {
-                if (_oblastDat == "Dochazka" && GetNullOrData.GetString(vDataTable.Rows[0]["polozka"], string.Empty) != "doch_karta")
+                if (_oblastDat == "Dochazka" && GetNullOrData.GetString(vDataTable.Rows[0]["polozka"], string.Empty, true) != "doch_karta")
                     throw new DataException(ItemGroup, "Chybné zadání vyhledávací podmínky. Operací UPDATE mohou být aktualizovány záznamy pouze typu položky 'doch_karta'.", ErrCode.DataException);
             }
         }

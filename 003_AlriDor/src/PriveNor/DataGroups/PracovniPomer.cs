@@ -320,7 +320,7 @@ namespace AlriDor.PriveNor.DataGroups
                     string duvodUkonceni = string.Empty;
                     Item itDuvodUkonceni = aRow.GetItemByDbColumn("duvod_ukonc", true);
                     if (itDuvodUkonceni != null)
-                        duvodUkonceni = GetNullOrData.GetString(itDuvodUkonceni?.DbValue, string.Empty);
+                        duvodUkonceni = GetNullOrData.GetString(itDuvodUkonceni?.DbValue, string.Empty, true);
 
                     if (string.IsNullOrEmpty(duvodUkonceni))
                         throw new RowException(aRow.RowNumber, $"Důvod ukončení musí být vyplněn!", ErrCode.DataException);

@@ -663,7 +663,7 @@ namespace AlriDor.PriveNor.DataGroups
                         } 
                         else
                         {
-                            ld_plat_do = SqlPrikaz.ExecuteScalarDateTime("SELECT min(platnost_od) FROM prac_postup" +
+                            DateTime? ld_plat_do = SqlPrikaz.ExecuteScalarDateTime("SELECT min(platnost_od) FROM prac_postup" +
                                                      String.Format(" WHERE os_cislo = {0}", osCislo) +
                                                      String.Format(" AND cislo_pom = {0}", cisloPom) +
                                                      " AND platnost_od > " + SqlPrikaz.ValueToString(ldt_datum));

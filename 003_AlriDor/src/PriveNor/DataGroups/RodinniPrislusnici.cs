@@ -110,7 +110,7 @@ namespace AlriDor.PriveNor.DataGroups
                 DateTime dt = Data.GetNullOrData.GetDateTime(aItem.DbValue, DateTime.MinValue);
                 if (dt.Day != 1)
                 {
-                    throw new DMLAPI.ItemException(aItem, @"Nesprávně vyplněný údaj. Údaj musí být vyplněn prvním dnem období.", ErrCode.DataException);
+                    throw new ItemException(aItem, @"Nesprávně vyplněný údaj. Údaj musí být vyplněn prvním dnem období.", ErrCode.DataException);
                 }
             }
             else if (aItem.DbColumn == "vyrizovana_do")
@@ -120,7 +120,7 @@ namespace AlriDor.PriveNor.DataGroups
                 DateTime dt = Data.GetNullOrData.GetDateTime(aItem.DbValue, DateTime.MinValue);
                 if (dt.AddDays(1).Day != 1)
                 {
-                    throw new DMLAPI.ItemException(aItem, @"Nesprávně vyplněný údaj. Údaj musí být vyplněn posledním dnem období.", ErrCode.DataException);
+                    throw new ItemException(aItem, @"Nesprávně vyplněný údaj. Údaj musí být vyplněn posledním dnem období.", ErrCode.DataException);
                 }
             }
         }
@@ -206,7 +206,7 @@ namespace AlriDor.PriveNor.DataGroups
                 // is rejected.
                 if (Data.SqlPrikaz.ExecuteScalarInt16($"SELECT count(id_rod_prisl) FROM rod_prisl WHERE id_rod_prisl = {idRodPrisl}", 0) == 0)
                 {
-                    throw new DMLAPI.ItemException(aItem, "Ve struktuře s rodinnými příslušníky neexistuje referenční hodnota '" + aItem.ItemName + "'.", ErrCode.DataException);
+                    throw new ItemException(aItem, "Ve struktuře s rodinnými příslušníky neexistuje referenční hodnota '" + aItem.ItemName + "'.", ErrCode.DataException);
                 }
             }
         }
@@ -215,7 +215,7 @@ namespace AlriDor.PriveNor.DataGroups
         {
             base.RowCheck(aRow);
 
-            DMLAPI.SearchCondition pSearchCondition = SearchCondition;
+            SearchCondition pSearchCondition = SearchCondition;
  
             int id_rod_prisl = (int)Data.GetNullOrData.GetInt32(aRow.GetItemByDbColumn("id_rod_prisl")?.DbValue);
             // sleva_od, sleva_do, sleva and poradi are looked up through the current search

@@ -268,7 +268,7 @@ namespace AlriDor.PriveNor.DataGroups
                 #region Expiroval
                 if (needExpiration)
                 {
-                    PozadavekZpracovaniAbstract pz = PozadavekZpracovaniAbstract.GenerujInstanciPozadavkuPodleTypu(Convert.ToInt32(dr["IdPoz"]));
+                    PozadavekZpracovaniAbstract pz = (PozadavekZpracovaniAbstract)PozadavekZpracovaniAbstract.GenerujInstanciPozadavkuPodleTypu(Convert.ToInt32(dr["IdPoz"]));
                     bool expiroval = pz.Expirace.Expiroval;
                     // Expiration is exposed as "a" or "n", the same convention as Svatek.
                     dr["Expiroval"] = expiroval ? "a" : "n";

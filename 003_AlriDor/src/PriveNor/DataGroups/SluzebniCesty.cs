@@ -34,7 +34,7 @@ namespace AlriDor.PriveNor.DataGroups
                 {
                     // A blank or whitespace-only destination country is replaced with the domestic
                     // value.
-                    if (string.IsNullOrEmpty(GetNullOrData.GetString(row["CilZeme"], aTrim: true)))
+                    if (string.IsNullOrEmpty(GetNullOrData.GetString(row["CilZeme"], true)))
                         row["CilZeme"] = SlcCisZemi.TUZEMSKO();
                 }
             }

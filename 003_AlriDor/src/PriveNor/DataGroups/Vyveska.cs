@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using AlriDor.Data;
 using System.Linq;
 using AlriDor.Dokument;
 using AlriDor.InfoBlob;
@@ -169,7 +170,7 @@ namespace AlriDor.PriveNor.DataGroups
                                     if (bIbDok)
                                     {
                                         // načtení dokumentu ve formátu PDF
-                                        dataBytes = DokumentyVystavene.GetDokument(iIdDokAgenda.Value, out string fileName, ref sPriponaBlobDok);
+                                        dataBytes = AlriDor.Dokument.DokumentyVystavene.GetDokument(iIdDokAgenda.Value, out string fileName, ref sPriponaBlobDok);
 
                                         // An issued document is always reported as PDF. A null
                                         // result from GetDokument leaves DataDok null.

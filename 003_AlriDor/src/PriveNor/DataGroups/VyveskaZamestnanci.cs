@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using AlriDor.Data;
 using AlriDor.Bulletin;
 using AlriDor.PB.DataStore;
 

@@ -56,7 +56,7 @@ namespace AlriDor.PriveNor.DataGroups
 			}
 			
 			
-			WorkflowMaster vWF = new WorkflowMaster(vIdPozadavku, vTypPozadavku);
+			WorkflowMaster vWF = new WorkflowMaster(vIdPozadavku, vTypPozadavku, null);
 			List<Str_workfl_UI> vData = vWF.Get_UN();
 			
 			DataTable vResult = new DataTable(ItemGroup);

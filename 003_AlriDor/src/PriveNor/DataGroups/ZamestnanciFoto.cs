@@ -34,14 +34,14 @@ namespace AlriDor.PriveNor.DataGroups
 
             // Ovlivňují o náhled
             int? lOptionMaxWidth = null;
-            AlriDor.PriveNor.Options.Option lOpt1 = Options.GetOption("MaxWidth", false); // Max width
+            AlriDor.PriveNor.Options.Option lOpt1 = (AlriDor.PriveNor.Options.Option)Options.GetOption("MaxWidth", false); // Max width
             if (lOpt1 != null)
             {
                 lOptionMaxWidth = ((MaxWidth)lOpt1).GetValue<int>();
             }
 
             int? lOptionMaxHeight = null;
-            AlriDor.PriveNor.Options.Option lOpt2 = Options.GetOption("MaxHeight", false); // Max height
+            AlriDor.PriveNor.Options.Option lOpt2 = (AlriDor.PriveNor.Options.Option)Options.GetOption("MaxHeight", false); // Max height
             if(lOpt2 != null)
             {
                 lOptionMaxHeight = ((MaxHeight)lOpt2).GetValue<int>();

@@ -73,7 +73,7 @@ namespace AlriDor.PriveNor.Options
                         reader = SqlPrikaz.ExecuteReader(selectStatement);
                         while (reader.Read())
                         {
-                            var lPersonalNumber = GetNullOrData.GetDecimal(reader, "os_cislo");
+                            var lPersonalNumber = (decimal)GetNullOrData.GetDecimal(reader, "os_cislo");
                             _personalNumbers.Add(lPersonalNumber);
                         }
                     }

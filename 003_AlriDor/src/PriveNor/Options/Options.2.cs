@@ -188,7 +188,7 @@ namespace AlriDor.PriveNor.Options
                 {
                     OSC_POMER ppv = new OSC_POMER();
 
-                    ppv.Os_cislo = GetNullOrData.GetDecimal(reader, "os_cislo");
+                    ppv.Os_cislo = (decimal)GetNullOrData.GetDecimal(reader, "os_cislo");
                     ppv.Cislo_pom = GetNullOrData.GetInt16(reader, "cislo_pom");
 
                     ppvList.Add(ppv);
@@ -357,7 +357,7 @@ namespace AlriDor.PriveNor.Options
             {
                 while (reader.Read())
                 {
-                    decimal os_cislo = GetNullOrData.GetDecimal(reader, 0);
+                    decimal os_cislo = (decimal)GetNullOrData.GetDecimal(reader, 0);
 
                     DateTime popDat = vychPomDat.GetValue<DateTime>();
                     short cislo_pom;

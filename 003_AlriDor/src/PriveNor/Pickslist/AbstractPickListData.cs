@@ -1117,7 +1117,7 @@ namespace AlriDor.PriveNor.Pickslist
                 {
                     if (_row.Items.Exists(x => x.DbColumn == "typ_kal" ) == false)
                     {
-                        SearchConditionParser p = new SearchConditionParser(_APIType);
+                        SearchConditionParser p = new SearchConditionParser(_APIType, null, null);
                         SearchCondition scData = p.GetSearchConditionData(_jsonCondition, _itemGroup);
                         typKal = SqlPrikaz.ExecuteScalarInt16("SELECT typ_kal FROM " + _table + " WHERE " + scData.SQlWhereClauseWithoutParams);
                     }
@@ -1190,7 +1190,7 @@ namespace AlriDor.PriveNor.Pickslist
                     }
                     else if (_operationType == OperationType.Update)
                     {
-                        SearchConditionParser p = new SearchConditionParser(_APIType);
+                        SearchConditionParser p = new SearchConditionParser(_APIType, null, null);
                         SearchCondition scData = p.GetSearchConditionData(_jsonCondition, _itemGroup);
                         using (System.Data.IDataReader dr = SqlPrikaz.ExecuteReader("SELECT os_cislo, cislo_pom FROM " + _table + " WHERE " + scData.SQlWhereClauseWithoutParams))
                         {
