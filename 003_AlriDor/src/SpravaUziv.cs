@@ -769,7 +769,7 @@ namespace AlriDor
             else if (zdrojOsCislaType == ZdrojOsCislaType.EZ)
             {
                 string login = SparovaniUzivatele(userName, "pracovnici", "prihl_jm");
-                decimal os_cislo = SqlPrikaz.ExecuteScalarDecimal("select os_cislo from pracovnici where prihl_jm = " + SqlPrikaz.ValueToString(login));
+                decimal os_cislo = (decimal)SqlPrikaz.ExecuteScalarDecimal("select os_cislo from pracovnici where prihl_jm = " + SqlPrikaz.ValueToString(login));
                 if (os_cislo != Decimal.Zero)
                 {
                     osCislo = os_cislo;
@@ -792,7 +792,7 @@ namespace AlriDor
                 }
                 catch { }
                 string login = SparovaniUzivatele(userName, "pracovnici", "prihl_jm");
-                decimal os_cislo = SqlPrikaz.ExecuteScalarDecimal("select os_cislo from pracovnici where prihl_jm = " + SqlPrikaz.ValueToString(login));
+                decimal os_cislo = (decimal)SqlPrikaz.ExecuteScalarDecimal("select os_cislo from pracovnici where prihl_jm = " + SqlPrikaz.ValueToString(login));
                 if (os_cislo != Decimal.Zero)
                 {
                     osCislo = os_cislo;
@@ -819,7 +819,7 @@ namespace AlriDor
                     }
                     catch { }
                     login = SparovaniUzivatele(userName, "sap", "netid");
-                    os_cislo = SqlPrikaz.ExecuteScalarDecimal("select os_cislo from sap where netid = " + SqlPrikaz.ValueToString(login));
+                    os_cislo = (decimal)SqlPrikaz.ExecuteScalarDecimal("select os_cislo from sap where netid = " + SqlPrikaz.ValueToString(login));
                     if (os_cislo != Decimal.Zero)
                     {
                         osCislo = os_cislo;
@@ -1032,7 +1032,7 @@ namespace AlriDor
                 {
                     zadanyEmail = login;
                     login = "";
-                    osCislo = SqlPrikaz.ExecuteScalarDecimal("select os_cislo from telefony where tel_kam in ('E-mail do práce','Email do práce') and UPPER(tel_cislo)=UPPER(" + SqlPrikaz.ValueToString(zadanyEmail) + ")");
+                    osCislo = (decimal)SqlPrikaz.ExecuteScalarDecimal("select os_cislo from telefony where tel_kam in ('E-mail do práce','Email do práce') and UPPER(tel_cislo)=UPPER(" + SqlPrikaz.ValueToString(zadanyEmail) + ")");
                     if (osCislo == Decimal.Zero)
                     {
                         throw new Exception("[%E-mail není platný%]");

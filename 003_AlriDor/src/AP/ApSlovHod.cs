@@ -66,10 +66,10 @@ namespace AlriDor.AP
             {
                 if (reader.Read())
                 {
-                    decimal os_cislo_hodnocen = GetNullOrData.GetDecimal(reader, "os_cislo");
-                    os_cislo = GetNullOrData.GetDecimal(reader, "osc_nadrizeny");
-                    decimal osc_garant = GetNullOrData.GetDecimal(reader, "osc_garant");
-                    decimal osc_garant2 = GetNullOrData.GetDecimal(reader, "osc_garant2");
+                    decimal os_cislo_hodnocen = (decimal)GetNullOrData.GetDecimal(reader, "os_cislo");
+                    os_cislo = (decimal)GetNullOrData.GetDecimal(reader, "osc_nadrizeny");
+                    decimal osc_garant = (decimal)GetNullOrData.GetDecimal(reader, "osc_garant");
+                    decimal osc_garant2 = (decimal)GetNullOrData.GetDecimal(reader, "osc_garant2");
                 }
             }
 
@@ -104,7 +104,7 @@ namespace AlriDor.AP
                     }
 
                     drNew["datum"] = GetNullOrData.GetDbDateTime(reader, "datum");
-                    decimal hodnotitel = GetNullOrData.GetDecimal(reader, "osc_hodnotitel");
+                    decimal hodnotitel = (decimal)GetNullOrData.GetDecimal(reader, "osc_hodnotitel");
                     drNew["osc_hodnotitel"] = hodnotitel;
                     //Pomocna zmenna, co zobrazi misto hodnotitele jeho jmeno
                     drNew["osc_hodnotitel_display"] = AlriDor.Funkce.Pracovnik.TitulPrijmeniJmeno(hodnotitel);

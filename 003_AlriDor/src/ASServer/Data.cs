@@ -51,7 +51,7 @@ namespace AlriDor.ASServer
             {
                 while (dr.Read())
                 {
-                    int kod = dr.GetInt32("kod");
+                    int kod = (int)dr.GetInt32("kod");
                     string nazev = dr.GetString("nazev");
                     uloha.Add(new Uloha(kod, nazev));
                 }

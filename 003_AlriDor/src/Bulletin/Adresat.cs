@@ -319,6 +319,7 @@ namespace AlriDor.Bulletin
             SkupStr = 40,
             Pobocka = 50,
             Podnik = 60,
+            Kmen = Stredisko, Skupina = SkupStr, Misto = PracMisto, Je = 70, Str = 80, StrPodniku = 90, VPDivize = 100, VPSkupina = 101, VPUsek = 102, VPUtvar = 103, Profese = 110, Manager = 120,
         }
     }
 }

@@ -42,7 +42,7 @@ namespace AlriDor.Ciselniky
         /// </summary>
         public static int GetKodOdprac()
         {
-            return Data.SqlPrikaz.ExecuteScalarInt32("select vyr_kod from dch_kody where ident=7");
+            return (int)Data.SqlPrikaz.ExecuteScalarInt32("select vyr_kod from dch_kody where ident=7");
         }
 
         /// <summary>
@@ -50,12 +50,12 @@ namespace AlriDor.Ciselniky
         /// </summary>
         public static int GetKodDovolCelodenni()
         {
-            return Data.SqlPrikaz.ExecuteScalarInt32("select vyr_kod from dch_kody where ident=521 and zpusob='c'");
+            return (int)Data.SqlPrikaz.ExecuteScalarInt32("select vyr_kod from dch_kody where ident=521 and zpusob='c'");
         }
 
         public static int GetKodOdchodu()
         {
-            return Data.SqlPrikaz.ExecuteScalarInt32("select vyr_kod from dch_kody where ident=3");
+            return (int)Data.SqlPrikaz.ExecuteScalarInt32("select vyr_kod from dch_kody where ident=3");
         }
 
         
@@ -331,7 +331,7 @@ namespace AlriDor.Ciselniky
                 {
                     // The range runs from obdobi to the last day-minute of obdobido
                     // (PosledniDenMinuta), so every record on the final day is counted.
-                    int pocetZapis = Data.SqlPrikaz.ExecuteScalarInt32("select count(*) from v_dch_casy where kod=" + kod + " and cas between '" + obdobi.DateTimeToString17() + "' and '" + obdobidomax.DateTimeToString17() + "'");
+                    int pocetZapis = (int)Data.SqlPrikaz.ExecuteScalarInt32("select count(*) from v_dch_casy where kod=" + kod + " and cas between '" + obdobi.DateTimeToString17() + "' and '" + obdobidomax.DateTimeToString17() + "'");
                     int pocetKEx = 0;
                     // When external data exist, pocetKEx is set to 1. Every code then passes the
                     // check below, so no filtering by usage takes place.

@@ -1565,7 +1565,7 @@ namespace AlriDor.Ciselniky
 			// Every missing month gets the same current list, so older months receive today's
 			// settings and not the settings they had then.
 			List<Str_DchModelPd> list = DbSelect(Globals.AktObdobiDochazka, null, false);
-			DateTime min = SqlPrikaz.ExecuteScalarDateTime("select min(obdobi) from dch_uzaverka");
+			DateTime min = (DateTime)SqlPrikaz.ExecuteScalarDateTime("select min(obdobi) from dch_uzaverka");
 			// A result of DateTime.MinValue is taken to mean that no closed period exists, so
 			// nothing is backed up.
 			if (min == DateTime.MinValue)

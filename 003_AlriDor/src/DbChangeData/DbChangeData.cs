@@ -416,7 +416,7 @@ namespace AlriDor.DbChangeData
         {
             // Count then insert or update, so two concurrent calls for the same id and application
             // can both insert.
-            short sc = SqlPrikaz.ExecuteScalarInt16("SELECT count(*) FROM dbarch_process WHERE id_dbarch = " + aId.ToString() + " AND aplikace = " + SqlPrikaz.ValueToString(aAplikace));
+            short sc = (short)SqlPrikaz.ExecuteScalarInt16("SELECT count(*) FROM dbarch_process WHERE id_dbarch = " + aId.ToString() + " AND aplikace = " + SqlPrikaz.ValueToString(aAplikace));
             string sql = "";
             if (sc == 0)
             {

@@ -78,9 +78,9 @@ namespace AlriDor.InfoBlob
                 if (readerBlob.Read())
                 {
                     item = new InfoBlobRadek(GetNullOrData.GetInt32(readerBlob, "id"));
-                    item.os_cislo = GetNullOrData.GetDecimal(readerBlob, "os_cislo");
+                    item.os_cislo = (decimal)GetNullOrData.GetDecimal(readerBlob, "os_cislo");
                     item.cislo_pom = GetNullOrData.GetInt16(readerBlob, "cislo_pom");
-                    item.pouziti = GetNullOrData.GetInt16(readerBlob, "pouziti");
+                    item.pouziti = (short)GetNullOrData.GetInt16(readerBlob, "pouziti");
                     item.datum_od = GetNullOrData.GetDateTime(readerBlob, "datum_od");
                     item.datum_do = GetNullOrData.GetDateTime(readerBlob, "datum_do");
                     item.komprese = GetNullOrData.GetInt16(readerBlob, "komprese");
@@ -574,12 +574,12 @@ namespace AlriDor.InfoBlob
                 while (readerBlob.Read())
                 {
                     int id;
-                    id = GetNullOrData.GetInt32(readerBlob, "id");
+                    id = (int)GetNullOrData.GetInt32(readerBlob, "id");
 
                     InfoBlobRadek wbr = new InfoBlobRadek(id);
-                    wbr.os_cislo = GetNullOrData.GetDecimal(readerBlob, "os_cislo");
+                    wbr.os_cislo = (decimal)GetNullOrData.GetDecimal(readerBlob, "os_cislo");
                     wbr.cislo_pom = GetNullOrData.GetInt16(readerBlob, "cislo_pom");
-                    wbr.pouziti = GetNullOrData.GetInt16(readerBlob, "pouziti");
+                    wbr.pouziti = (short)GetNullOrData.GetInt16(readerBlob, "pouziti");
                     wbr.datum_od = GetNullOrData.GetDateTime(readerBlob, "datum_od");
                     wbr.datum_do = GetNullOrData.GetDateTime(readerBlob, "datum_do");
                     wbr.informace = GetNullOrData.GetBlob(readerBlob, "informace");

@@ -48,7 +48,7 @@ namespace AlriDor.Personal
             {
                 while (rW.Read())
                 {
-                    short cp = GetNullOrData.GetInt16(rW, "cislo_pom");
+                    short cp = (short)GetNullOrData.GetInt16(rW, "cislo_pom");
 
                     // Rows the current user has no row rights for are skipped, so the table can
                     // hold fewer relations than the query returns, or none.

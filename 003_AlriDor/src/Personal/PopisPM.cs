@@ -42,7 +42,7 @@ namespace AlriDor.Personal
                 {
                     // The group number is read through the null-aware helper while the name uses
                     // GetString directly, so a null name would throw.
-                    short cislo = GetNullOrData.GetInt16(rdr, 0);
+                    short cislo = (short)GetNullOrData.GetInt16(rdr, 0);
                     string nazev = rdr.GetString(1).Trim();
                     DataRow row = tab.NewRow();
                     row["cislo"] = cislo;

@@ -64,7 +64,7 @@ namespace AlriDor.PracovniMista
                 }
 
                 GetNullOrData.GetInt32(dr, 0);
-                id_predka = GetNullOrData.GetInt32(dr, 1);
+                id_predka = (int)GetNullOrData.GetInt32(dr, 1);
                 propoj = GetNullOrData.GetString(dr, 2, true);
             }
             finally
@@ -110,7 +110,7 @@ namespace AlriDor.PracovniMista
                 p_zpredka = 0;
 
                 int opakovani =
-                    SqlPrikaz.ExecuteScalarInt32("SELECT opakovani FROM atributy WHERE cis_atributu = " + p_atribut);
+                    (int)SqlPrikaz.ExecuteScalarInt32("SELECT opakovani FROM atributy WHERE cis_atributu = " + p_atribut);
                 // Open ends are swapped for 1950-01-01 and 2050-12-31 so the overlap queries below
                 // always compare against real dates. For example, a new range from null to
                 // 2020-06-30 is tested as 1950-01-01..2020-06-30. It then collides with a stored
@@ -168,7 +168,7 @@ namespace AlriDor.PracovniMista
             if (p_hodnota != null)
             {
                 int idx =
-                    SqlPrikaz.ExecuteScalarInt32("SELECT id FROM prac_mist_atrib WHERE id_pracmist = " + p_pracmist +
+                    (int)SqlPrikaz.ExecuteScalarInt32("SELECT id FROM prac_mist_atrib WHERE id_pracmist = " + p_pracmist +
                                                  " AND cis_atributu = " + p_atribut + " and hodnota IS NULL");
                 if (idx > 0)
                 {
@@ -304,7 +304,7 @@ namespace AlriDor.PracovniMista
             if (dr.Read())
             {
                 GetNullOrData.GetInt32(dr, 0);
-                id_predka = GetNullOrData.GetInt32(dr, 1);
+                id_predka = (int)GetNullOrData.GetInt32(dr, 1);
                 propoj = GetNullOrData.GetString(dr, 2, "", true);
             }
             else
@@ -393,7 +393,7 @@ namespace AlriDor.PracovniMista
             }
             else
             {
-                opakovani = SqlPrikaz.ExecuteScalarInt16(
+                opakovani = (short)SqlPrikaz.ExecuteScalarInt16(
                     "SELECT opakovani FROM atributy WHERE atributy.cis_atributu = " + al_atribut);
                 pom_dat_od = (ad_nov_datod == null ? new DateTime(1950, 1, 1) : (DateTime)ad_nov_datod);
                 pom_dat_do = (ad_nov_datdo == null ? new DateTime(2050, 12, 31) : (DateTime)ad_nov_datdo);
@@ -442,7 +442,7 @@ namespace AlriDor.PracovniMista
                 // there is none, the update is refused.
                 if (al_id == 0)
                 {
-                    al_id = SqlPrikaz.ExecuteScalarInt32("SELECT id FROM prac_mist_atrib WHERE id_pracmist = " +
+                    al_id = (int)SqlPrikaz.ExecuteScalarInt32("SELECT id FROM prac_mist_atrib WHERE id_pracmist = " +
                                                          al_pracmist + " AND cis_atributu = " + al_atribut);
                     if (al_id == 0)
                     {
@@ -786,7 +786,7 @@ namespace AlriDor.PracovniMista
         {
             int al_poc_at;
             SqlPrikaz.ExecuteScalarInt32("SELECT id_provazani FROM prac_mist_atrib WHERE id = " + al_id, 0);
-            al_poc_at = SqlPrikaz.ExecuteScalarInt32("SELECT count(*) FROM prac_mist_atrib WHERE id_pracmist = " +
+            al_poc_at = (int)SqlPrikaz.ExecuteScalarInt32("SELECT count(*) FROM prac_mist_atrib WHERE id_pracmist = " +
                                                      al_idpracmist + " AND cis_atributu = " + al_cisatrib);
             // If this is the only row and the parent has the same attribute, the row is cleared to
             // NULL instead of deleted. The workplace then inherits the parent's value again.
@@ -798,7 +798,7 @@ namespace AlriDor.PracovniMista
                 if (li_predek != null)
                 {
                     al_poc_at = 0;
-                    al_poc_at = SqlPrikaz.ExecuteScalarInt32(
+                    al_poc_at = (int)SqlPrikaz.ExecuteScalarInt32(
                         "SELECT DISTINCT id_pracmist FROM prac_mist_atrib WHERE id_pracmist = " + li_predek +
                         " AND cis_atributu = " + al_cisatrib);
                     if (al_poc_at > 0)

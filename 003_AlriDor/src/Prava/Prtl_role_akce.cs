@@ -51,7 +51,7 @@ namespace AlriDor.Prava
         public static Int16 getStav(int roleId, int akce)
         {
             string cas_ = F_DateTime.DateTimeToString17(DateTime.Now);
-            return SqlPrikaz.ExecuteScalarInt16(" select stav from prtl_role_akce "
+            return (short)SqlPrikaz.ExecuteScalarInt16(" select stav from prtl_role_akce "
                 + " where role_id=" + roleId.ToString() + " and akce=" + akce.ToString() + " and dat_od<='" + cas_ + "' and (dat_do>='" + cas_ + "' or dat_do IS NULL)");
         }
 

@@ -154,8 +154,8 @@ namespace AlriDor.Premie
             {
                 while (rdr.Read())
                 {
-                    decimal os = GetNullOrData.GetDecimal(rdr, "os_cislo");
-                    short comcis = GetNullOrData.GetInt16(rdr, "cislo_pom");
+                    decimal os = (decimal)GetNullOrData.GetDecimal(rdr, "os_cislo");
+                    short comcis = (short)GetNullOrData.GetInt16(rdr, "cislo_pom");
                     // pravo 0 skips every rights check. Otherwise the row-level rights must allow
                     // this employment, and while the user acts for someone else their own records
                     // are left out.

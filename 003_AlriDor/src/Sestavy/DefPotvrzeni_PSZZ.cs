@@ -203,13 +203,13 @@ namespace AlriDor.Sestavy
 
                 if (pwNaplen)
                 {
-                    pwAktualniOsCislo = GetNullOrData.GetDecimal(DataReader, "os_cislo");
+                    pwAktualniOsCislo = (decimal)GetNullOrData.GetDecimal(DataReader, "os_cislo");
                     pwAktualniCisloPom = GetNullOrData.GetInt16(DataReader, "cislo_pom");
                     pwPredchoziOsCislo = 0;
                     // A null previous employment number makes sure the first row is never taken as
                     // the end of an earlier employee.
                     pwPredchoziCisloPom = null;
-                    pwidPodniku = GetNullOrData.GetInt16(DataReader, "id_podniku");
+                    pwidPodniku = (int)GetNullOrData.GetInt16(DataReader, "id_podniku");
                     pwKmenStr = GetNullOrData.GetString(DataReader, "kmen_str");
                 }
                 PSZZ pwPSZZ = new PSZZ();
@@ -238,7 +238,7 @@ namespace AlriDor.Sestavy
                         }
                     }
 
-                    pwidPodniku = GetNullOrData.GetInt16(DataReader, "id_podniku");
+                    pwidPodniku = (int)GetNullOrData.GetInt16(DataReader, "id_podniku");
                     pwKmenStr = GetNullOrData.GetString(DataReader, "kmen_str").Trim();
 
                     // dle id_podniku porovnávám záměl - zkušenosti přesto vedou k vyšší míře jistoty nalezení správného pracovníka
@@ -288,8 +288,8 @@ namespace AlriDor.Sestavy
 
 
                     //Vyplnit řádek období
-                    DateTime pwDatumZaznamu = GetNullOrData.GetDateTime(DataReader, "datum");
-                    decimal pwHodiny = GetNullOrData.GetDecimal(DataReader, "hodiny");
+                    DateTime pwDatumZaznamu = (DateTime)GetNullOrData.GetDateTime(DataReader, "datum");
+                    decimal pwHodiny = (decimal)GetNullOrData.GetDecimal(DataReader, "hodiny");
 
                     // Shift count per month = hours rounded up to whole hours, divided by 8,
                     // rounded up again; e.g. 17.5 h -> 18 -> 2.25 -> 3 shifts, 16 h -> 2 shifts, 0
@@ -374,7 +374,7 @@ namespace AlriDor.Sestavy
 
                     if (pwNaplen)
                     {
-                        pwAktualniOsCislo = GetNullOrData.GetDecimal(DataReader, "os_cislo");
+                        pwAktualniOsCislo = (decimal)GetNullOrData.GetDecimal(DataReader, "os_cislo");
                         pwAktualniCisloPom = GetNullOrData.GetInt16(DataReader, "cislo_pom");
                     }
                 }

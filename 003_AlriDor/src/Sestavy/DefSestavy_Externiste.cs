@@ -57,7 +57,7 @@ namespace AlriDor.Sestavy
             {
                 while (rd.Read())
                 {
-                    decimal os_cislo = AlriDor.Data.GetNullOrData.GetDecimal(rd, "os_cislo");
+                    decimal os_cislo = (decimal)AlriDor.Data.GetNullOrData.GetDecimal(rd, "os_cislo");
                     short cislo_pom = (short)AlriDor.Data.GetNullOrData.GetInt16(rd, "cislo_pom");
 
                     // The supervisor's personal number is read from the relationship note BOSSNUM.

@@ -615,7 +615,7 @@ namespace AlriDor.Sestavy
                 while (ireader.Read())
                 {
                     DataRow pRow = tbl.NewRow();
-                    Decimal os_cislo = GetNullOrData.GetDecimal(ireader, "os_cislo");
+                    Decimal os_cislo = (decimal)GetNullOrData.GetDecimal(ireader, "os_cislo");
                     pRow["os_cislo"] = os_cislo;
                     pRow["jmeno"] = AlriDor.Funkce.Pracovnik.FormatJmeno(ireader, "jmeno", "prijmeni", "titul", "titul_za", "os_cislo", "{prijmeni} {jmeno} {titul}{titul_za}");
                     tbl.Rows.Add(pRow);

@@ -113,7 +113,7 @@ namespace AlriDor.Sestavy
           if (!string.IsNullOrEmpty(titul))
             zamestnanec += ", " + titul;
 
-          decimal tarif = rd.GetCastka(3);
+          decimal tarif = (decimal)rd.GetCastka(3);
 
           // Only the stored variable part is read back. The fixed part is always recomputed from
           // the current rate.

@@ -93,7 +93,7 @@ namespace AlriDor.Sestavy
 
           // Column 7 is the amount of the fixed part, not the rate, even though the variable is
           // named tarif.
-          decimal tarif = rd.GetCastka(7);
+          decimal tarif = (decimal)rd.GetCastka(7);
 
           object odmena_var = SqlPrikaz.ExecuteScalar("SELECT castka FROM odmeny WHERE os_cislo = " + os_cislo + " AND cislo_pom = " + cislo_pom + " AND datum = " + SqlPrikaz.DateTimeToString(datum_platnosti) + " AND kod = 381 AND tarif = 50");
           if (odmena_var == null)

@@ -87,7 +87,7 @@ namespace AlriDor.Sestavy
                     {
                         if (rdOsd.Read())
                         {
-                            decimal os_cislo = AlriDor.Data.GetNullOrData.GetDecimal(rdOsd, 4);
+                            decimal os_cislo = (decimal)AlriDor.Data.GetNullOrData.GetDecimal(rdOsd, 4);
                             jmeno = AlriDor.Data.GetNullOrData.GetString(rdOsd, 0).Trim();
                             prijmeni = AlriDor.Data.GetNullOrData.GetString(rdOsd, 1).Trim();
                             kmen = AlriDor.Data.GetNullOrData.GetString(rdOsd, 2).Trim();

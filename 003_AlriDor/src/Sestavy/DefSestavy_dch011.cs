@@ -124,8 +124,8 @@ namespace AlriDor.Sestavy
             {
                 while (reader.Read())
                 {
-                    decimal osCislo = GetNullOrData.GetDecimal(reader, 0);
-                    short cisloPom = GetNullOrData.GetInt16(reader, 1);
+                    decimal osCislo = (decimal)GetNullOrData.GetDecimal(reader, 0);
+                    short cisloPom = (short)GetNullOrData.GetInt16(reader, 1);
                     DataRow row = Table.Rows.Add();
                     row["os_cislo"] = osCislo;
                     row["cislo_pom"] = cisloPom;
@@ -273,17 +273,17 @@ namespace AlriDor.Sestavy
             {
                 while (reader.Read())
                 {
-                    decimal osCislo = GetNullOrData.GetDecimal(reader, 0);
-                    short cisloPom = GetNullOrData.GetInt16(reader, 1);
+                    decimal osCislo = (decimal)GetNullOrData.GetDecimal(reader, 0);
+                    short cisloPom = (short)GetNullOrData.GetInt16(reader, 1);
                     // Employees the user may not see are skipped right here, before any row or
                     // agency lookup.
                     if (Globals.RadkovePrava.OsCislo(osCislo))
                     {
-                        DateTime datum = GetNullOrData.GetDateTime(reader, 8);
+                        DateTime datum = (DateTime)GetNullOrData.GetDateTime(reader, 8);
                         // The error text is used as part of the key that removes duplicate rows in
                         // the check below.
                         string chyba = GetNullOrData.GetString(reader, 10, "", true);
-                        int cisloChyby = GetNullOrData.GetInt32(reader, 12);
+                        int cisloChyby = (int)GetNullOrData.GetInt32(reader, 12);
                         // A value with an apostrophe ends the quoted literal early and the Select
                         // filter either throws or matches the wrong rows; the key here must stay
                         // the same as the row columns written below.
@@ -459,8 +459,8 @@ namespace AlriDor.Sestavy
             {
                 while (reader.Read())
                 {
-                    decimal osCislo = GetNullOrData.GetDecimal(reader, 0);
-                    short cisloPom = GetNullOrData.GetInt16(reader, 1);
+                    decimal osCislo = (decimal)GetNullOrData.GetDecimal(reader, 0);
+                    short cisloPom = (short)GetNullOrData.GetInt16(reader, 1);
                     if (Globals.RadkovePrava.OsCislo(osCislo))
                     {
                         DataRow row = Table.Rows.Add();

@@ -65,7 +65,7 @@ namespace AlriDor.Sestavy
 			{
 				while (rdr.Read())
 				{
-					decimal os_cislo = Data.GetNullOrData.GetDecimal(rdr, 0);
+					decimal os_cislo = (decimal)Data.GetNullOrData.GetDecimal(rdr, 0);
 					DataRow radek = this.Table.Rows.Add();
 
 					radek["os_cislo"] = os_cislo;

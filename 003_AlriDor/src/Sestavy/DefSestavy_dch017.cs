@@ -175,7 +175,7 @@ namespace AlriDor.Sestavy
 				while (rdr.Read())
 				{
 					Int16 cislo_pom;
-					decimal os_cislo = Data.GetNullOrData.GetDecimal(rdr, 0);
+					decimal os_cislo = (decimal)Data.GetNullOrData.GetDecimal(rdr, 0);
 					if (Globals.RadkovePrava.OsCislo(os_cislo))
 					{
 						cislo_pom = Data.GetNullOrData.GetInt16(rdr, 1, -1);

@@ -99,7 +99,7 @@ namespace AlriDor.Sestavy
             {
                 while (rdr.Read())
                 {
-                    decimal os_cislo = Data.GetNullOrData.GetDecimal(rdr, 0);
+                    decimal os_cislo = (decimal)Data.GetNullOrData.GetDecimal(rdr, 0);
                     short cislo_pom = Data.GetNullOrData.GetInt16(rdr, 1, -1);
                     if (Globals.RadkovePrava.OsCislo(os_cislo, cislo_pom))
                     {

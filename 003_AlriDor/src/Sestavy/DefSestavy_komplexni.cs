@@ -191,7 +191,7 @@ namespace AlriDor.Sestavy
                         // other value.
                         if (i == 0)                          // os_cislo
                         {
-                            lOsCislo = GetNullOrData.GetDecimal(dr, i);
+                            lOsCislo = (decimal)GetNullOrData.GetDecimal(dr, i);
                             if (!Globals.RadkovePrava.OsCislo(lOsCislo))
                             {
                                 Table.Rows.Remove(sestRadek);

@@ -290,7 +290,7 @@ namespace AlriDor.Sestavy{
 
                                 // Read here for every position but used only when OAS4 is
                                 // "systemizovane_cislo".
-                                string systemizovaneCislo = PracMisto.AtributPM(j, (int)PracMisto.Atributy.StrMisto, datum);
+                                string systemizovaneCislo = PracMisto.AtributPM(j, (int)PracovniMistoVlastnost_kod_typu.StrMisto, datum);
                                 //Dopočítat organizační jednotu atd.
                                 if (args.OAB1)
                                 {
@@ -328,11 +328,11 @@ namespace AlriDor.Sestavy{
                                 //dodělat informace o pracovním místě
                                 if (args.OAS4 == "misto_vykonu_prace")
                                 {
-                                    retezec = PracMisto.AtributPM(j, (int)PracMisto.Atributy.MistoVykonuPrace, datum);
+                                    retezec = PracMisto.AtributPM(j, (int)PracovniMistoVlastnost_kod_typu.MistoVykonuPrace, datum);
                                     //pokud není vyplněno, zkusím dohledat budovu podle lokality
                                     if (retezec == null || retezec == "" || retezec=="!")
                                     {
-                                        var st_lok = PracMisto.AtributPM(j, (int)PracMisto.Atributy.Lokalita, datum);
+                                        var st_lok = PracMisto.AtributPM(j, (int)PracovniMistoVlastnost_kod_typu.Lokalita, datum);
                                         if (!string.IsNullOrEmpty(st_lok) && st_lok != "!")
                                         {
                                             retezec = ciselnikBudovy.Nazev(st_lok);
@@ -343,18 +343,18 @@ namespace AlriDor.Sestavy{
                                 }
                                 else if (args.OAS4 == "pozadovane_vzdelani")
                                 {
-                                    retezec = PracMisto.AtributPM(j, (int)PracMisto.Atributy.PozadovaneVzdelani, datum);
+                                    retezec = PracMisto.AtributPM(j, (int)PracovniMistoVlastnost_kod_typu.PozadovaneVzdelani, datum);
                                     if (retezec != null && !retezec.Equals("!"))
                                     {
-                                        retezec = PracMisto.AtrTextZCiselniku((int)PracMisto.Atributy.PozadovaneVzdelani, retezec);
+                                        retezec = PracMisto.AtrTextZCiselniku((int)PracovniMistoVlastnost_kod_typu.PozadovaneVzdelani, retezec);
                                     }
                                 }
                                 else if (args.OAS4 == "profese")
                                 {
-                                    retezec = PracMisto.AtributPM(j, (int)PracMisto.Atributy.Profese, datum);
+                                    retezec = PracMisto.AtributPM(j, (int)PracovniMistoVlastnost_kod_typu.Profese, datum);
                                     if (retezec != null && !retezec.Equals("!"))
                                     {
-                                        var profese = PracMisto.AtrTextZCiselniku((int)PracMisto.Atributy.Profese, retezec);
+                                        var profese = PracMisto.AtrTextZCiselniku((int)PracovniMistoVlastnost_kod_typu.Profese, retezec);
                                         // The raw profession code stays when the code list has no
                                         // text for it.
                                         if (!string.IsNullOrEmpty(profese))

@@ -620,17 +620,17 @@ namespace AlriDor.Sestavy
             {
                 // pokud je filtr nastaven do roku pro ktery je v params ulozena jiny hodnota, vzit z params posledni platnou hodnotu 500 899
                 // od r.2014 se neda rozdelit pojisteni na soc a zdr prispevek
-                parametr500899 = F_String.StrDecNum(ZjistiParMzdy.Get("proc_soc_pod")).SafeDecimal();
-                poj_zdrav = F_String.StrDecNum(ZjistiParMzdy.Get("proc_zdr_cel")).SafeDecimal();
+                parametr500899 = (decimal)F_String.StrDecNum(ZjistiParMzdy.Get("proc_soc_pod")).SafeDecimal();
+                poj_zdrav = (decimal)F_String.StrDecNum(ZjistiParMzdy.Get("proc_zdr_cel")).SafeDecimal();
             }
             else
             {
                 // od r.2014 se neda rozdelit pojisteni na soc a zdr prispevek
-                parametr500899 = F_String.StrDecNum(ZjistiParMzdy.Get("proc_soc_pod", ad_datz)).SafeDecimal();
-                poj_zdrav = F_String.StrDecNum(ZjistiParMzdy.Get("proc_zdr_cel", ad_datz)).SafeDecimal();
+                parametr500899 = (decimal)F_String.StrDecNum(ZjistiParMzdy.Get("proc_soc_pod", ad_datz)).SafeDecimal();
+                poj_zdrav = (decimal)F_String.StrDecNum(ZjistiParMzdy.Get("proc_zdr_cel", ad_datz)).SafeDecimal();
 
-                soc_zamest_new = F_String.StrDecNum(ZjistiParMzdy.Get("proc_soc_pod", ad_datk)).SafeDecimal();
-                poj_zdrav_new = F_String.StrDecNum(ZjistiParMzdy.Get("proc_zdr_cel", ad_datk)).SafeDecimal();
+                soc_zamest_new = (decimal)F_String.StrDecNum(ZjistiParMzdy.Get("proc_soc_pod", ad_datk)).SafeDecimal();
+                poj_zdrav_new = (decimal)F_String.StrDecNum(ZjistiParMzdy.Get("proc_zdr_cel", ad_datk)).SafeDecimal();
 
                 if ((parametr500899 == soc_zamest_new) && (poj_zdrav == poj_zdrav_new))
                 {
@@ -730,9 +730,9 @@ namespace AlriDor.Sestavy
                         {
                             for (int li_index_tmp_rozpo = 0; li_index_tmp_rozpo < ldt_tmp_rozpo.Rows.Count; li_index_tmp_rozpo++)
                             {
-                                ldc_oscislo = ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["os_cislo"].SafeDecimal();
-                                li_pomer_pom = ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["cislo_pom"].SafeInt16();
-                                ldc_castka = ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["castka"].SafeDecimal();
+                                ldc_oscislo = (decimal)ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["os_cislo"].SafeDecimal();
+                                li_pomer_pom = (int)ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["cislo_pom"].SafeInt16();
+                                ldc_castka = (decimal)ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["castka"].SafeDecimal();
 
                                 // Per-person variants match on the personal number only. The
                                 // contract variants also need the contract number.
@@ -767,9 +767,9 @@ namespace AlriDor.Sestavy
                         {
                             for (int li_index_tmp_rozpo = 0; li_index_tmp_rozpo < ldt_tmp_rozpo.Rows.Count; li_index_tmp_rozpo++)
                             {
-                                ldc_oscislo = ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["os_cislo"].SafeDecimal();
-                                li_pomer_pom = ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["cislo_pom"].SafeInt16();
-                                ldc_castka = ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["castka"].SafeDecimal();
+                                ldc_oscislo = (decimal)ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["os_cislo"].SafeDecimal();
+                                li_pomer_pom = (int)ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["cislo_pom"].SafeInt16();
+                                ldc_castka = (decimal)ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["castka"].SafeDecimal();
 
                                 if (ai_varianta == 1 || ai_varianta == 3)
                                 {
@@ -799,9 +799,9 @@ namespace AlriDor.Sestavy
                     {
                         for (int li_index_tmp_rozpo = 0; li_index_tmp_rozpo < ldt_tmp_rozpo.Rows.Count; li_index_tmp_rozpo++)
                         {
-                            ldc_oscislo = ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["os_cislo"].SafeDecimal();
-                            li_pomer_pom = ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["cislo_pom"].SafeInt16();
-                            ldc_castka = ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["castka"].SafeDecimal();
+                            ldc_oscislo = (decimal)ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["os_cislo"].SafeDecimal();
+                            li_pomer_pom = (int)ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["cislo_pom"].SafeInt16();
+                            ldc_castka = (decimal)ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["castka"].SafeDecimal();
 
                             if (ai_varianta == 1 || ai_varianta == 3)
                             {
@@ -828,9 +828,9 @@ namespace AlriDor.Sestavy
                     {
                         for (int li_index_tmp_rozpo = 0; li_index_tmp_rozpo < ldt_tmp_rozpo.Rows.Count; li_index_tmp_rozpo++)
                         {
-                            ldc_oscislo = ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["os_cislo"].SafeDecimal();
-                            li_pomer_pom = ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["cislo_pom"].SafeInt16();
-                            ldc_castka = ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["castka"].SafeDecimal();
+                            ldc_oscislo = (decimal)ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["os_cislo"].SafeDecimal();
+                            li_pomer_pom = (int)ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["cislo_pom"].SafeInt16();
+                            ldc_castka = (decimal)ldt_tmp_rozpo.Rows[li_index_tmp_rozpo]["castka"].SafeDecimal();
 
                             if (ai_varianta == 1 || ai_varianta == 3)
                             {

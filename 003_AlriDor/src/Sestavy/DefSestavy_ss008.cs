@@ -379,8 +379,8 @@ namespace AlriDor.Sestavy
                     {
                     decimal os_cislo = myReader.GetDecimal(0);
                     string prac_str = GetNullOrData.GetString(myReader, 2);
-                    decimal castka = GetNullOrData.GetCastka(myReader, 1);
-                    Int16 cislo_pom = GetNullOrData.GetInt16(myReader, 3);
+                    decimal castka = (decimal)GetNullOrData.GetCastka(myReader, 1);
+                    Int16 cislo_pom = (short)GetNullOrData.GetInt16(myReader, 3);
 
                     // Builds candidate min, max, sum and count into the _pom variables without
                     // touching the real ones; they are committed below only when the row right
@@ -577,9 +577,9 @@ namespace AlriDor.Sestavy
 
                     string prac_str = myReader.GetString(3);
                     decimal os_cislo = myReader.GetDecimal(4);
-                    Int16 cislo_pom = GetNullOrData.GetInt16(myReader, 5);
-                    decimal tarif = GetNullOrData.GetDecimal(myReader, 0);
-                    Int16 typ_mzdy = GetNullOrData.GetInt16(myReader, 2);
+                    Int16 cislo_pom = (short)GetNullOrData.GetInt16(myReader, 5);
+                    decimal tarif = (decimal)GetNullOrData.GetDecimal(myReader, 0);
+                    Int16 typ_mzdy = (short)GetNullOrData.GetInt16(myReader, 2);
                     Int16? trida = GetNullOrData.GetInt16(myReader, 1);
                     // Monthly pay and the HodinovaCF pay type both go into the monthly tariff
                     // figures; every other pay type goes into the hourly ones.

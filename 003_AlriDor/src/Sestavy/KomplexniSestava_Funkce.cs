@@ -108,7 +108,7 @@ namespace AlriDor.Sestavy
                     int cislo = GetNullOrData.GetInt32(r, 0, 0);
                     if (cislo > 0)
                     {
-                        decimal d = SqlPrikaz.ExecuteScalarDecimal("select celkem_dnu" +
+                        decimal d = (decimal)SqlPrikaz.ExecuteScalarDecimal("select celkem_dnu" +
                                                                       "	from akce_zahl where p_cislo = " + cislo);
                         if (d > 0) dny += d;
                     }

@@ -65,7 +65,7 @@ namespace AlriDor.Sestavy
             {
                 while (reader.Read())
                 {
-                    decimal oscis = GetNullOrData.GetDecimal(reader, 0);
+                    decimal oscis = (decimal)GetNullOrData.GetDecimal(reader, 0);
                     short cispom = GetNullOrData.GetInt16(reader, 4, -1);
                     string kmenstr = GetNullOrData.GetString(reader, 3);
                     if (!Globals.RadkovePrava.Pravo(oscis, kmenstr, true))

@@ -144,7 +144,7 @@ namespace AlriDor.Sestavy
                     string jmeno = GetNullOrData.GetString(readerTypy, 9, "", true);
                     string prijmeni = GetNullOrData.GetString(readerTypy, 10, "", true);
                     string stred = GetNullOrData.GetString(readerTypy, 11, "", true);
-                    DateTime datum = GetNullOrData.GetDateTime(readerTypy, 12);
+                    DateTime datum = (DateTime)GetNullOrData.GetDateTime(readerTypy, 12);
                     string cas = GetNullOrData.GetString(readerTypy, 13, "").Trim();
                     string zad_prijmeni = GetNullOrData.GetString(readerTypy, 14, "", true);
                     string zad_jmeno = GetNullOrData.GetString(readerTypy, 15, "", true);

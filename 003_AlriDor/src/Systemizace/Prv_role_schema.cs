@@ -41,7 +41,7 @@ namespace AlriDor.Systemizace
                     str.role_id = GetNullOrData.GetInt32(dr, 2, 0);
                     str.uzivatel = GetNullOrData.GetString(dr, 3, "").Trim();
                     // datum_cas is stored as a 17-character string and converted here.
-                    str.datum_cas = GetNullOrData.GetDateTimeFromString17(dr, 4);
+                    str.datum_cas = (DateTime)GetNullOrData.GetDateTimeFromString17(dr, 4);
                     str.popisek_role = GetNullOrData.GetString(dr, 5, "").Trim();
                     retVal.Add(str);
                 }

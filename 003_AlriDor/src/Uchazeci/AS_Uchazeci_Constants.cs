@@ -146,6 +146,28 @@ namespace AlriDor.Uchazeci
         [CategoryName(CategoryName.DoprovodnyText)]
         [Description("Doprovodný text")]
         DoprovodnyText = 101,
+        /// <summary>Pole neni povinne (vychozi hodnota ovladace formulare).</summary>
+        None = 0,
+        [TabName(TabName.OsobniUdaje)]
+        [CategoryName(CategoryName.OsobniUdaje)]
+        [Description("Jméno")]
+        JmenoUchazece = 1,
+        [TabName(TabName.OsobniUdaje)]
+        [CategoryName(CategoryName.OsobniUdaje)]
+        [Description("Příjmení")]
+        PrijmeniUchazece = 2,
+        [TabName(TabName.OsobniUdaje)]
+        [CategoryName(CategoryName.OsobniUdaje)]
+        [Description("Zdravotní pojišťovna")]
+        ZdravotniPojistovnaUchazece = 10,
+        [TabName(TabName.OsobniUdaje)]
+        [CategoryName(CategoryName.OsobniUdaje)]
+        [Description("Jméno otce")]
+        JmenoOtceUchazece = 11,
+        [TabName(TabName.OsobniUdaje)]
+        [CategoryName(CategoryName.OsobniUdaje)]
+        [Description("Příjmení otce")]
+        PrijmeniOtceUchazece = 12,
     }
     /// <summary>
     /// Tab order follows the member order here; Odeslani has no field in PovinneUdaje, so it is a

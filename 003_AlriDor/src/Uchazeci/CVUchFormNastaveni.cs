@@ -149,12 +149,12 @@ namespace AlriDor.Uchazeci
             List<string> lst = new List<string>();
             lst.Add(((Int16)PovinneUdaje.JmenoUchazece).ToString());
             lst.Add(((Int16)PovinneUdaje.PrijmeniUchazece).ToString());
-            lst.Add(((Int16)PovinneUdaje.DatumNarozeniUchazece).ToString());
-            lst.Add(((Int16)PovinneUdaje.StatniObcanstviUchazece).ToString());
+            lst.Add(((Int16)PovinneUdaje.NarozeniDatum).ToString());
+            lst.Add(((Int16)PovinneUdaje.StPrisl).ToString());
             lst.Add(((Int16)PovinneUdaje.ZdravotniPojistovnaUchazece).ToString());
-            lst.Add(((Int16)PovinneUdaje.Ulice).ToString());
-            lst.Add(((Int16)PovinneUdaje.Mesto).ToString());
-            lst.Add(((Int16)PovinneUdaje.Psc).ToString());
+            lst.Add(((Int16)PovinneUdaje.TrAdrUlice).ToString());
+            lst.Add(((Int16)PovinneUdaje.TrAdrMesto).ToString());
+            lst.Add(((Int16)PovinneUdaje.TrAdrPSC).ToString());
             if(zakaznik == "IXDEREL")
             { 
                 lst.Add(((Int16)PovinneUdaje.JmenoOtceUchazece).ToString());

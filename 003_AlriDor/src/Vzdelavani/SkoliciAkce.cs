@@ -100,7 +100,7 @@ namespace AlriDor.Vzdelavani
         [DataObjectMethod(DataObjectMethodType.Select)]
         public static int PocetPrihlasenych(int pCislo)
         {
-            return SqlPrikaz.ExecuteScalarInt32("select count(os_cislo) from akce_ucast where p_cislo = " + pCislo.ToString());
+            return (int)SqlPrikaz.ExecuteScalarInt32("select count(os_cislo) from akce_ucast where p_cislo = " + pCislo.ToString());
         }
 
         /// <summary>

@@ -30,7 +30,8 @@ namespace AlriDor.Zpravy
             DatováSchránka = 6,
             typEmail = Email,
             e_mail = Email,
-            typTestEmail = 10
+            typTestEmail = 10,
+            Novy = Email, Notif = Email, Interni = Portal, Zprava = Portal
         }
 
         /// <summary>
