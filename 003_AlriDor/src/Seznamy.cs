@@ -40,7 +40,7 @@ namespace AlriDor
             string sql = "SELECT p.os_cislo, p.prijmeni, p.jmeno, p.titul, p.ulice_trv, p.misto_trv, s.nazev AS kmen_str, p.datum_nastupu, p.datum_vystupu" +
                 (AlriDor.Funkce.Dny_Mimo.IsDbMesEnabled ? ", mimo.mes " : ", 0.0 AS mes ") +
                 "FROM pracovnici p " +
-                AlriDor.Funkce.Dny_Mimo.getMesSqlLeftOuterJoin("mimo", "mes", dnes, null, false, "p.os_cislo") +
+                AlriDor.Funkce.Dny_Mimo.getMesSqlLeftOuterJoin("mimo", "mes", dnes, null, false, "p.os_cislo", null) +
                 "LEFT OUTER JOIN stred s ON p.kmen_str = s.str " +
                 "WHERE p.datum_nastupu <= " + dnes + " AND (p.datum_vystupu IS NULL OR p.datum_vystupu >= " + dnes + ")";
             #region Orizen omezeny k urcitym strediskum

@@ -146,17 +146,25 @@ namespace Telerik.Web.UI
         public ResourceType(string name, bool allowMultipleValues) { Name = name; AllowMultipleValues = allowMultipleValues; }
         public string Name { get; private set; }
         public bool AllowMultipleValues { get; private set; }
+        /// <summary>Name of the appointment field that holds the resource key.</summary>
+        public string KeyField { get; set; }
         public override bool Equals(object obj) { return obj is ResourceType && ((ResourceType)obj).Name == Name; }
         public override int GetHashCode() { return (Name ?? "").GetHashCode(); }
     }
 
     public class Resource
     {
+        public Resource() { }
         public Resource(string type, object key, string text) { Type = type; Key = key; Text = text; }
-        public string Type { get; private set; }
-        public object Key { get; private set; }
+        public string Type { get; set; }
+        public object Key { get; set; }
         public string Text { get; private set; }
         public bool Available { get; set; } = true;
+        /// <summary>Free attributes of the resource (e.g. a colour for the appointments that use it).</summary>
+        public Dictionary<string, string> Attributes { get; } = new Dictionary<string, string>();
+        /// <summary>Two resources are the same when type and key are equal.</summary>
+        public override bool Equals(object obj) { return obj is Resource r && r.Type == Type && object.Equals(r.Key, Key); }
+        public override int GetHashCode() { return (Type ?? "").GetHashCode() ^ (Key?.GetHashCode() ?? 0); }
     }
 
     /// <summary>Source of a scheduler's appointments and resources.</summary>

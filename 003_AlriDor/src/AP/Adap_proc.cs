@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Runtime.Serialization;
 using AlriDor.Data;
+using AlriDor.Extensions;
 using AlriDor.Funkce;
 using AlriDor.Email;
 using AlriDor.Obecne;

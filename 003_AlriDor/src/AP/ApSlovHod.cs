@@ -152,7 +152,7 @@ namespace AlriDor.AP
         {
             //Save Info Blob
             int? info_id_blob = 0;
-            SqlPrikaz.SaveTextToInfoBlob(ref info_id_blob, Globals.OsCislo, null, 33, null, null, text);
+            SqlPrikaz.SaveTextToInfoBlob(ref info_id_blob, Globals.OsCislo, null, 33, null, null, text, false, null, null, null);
 
             const string SqlInsert = "INSERT INTO adap_proc_hod(id_hod, id_proc, id_blob, titulek, datum, osc_hodnotitel)" +
                 "VALUES({0}, @id_proc, @id_blob, @titulek, @datum, @osc_hodnotitel)";
@@ -188,7 +188,7 @@ namespace AlriDor.AP
             }
 
             //Save Info blob
-            SqlPrikaz.SaveTextToInfoBlob(ref id_blob, Globals.OsCislo, null, 33, null, null, text);
+            SqlPrikaz.SaveTextToInfoBlob(ref id_blob, Globals.OsCislo, null, 33, null, null, text, false, null, null, null);
 
             const string SqlUpdate = "UPDATE adap_proc_hod SET id_blob = @id_blob "
                      + ", titulek = @titulek "

@@ -33,6 +33,11 @@ namespace AlriDor.Ciselniky
             }
         }
 
+        /// <summary>
+        /// Hard-coded lists have no query; Nazev reads the table above.
+        /// </summary>
+        public override string SelectNazev => null;
+
         #region Public Members
 
         /// <summary>

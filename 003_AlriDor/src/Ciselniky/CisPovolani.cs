@@ -94,7 +94,7 @@ namespace AlriDor.Ciselniky
 
             // Pairs of code and "code - name", for example "1234 - name".
             return dt.AsEnumerable().Select(
-                radek => new ak<string,string>(GetNullOrData.GetString(radek["kod"],true),GetNullOrData.GetString(radek["kod"],true) + " - " + GetNullOrData.GetString(radek["nazev"], true)))
+                radek => new { hodnota = GetNullOrData.GetString(radek["kod"],true), text = GetNullOrData.GetString(radek["kod"],true) + " - " + GetNullOrData.GetString(radek["nazev"], true) })
                 .ToDataTable();
         }
     }

@@ -135,7 +135,7 @@ namespace AlriDor.Ciselniky
             // Builds pairs of point and "point - description", for example "3 - Řízení týmu"; a
             // null point becomes 0.
             DataTable dtz = SqlPrikaz.ExecuteCommand(str, true, ref pm).AsEnumerable()
-                .Select(radek => new ak<string, string>(GetNullOrData.GetInt16(radek["bod"], (short)0).ToString(),GetNullOrData.GetInt16(radek["bod"], (short)0).ToString() + " - " + GetNullOrData.GetString(radek["popis"], true))).ToDataTable();
+                .Select(radek => new { hodnota = GetNullOrData.GetInt16(radek["bod"], (short)0).ToString(), text = GetNullOrData.GetInt16(radek["bod"], (short)0).ToString() + " - " + GetNullOrData.GetString(radek["popis"], true) }).ToDataTable();
             // An empty result raises the notice only when the catalogue version itself is empty; a
             // valid code with no points returns an empty table.
             if (dtz.Rows.Count == 0 && SqlPrikaz.ExecuteScalar<int>(@"SELECT COUNT(*) FROM katalog_praci WHERE verze = @verze", ref pm) == 0)

@@ -967,5 +967,17 @@ namespace AlriDor.Extensions
             return str.Contains(item);
         }
 
+        /// <summary>F_String.TrimNoNull as an extension: trimmed text, "" for null.</summary>
+        public static string TrimNoNull(this string s)
+        {
+            return Funkce.F_String.TrimNoNull(s);
+        }
+
+        /// <summary>F_String.TrimNoNull as an extension: trimmed text, "" for null and DBNull.</summary>
+        public static string TrimNoNull(this object s)
+        {
+            return Funkce.F_String.TrimNoNull(s);
+        }
+
     }
 }

@@ -77,7 +77,7 @@ namespace AlriDor.InfoBlob
                 readerBlob = SqlPrikaz.ExecuteReader(sql, ref pars);
                 if (readerBlob.Read())
                 {
-                    item = new InfoBlobRadek(GetNullOrData.GetInt32(readerBlob, "id"));
+                    item = new InfoBlobRadek((int)GetNullOrData.GetInt32(readerBlob, "id"));
                     item.os_cislo = (decimal)GetNullOrData.GetDecimal(readerBlob, "os_cislo");
                     item.cislo_pom = GetNullOrData.GetInt16(readerBlob, "cislo_pom");
                     item.pouziti = (short)GetNullOrData.GetInt16(readerBlob, "pouziti");
@@ -554,7 +554,7 @@ namespace AlriDor.InfoBlob
                                                                             "GROUP BY b3.id " +
                                                                             "HAVING COUNT(*) > 1" +
                                                                         ") " +
-                                                                    "ORDER BY b2.id");
+                                                                    "ORDER BY b2.id", false);
             // The metadata rows are grouped by id, then by md5. Each info_blob row can then pick
             // the info_blob2 row whose hash matches its own content, even when one id has several
             // metadata rows.
@@ -582,7 +582,7 @@ namespace AlriDor.InfoBlob
                     wbr.pouziti = (short)GetNullOrData.GetInt16(readerBlob, "pouziti");
                     wbr.datum_od = GetNullOrData.GetDateTime(readerBlob, "datum_od");
                     wbr.datum_do = GetNullOrData.GetDateTime(readerBlob, "datum_do");
-                    wbr.informace = GetNullOrData.GetBlob(readerBlob, "informace");
+                    wbr.informace = GetNullOrData.GetBlob(readerBlob, "informace", null);
                     // Every row is tried for decompression because this query does not read
                     // komprese. A failure is taken to mean the data was stored uncompressed, and
                     // the bytes are left as read.

@@ -124,7 +124,7 @@ namespace AlriDor.Personal
             {
                 while (rW.Read())
                 {
-                    var cp = GetNullOrData.GetInt16(rW, "cislo_pom");
+                    var cp = (short)GetNullOrData.GetInt16(rW, "cislo_pom");
 
                     // The query returns every active relation, and only the one asked for gets a
                     // row.
@@ -367,7 +367,7 @@ namespace AlriDor.Personal
 
             while (dr.Read())
             {
-                var cp = GetNullOrData.GetInt16(dr, "cislo_pom");
+                var cp = (short)GetNullOrData.GetInt16(dr, "cislo_pom");
 
                 // Records of relations the user has no row rights for are left out.
                 if (Globals.RadkovePrava.OsCislo(Globals.OsCislo, cp))

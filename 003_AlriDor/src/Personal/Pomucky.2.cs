@@ -57,7 +57,7 @@ namespace AlriDor.Personal
         /// </summary>
         public static void DeleteVelikost(int aIdVelikosti)
         {
-            if (PB.DataStore.DataStore.RowCount(Pomucky.GetPomuckyNaSklade(aIdVelikosti: aIdVelikosti)) > 0)
+            if (PB.DataStore.DataStore.RowCount(Pomucky.GetPomuckyNaSklade(id_velikosti: aIdVelikosti)) > 0)
             { throw new Exception(ReadGlobalResource.ZmenaTextu($"[%Velikost s ID {aIdVelikosti} nelze smazat, protože je vedena pomůcka na skladě s touto velikostí.%]")); }
             if (PB.DataStore.DataStore.RowCount(Pomucky.GetVydane(aIdVelikosti: aIdVelikosti)) > 0)
             { throw new Exception(ReadGlobalResource.ZmenaTextu($"[%Velikost s ID {aIdVelikosti} nelze smazat, protože je vydána pomůcka s touto velikostí.%]")); }

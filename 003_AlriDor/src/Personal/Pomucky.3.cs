@@ -97,7 +97,7 @@ namespace AlriDor.Personal
                 var id = GetNullOrData.GetInt32(row[0], 0);
                 var dat = GetNullOrData.GetDateTime(row[1]);
 
-                var atributyPomucek = SqlPrikaz.ExecuteScalarList<int>($"SELECT id_atributu FROM pomucky_hodnoty WHERE id_na_sklade = {id}");
+                var atributyPomucek = SqlPrikaz.ExecuteScalarList<int>($"SELECT id_atributu FROM pomucky_hodnoty WHERE id_na_sklade = {id}", 0);
 
                 // The joins only prove the requested values are present. This set comparison also
                 // rejects rows carrying further attributes. For example, a receipt for colour=red
@@ -347,7 +347,7 @@ namespace AlriDor.Personal
             string idPomucek,
             bool vydejePodleData)
         {
-            var vydane = GetVydane(aId_pomucky: id_pomucky, aSklad: id_sklad, aVydejePodleData: vydejePodleData);
+            var vydane = GetVydane(id_pomucky: id_pomucky, id_sklad: id_sklad, iBudouci: vydejePodleData);
             IEnumerable<DataRow> vydaneDataRows = vydane.AsEnumerable();
             IEnumerable<DataRow> rezervovane;
 

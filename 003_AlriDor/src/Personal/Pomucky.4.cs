@@ -433,7 +433,7 @@ namespace AlriDor.Personal
 			DataTable returnValue = SqlPrikaz.ExecuteCommand(command, col, true, ref param);
 			// cas_potvrzeno comes back as a string and is converted to DateTime here, so callers
 			// can read it as a date.
-			returnValue.ChangeColumnDataType("cas_potvrzeno", typeof(DateTime), sqlRcType: "string17");
+			returnValue.ChangeColumnDataType("cas_potvrzeno", typeof(DateTime), source_type: "string17");
 
 			return returnValue;
 		}

@@ -119,7 +119,7 @@ namespace AlriDor.Personal
             if (vyznam == null || vyznam == DBNull.Value)
                 return null;
             // Returns the translated meaning, not the raw stored text.
-            return Obecne.Slovnik.GetPreklad(((string)vyznam).Trim(), null);
+            return Obecne.Slovnik.GetPreklad(((string)vyznam).Trim(), (System.Globalization.CultureInfo)null);
         }
 
         /// <summary>

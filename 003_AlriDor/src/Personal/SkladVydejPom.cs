@@ -69,7 +69,7 @@ namespace AlriDor.Personal
                 // remainder. Example: original 10, requested 3, so the original becomes 3 and the
                 // new record gets 7. A future issue date passes false as the fourth-from-date
                 // flag.
-                int idPripojeneVydane = Pomucky.insertIntoVydane(osCislo, cisloPom, idNaSklade, staryPocet - mnozstviNovehoVydeje, idNarok, datVydeje <= DateTime.Now, datVydeje, null, null, false, poznamka);
+                int idPripojeneVydane = Pomucky.insertIntoVydane(osCislo, cisloPom, idNaSklade, staryPocet - mnozstviNovehoVydeje, idNarok, datVydeje <= DateTime.Now, datVydeje, null, null, false, poznamka, null, null);
                 return (idPripojeneVydane);
             }
             else

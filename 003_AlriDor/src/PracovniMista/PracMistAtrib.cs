@@ -216,6 +216,17 @@ namespace AlriDor.PracovniMista
       return radky.Count > 0 ? radky[0].Hodnota : null;
     }
 
+    /// <summary>
+    /// Radky atributu mista; s keDni jen radky platne k tomu dni, s jenVlastni bez radku zdedenych
+    /// z nadrizenych mist.
+    /// </summary>
+    public List<StrPracmistoVlastnost> Atributy(int idPracMist, short cisloAtr, DateTime? keDni = null, bool jenVlastni = false)
+    {
+      return AtributyList.FindAll(x => x.IdPracmist == idPracMist && x.Cislo == cisloAtr
+        && (keDni == null || ((x.PlatnostOd == null || x.PlatnostOd <= keDni) && (x.PlatnostDo == null || x.PlatnostDo >= keDni)))
+        && (!jenVlastni || !x.JeZdedenZPredka));
+    }
+
     public string CisloPracovnihoMista(int idPracMist)
     {
       StrPracmistoVlastnost atr = AtributyList.Find(x => x.IdPracmist == idPracMist);

@@ -702,7 +702,7 @@ namespace AlriDor.PracovniMista
     /// Maps id to "number - name", or to the number alone when the name is empty. A null array
     /// takes every position.
     /// </summary>
-    public static Dictionary<int, string> CelyNazev(short[] systemovy_typ)
+    public static Dictionary<int, string> CelyNazev(params short[] systemovy_typ)
     {
       Dictionary<int, string> vystup = new Dictionary<int, string>();
       string query = @"SELECT id_pracmist, cis_pracmist, naz_pracmist FROM prac_mist" + (systemovy_typ != null ? " WHERE systemovy_typ IN (@systemovy_typ) " : "") + " ORDER BY id_pracmist";

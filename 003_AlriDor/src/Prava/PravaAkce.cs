@@ -705,7 +705,7 @@ namespace AlriDor.Prava
                 }
                 // The list is built from the short form of NabidkaAkci (no descriptions).
                 // AkceVisible is checked a second time as a filter.
-                var a = NabidkaAkci(true).ToList(new ke<int>(0)).FindAll(x => AkceVisible(x.akce, true)).Select(x => x.akce).ToList();
+                var a = NabidkaAkci(true).ToList(new { akce = 0 }).FindAll(x => AkceVisible(x.akce, true)).Select(x => x.akce).ToList();
                 SessionInfo.SetVariable("PravaNabidkaAkci", a);
                 return a;
             }

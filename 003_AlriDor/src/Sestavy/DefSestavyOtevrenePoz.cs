@@ -212,7 +212,7 @@ namespace AlriDor.Sestavy
         {
             DefSestavyOtevrenePoz sestava = new DefSestavyOtevrenePoz();
             DataTable dt = sestava.DataBind(obdobi);
-            anv_data = dt.SerializeTableToDwDataStyleWithStructure();
+            anv_data = F_DataWindow.SerializeTableToDwDataStyleWithStructure(dt);
             dt.Dispose();
             GC.SuppressFinalize(dt);
         }

@@ -45,13 +45,13 @@ namespace AlriDor.Sestavy
         /// </summary>
         protected override DataTable DataBind(RetrieveArgs args)
         {
-            string PropertyWageDiv = Funkce.Parametr_cti.Get("nepoc_vypl_str", this.Globals.AktObdobi);
+            string PropertyWageDiv = Funkce.Parametr_cti.Get("nepoc_vypl_str", Globals.AktObdobi);
             // A missing parameter gives -1, which the query then uses as the division number.
             short WageDiv = string.IsNullOrEmpty(PropertyWageDiv) ? (short)-1 : Convert.ToInt16(PropertyWageDiv);
 
             string sql = "SELECT z.os_cislo, z.kmen_str, z.datum_nastupu, z.datum_vystupu, z.id_agentury, p.cislo_pom, p.vykaz FROM pracovnici z, prac_pom p WHERE z.os_cislo = p.os_cislo AND z.id_agentury IS NOT NULL AND z.vypl_str = " + WageDiv;
 
-            var rp = this.Globals.RadkovePrava;
+            var rp = Globals.RadkovePrava;
 
             using (IDataReader rd = AlriDor.Data.SqlPrikaz.ExecuteReader(sql))
             {

@@ -32,7 +32,7 @@ namespace AlriDor.Sestavy
         {
             // The key starts with the user's number, so the first word of the key already
             // separates users.
-            string cl = "sestavaCile_" + this.Globals.OsCisloAktUserNeboZastupovany + "_" + Id_ha + "_" + cis_divize + "_" + skup_str + "_" + str + "_" + os_cislo + "_" + groupZam + "," + columns;
+            string cl = "sestavaCile_" + Globals.OsCisloAktUserNeboZastupovany + "_" + Id_ha + "_" + cis_divize + "_" + skup_str + "_" + str + "_" + os_cislo + "_" + groupZam + "," + columns;
             if (zalCile != null)
             {
                 Regex rg = new Regex(@"\w+", RegexOptions.IgnoreCase);
@@ -220,7 +220,7 @@ namespace AlriDor.Sestavy
                 // written.
                 bool DivizeNothing = true;
 
-                var rp = this.Globals.RadkovePrava;
+                var rp = Globals.RadkovePrava;
 
                 while (reader.Read())
                 {

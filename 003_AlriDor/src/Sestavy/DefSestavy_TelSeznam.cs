@@ -145,7 +145,7 @@ namespace AlriDor.Sestavy
             // collapses them back to one row.
             prikaz += " INNER JOIN telefony t ON p.os_cislo = t.os_cislo";
             prikaz += " LEFT OUTER JOIN prtl_users u ON p.os_cislo = u.os_cislo ";
-            prikaz += Dny_Mimo.getMesSqlLeftOuterJoin(null, null, SqlPrikaz.DateTimeToString(DateTime.Today), null, false, "p.os_cislo");
+            prikaz += Dny_Mimo.getMesSqlLeftOuterJoin(null, null, SqlPrikaz.DateTimeToString(DateTime.Today), null, false, "p.os_cislo", null);
 
             prikaz += " ORDER BY p.prijmeni, p.jmeno";
 

@@ -1,3 +1,4 @@
+using AlriDor.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -357,7 +357,7 @@ namespace AlriDor.Sestavy
                         Dochazka.Dochazka.GetSumaci(datumOd, datumDo, ref strukturaPomeru, true, ref data2, false, false);
                         DataTable absence = data2.Tables["absence"];
                         StrPracdnySvatky.Init(os_cislo, cislo_pom, datumOd, out str);
-                        var sesumovano = PrenosDochazky.SesumujAbsence2(ref parDch, ref strukturaPomeru, ref absence, ref str, datumOd, datumDo);
+                        DataTable sesumovano = PrenosDochazky.SesumujAbsence2(ref parDch, ref strukturaPomeru, ref absence, ref str, datumOd, datumDo);
                         // Merges runs of attendance absences that have the same code and are
                         // separated only by days with no shift, so one continuous absence lines up
                         // with one register row.
@@ -588,7 +588,7 @@ namespace AlriDor.Sestavy
 
                     if (ad_konec_exist != new DateTime())
                     {
-                        int daysDiff = F_DateTime.DaysAfter((DateTime)ad_konec_exist, ad_od);//1 pokud den sem den tam
+                        int daysDiff = (int)F_DateTime.DaysAfter((DateTime)ad_konec_exist, ad_od);//1 pokud den sem den tam
                         DateTime checkingDate = ((DateTime)ad_konec_exist).AddDays(1);
                         bool_pokracovani_ineter = true;
                         // Adjacent days leave this loop at once, so rows that touch are always

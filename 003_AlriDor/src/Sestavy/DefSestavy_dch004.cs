@@ -601,7 +601,7 @@ namespace AlriDor.Sestavy
         {
             var seznam = new List<Tuple<string, string>>();
             CisDruhPom tcis = new CisDruhPom();
-            foreach (DataRow drow in tcis.Seznam().Rows)
+            foreach (DataRow drow in tcis.Seznam(false).Rows)
             {
                 // Only entries that have both a code and a meaning are loaded.
                 if (drow["uziv_druh"] != DBNull.Value && drow["vyznam"] != DBNull.Value)
@@ -618,7 +618,7 @@ namespace AlriDor.Sestavy
         {
             var mesta = new List<Tuple<int, string>>();
             CisVyplMist tcis = new CisVyplMist();
-            foreach (DataRow drow in tcis.Seznam().Rows)
+            foreach (DataRow drow in tcis.Seznam(false).Rows)
             {
                 // Entries whose number is not an integer are left out of the lookup.
                 if (int.TryParse(drow["cislo"].SafeString().SafeTrim(), out var kod))

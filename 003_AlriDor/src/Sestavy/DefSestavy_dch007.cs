@@ -52,7 +52,7 @@ namespace AlriDor.Sestavy
 
             // A period before the current one reads the archive tables, whose relationship rows
             // are also keyed by date.
-            if (args.DatumOd < this.Globals.AktObdobi)
+            if (args.DatumOd < Globals.AktObdobi)
             {
                 tabOsd = "prac_zal";
                 tabPrac = "pom_zal";
@@ -73,11 +73,11 @@ namespace AlriDor.Sestavy
             {
                 // Row-level rights on the personal number decide whether the employee appears at
                 // all.
-                if (this.Globals.RadkovePrava.OsCislo(item.Os_cislo))
+                if (Globals.RadkovePrava.OsCislo(item.Os_cislo))
                 {
                     bool findProblem = false;
                     string osdsql = $"select A.jmeno, A.prijmeni, A.kmen_str, B.prac_str, A.os_cislo  from {tabOsd} A, {tabPrac} B  where A.os_cislo=B.os_cislo  and A.os_cislo={AlriDor.Data.SqlPrikaz.ValueToString(item.Os_cislo)} and B.cislo_pom={AlriDor.Data.SqlPrikaz.ValueToString(item.Cislo_pom)}";
-                    if (args.DatumOd < this.Globals.AktObdobi)
+                    if (args.DatumOd < Globals.AktObdobi)
                     {
                         // Archive tables hold one row per period, so the date condition keeps a
                         // single row per relationship.

@@ -190,7 +190,7 @@ namespace AlriDor.Sestavy
         protected override DataTable DataBind(RetrieveArgs args)
         {
             var podniky = ViceIco.PlatnePodnikyInfo2();
-            var cis_modely = CisDchModelyPd.DbSelect(args.DatumOd);
+            var cis_modely = CisDchModelyPd.DbSelect(args.DatumOd, null, false);
             //*** MASTER ***
 
             //*** DETAIL ***

@@ -1,5 +1,6 @@
 using AlriDor.Ciselniky;
 using AlriDor.Security;
+using AlriDor.Data;
 using System;
 using System.ComponentModel;
 using System.Data;
@@ -54,8 +55,8 @@ namespace AlriDor.Sestavy
             {
                 while (rd.Read())
                 {
-                    var  osCislo = GetNullOrData.GetDecimal(rd, 0);
-                    var  cislo_pom = GetNullOrData.GetInt16(rd, 8);
+                    var  osCislo = (decimal)GetNullOrData.GetDecimal(rd, 0);
+                    var  cislo_pom = (short)GetNullOrData.GetInt16(rd, 8);
                     var kmen_str = GetNullOrData.GetString(rd, 4);
 
                     // OAB1 switches off row rights entirely. Otherwise rights are checked on
@@ -72,7 +73,7 @@ namespace AlriDor.Sestavy
                         if (kmen_str != null)
                             row["kmen_str"] = CisStredisko.CelyNazev(kmen_str);
 
-                        var kod = GetNullOrData.GetInt16(rd, 5);
+                        var kod = GetNullOrData.GetInt16(rd, 5, (short)0);
                         // Code 0 (also what a NULL reads as) leaves kod empty.
                         if (kod != 0)
                             row["kod"] = CisMzdPol.CisloNazev(kod);

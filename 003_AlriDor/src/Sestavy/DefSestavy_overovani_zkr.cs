@@ -1,3 +1,4 @@
+using AlriDor.PracovniMista;
 using System;
 using System.Data;
 using AlriDor.Funkce;

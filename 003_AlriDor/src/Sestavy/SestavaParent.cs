@@ -222,13 +222,25 @@ namespace AlriDor.Sestavy
             return this;
         }
 
-        public void Add(string nazev, string hlavicka, Type typ)
+        public SestavaSloupce Add(string nazev, string hlavicka, Type typ)
         {
             SestavaSloupec nw = new SestavaSloupec();
             nw.Nazev = nazev;
             nw.Hlavicka = hlavicka;
             nw.Typ = typ;
             base.Add(nw);
+            return this;
+        }
+
+        public SestavaSloupce Add(string nazev, string hlavicka, Type typ, SestavaSloupec.Zarovnat zarovnani)
+        {
+            SestavaSloupec nw = new SestavaSloupec();
+            nw.Nazev = nazev;
+            nw.Hlavicka = hlavicka;
+            nw.Typ = typ;
+            nw.Zarovnani = zarovnani;
+            base.Add(nw);
+            return this;
         }
 
         public SestavaSloupce Add(string nazev, Type typ, string expression)

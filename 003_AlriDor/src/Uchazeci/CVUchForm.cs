@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 
+using AlriDor.Ciselniky;
 using AlriDor.Data;
 using AlriDor.Obecne;
 using AlriDor.Security;
@@ -293,7 +294,7 @@ namespace AlriDor.Uchazeci
                 byte[] data = ((byte[])dr["data"]);
                 // Each document's bytes are stored first, and the returned blob id is then linked
                 // to the u_dok_prijate row.
-                SqlPrikaz.SaveByteToInfoBlob(ref aBlobID, aEvCislo, (short)0, (short)CisSady.EvidencniCislo.Uchazec, null, null, data);
+                SqlPrikaz.SaveByteToInfoBlob(ref aBlobID, aEvCislo, (short)0, (short)CisSady.EvidencniCislo.Uchazec, null, null, data, false, null, null, null);
                 //******** ERROR ZDROJ ***************
                 if (aBlobID != null)
                 {

@@ -297,7 +297,7 @@ namespace AlriDor.Vzdelavani
             }
 
             // pozadavky pracovni pozice
-            List<int> idPracMist = PracovniMista.PracMista.ZamPM(_osCislo);
+            List<int> idPracMist = PracovniMista.PracMista.ZamPM(_osCislo).ToList();
             foreach (int idPm in idPracMist)
             {
                 PracMisto pm = new PracMisto(idPm, DateTime.Today);
