@@ -245,6 +245,32 @@ namespace Syncfusion.DocIO.DLS
             this.document = document;
         }
 
+        /// <summary>The names of the document's MERGEFIELD fields (simple and complex), in order, without repeats.</summary>
+        public string[] GetMergeFieldNames()
+        {
+            var names = new List<string>();
+            foreach (W.SimpleField field in document.Body.Descendants<W.SimpleField>())
+                names.Add(Fields.FieldName(field.Instruction?.Value ?? string.Empty));
+            foreach (W.Paragraph paragraph in document.Body.Descendants<W.Paragraph>())
+            {
+                string instruction = null;
+                foreach (W.Run run in paragraph.Descendants<W.Run>())
+                {
+                    W.FieldChar mark = run.GetFirstChild<W.FieldChar>();
+                    if (mark != null && mark.FieldCharType?.Value == W.FieldCharValues.Begin)
+                        instruction = string.Empty;
+                    else if (mark != null && mark.FieldCharType?.Value == W.FieldCharValues.Separate && instruction != null)
+                    {
+                        names.Add(Fields.FieldName(instruction));
+                        instruction = null;
+                    }
+                    else if (instruction != null)
+                        instruction += string.Concat(run.Elements<W.FieldCode>().Select(c => c.Text));
+                }
+            }
+            return names.Where(n => n != null).Distinct().ToArray();
+        }
+
         /// <summary>One copy of the body per record, its merge fields filled from the record, divided by page breaks.</summary>
         public void Execute(IEnumerable dataSource)
         {
@@ -309,7 +335,7 @@ namespace Syncfusion.DocIO.DLS
             return value?.ToString();
         }
 
-        private static string FieldName(string instruction)
+        internal static string FieldName(string instruction)
         {
             string[] parts = instruction.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
             return parts.Length > 1 && parts[0].Equals("MERGEFIELD", StringComparison.OrdinalIgnoreCase) ? parts[1].Trim('"') : null;

@@ -31,6 +31,8 @@ namespace Syncfusion.XlsIO
     {
         IWorkbook Open(string fileName);
 
+        IWorkbook Open(System.IO.Stream stream);
+
         /// <summary>Closes every workbook opened through this collection.</summary>
         void Close();
     }
@@ -49,6 +51,30 @@ namespace Syncfusion.XlsIO
 
     public interface IWorksheet
     {
+        /// <summary>The cells from the first to the last one used.</summary>
+        IRange UsedRange { get; }
+
+        /// <summary>The range as a table of strings; with ColumnNames the first row names the columns.</summary>
+        System.Data.DataTable ExportDataTable(IRange range, ExcelExportDataTableOptions options);
+    }
+
+    public interface IRange
+    {
+        int Row { get; }
+        int Column { get; }
+        int LastRow { get; }
+        int LastColumn { get; }
+    }
+
+    [Flags]
+    public enum ExcelExportDataTableOptions { None = 0, ColumnNames = 1 }
+
+    internal sealed class Range : IRange
+    {
+        public int Row { get; set; }
+        public int Column { get; set; }
+        public int LastRow { get; set; }
+        public int LastColumn { get; set; }
     }
 
     internal sealed class ExcelApplication : IApplication, IWorkbooks
@@ -58,6 +84,13 @@ namespace Syncfusion.XlsIO
         public IWorkbooks Workbooks
         {
             get { return this; }
+        }
+
+        public IWorkbook Open(System.IO.Stream stream)
+        {
+            var book = new XLWorkbook(stream);
+            open.Add(book);
+            return new Workbook(book);
         }
 
         public IWorkbook Open(string fileName)
@@ -106,6 +139,42 @@ namespace Syncfusion.XlsIO
         public Worksheet(IXLWorksheet sheet)
         {
             Sheet = sheet;
+        }
+
+        public IRange UsedRange
+        {
+            get
+            {
+                var used = Sheet.RangeUsed();
+                if (used == null)
+                    return new Range { Row = 1, Column = 1, LastRow = 0, LastColumn = 0 };
+                return new Range
+                {
+                    Row = used.FirstRow().RowNumber(),
+                    Column = used.FirstColumn().ColumnNumber(),
+                    LastRow = used.LastRow().RowNumber(),
+                    LastColumn = used.LastColumn().ColumnNumber()
+                };
+            }
+        }
+
+        public System.Data.DataTable ExportDataTable(IRange range, ExcelExportDataTableOptions options)
+        {
+            var table = new System.Data.DataTable(Sheet.Name);
+            bool names = options.HasFlag(ExcelExportDataTableOptions.ColumnNames);
+            for (int c = range.Column; c <= range.LastColumn; c++)
+            {
+                string name = names ? Sheet.Cell(range.Row, c).GetFormattedString() : "";
+                table.Columns.Add(string.IsNullOrEmpty(name) || table.Columns.Contains(name) ? "Column" + (c - range.Column + 1) : name, typeof(string));
+            }
+            for (int r = names ? range.Row + 1 : range.Row; r <= range.LastRow; r++)
+            {
+                var row = table.NewRow();
+                for (int c = range.Column; c <= range.LastColumn; c++)
+                    row[c - range.Column] = Sheet.Cell(r, c).GetFormattedString();
+                table.Rows.Add(row);
+            }
+            return table;
         }
     }
 }

@@ -19,7 +19,6 @@ using System.Runtime.InteropServices;
 using Syncfusion.OCRProcessor;
 using Syncfusion.Pdf;
 using Syncfusion.Pdf.Graphics;
-using Syncfusion.Pdf.Graphics.DigitalSignatures;
 using Syncfusion.Pdf.Interactive;
 using Syncfusion.Pdf.Parsing;
 using Syncfusion.Pdf.Security;
@@ -664,7 +663,7 @@ namespace AlriDor.Dokument {
         /* Kontroluje zda je dokument podepsán */
         public Boolean JePodepsany =>
                 this.Fields.Exists(x =>
-                    x is PdfLoadedSignatureField field ? field.IsSigned :
+                    x is PdfLoadedSignatureField @field ? @field.IsSigned :
                     x is PdfSignatureField signField ? signField.Signature != null :
                     false
                 );

@@ -973,6 +973,12 @@ namespace AlriDor.Extensions
             return Funkce.F_String.TrimNoNull(s);
         }
 
+        /// <summary>F_String.PredlozkaVEneboV as an extension: the place with "v" or "ve" before it.</summary>
+        public static string PredlozkaVEneboV(this string misto)
+        {
+            return Funkce.F_String.PredlozkaVEneboV(misto);
+        }
+
         /// <summary>F_String.TrimNoNull as an extension: trimmed text, "" for null and DBNull.</summary>
         public static string TrimNoNull(this object s)
         {

@@ -22,9 +22,22 @@ namespace Syncfusion.Pdf.Graphics
         internal abstract XFont XFont { get; }
     }
 
+    [Flags]
+    public enum PdfFontStyle { Regular = 0, Bold = 1, Italic = 2, Underline = 4, Strikeout = 8 }
+
     public class PdfTrueTypeFont : PdfFont
     {
         private readonly string _family;
+        private readonly PdfFontStyle _style;
+
+        public PdfTrueTypeFont(Stream fontStream, float size, bool unicode, bool embed) : this(fontStream, size)
+        {
+        }
+
+        public PdfTrueTypeFont(Stream fontStream, bool unicode, PdfFontStyle style, float size) : this(fontStream, size)
+        {
+            _style = style;
+        }
 
         public PdfTrueTypeFont(Stream fontStream, float size) : base(size)
         {
@@ -36,7 +49,7 @@ namespace Syncfusion.Pdf.Graphics
         }
 
         internal override XFont XFont =>
-            new XFont(_family, Size, XFontStyleEx.Regular, new XPdfFontOptions(PdfFontEncoding.Unicode));
+            new XFont(_family, Size, (XFontStyleEx)(int)_style, new XPdfFontOptions(PdfFontEncoding.Unicode));
     }
 
     internal class StreamFontResolver : IFontResolver

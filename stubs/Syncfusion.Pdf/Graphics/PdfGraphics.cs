@@ -1,5 +1,6 @@
 // Stand-in for Syncfusion.Pdf.Graphics.PdfTemplate and PdfGraphics: what is drawn is kept and drawn with
-// PDFsharp's XGraphics when the template becomes an appearance stream (Draw).
+// PDFsharp's XGraphics when the template becomes an appearance stream or the page is saved (Draw).
+using System;
 using System.Collections.Generic;
 using PdfSharp.Drawing;
 using Syncfusion.Drawing;
@@ -13,40 +14,69 @@ namespace Syncfusion.Pdf.Graphics
 
     public class PdfGraphics
     {
-        private readonly List<(string Text, PdfFont Font, PdfBrush Brush, RectangleF Layout, PdfStringFormat Format)> _strings =
-            new List<(string, PdfFont, PdfBrush, RectangleF, PdfStringFormat)>();
+        private readonly List<Action<XGraphics>> _operations = new List<Action<XGraphics>>();
+
+        internal bool IsEmpty => _operations.Count == 0;
 
         public void DrawString(string s, PdfFont font, PdfBrush brush, RectangleF layoutRectangle, PdfStringFormat format)
         {
-            _strings.Add((s, font, brush, layoutRectangle, format));
+            _operations.Add(gfx => DrawText(gfx, s, font, brush, new XRect(layoutRectangle.X, layoutRectangle.Y, layoutRectangle.Width, layoutRectangle.Height), format));
+        }
+
+        public void DrawString(string s, PdfFont font, PdfBrush brush, System.Drawing.RectangleF layoutRectangle, PdfStringFormat format)
+        {
+            _operations.Add(gfx => DrawText(gfx, s, font, brush, new XRect(layoutRectangle.X, layoutRectangle.Y, layoutRectangle.Width, layoutRectangle.Height), format));
+        }
+
+        public void DrawRectangle(PdfBrush brush, System.Drawing.RectangleF rectangle)
+        {
+            DrawRectangle(brush, rectangle.X, rectangle.Y, rectangle.Width, rectangle.Height);
+        }
+
+        public void DrawRectangle(PdfBrush brush, float x, float y, float width, float height)
+        {
+            _operations.Add(gfx => gfx.DrawRectangle(brush.XBrush, x, y, width, height));
+        }
+
+        public void DrawImage(PdfImage image, System.Drawing.PointF point, System.Drawing.SizeF size)
+        {
+            DrawImage(image, point.X, point.Y, size.Width, size.Height);
+        }
+
+        public void DrawImage(PdfImage image, float x, float y, float width, float height)
+        {
+            _operations.Add(gfx => gfx.DrawImage(image.XImage, x, y, width, height));
         }
 
         internal void Draw(XGraphics gfx)
         {
-            foreach (var (text, font, brush, layout, format) in _strings)
+            foreach (var operation in _operations)
+                operation(gfx);
+        }
+
+        private static void DrawText(XGraphics gfx, string text, PdfFont font, PdfBrush brush, XRect layout, PdfStringFormat format)
+        {
+            var xfont = font.XFont;
+            var lines = format.WordWrap == PdfWordWrapType.Word
+                ? Wrap(gfx, text, xfont, layout.Width)
+                : new List<string> { text };
+            double lineHeight = xfont.GetHeight() + format.LineSpacing;
+            double height = lineHeight * lines.Count;
+            double y = layout.Y;
+            if (format.LineAlignment == PdfVerticalAlignment.Middle)
+                y += (layout.Height - height) / 2;
+            else if (format.LineAlignment == PdfVerticalAlignment.Bottom)
+                y += layout.Height - height;
+            foreach (var line in lines)
             {
-                var xfont = font.XFont;
-                var lines = format.WordWrap == PdfWordWrapType.Word
-                    ? Wrap(gfx, text, xfont, layout.Width)
-                    : new List<string> { text };
-                double lineHeight = xfont.GetHeight() + format.LineSpacing;
-                double height = lineHeight * lines.Count;
-                double y = layout.Y;
-                if (format.LineAlignment == PdfVerticalAlignment.Middle)
-                    y += (layout.Height - height) / 2;
-                else if (format.LineAlignment == PdfVerticalAlignment.Bottom)
-                    y += layout.Height - height;
-                foreach (var line in lines)
-                {
-                    double width = gfx.MeasureString(line, xfont).Width;
-                    double x = layout.X;
-                    if (format.Alignment == PdfTextAlignment.Center)
-                        x += (layout.Width - width) / 2;
-                    else if (format.Alignment == PdfTextAlignment.Right)
-                        x += layout.Width - width;
-                    gfx.DrawString(line, xfont, brush.XBrush, x, y, XStringFormats.TopLeft);
-                    y += lineHeight;
-                }
+                double width = gfx.MeasureString(line, xfont).Width;
+                double x = layout.X;
+                if (format.Alignment == PdfTextAlignment.Center)
+                    x += (layout.Width - width) / 2;
+                else if (format.Alignment == PdfTextAlignment.Right)
+                    x += layout.Width - width;
+                gfx.DrawString(line, xfont, brush.XBrush, x, y, XStringFormats.TopLeft);
+                y += lineHeight;
             }
         }
 

@@ -9,6 +9,10 @@ namespace Syncfusion.Pdf.Graphics
 
     public class PdfStringFormat
     {
+        public PdfStringFormat()
+        {
+        }
+
         public PdfStringFormat(PdfTextAlignment alignment, PdfVerticalAlignment lineAlignment)
         {
             Alignment = alignment;

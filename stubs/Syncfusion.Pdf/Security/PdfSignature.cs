@@ -22,6 +22,8 @@ using Syncfusion.Pdf.Parsing;
 
 namespace Syncfusion.Pdf.Security
 {
+    using PdfDocument = PdfSharp.Pdf.PdfDocument;
+
     public class PdfSignature
     {
         private const int ContentsSize = 16384;
@@ -32,19 +34,56 @@ namespace Syncfusion.Pdf.Security
         private readonly PdfPageBase _page;
         private readonly PdfCertificate _certificate;
         private readonly string _signatureName;
-        private readonly PdfLoadedField _field;
+        private PdfLoadedField _field;
         private readonly DateTime _signingTime;
 
-        public PdfSignature(PdfLoadedDocument document, PdfPageBase page, PdfCertificate certificate, string signatureName,
+        public PdfSignature(PdfDocumentBase document, PdfPageBase page, PdfCertificate certificate, string signatureName,
             PdfLoadedField loadedField, DateTime? signingTime)
         {
-            _document = document;
+            _document = (PdfLoadedDocument)document;
             _page = page;
             _certificate = certificate;
             _signatureName = signatureName;
             _field = loadedField;
             _signingTime = signingTime ?? DateTime.Now;
-            document.Signature = this;
+            _document.Signature = this;
+        }
+
+        /// <summary>A signature without a given field: an invisible field on the page is made for it.</summary>
+        public PdfSignature(PdfDocumentBase document, PdfPageBase page, PdfCertificate certificate, string signatureName,
+            PdfLoadedField loadedField) : this(document, page, certificate, signatureName, loadedField, null)
+        {
+        }
+
+        /// <summary>A document time stamp (RFC 3161) from the TimeStampServer, in a new invisible field.</summary>
+        public PdfSignature(PdfPageBase page, string signatureName) : this(page.Owner, page, null, signatureName, null, null)
+        {
+        }
+
+        private PdfSignature(PdfLoadedSignatureField signedField)
+        {
+            _field = signedField;
+            EnableLtv = ((PdfLoadedDocument)signedField.Page?.Owner)?.Document.Internals.Catalog.Elements.ContainsKey("/DSS") == true;
+            Reason = signedField.Dictionary.Elements.GetDictionary("/V")?.Elements.GetString("/Reason");
+            LocationInfo = signedField.Dictionary.Elements.GetDictionary("/V")?.Elements.GetString("/Location");
+        }
+
+        /// <summary>The signature an already signed field holds (read only).</summary>
+        internal static PdfSignature Existing(PdfLoadedSignatureField field) => new PdfSignature(field);
+
+        public string Reason { get; set; }
+
+        public string LocationInfo { get; set; }
+
+        public System.Drawing.RectangleF Bounds { get; set; }
+
+        /// <summary>
+        /// Adding validation data to a signature that is already in the file needs an incremental update,
+        /// which PDFsharp does not write (it would break the signature): nothing is changed, false.
+        /// </summary>
+        public bool CreateLongTermValidity(System.Collections.Generic.List<X509Certificate2> certificates, bool includePublicCertificates)
+        {
+            return false;
         }
 
         public PdfSignatureSettings Settings { get; } = new PdfSignatureSettings();
@@ -60,14 +99,26 @@ namespace Syncfusion.Pdf.Security
         internal void Sign(Stream output)
         {
             var document = _document.Document;
+            if (_field == null)
+            {
+                var field = new PdfSignatureField(_page, _signatureName) { Bounds = Bounds };
+                _document.Form.Fields.Add(field);
+                _field = _document.Form.Fields.Last();
+            }
             DrawAppearance(document);
 
             var signature = new PdfDictionary(document);
             document.Internals.AddObject(signature);
             signature.Elements.SetName("/Type", "/Sig");
             signature.Elements.SetName("/Filter", "/Adobe.PPKLite");
-            signature.Elements.SetName("/SubFilter",
-                Settings.CryptographicStandard == CryptographicStandard.CADES ? "/ETSI.CAdES.detached" : "/adbe.pkcs7.detached");
+            signature.Elements.SetName("/SubFilter", _certificate == null ? "/ETSI.RFC3161"
+                : Settings.CryptographicStandard == CryptographicStandard.CADES ? "/ETSI.CAdES.detached" : "/adbe.pkcs7.detached");
+            if (_certificate == null)
+                signature.Elements.SetName("/Type", "/DocTimeStamp");
+            if (!string.IsNullOrEmpty(Reason))
+                signature.Elements.SetString("/Reason", Reason);
+            if (!string.IsNullOrEmpty(LocationInfo))
+                signature.Elements.SetString("/Location", LocationInfo);
             signature.Elements["/ByteRange"] = new PdfLiteral(ByteRangePlaceholder);
             signature.Elements["/Contents"] = new PdfLiteral(ContentsPlaceholder);
             signature.Elements["/M"] = new PdfDate(_signingTime);
@@ -78,7 +129,7 @@ namespace Syncfusion.Pdf.Security
                 _field.Dictionary.Elements.SetString("/T", _signatureName);
             document.Internals.Catalog.Elements.GetDictionary("/AcroForm").Elements.SetInteger("/SigFlags", 3);
 
-            var chain = GetChain();
+            var chain = _certificate == null ? new X509Certificate2Collection() : GetChain();
             if (EnableLtv)
                 AddDss(document, chain);
 
@@ -97,7 +148,7 @@ namespace Syncfusion.Pdf.Security
             var signed = new byte[contentsStart + pdf.Length - contentsEnd];
             Buffer.BlockCopy(pdf, 0, signed, 0, contentsStart);
             Buffer.BlockCopy(pdf, contentsEnd, signed, contentsStart, pdf.Length - contentsEnd);
-            var cms = ComputeCms(signed, chain);
+            var cms = _certificate == null ? RequestToken(Hash(signed)) : ComputeCms(signed, chain);
             if (cms.Length > ContentsSize)
                 throw new InvalidOperationException($"The signature takes {cms.Length} bytes, more than the {ContentsSize} bytes kept for it.");
             var hex = string.Concat(cms.Select(b => b.ToString("X2")));
@@ -109,6 +160,8 @@ namespace Syncfusion.Pdf.Security
         private void DrawAppearance(PdfDocument document)
         {
             var rect = _field.Widget.Elements.GetRectangle("/Rect");
+            if (rect.Width <= 0 || rect.Height <= 0)
+                return;
             var form = new XForm(document, new XRect(0, 0, rect.Width, rect.Height));
             using (var gfx = XGraphics.FromForm(form))
                 Appearance.Normal.Graphics.Draw(gfx);
@@ -186,9 +239,19 @@ namespace Syncfusion.Pdf.Security
         // to the signer as the signature-time-stamp attribute.
         private void AddTimeStamp(SignerInfo signerInfo)
         {
-            byte[] imprint;
+            var token = RequestToken(Hash(signerInfo.GetSignature()));
+            signerInfo.AddUnsignedAttribute(new AsnEncodedData(new Oid("1.2.840.113549.1.9.16.2.14"), token));
+        }
+
+        private static byte[] Hash(byte[] data)
+        {
             using (var sha = SHA256.Create())
-                imprint = sha.ComputeHash(signerInfo.GetSignature());
+                return sha.ComputeHash(data);
+        }
+
+        // The time-stamp token (a CMS) the authority gives for the SHA-256 imprint.
+        private byte[] RequestToken(byte[] imprint)
+        {
             var nonce = new byte[8];
             using (var random = RandomNumberGenerator.Create())
                 random.GetBytes(nonce);
@@ -231,7 +294,7 @@ namespace Syncfusion.Pdf.Security
             var tokenCms = new SignedCms();
             tokenCms.Decode(token);
             tokenCms.CheckSignature(true);
-            signerInfo.AddUnsignedAttribute(new AsnEncodedData(new Oid("1.2.840.113549.1.9.16.2.14"), token));
+            return token;
         }
 
         private static int IndexOf(byte[] data, string text)
