@@ -297,7 +297,7 @@ namespace AlriDor.Pozadavky
         /// 1; with id_poz above 0 the phase follows the request's current processing record. Any
         /// other combination throws.
         /// </summary>
-        public WorkflowMaster(int id_poz, string typ, int? id_master)
+        public WorkflowMaster(int id_poz, string typ, int? id_master = null)
         {
             if (id_poz == 0 && !string.IsNullOrEmpty(typ))
             {

@@ -1051,7 +1051,7 @@ namespace AlriDor.Pozadavky
 
         }
 
-        public static bool IsAdresat(decimal os_cislo, string adresat, int id_poz, OSC_POMER vydavatel, int? id_os)
+        public static bool IsAdresat(decimal os_cislo, string adresat, int id_poz, OSC_POMER vydavatel, int? id_os = null)
         {
             foreach (Str_workfl_adresat adr in NactiHodnotu(adresat))
             {

@@ -641,7 +641,7 @@ namespace AlriDor.Premie
 				System.Collections.Generic.Dictionary<short, System.Collections.Generic.Dictionary<string, string>> oj_dict = new System.Collections.Generic.Dictionary<short, System.Collections.Generic.Dictionary<string, string>>();
 
 				if (prava_na_org_jed_zamek)
-					oj_dict = AlriDor.Ciselniky.OrgJednTyp.OrgJednotkyPravoNaZamce(1, obdobi);
+					oj_dict = OrgJednTyp.OrgJednotkyPravoNaZamce(1, obdobi);
 
 				while (reader.Read())
 				{
