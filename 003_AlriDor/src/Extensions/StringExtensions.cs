@@ -992,6 +992,13 @@ namespace AlriDor.Extensions
             return F_String.TrimNoNull(s);
         public static decimal? StrDecNum(this string vstup)
             return F_String.StrDecNum(vstup);
+        /// <summary>F_String.TrimNoNull as an extension: trimmed text, "" for null.</summary>
+            return Funkce.F_String.TrimNoNull(s);
+        /// <summary>F_String.PredlozkaVEneboV as an extension: the place with "v" or "ve" before it.</summary>
+        public static string PredlozkaVEneboV(this string misto)
+            return Funkce.F_String.PredlozkaVEneboV(misto);
+        /// <summary>F_String.TrimNoNull as an extension: trimmed text, "" for null and DBNull.</summary>
+            return Funkce.F_String.TrimNoNull(s);
 
     }
 }
