@@ -304,7 +304,7 @@ namespace ASServer
                         // Podrizeny and Dohlednost differ only in the last argument passed to
                         // NajdiPodrizeneZam.get. The same employment may be added to a key more
                         // than once.
-                        NajdiPodrizeneZam.get(ad.Os_cislo, DateTime.Today, ref podrizeni, true, ref chyby, false, true);
+                        NajdiPodrizeneZam.get(ad.Os_cislo, DateTime.Today, ref podrizeni, true, ref chyby, false, true, 0);
                         foreach (StrPracPom podrizena in podrizeni)
                         {
                             if (adresati.ContainsKey(podrizena.OsCislo))
@@ -351,7 +351,7 @@ namespace ASServer
                         ad.Cislo_pom = cislo_pom;
                         List<StrPracPom> podrizeni = new List<StrPracPom>();
                         List<string> chyby = new List<string>();
-                        NajdiPodrizeneZam.get(ad.Os_cislo, DateTime.Today, ref podrizeni, true, ref chyby, false, false);
+                        NajdiPodrizeneZam.get(ad.Os_cislo, DateTime.Today, ref podrizeni, true, ref chyby, false, false, 0);
                         foreach (StrPracPom podrizena in podrizeni)
                         {
                             if (adresati.ContainsKey(podrizena.OsCislo))

@@ -157,7 +157,7 @@ namespace AlriDor.AS.ASClasses
                         break;
                     case EVztahyAdresatu.PrimiNadrizeni:
                         List<int> listAuxPN = new List<int>();
-                        foreach (OSC_POMER item in objStrukturaOrganizace.NajdiPrimeNadrizene(op, null, DateTime.Today, ref listAuxPN, false, true, true))
+                        foreach (OSC_POMER item in objStrukturaOrganizace.NajdiPrimeNadrizene(op, null, DateTime.Today, out listAuxPN, false, true, true))
                         {
                             string podrKey = string.Format("{0},{1}", item.Os_cislo, item.Cislo_pom != null ? item.Cislo_pom.ToString() : "null");
 

@@ -214,7 +214,7 @@ namespace AlriDor.AS.ASClasses
                 // method can run again without changing seeded data.
                 for (int i = 1; i <= POCET_NOTIFIKACI; i++)
                 {
-                    int iPocet = SqlPrikaz.ExecuteScalarInt32("SELECT COUNT(kod) FROM cis_notifikaci WHERE kod = " + i);
+                    int iPocet = (int)SqlPrikaz.ExecuteScalarInt32("SELECT COUNT(kod) FROM cis_notifikaci WHERE kod = " + i);
                     if (iPocet == 0)
                     {
                         // dojde ke předání standardních hodnot číselníku
@@ -231,7 +231,7 @@ namespace AlriDor.AS.ASClasses
                 }
 
                 // kód 99
-                int iPocet99 = SqlPrikaz.ExecuteScalarInt32("SELECT COUNT(kod) FROM cis_notifikaci WHERE kod = 99");
+                int iPocet99 = (int)SqlPrikaz.ExecuteScalarInt32("SELECT COUNT(kod) FROM cis_notifikaci WHERE kod = 99");
                 // 99 lies outside the range 1..POCET_NOTIFIKACI, so it needs its own check.
                 if (iPocet99 == 0)
                 {
@@ -726,12 +726,12 @@ namespace AlriDor.AS.ASClasses
 
                 case NotificationsRecipients.EVztahyAdresatu.PrimiPodrizeni:
                     // načti všechny podřízené osoby 
-                    NajdiPodrizeneZam.get(oc, DateTime.Now, ref nad, false, ref errors, false, true);
+                    NajdiPodrizeneZam.get(oc, DateTime.Now, ref nad, false, ref errors, false, true, 0);
                     break;
 
                 case NotificationsRecipients.EVztahyAdresatu.Podrizeni:
                     // načti všechny podřízené osoby 
-                    NajdiPodrizeneZam.get(oc, DateTime.Now, ref nad, false, ref errors, false, false);
+                    NajdiPodrizeneZam.get(oc, DateTime.Now, ref nad, false, ref errors, false, false, 0);
                     break;
             }
 

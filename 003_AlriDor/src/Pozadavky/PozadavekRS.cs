@@ -110,6 +110,7 @@ namespace AlriDor.Pozadavky
         OnKrokProcesu = 0,
         UpominaciNotifikace = 1,
         Nespecifikovano = 2,
+        Testovaci,
     }
 
     /// <summary>

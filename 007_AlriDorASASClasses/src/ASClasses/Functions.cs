@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using AlriDor;
 using AlriDor.Data;
 using AlriDor.Funkce;
 using AlriDor.AS.ASClasses;

@@ -487,7 +487,7 @@ namespace AlriDor.AS.WCF
             if (string.IsNullOrEmpty(ver))
             { return new TokenExpired().JSON(); }
 
-            decimal os_cislo = tm.GetOsCislo().SafeDecimal();
+            decimal os_cislo = (decimal)tm.GetOsCislo().SafeDecimal();
 
             AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
 
@@ -724,7 +724,7 @@ namespace AlriDor.AS.WCF
             if (string.IsNullOrEmpty(ver))
             { return new TokenExpired().JSON(); }
 
-            decimal os_cislo = tm.GetOsCislo().SafeDecimal();
+            decimal os_cislo = (decimal)tm.GetOsCislo().SafeDecimal();
 
             AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
 
@@ -889,7 +889,7 @@ namespace AlriDor.AS.WCF
             if (string.IsNullOrEmpty(ver))
             { return new TokenExpired().JSON(); }
 
-            decimal os_cislo = tm.GetOsCislo().SafeDecimal();
+            decimal os_cislo = (decimal)tm.GetOsCislo().SafeDecimal();
 
             AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
 
@@ -1461,7 +1461,7 @@ namespace AlriDor.AS.WCF
             if (string.IsNullOrEmpty(ver))
             { return new TokenExpired().JSON(); }
 
-            decimal os_cislo = tm.GetOsCislo().SafeDecimal();
+            decimal os_cislo = (decimal)tm.GetOsCislo().SafeDecimal();
 
             CyviLor_Parameters parameters = new CyviLor_Parameters();
 
@@ -1907,7 +1907,7 @@ namespace AlriDor.AS.WCF
             if (string.IsNullOrEmpty(ver))
             { return new TokenExpired().JSON(); }
 
-            decimal ldc_os_cislo = tm.GetOsCislo().SafeDecimal();
+            decimal ldc_os_cislo = (decimal)tm.GetOsCislo().SafeDecimal();
 
             CyviLor_Parameters parameters = new CyviLor_Parameters();
             parameters.ItemGroup = "VyplListky";
@@ -2040,7 +2040,7 @@ namespace AlriDor.AS.WCF
                 DataRow row = dt_sch.Rows[i];
 
                 DateTime datum = Convert.ToDateTime(row["Datum"]);
-                decimal delka = row["Delka"].SafeDecimal();
+                decimal delka = (decimal)row["Delka"].SafeDecimal();
                 bool isAllDay = true;
 
                 sbfields = new StringBuilder();
@@ -2134,7 +2134,7 @@ namespace AlriDor.AS.WCF
 
 
             AlriDor.PriveNor.BelvaRia _belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.CyviLor, "");
-            decimal os_cislo = tm.GetOsCislo().SafeDecimal();
+            decimal os_cislo = (decimal)tm.GetOsCislo().SafeDecimal();
 
             DateTime cas = new DateTime(Convert.ToInt32(obdobi.Split('-')[1]), Convert.ToInt32(obdobi.Split('-')[0]), 1);
 
@@ -2191,7 +2191,7 @@ namespace AlriDor.AS.WCF
             if (string.IsNullOrEmpty(ver))
             { return new TokenExpired().JSON(); }
 
-            decimal os_cislo = tm.GetOsCislo().SafeDecimal();
+            decimal os_cislo = (decimal)tm.GetOsCislo().SafeDecimal();
 
             CyviLor_Parameters parameters = new CyviLor_Parameters();
             parameters.ItemGroup = "KmenoveUdaje";
@@ -2238,7 +2238,7 @@ namespace AlriDor.AS.WCF
             if (string.IsNullOrEmpty(ver))
             { return new TokenExpired().JSON(); }
            
-            decimal os_cislo = tm.GetOsCislo().SafeDecimal();
+            decimal os_cislo = (decimal)tm.GetOsCislo().SafeDecimal();
 
             CyviLor_Parameters parameters = new CyviLor_Parameters();
 
@@ -2350,7 +2350,7 @@ namespace AlriDor.AS.WCF
 
             if (string.IsNullOrEmpty(ver))
             { return new TokenExpired().JSON(); }
-            decimal os_cislo = tm.GetOsCislo().SafeDecimal();
+            decimal os_cislo = (decimal)tm.GetOsCislo().SafeDecimal();
 
             CyviLor_Parameters parameters = new CyviLor_Parameters();
 
@@ -2394,7 +2394,7 @@ namespace AlriDor.AS.WCF
 
             if (string.IsNullOrEmpty(ver))
             { return new TokenExpired().JSON(); }
-            decimal os_cislo = tm.GetOsCislo().SafeDecimal();
+            decimal os_cislo = (decimal)tm.GetOsCislo().SafeDecimal();
 
             CyviLor_Parameters parameters = new CyviLor_Parameters();
             parameters.ItemGroup = "PozadavkyNepritomnost";
