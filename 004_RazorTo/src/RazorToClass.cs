@@ -115,7 +115,7 @@ namespace RazorTo
             return true;
             #endregion
         }
-        public bool GetHtmlWithData(out string result, string template, DataTable dataTableSource, string varSource)
+        public bool GetHtmlWithData(ref string result, string template, DataTable dataTableSource, string varSource)
         {
             string preResult = template;
 
@@ -220,7 +220,7 @@ namespace RazorTo
             }
 
         }
-        public bool GetHtmlWithData(out string result, string template, string sqlSource, string varSource)
+        public bool GetHtmlWithData(ref string result, string template, string sqlSource, string varSource)
         {
             string preResult = template;
 
@@ -248,7 +248,7 @@ namespace RazorTo
 
         }
 
-        public bool GetHtmlWithData(out string result, out string icsFileContent, string template, string sqlSource, string varSource, DataTable dataTable)
+        public bool GetHtmlWithData(ref string result, ref string icsFileContent, string template, string sqlSource, string varSource, DataTable dataTable)
         {
             string preResult = template;
             icsFileContent = null;
@@ -274,7 +274,7 @@ namespace RazorTo
 
         }
 
-        public bool GetHtmlWithDataDetail(out string result, string template, string sqlSource, string varSource, int indexOsobniCislo, out Dictionary<decimal, List<string>> resultDict, bool old = true, AlriDor.AS.ASClasses.NotificationsRecipients.EVztahyAdresatu vztah = NotificationsRecipients.EVztahyAdresatu.Vystup_Z_Ub_Dotazu)
+        public bool GetHtmlWithDataDetail(ref string result, string template, string sqlSource, string varSource, int indexOsobniCislo, ref Dictionary<decimal, List<string>> resultDict, bool old = true, AlriDor.AS.ASClasses.NotificationsRecipients.EVztahyAdresatu vztah = NotificationsRecipients.EVztahyAdresatu.Vystup_Z_Ub_Dotazu)
         {
             string preResult = template;
             bool state = false;
@@ -291,7 +291,7 @@ namespace RazorTo
             return state;
         }
 
-        public bool GetHtmlWithDataDetail(out string result, out Dictionary<decimal, List<string>> icsFileContents, string template, string sqlSource, string varSource, int indexOsobniCislo, out Dictionary<decimal, List<string>> resultDict, DataTable dataTable)
+        public bool GetHtmlWithDataDetail(ref string result, ref Dictionary<decimal, List<string>> icsFileContents, string template, string sqlSource, string varSource, int indexOsobniCislo, ref Dictionary<decimal, List<string>> resultDict, DataTable dataTable)
         {
             string preResult = template;
             icsFileContents = new Dictionary<decimal, List<string>>();

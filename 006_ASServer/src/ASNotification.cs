@@ -262,7 +262,7 @@ namespace ASServer
                                     null,
                                     null,
                                     null,
-                                    out message);
+                                    ref message);
 
                                 ASAudit.Write(upozorneni, string.Format("Zápis zprávy do databáze. os_cislo ={0}, zpravy.id={1}.", upozorneni.Os_Cislo, zprava_id));
 
@@ -536,7 +536,7 @@ namespace ASServer
                         null,
                         null,
                         null,
-                        out message);
+                        ref message);
 
                     ASAudit.Write(zadost, string.Format("Zápis zprávy do databáze. os_cislo={0}, zpravy.id={1}.", zadost.Os_Cislo, zprava_id));
 
@@ -563,7 +563,7 @@ namespace ASServer
                         ASAudit.Write(zadost, string.Format("Vytvoření zaheslované přílohy. heslo={0}.", !string.IsNullOrEmpty(heslo)));
                         // SetPassword may change the file name, which is passed by ref, so the
                         // encrypted attachment is stored under the returned name.
-                        byte[] encrypted = PDF.SetPassword(pdfData, heslo, ref nazevSouboru);
+                        byte[] encrypted = AlriDor.Dokument.PDF.SetPassword(pdfData, heslo, ref nazevSouboru);
 
                         //Dodatečné vložení zašifrované PDF
                         Zpravy.InsertPriloha(zprava_id, encrypted, nazevSouboru, out var newIdBlob);

@@ -161,7 +161,7 @@ namespace ASServer
         public static List<int> GetZpravyId(
             NotifInfo aNotif,
             DateTime? aDate,
-            bool aOnlyActive)
+            bool aOnlyActive = true)
         {
             List<int> ret = new List<int>();
             try
@@ -224,7 +224,7 @@ namespace ASServer
         public static bool Verificate(
         int aKodNotifikace,
         AlriDor.Zpravy.Zprava aZprava,
-        string aInputError)
+        string aInputError = null)
         {
             bool retBool = false;
             string error = null;

@@ -61,7 +61,7 @@ namespace ASServer
                 #region Podminka inicializace objektu 'NotifInfo' - jakmile projdu, tak uz se objekt neinicializuje znovu
                 // The notification list is loaded only while it is null or empty; once filled,
                 // later calls reuse it. If loading fails, no timers are set for this code.
-                if (!Objects.listNotifInfos.NeniNull() || Objects.listNotifInfos.Count() == 0)
+                if (Objects.listNotifInfos == null || Objects.listNotifInfos.Count() == 0)
                 {
                     if (Objects.InitNotifInfos())
                     {
@@ -89,7 +89,7 @@ namespace ASServer
                             string timeString = F_DateTime.DateTimeToString17(aStartTime);
                             // The start time is written as a string in the form made by
                             // DateTimeToString17.
-                            SqlPrikaz.ExecuteNonQuery(commandText: @"UPDATE cis_notifikaci SET spustit = '" + timeString + "' WHERE kod = " + kod, dataBaseIsFirebird: true);
+                            SqlPrikaz.ExecuteNonQuery(@"UPDATE cis_notifikaci SET spustit = '" + timeString + "' WHERE kod = " + kod, true);
                         }
                     }
                 }
@@ -194,7 +194,7 @@ namespace ASServer
             if (zprava.Telo_id != null)
             {
                 // The body blob is read as UTF-8 (code page 65001).
-                info = SqlPrikaz.ExecuteScalarBlobString(commandText: "SELECT informace FROM info_blob WHERE id = " + zprava.Telo_id, 65001, 1);
+                info = SqlPrikaz.ExecuteScalarBlobString("SELECT informace FROM info_blob WHERE id = " + zprava.Telo_id, 65001, 1);
             }
             string predmetZeSablony = "";
             // Outside the live database every subject gets a test database prefix.
@@ -202,17 +202,17 @@ namespace ASServer
             {
                 predmetZeSablony = "Testovací databáze: ";
             }
-            info = Objects.TransformTextEmailToHtmlEmail(text: info);
+            info = Objects.TransformTextEmailToHtmlEmail(info);
             bool result;
             if (!string.IsNullOrWhiteSpace(zprava.Adresa))
             {
                 // The SMTP send is tried up to 3 times; the error text from the last attempt goes
                 // to Verificate.
-                TMailMessage.SendMessage(host: Objects.sendHost, port: (int)Objects.smtpPort, user: Objects.sendUser,
-                    pswd: Objects.sendPassword, domain: "", useSsl: Objects.sendSSL, from: odesilatel, to: zprava.Adresa,
-                    predmet: predmetZeSablony + predmet, telo: info, attachmentV: blobData, convertHtmlToRTF: true, encodingName: Objects.sendEncoding.WebName,
-                    additionalParameters: new string[] { }, attachmentNames: new string[] { }, readNotification: null, deliveryNotification: null, deliveryNotificationBySmtpServer: false,
-                    saveToSent: false, numberOfSends: 3, error_message: out err);
+                TMailMessage.SendMessage(Objects.sendHost, (int)Objects.smtpPort, Objects.sendUser,
+                    Objects.sendPassword, "", Objects.sendSSL, odesilatel, zprava.Adresa,
+                    predmetZeSablony + predmet, info, blobData, true, Objects.sendEncoding.WebName,
+                    new string[] { }, new string[] { }, null, null, false,
+                    false, 3, out err);
                 result = zprava.Verificate(err);
             }
             else
@@ -258,7 +258,7 @@ namespace ASServer
         /// Returns the ids of unsent messages (odeslano = 0, from dateNotifikace on) of all
         /// notifications of the given type.
         /// </summary>
-        internal static List<int> GetZpravyIds(Objects.ENotifikaceInfoKod typNotifikace, DateTime? dateNotifikace, bool onlyActive)
+        internal static List<int> GetZpravyIds(Objects.ENotifikaceInfoKod typNotifikace, DateTime? dateNotifikace, bool onlyActive = true)
         {
             List<int> result = new List<int>();
             try
@@ -270,12 +270,12 @@ namespace ASServer
                     // otherwise that filter is not applied at all.
                     aAktualizovano = 1;
                 }
-                List<Notif> notifikaceList = new Notifikace(null, aTyp: ((int)typNotifikace).ToString(), null, aOdDatumu: dateNotifikace, aDoDatumu: null, null, null, null, aAktualizovano: aAktualizovano).ListNotifikaci;
+                List<Notif> notifikaceList = new Notifikace(null, ((int)typNotifikace).ToString(), null, dateNotifikace, null, null, null, null, aAktualizovano, false, false).ListNotifikaci;
                 List<Zprava> zpravyList = new List<Zprava>();
                 foreach (Notif notifikace in notifikaceList)
                 {
                     int notifId = notifikace.Id;
-                    List<Notif> listNotif = new Notifikace(notifId, aTyp: ((int)typNotifikace).ToString(), null, aOdDatumu: dateNotifikace, aDoDatumu: null, null, null, null, aAktualizovano: aAktualizovano).ListNotifikaci;
+                    List<Notif> listNotif = new Notifikace(notifId, ((int)typNotifikace).ToString(), null, dateNotifikace, null, null, null, null, aAktualizovano, false, false).ListNotifikaci;
                     // The notification is reloaded by its id with the same filters; if the lookup
                     // does not return exactly one record, that notification adds no message ids.
                     if (listNotif.Count == 1)

@@ -163,7 +163,7 @@ namespace ASServer
                 if (zprava.Telo_id.HasValue)
                 {
                     // The body blob is read as text with code page 65001 (UTF-8).
-                    string str = SqlPrikaz.ExecuteScalarBlobString($"SELECT informace FROM info_blob WHERE id = {zprava.Telo_id.Value}", 65001);
+                    string str = SqlPrikaz.ExecuteScalarBlobString($"SELECT informace FROM info_blob WHERE id = {zprava.Telo_id.Value}", 65001, null);
                     string email = zprava.Adresa, predmet = zprava.Predmet;
 
                     ProcessVl(zprava, str, email, predmet);
@@ -556,7 +556,7 @@ namespace ASServer
                                         // CheckVl validates the PDF's security code. On failure,
                                         // `code` carries the reason, which becomes the error text
                                         // of the message.
-                                        bool securityOk = check.CheckVl(vl0, notif.ASNazevBlobu, "", notif.ASOsCislo, notif.ASIdPodniku, "0", ref code);
+                                        bool securityOk = check.CheckVl(vl0, notif.ASNazevBlobu, "", notif.ASOsCislo, notif.ASIdPodniku, "0", out code);
 
                                         if (securityOk)
                                             ASAudit.Write(1, $"Kontrola SecurityCode proběhla v pořádku.");
@@ -594,7 +594,7 @@ namespace ASServer
                                             // SetPassword takes nazevVL by ref, so the attachment
                                             // name may change, for example to match a zipped
                                             // output.
-                                            byte[] zipFile = PDF.SetPassword(vl0, currentPassword, ref nazevVL);
+                                            byte[] zipFile = AlriDor.Dokument.PDF.SetPassword(vl0, currentPassword, ref nazevVL);
                                             ASAudit.Write(1, "Přiložení přílohy s výplatním lístkem.");
                                             attachments[0] = new byte[zipFile.Length];
                                             attachments[0] = zipFile;
@@ -693,12 +693,12 @@ namespace ASServer
                     string[] fns = new string[1];
                     fns[0] = attachmentFilenames[0];
                     telo_str = Objects.TransformTextEmailToHtmlEmail(telo_str);
-                    ok = AlriDor.Email.TMailMessage.SendMessage(Objects.sendHost, int.Parse(Objects.sendPort), Objects.sendUser, Objects.sendPassword, "", Objects.sendSSL, $"{Objects.sendFromAdr},{Objects.sendFromName}", email, $"{testInfo}{predmet}", telo_str, inlineImage, true, Objects.sendEncoding.WebName, att, fns, null, null, new bool?(false), Objects.bitUseDefaultCredential, 3, ref err);
+                    ok = AlriDor.Email.TMailMessage.SendMessage(Objects.sendHost, int.Parse(Objects.sendPort), Objects.sendUser, Objects.sendPassword, "", Objects.sendSSL, $"{Objects.sendFromAdr},{Objects.sendFromName}", email, $"{testInfo}{predmet}", telo_str, inlineImage, true, Objects.sendEncoding.WebName, att, fns, null, null, new bool?(false), Objects.bitUseDefaultCredential, 3, out err);
                 }
                 else
                 {
                     telo_str = Objects.TransformTextEmailToHtmlEmail(telo_str);
-                    ok = AlriDor.Email.TMailMessage.SendMessage(Objects.sendHost, int.Parse(Objects.sendPort), Objects.sendUser, Objects.sendPassword, "", Objects.sendSSL, $"{Objects.sendFromAdr},{Objects.sendFromName}", email, $"{testInfo}{predmet}", telo_str, inlineImage, true, Objects.sendEncoding.WebName, attachments, attachmentFilenames, null, null, new bool?(false), Objects.bitUseDefaultCredential, 3, ref err);
+                    ok = AlriDor.Email.TMailMessage.SendMessage(Objects.sendHost, int.Parse(Objects.sendPort), Objects.sendUser, Objects.sendPassword, "", Objects.sendSSL, $"{Objects.sendFromAdr},{Objects.sendFromName}", email, $"{testInfo}{predmet}", telo_str, inlineImage, true, Objects.sendEncoding.WebName, attachments, attachmentFilenames, null, null, new bool?(false), Objects.bitUseDefaultCredential, 3, out err);
                 }
 
                 if (at != null)

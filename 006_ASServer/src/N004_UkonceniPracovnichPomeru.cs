@@ -305,7 +305,7 @@ namespace ASServer {
                         System.Diagnostics.EventLog.WriteEntry("AlriDor: Aplikační server (AS)", "Objekty Adresát jsou nastaveny v počtu " + _cc.Count.ToString(), System.Diagnostics.EventLogEntryType.Information);
                     } catch (Exception textException) {
                         OLENotifikace.PutToLog("Objekty Adresát jsou nastaveny v počtu " + _cc.Count.ToString());
-                        OLENotifikace.PutToLog(textException);
+                        OLENotifikace.PutToLog(textException, false);
                     }
 
                     // The recipient list built earlier is replaced here by the empty _cc list.

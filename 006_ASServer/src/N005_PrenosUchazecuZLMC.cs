@@ -156,7 +156,7 @@ namespace ASServer {
                 {
                     OLENotifikace.PutToLog(prinfo);
 
-                    OLENotifikace.PutToLog(ex1);
+                    OLENotifikace.PutToLog(ex1, false);
                 }
 
                 int notifId = InsertZadostOdUchazeceZlmcDoNotif();

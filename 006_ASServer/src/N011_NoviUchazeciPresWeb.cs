@@ -174,7 +174,7 @@ namespace ASServer
             {
                 try
                 {
-                    decimal os_cislo = GetNullOrData.GetDecimal(readerNedoruceno, 0);
+                    decimal os_cislo = (decimal)GetNullOrData.GetDecimal(readerNedoruceno, 0);
                     string prijmeni = GetNullOrData.GetString(readerNedoruceno, 2, true);
 
                     string jmeno = GetNullOrData.GetString(readerNedoruceno, 1, true);

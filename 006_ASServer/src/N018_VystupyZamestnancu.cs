@@ -54,7 +54,7 @@ namespace ASServer
 
             foreach (DataRow row in dt.Rows)
             {
-                decimal o_cislo = GetNullOrData.GetDecimal(row["os_cislo"]);
+                decimal o_cislo = (decimal)GetNullOrData.GetDecimal(row["os_cislo"]);
                 // The column is filled from a non-null DateTime in GetData, so .Value below holds
                 // for rows built there.
                 DateTime? datum_vystupu = GetNullOrData.GetDateTime(row["datum_vystupu"]);
@@ -101,7 +101,7 @@ namespace ASServer
                             Id = GetNullOrData.GetInt32(dr, "id", 0).ToString();
                         }
 
-                        decimal o_cislo = GetNullOrData.GetDecimal(dr, "os_cislo");
+                        decimal o_cislo = (decimal)GetNullOrData.GetDecimal(dr, "os_cislo");
                         DateTime prac_pom_datum_vystupu = GetNullOrData.GetDateTime(dr, "datum_vystupu", DateTime.MaxValue);
                         string titul = GetNullOrData.GetString(dr, "titul");
                         string titul_za = GetNullOrData.GetString(dr, "titul_za");
@@ -250,7 +250,7 @@ namespace ASServer
             {
                 while (dr.Read())
                 {
-                    decimal os_cislo = GetNullOrData.GetDecimal(dr, "os_cislo");
+                    decimal os_cislo = (decimal)GetNullOrData.GetDecimal(dr, "os_cislo");
                     // Ordinal 1 is used because the selected column name differs between the two
                     // queries; a null date becomes DateTime.MaxValue instead of DBNull.
                     DateTime datum_vystupu = GetNullOrData.GetDateTime(dr, 1, DateTime.MaxValue);

@@ -186,7 +186,7 @@ namespace ASServer
             {
                 while (reader.Read())
                 {
-                    decimal os_cislo = GetNullOrData.GetDecimal(reader, "os_cislo");
+                    decimal os_cislo = (decimal)GetNullOrData.GetDecimal(reader, "os_cislo");
                     // A missing employment number becomes -1.
                     short cislo_pom = GetNullOrData.GetInt16(reader, "cislo_pom", -1);
                     DateTime? zk_doba = GetNullOrData.GetDateTime(reader, "zk_doba");

@@ -91,7 +91,7 @@ namespace ASServer
                 DateTime minDatum = kurzy.ZjistiMinDate();
                 // msg is cleared first; any text left in it afterwards is treated as an update
                 // failure.
-                kurzy.AktualizujOd(minDatum, ref msg, Objects.proxyUrl, Objects.proxyPort, Objects.proxyUsername, Objects.proxyPassword);
+                kurzy.AktualizujOd(minDatum, out msg, Objects.proxyUrl, Objects.proxyPort, Objects.proxyUsername, Objects.proxyPassword);
                 if (!string.IsNullOrWhiteSpace(msg))
                 {
                     zprava.Nedoruceno = cas;

@@ -46,10 +46,10 @@ namespace ASServer
                 // audit trail.
                 N078_DokumentyVystaveneSK notif = new N078_DokumentyVystaveneSK();
 
-                int dok_agenda_id = GetNullOrData.GetInt32(radek["id"]);
-                decimal os_cislo = GetNullOrData.GetDecimal(radek["os_cislo"]);
+                int dok_agenda_id = (int)GetNullOrData.GetInt32(radek["id"]);
+                decimal os_cislo = (decimal)GetNullOrData.GetDecimal(radek["os_cislo"]);
                 string email = Pracovnik.GetEmailVyplListek(os_cislo);
-                int id_blob = GetNullOrData.GetInt32(radek["id_blob"]);
+                int id_blob = (int)GetNullOrData.GetInt32(radek["id_blob"]);
                 string nazev_souboru = GetNullOrData.GetString(radek["nazev_souboru"]);
                 string poznamka = GetNullOrData.GetString(radek["poznamka"]);
                 string druh_dokumentu = GetNullOrData.GetString(radek["druh_dokumentu"]);
@@ -151,7 +151,7 @@ namespace ASServer
                 {
                     // Without a password the stored blob is attached by its id, with no copy of
                     // its content.
-                    Zpravy.InsertPriloha(zpravy_id, id_blob, nazev_souboru, false, ref id_blob);
+                    Zpravy.InsertPriloha(zpravy_id, id_blob, nazev_souboru, false, out id_blob);
                     ASAudit.Write(notif, $"Vložení přílohy ke zprávě. zpravy.id={zpravy_id}, id_blob={id_blob}.");
                 }
                 else
@@ -164,9 +164,9 @@ namespace ASServer
 
                     // The protected PDF is stored as a new blob; nazev_souboru is passed by ref,
                     // so the attachment may take a changed file name.
-                    byte[] pdf_obsah_heslo = PDF.SetPassword(pdf_obsah, heslo, ref nazev_souboru);
+                    byte[] pdf_obsah_heslo = AlriDor.Dokument.PDF.SetPassword(pdf_obsah, heslo, ref nazev_souboru);
                     int? id_blob_prilohy = null;
-                    Zpravy.InsertPriloha(zpravy_id, pdf_obsah_heslo, nazev_souboru, ref id_blob_prilohy);
+                    Zpravy.InsertPriloha(zpravy_id, pdf_obsah_heslo, nazev_souboru, out id_blob_prilohy);
                     ASAudit.Write(notif, $"Vložení přílohy ke zprávě. zpravy.id={zpravy_id}, id_blob={id_blob_prilohy}.");
                 }
             } //foreach
@@ -259,7 +259,7 @@ namespace ASServer
                     try
                     {
                         //Dokument vystavený před více než měsícem se neposílá
-                        DateTime dat_vystaveni = GetNullOrData.GetDateTime(dr, "dat_vystaveni");
+                        DateTime dat_vystaveni = (DateTime)GetNullOrData.GetDateTime(dr, "dat_vystaveni");
                         // Documents issued more than a month ago are skipped; e.g. one issued on
                         // 10 March is dropped from 11 April on.
                         if (dat_vystaveni.AddMonths(1) < DateTime.Today.Date)

@@ -52,7 +52,7 @@ namespace ASServer
                     
                     string spz = GetNullOrData.GetString(row["spz"]);
                     string aut = GetNullOrData.GetString(row["nazev"], string.Empty);
-                    DateTime date = GetNullOrData.GetDateTime(row["datum"]);
+                    DateTime date = (DateTime)GetNullOrData.GetDateTime(row["datum"]);
                     string period = $"{date.Month}/{date.Year}";
                     // The chosen customer gets labels in both languages, to match its two-language
                     // e-mail text.
@@ -179,7 +179,7 @@ namespace ASServer
             {
                 while (dr.Read())
                 {
-                    decimal os_cislo = GetNullOrData.GetDecimal(dr, "os_cislo");
+                    decimal os_cislo = (decimal)GetNullOrData.GetDecimal(dr, "os_cislo");
                     string vozSpz = GetNullOrData.GetString(dr, "spz");
 
                     // Kilometres are read for all of the employee's vehicles, so an employee with

@@ -66,14 +66,14 @@ namespace ASServer
             StringBuilder sbZamestnanci = new StringBuilder();
             foreach (DataRow dr in dt.Rows)
             {
-                decimal iOsCislo = GetNullOrData.GetDecimal(dr["os_cislo"]);
+                decimal iOsCislo = (decimal)GetNullOrData.GetDecimal(dr["os_cislo"]);
                 string sJmeno = GetNullOrData.GetString(dr["jmeno"]);
                 string sPrijmeni = GetNullOrData.GetString(dr["prijmeni"]);
                 string sTitul = GetNullOrData.GetString(dr["titul"]);
                 string sTitulZa = GetNullOrData.GetString(dr["titul_za"]);
                 string sSpz = GetNullOrData.GetString(dr["spz"]);
                 string sNazevCesty = GetNullOrData.GetString(dr["nazev"]);
-                DateTime lDatum = GetNullOrData.GetDateTime(dr["datum"]);
+                DateTime lDatum = (DateTime)GetNullOrData.GetDateTime(dr["datum"]);
 
                 // Overwritten on every row, so the period in the text is the month of the last row
                 // read, e.g. a row dated 2024-03-15 gives "3/2024".

@@ -34,8 +34,8 @@ namespace ASServer {
             foreach (DataRow dr in dt.Rows) {
                 N081_FTPHromadnyPrikaz notif = new N081_FTPHromadnyPrikaz();
 
-                int a_id = GetNullOrData.GetInt32(dr["id"]);
-                DateTime lPouzitiOd = GetNullOrData.GetDateTime(dr["datum_od"]);
+                int a_id = (int)GetNullOrData.GetInt32(dr["id"]);
+                DateTime lPouzitiOd = (DateTime)GetNullOrData.GetDateTime(dr["datum_od"]);
 
                 // A row whose period could not be read is skipped, because the file name is built
                 // from that period.

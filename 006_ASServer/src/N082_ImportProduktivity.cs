@@ -296,7 +296,7 @@ namespace ASServer
                         " AND koeficient = " + SqlPrikaz.ValueToString(item.Koeficient);
 
                 
-                pocetZaznamu = SqlPrikaz.ExecuteScalarInt32(sqlPar);
+                pocetZaznamu = (int)SqlPrikaz.ExecuteScalarInt32(sqlPar);
 
                 if (pocetZaznamu <= 0)
                 {

@@ -160,7 +160,7 @@ namespace ASServer
                     }
                     catch (Exception e1)
                     {
-                        ASAudit.Write(this, $"Chyba při odesílání e-mailu příjemci '{email}'. {e1.Message}.", isError: true);
+                        ASAudit.Write(this, $"Chyba při odesílání e-mailu příjemci '{email}'. {e1.Message}.", aIsErr: true);
                     }
                 }
                 /* /Email */

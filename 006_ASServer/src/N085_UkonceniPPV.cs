@@ -112,7 +112,7 @@ namespace ASServer
 
                 if (!string.IsNullOrEmpty(err))
                 {
-                    ASAudit.Write(notifemail, $"Chyba při ukládání do tabulky 'zpr_notif'. {err}", isError: true);
+                    ASAudit.Write(notifemail, $"Chyba při ukládání do tabulky 'zpr_notif'. {err}", aIsErr: true);
                     return; // Když má nadejít chyba při ukládání záznamu do tabulky záznamů notifikací končím.
                 }
 
@@ -152,7 +152,7 @@ namespace ASServer
 
                     ASAudit.Write(notifemail, $"Zápis zprávy do databáze. zpravy.id={resultEmail}.");
                     if (!string.IsNullOrEmpty(err))
-                        ASAudit.Write(notifemail, $"Chyba při ukládání do tabulky 'zpravy'. {err}", isError: true);
+                        ASAudit.Write(notifemail, $"Chyba při ukládání do tabulky 'zpravy'. {err}", aIsErr: true);
                 }
             }
 
@@ -228,7 +228,7 @@ namespace ASServer
 
                         if (!string.IsNullOrEmpty(err))
                         {
-                            ASAudit.Write(notif, $"Chyba při ukládání do tabulky 'zpr_notif'. {err}", isError: true);
+                            ASAudit.Write(notif, $"Chyba při ukládání do tabulky 'zpr_notif'. {err}", aIsErr: true);
                             continue; // Když má nadejít chyba při ukládání záznamu do tabulky záznamů notifikací končím.
                         }
 
@@ -262,7 +262,7 @@ namespace ASServer
                         ASAudit.Write(notif, $"Zápis zprávy do databáze. os_cislo={notif.Os_Cislo.Value.ToString("F0")}, zpravy.id={result}.");
 
                         if (!string.IsNullOrEmpty(err))
-                            ASAudit.Write(notif, $"Chyba při ukládání do tabulky 'zpravy'. {err}", isError: true);
+                            ASAudit.Write(notif, $"Chyba při ukládání do tabulky 'zpravy'. {err}", aIsErr: true);
                     }
                 }
             }

@@ -73,7 +73,7 @@ namespace ASServer
                     "SELECT ppv.os_cislo FROM prac_pom ppv WHERE ppv.datum_nastupu <= GETDATE() AND" +
                     "(ppv.datum_ukonc >= GETDATE() OR ppv.datum_ukonc IS NULL) AND ppv.os_cislo IN (" +
                     " SELECT p.os_cislo FROM poznam_id p WHERE p.prog_jmeno = 'EVIDENCE' AND p.hlavicka = 'DOCHÁZKA' AND " +
-                    "p.id_pozn IN (SELECT pt.id_pozn FROM poznam_txt pt WHERE pt.poznamka = 'GIRITON') )");
+                    "p.id_pozn IN (SELECT pt.id_pozn FROM poznam_txt pt WHERE pt.poznamka = 'GIRITON') )", 0m);
             string osCislaGiriton = string.Empty;
 
             foreach (var item in osCislaHelp)
@@ -126,7 +126,7 @@ namespace ASServer
                         "SELECT ppv.os_cislo FROM prac_pom ppv WHERE ppv.datum_nastupu <= " + AlriDor.Data.SqlPrikaz.ValueToString(datumDo) + " AND" +
                         "(ppv.datum_ukonc >= " + AlriDor.Data.SqlPrikaz.ValueToString(datumOd) + " OR ppv.datum_ukonc IS NULL) AND ppv.os_cislo IN (" +
                         " SELECT p.os_cislo FROM poznam_id p WHERE p.prog_jmeno = 'EVIDENCE' AND p.hlavicka = 'DOCHÁZKA' AND " +
-                        "p.id_pozn IN (SELECT pt.id_pozn FROM poznam_txt pt WHERE pt.poznamka = 'GIRITON') )");
+                        "p.id_pozn IN (SELECT pt.id_pozn FROM poznam_txt pt WHERE pt.poznamka = 'GIRITON') )", 0m);
                     foreach (var item in osCislaHelp)
                     {
                         if (osCislaGiriton.Length > 0)

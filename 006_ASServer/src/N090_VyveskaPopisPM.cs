@@ -591,7 +591,7 @@ namespace ASServer
         /// </summary>
         private List<short> GetCisAtributu()
         {
-            return SqlPrikaz.ExecuteScalarList<short>($@"SELECT cis_atributu FROM atributy WHERE napln_prace = 1");
+            return SqlPrikaz.ExecuteScalarList<short>($@"SELECT cis_atributu FROM atributy WHERE napln_prace = 1", 0);
         }
 
         /// <summary>
@@ -612,7 +612,7 @@ namespace ASServer
                          @" AND (datum_od <= " + aKDatu.ValueToString() + " OR datum_od IS NULL)" +
                          @" AND (datum_do >= " + aKDatu.ValueToString() + " OR datum_do IS NULL)";
 
-            List<int> pomocList = SqlPrikaz.ExecuteScalarList<int>(sql);
+            List<int> pomocList = SqlPrikaz.ExecuteScalarList<int>(sql, 0);
 
             foreach (int id in pomocList)
             {
@@ -1087,7 +1087,7 @@ namespace ASServer
                         // Checks that the employee still holds a relation on the new place. A
                         // history-only reassignment then produces no printout. cislo_pom is not
                         // part of the check.
-                        int pocet = SqlPrikaz.ExecuteScalarInt32(sql, prikaz);
+                        int pocet = SqlPrikaz.ExecuteScalarInt32(sql, prikaz, 0);
 
                         if (pocet != 0)
                         {
@@ -1272,7 +1272,7 @@ namespace ASServer
                 new VelmeZo("platnost_od", aPlatnostOd)
             };
 
-            return SqlPrikaz.ExecuteScalarInt32(sql, prikaz) > 0;
+            return SqlPrikaz.ExecuteScalarInt32(sql, prikaz, 0) > 0;
         }
 
         /// <summary>
@@ -1297,7 +1297,7 @@ namespace ASServer
                 new VelmeZo("datum", aDatum)
             };
 
-            return SqlPrikaz.ExecuteScalarInt32(sql, prikaz) > 0;
+            return SqlPrikaz.ExecuteScalarInt32(sql, prikaz, 0) > 0;
         }
 
         /// <summary>

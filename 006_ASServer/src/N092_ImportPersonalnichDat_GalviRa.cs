@@ -108,7 +108,7 @@ namespace ASServer
                 imp.ProcessException += _Imp_ProcessException;
                 imp.OnLogMessage += _Imp_OnLogMessage;
 
-                var res = imp.Import(ref pathAttach);
+                var res = imp.Import(out pathAttach);
 
                 if (!res.IsError)
                 {
@@ -125,7 +125,7 @@ namespace ASServer
 
                 #endregion
 
-                ASZpravy.Verificate(Kod, zprSeznam, config:"");
+                ASZpravy.Verificate(Kod, zprSeznam, "");
                
                 ASAudit.Write(this, zprSeznam.Info);
             }

@@ -82,7 +82,7 @@ namespace ASServer
                 else
                     throw new Exception($"Počet uzavřených požadavků: {_pocetUzavrenych}. Počet chyb při uzavírání: {_pocetChyb}.");
 
-                ASZpravy.Verificate(Kod, zprSeznam, config:"");
+                ASZpravy.Verificate(Kod, zprSeznam, "");
 
                 ASAudit.Write(this, zprSeznam.Info);
             }

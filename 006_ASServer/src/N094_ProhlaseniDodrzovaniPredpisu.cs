@@ -77,7 +77,7 @@ namespace ASServer
                 else
                     throw new Exception($"Počet vytvořených požadavků: {_pocetVytvorenych}. Počet chyb při vytváření: {_pocetChyb}.");
 
-                ASZpravy.Verificate(Kod, zprSeznam, config: "");
+                ASZpravy.Verificate(Kod, zprSeznam, "");
 
                 ASAudit.Write(this, zprSeznam.Info);
             }

@@ -158,7 +158,7 @@ namespace ASServer
 
                     // Closed and failed notifications also count, so one employee and end date
                     // pair is contacted at most once.
-                    int pocetZaznamu = SqlPrikaz.ExecuteScalarInt16("SELECT COUNT(zdroj_info) FROM zpr_notif" + // i uzavřené a v chybě jsou-li součástí 
+                    int pocetZaznamu = (int)SqlPrikaz.ExecuteScalarInt16("SELECT COUNT(zdroj_info) FROM zpr_notif" + // i uzavřené a v chybě jsou-li součástí 
                         $" WHERE typ = {Kod}" +
                         $" AND os_cislo = {osCislo} AND zdroj_info = '{infoSpec}'");
                     if (pocetZaznamu > 0)

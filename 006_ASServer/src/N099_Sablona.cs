@@ -409,7 +409,7 @@ namespace ASServer
                             // Invalid Base64 throws here, which ends processing after the rows
                             // already inserted; attachments with no data are skipped.
                             byte[] bytes = Convert.FromBase64String(file.Data);
-                            AlriDor.Zpravy.Zpravy.InsertPriloha(num2, bytes, file.FileName, ref tId2);
+                            AlriDor.Zpravy.Zpravy.InsertPriloha(num2, bytes, file.FileName, out tId2);
                             ASAudit.Write(tIdNotif, $"Vložení přílohy ke zprávě. zpravy.id={num2}, id_blob={tId2}.");
                         }
                     }

@@ -782,7 +782,7 @@ namespace ASServer
                 {
                     while (dr.Read())
                     {
-                        ids.Add(GetNullOrData.GetInt32(dr, "id"));
+                        ids.Add((int)GetNullOrData.GetInt32(dr, "id"));
                     }
                 }
 

@@ -174,9 +174,9 @@ namespace ASServer
 				// u vybraných notifikací aktualizuji název
 				if (Kod == 34 || Kod == 35 || Kod == 63 || Kod == 84 || Kod == 87 || Kod == 92 || Kod == 93)
 				{
-					SqlPrikaz.ExecuteNonQuery( "UPDATE cis_notifikaci SET nazev = @nazev WHERE kod = @kod"
-													  , new VelmeZo("kod", System.Data.DbType.Int16, Kod)
-													  , new VelmeZo("nazev", System.Data.DbType.String, Nazev));
+					SqlPrikaz.ExecuteNonQuery( "UPDATE cis_notifikaci SET nazev = @nazev WHERE kod = @kod", true, new ParametryPrikazu {
+													  new VelmeZo("kod", System.Data.DbType.Int16, Kod)
+													  , new VelmeZo("nazev", System.Data.DbType.String, Nazev) });
 				}
 
 				const string cmdText = "SELECT COUNT(*) FROM cis_notifikaci WHERE kod = @kod AND cil_mazani = @cil_mazani";
@@ -188,7 +188,7 @@ namespace ASServer
 
 				// The deletion target is written only when the stored value differs from the
 				// wanted one, which avoids a needless update.
-				if (SqlPrikaz.ExecuteScalarInt32(cmdText, cmdParams) == 0)
+				if (SqlPrikaz.ExecuteScalarInt32(cmdText, cmdParams, 0) == 0)
 				{
 					SqlPrikaz.ExecuteNonQuery("UPDATE cis_notifikaci SET cil_mazani = @cil_mazani WHERE kod = @kod", false, cmdParams);
 				}

@@ -209,8 +209,8 @@ namespace ASServer
         /// <returns></returns>
         public List<Notif> GetListNotif(bool aOnlyActive = true)
         {
-            return new Notifikace(typ: ((int)KodInfo).ToString(), datFrom: TaskStartDate, casFrom: TaskStartTime,
-                aActive: aOnlyActive ? (short)1 : (short?)null).ListNotifikaci;
+            return new Notifikace(null, ((int)KodInfo).ToString(), null, TaskStartDate, TaskStartTime, null,
+                null, null, aOnlyActive ? (short)1 : (short?)null, false, false).ListNotifikaci;
         }
 
         /// <summary>

@@ -356,7 +356,7 @@ namespace ASServer
         /// must pass the returned domain to EndSwitchDomain. On any exception remoteRazor stays
         /// null and the method returns null, so callers have to check both.
         /// </summary>
-        public AppDomain BeginSwitchDomain(out RazorToClass remoteRazor, bool calledFromService)
+        public AppDomain BeginSwitchDomain(out RazorToClass remoteRazor, bool calledFromService = true)
         {
             remoteRazor = null;
             try

@@ -144,7 +144,7 @@ namespace ASServer
                 short cisloPom = 0;
                 // A pass is written only when the person has an employment relationship valid on
                 // that date. That relationship number is stored with the record.
-                if (!AlriDor.Funkce.Prac_pom.Platny_Pomer_Den(d.Os_cislo, effectiveLocalDateTine.Date, ref cisloPom))
+                if (!AlriDor.Funkce.Prac_pom.Platny_Pomer_Den(d.Os_cislo, effectiveLocalDateTine.Date, out cisloPom))
                 {
                     string strNotif = $"Zápis do docházky: os. číslo:{d.Os_cislo}, nemá ke dni {effectiveLocalDateTine.Date.ToString("yyyy.MM.dd")} platný poměr.";
                     ASAudit.Write(n, strNotif);

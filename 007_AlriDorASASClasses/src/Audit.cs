@@ -233,7 +233,7 @@ namespace AlriDor.AS.ASClasses
     /// <param name="aIsImportant">Whether the message is important (writes to the system event log).</param>
     /// <param name="aSource">Log source type (supports multiple logger sources).</param>
     /// <returns>Composed log message text derived from an exception.</returns>
-    public string Write(Exception aException, string aFileNameWithPath, bool aIsImportant, AuditSourceType aSource)
+    public string Write(Exception aException, string aFileNameWithPath, bool aIsImportant, AuditSourceType aSource = AuditSourceType.KSAS)
     {
       string logSource = "AlriDor:";
       if (aSource == AuditSourceType.KSAS)

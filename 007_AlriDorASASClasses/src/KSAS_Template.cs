@@ -140,7 +140,9 @@ namespace AlriDor.AS.ASClasses
             Function,           // Funkce
             ProgramData,        // Data z programu
             ReportGenerator,    // Data z generátoru
-            ZadnaData = None    // Žádná data (the name the template engine uses)
+            ZadnaData = None,   // Žádná data (the name the template engine uses)
+            NoSource = None,
+            DataTable = ProgramData
         }
 
     
@@ -157,7 +159,8 @@ namespace AlriDor.AS.ASClasses
         {
             None,               // Není žádná
             UserNotification,   // Uživatelská notifikace
-            ProgrammedTask      // Naprogramovaná úloha
+            ProgrammedTask,     // Naprogramovaná úloha
+            Mail = ProgrammedTask
         }
 
         [Serializable]

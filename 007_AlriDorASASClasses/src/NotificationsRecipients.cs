@@ -42,7 +42,12 @@ namespace AlriDor.AS.ASClasses
             /// Each superior receives the employments of his subordinates.
             /// </summary>
             [Description("Nadřízení s podřízenými")]
-            NadrizenyA1PodrizenyA2 = 10
+            NadrizenyA1PodrizenyA2 = 10,
+            Nadrizeny = Nadrizeni,
+            PrimyNadrizeny_Kmen_Alternat = PrimiNadrizeni,
+            ViceStupnuNadrizenychPodrizenych = NadrizenyA1PodrizenyA2,
+            RadkyVRozsahu = Zamestnanec,
+            Vystup_Z_Ub_Dotazu = Zamestnanec
         }
 
         public class HelpDescription : Attribute

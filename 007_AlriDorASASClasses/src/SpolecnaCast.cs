@@ -90,6 +90,7 @@ namespace AlriDor.AS.ASClasses
             [HelpDescription(
                 "Nejbližší nadřízený jež má (nebo nemá) určitou hodnotu vlastnosti pracovního místa. (např. 106:ano, 106!přeskočit).")]
             NadrizeniVlastnostPM = 9,
+            Osoba, Podrizeny, Dohlednost, Nadrizeny, Nadrizovany,
         }
 
         // také modulyIntKDispozici a SpolecnaCast.PouzitNovouLogikuSpousteni

@@ -482,6 +482,7 @@ namespace AlriDor.Pozadavky
         InfoOzmeneStavu = 2,
         Info = 3,
         UpominkaAdresatovi = 4,
+        Synchronous,
     }
 
     /// <summary>

@@ -153,7 +153,7 @@ namespace ASServer.Tasks
                     // The notification must be saved first because its Id is the key passed to
                     // ASZpravy.Insert; if saving fails, the message is skipped for this supervisor
                     // only.
-                    n035.Save(out chybaUlozeni);
+                    n035.Save(ref chybaUlozeni);
                     ASAudit.Write(n035, string.Format("Vytvoření notifikace. os_cislo={0}, zpr_notif.id={1}.", n035.Os_Cislo.Value.ToString("F0"), n035.Id), false);
 
                     if (!string.IsNullOrEmpty(chybaUlozeni))

@@ -44,7 +44,7 @@ namespace ASServer.Tasks
 
             // The notification row must exist before the message, because its Id links the two;
             // either failure aborts before any generation.
-            Save(out chybaUlozeni);
+            Save(ref chybaUlozeni);
             if (string.IsNullOrEmpty(chybaUlozeni))
                 ASAudit.Write(this, string.Format("Vytvoření notifikace. zpr_notif.id={0}.", Id), false);
             else

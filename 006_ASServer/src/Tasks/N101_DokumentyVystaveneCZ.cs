@@ -121,7 +121,7 @@ namespace ASServer.Tasks
                 if (posilatPloseVse)
                 {
                     // Attaches the stored blob by its id without copying the content.
-                    Zpravy.InsertPriloha(zpravyId, id_agenda, nazev_souboru, false, ref id_agenda);
+                    Zpravy.InsertPriloha(zpravyId, id_agenda, nazev_souboru, false, out id_agenda);
                     ASAudit.Write(notifikace, $"Vložení přílohy ke zprávě. zpravy.id={zpravyId}, id_blob={id_agenda}.");
                 }
                 else
@@ -131,9 +131,9 @@ namespace ASServer.Tasks
                     ASAudit.Write(notifikace, $"Vytvoření zaheslované přílohy. heslo={!string.IsNullOrEmpty(heslo)}.");
                     // SetPassword may rename the file through the ref name, and that new name is
                     // used for the attachment.
-                    byte[] vystup = PDF.SetPassword(vstup, heslo, ref nazev_souboru);
+                    byte[] vystup = AlriDor.Dokument.PDF.SetPassword(vstup, heslo, ref nazev_souboru);
                     int? idb = null;
-                    Zpravy.InsertPriloha(zpravyId, vystup, nazev_souboru, ref idb);
+                    Zpravy.InsertPriloha(zpravyId, vystup, nazev_souboru, out idb);
                     ASAudit.Write(notifikace, $"Vložení přílohy ke zprávě. zpravy.id={zpravyId}, id_blob={idb}.");
                 }
 

@@ -36,7 +36,7 @@ namespace ASServer.Tasks
         {
             string chybaUlozeni = string.Empty;
 
-            Save(out chybaUlozeni);
+            Save(ref chybaUlozeni);
             if (string.IsNullOrEmpty(chybaUlozeni))
                 ASAudit.Write(this, string.Format("Vytvoření notifikace. zpr_notif.id={0}.", Id), false);
             else

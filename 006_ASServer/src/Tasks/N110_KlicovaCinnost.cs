@@ -205,10 +205,10 @@ namespace ASServer.Tasks
 			{
 				while (dr.Read())
 				{
-					decimal osCislo = GetNullOrData.GetDecimal(dr, "os_cislo");
+					decimal osCislo = (decimal)GetNullOrData.GetDecimal(dr, "os_cislo");
 					// A missing employment number becomes -1.
 					short cisloPom = GetNullOrData.GetInt16(dr, "cislo_pom", -1);
-					int idPracmis = GetNullOrData.GetInt32(dr, "id_pracmist");
+					int idPracmis = (int)GetNullOrData.GetInt32(dr, "id_pracmist");
 					// A missing end date becomes DateTime.MaxValue, so the row is still produced.
 					DateTime datumUkonc = GetNullOrData.GetDateTime(dr, "datum_ukonc", DateTime.MaxValue);
 					// When a record is valid today, its position replaces the one stored on the

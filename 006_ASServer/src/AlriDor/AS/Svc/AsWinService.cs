@@ -275,7 +275,7 @@ namespace AlriDor.AS.Svc
                 catch (Exception ex)
                 {
                     OLENotifikace.PutToLog("DoReleaseRun je OK", null);
-                    OLENotifikace.PutToLog(ex);
+                    OLENotifikace.PutToLog(ex, false);
                 }
             }
             catch (Exception e)
@@ -1223,7 +1223,7 @@ namespace AlriDor.AS.Svc
 
                         string newHtml = global::ASServer.Objects.TransformTextEmailToHtmlEmail(item.Telo_text);
 
-                        AlriDor.Email.TMailMessage.SendMessage(global::ASServer.Objects.sendHost, Convert.ToInt32(global::ASServer.Objects.sendPort), global::ASServer.Objects.sendUser, global::ASServer.Objects.sendPassword, "", global::ASServer.Objects.sendSSL, adresa, item.Adresa, msgTest + item.Predmet, newHtml, null, true, global::ASServer.Objects.sendEncoding.WebName, attachments, attachmentFilenames, null, null, false, false, 3, ref msgErrorDetail);
+                        AlriDor.Email.TMailMessage.SendMessage(global::ASServer.Objects.sendHost, Convert.ToInt32(global::ASServer.Objects.sendPort), global::ASServer.Objects.sendUser, global::ASServer.Objects.sendPassword, "", global::ASServer.Objects.sendSSL, adresa, item.Adresa, msgTest + item.Predmet, newHtml, null, true, global::ASServer.Objects.sendEncoding.WebName, attachments, attachmentFilenames, null, null, false, false, 3, out msgErrorDetail);
 
                         // An empty error detail records the message as sent; anything else is
                         // stored as its error.
