@@ -86,6 +86,12 @@ public class ASAudit : Audit
   }
 }
 
+/// <summary>Kinds of failure that ASException names.</summary>
+public enum ASExceptionCode
+{
+  IsNotTempDir,
+}
+
 [Serializable]
 public class ASException : Exception
 {
@@ -110,6 +116,11 @@ public class ASException : Exception
     : base(aMessage)
   {
     this._ASException(aNotifInfo, aMessage);
+  }
+
+  public ASException(ASExceptionCode aCode, Exception aException)
+    : this(aException)
+  {
   }
 
   public ASException(int aTaskCode, Exception aException)
@@ -144,7 +155,7 @@ public class ASMailMessage
   /// </summary>
   public MailMessage Message => this._TMailMessage.Message;
 
-  public ASMailMessage(string aFrom, string aTo, string aSubject, string aBody, bool aIsHtmlBody)
+  public ASMailMessage(string aFrom, string aTo, string aSubject, string aBody, bool aIsHtmlBody = true)
   {
     // Objects is initialised on first use so that the default sender fields are set.
     if (!Objects.isInit)

@@ -317,7 +317,7 @@ namespace ASServer
                     Notif_noviUchazeciPresWeb obj = new Notif_noviUchazeciPresWeb();
                     obj.Nazev = obj.NazevTypu;
                     obj.Spustit = cas;
-                    obj.Perioda_typ = TypPeriody.Jednorazove;
+                    obj.Perioda_typ = new TypPeriody(0);
                     obj.Perioda = 0;
                     obj.Svatky = 0;
                     obj.Datum_od = cas;
@@ -339,9 +339,9 @@ namespace ASServer
                     List<Adresat> ad = new List<Adresat>();
                     ad.Add(new Adresat() {
                         Adres = dataTridy.Email, 
-                        Typ = TypyKomunikace.Email, 
+                        Typ = 0, 
                         Oj = dataTridy.Os_Cislo.ToString(),
-                        Cil = new CilAdresy(Cil.Uchazec)
+                        Cil = new CilAdresy(1)
                     });
 
                     obj.Adresati = ad;

@@ -151,7 +151,7 @@ namespace ASServer
             // Remembers when the last message was created.
             _lastRuningNotif = obj.Spustit;
 
-            obj.Perioda_typ = TypPeriody.Jednorazove;
+            obj.Perioda_typ = new TypPeriody(0);
             obj.Perioda = 0; 
             obj.Svatky = 0;
             DateTime ted = DateTime.Now;

@@ -158,11 +158,11 @@ namespace ASServer
                         var msg = ex.Message ?? "";
 
                         ASMailMessage newMessage = new ASMailMessage(
-                               from: DataInfo.EmailOdesilatele
-                             , to: email
-                             , subject: subject
-                             , body: msg
-                             , isBodyHtml: false
+                               DataInfo.EmailOdesilatele
+                             , email
+                             , subject
+                             , msg
+                             , false
                         );
 
                         newMessage.Send();

@@ -1,3 +1,4 @@
+using AlriDor;
 using AlriDor.Data;
 using AlriDor.AS.Svc;
 using static ASServer.Objects;
@@ -208,7 +209,7 @@ namespace ASServer
                     Notif_ukonceniZkusebniDoby zkDoba = new Notif_ukonceniZkusebniDoby()
                     {
                         Spustit = now,
-                        Perioda_typ = AlriDor.Zpravy.TypPeriody.Nikdy,
+                        Perioda_typ = new AlriDor.Zpravy.TypPeriody(0),
                         Perioda = 0,
                         Svatky = 0,
                         Datum_od = now,
@@ -234,7 +235,7 @@ namespace ASServer
 
 
                     var adresati = new List<Adresat>();
-                    adresati.Add(new Adresat() { Adres = dataEmail.Email, Typ = 0, Oj = dataEmail.Os_Cislo.ToString(), Cil = AlriDor.Zpravy.CilAdresy.To });
+                    adresati.Add(new Adresat() { Adres = dataEmail.Email, Typ = 0, Oj = dataEmail.Os_Cislo.ToString(), Cil = new AlriDor.Zpravy.CilAdresy(1) });
                     zkDoba.Adresati = adresati;
                     var kodNot = -1;
                     // Kontrola stores the prepared message; sending happens later in Proccess,
@@ -309,7 +310,7 @@ namespace ASServer
                 var notKon2 = new Notif_ukonceniDobyUrcite()
                 {
                     Spustit = now,
-                    Perioda_typ = AlriDor.Zpravy.TypPeriody.Nikdy,
+                    Perioda_typ = new AlriDor.Zpravy.TypPeriody(0),
                     Perioda = 0,
                     Svatky = 0,
                     Datum_od = now,
@@ -331,7 +332,7 @@ namespace ASServer
                 // is set here; a value made only of commas yields no recipients.
                 foreach (var email in emailsSpecifikum8)
                 {
-                    adresati.Add(new Adresat() { Adres = email, Oj = "0", Typ = 0, Cil = AlriDor.Zpravy.CilAdresy.To }); //cil = to
+                    adresati.Add(new Adresat() { Adres = email, Oj = "0", Typ = 0, Cil = new AlriDor.Zpravy.CilAdresy(1) }); //cil = to
                 }
                 notKon2.Adresati = adresati;
                 var kodNot = -1;

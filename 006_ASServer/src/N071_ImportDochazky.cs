@@ -98,7 +98,7 @@ namespace ASServer
         /// </summary>
         public new bool? Proccess()
         {
-            KSAS.ASClasses.Objects.Init();
+            Objects.Init();
 
             var zpravy = Notif.GetZpravy(Maker.GetZpravyIds(kodTypu, DateTime.Now, true));
             foreach (AlriDor.Zpravy.Zprava zp in zpravy)
@@ -190,7 +190,7 @@ namespace ASServer
         {
             try
             {
-                NotifikaceInfo info = Objects.GetNotifikaceSKodem(Objects.ENotifikaceInfoKod.N071ImportDochazky);
+                Objects.NotifikaceInfo info = Objects.GetNotifikaceSKodem(Objects.ENotifikaceInfoKod.N071ImportDochazky);
                 if (info != null)
                 {
                     StringBuilder sbChybaCelk = new StringBuilder("");

@@ -101,7 +101,7 @@ namespace ASServer
         /// </summary>
         public new bool? Proccess()
         {
-            KSAS.ASClasses.Objects.Init();
+            Objects.Init();
 
             var zpravy = Notif.GetZpravy(Maker.GetZpravyIds(kodTypu, DateTime.Now, true));
             foreach (AlriDor.Zpravy.Zprava zp in zpravy)
@@ -194,7 +194,7 @@ namespace ASServer
 
             try
             {
-                NotifikaceInfo info = Objects.GetNotifikaceSKodem(Objects.ENotifikaceInfoKod.N072Prenos2AlvoNor);
+                Objects.NotifikaceInfo info = Objects.GetNotifikaceSKodem(Objects.ENotifikaceInfoKod.N072Prenos2AlvoNor);
                 if (info != null)
                 {
                     TransferParameters transferParams = new TransferParameters();

@@ -151,7 +151,7 @@ namespace ASServer
                 {
                     // Without a password the stored blob is attached by its id, with no copy of
                     // its content.
-                    Zpravy.InsertPriloha(zpravy_id, id_blob, nazev_souboru, false, out id_blob);
+                    Zpravy.InsertPriloha(zpravy_id, id_blob, nazev_souboru, false, out _);
                     ASAudit.Write(notif, $"Vložení přílohy ke zprávě. zpravy.id={zpravy_id}, id_blob={id_blob}.");
                 }
                 else

@@ -52,10 +52,10 @@ namespace ASServer
 
             int idxUkonceni = dt.Columns.IndexOf("datum_ukonc");
             dt = N099_Sablona.FilteringByReferenceDate(
-                table: dt, 
-                columnIndex: idxUkonceni,
-                referencedate_type: referencedate_type,
-                referencedate_dat_od: referencedate_dat_od);
+                dt, 
+                idxUkonceni,
+                referencedate_type,
+                referencedate_dat_od);
 
             ASAudit.Write(this, $"Počet poměrů po filtraci dat dle parametrů: {dt.Rows.Count}.");
 
@@ -165,8 +165,8 @@ namespace ASServer
                 Dictionary<decimal, List<OSC_POMER>> accepted = NotificationsRecipients.GetPrijemci(Kod,
                         NotificationsRecipients.EVztahyAdresatu.Nadrizeny,
                         idxOsCislo,
-                        parametr: null,
-                        dt: dt);
+                        null,
+                        dt);
 
                 ASAudit.Write(this, $"Počet nalezených příjemců: {accepted.Count}.");
 

@@ -149,7 +149,7 @@ namespace ASServer
                         email = emailSend;
                         string resp = Nazev + " - Došlo k CHYBÁM!";
                         string text = ex.Message??"";
-                        ASMailMessage emailMes = new ASMailMessage(DataInfo.EmailOdesilatele, email, resp, text, isHtml:false);
+                        ASMailMessage emailMes = new ASMailMessage(DataInfo.EmailOdesilatele, email, resp, text, aIsHtmlBody: false);
 
                         foreach (var path in pathAttach)
                             emailMes.AddAttachment(path);

@@ -251,7 +251,7 @@ namespace ASServer
                 DateTime now2 = new DateTime(n.Year, n.Month, n.Day, 23, 59, 59);
                 // Creates an empty notification record for the day, 00:00:00 to 23:59:59, to which
                 // the info text is attached as a message.
-                int newData = Notifikace.Insert((short)aTemplate.Code, aTemplate.Name, 0, DateTime.Now, 0, 0, 0, (List<string>)null, 0, aTemplate.Name, (string)null, now, now2, now.ToString("HHmmss"), now2.ToString("HHmmss"), 0, 0, 0, 0, ref messageErr);
+                int newData = Notifikace.Insert((short)aTemplate.Code, aTemplate.Name, 0, DateTime.Now, 0, 0, 0, (string)null, 0, aTemplate.Name, (string)null, now, now2, now.ToString("HHmmss"), now2.ToString("HHmmss"), 0, 0, 0, 0, ref messageErr);
 
                 if (newData > 0)
                 {
@@ -274,7 +274,7 @@ namespace ASServer
                 DateTime aDatumDo = new DateTime(n.Year, n.Month, n.Day, 23, 59, 59);
                 // The error text is passed by ref and may be overwritten by the insert before it
                 // is used for verification.
-                int newData = Notifikace.Insert((short)aTemplate.Code, aTemplate.Name, 0, DateTime.Now, 0, 0, 0, (List<string>)null, 0, aTemplate.Name, (string)null, aDatumOd, aDatumDo, aDatumOd.ToString("HHmmss"), aDatumDo.ToString("HHmmss"), 0, 0, 0, 0, ref aErrorMessage);
+                int newData = Notifikace.Insert((short)aTemplate.Code, aTemplate.Name, 0, DateTime.Now, 0, 0, 0, (string)null, 0, aTemplate.Name, (string)null, aDatumOd, aDatumDo, aDatumOd.ToString("HHmmss"), aDatumDo.ToString("HHmmss"), 0, 0, 0, 0, ref aErrorMessage);
 
                 if (newData > 0)
                 {
@@ -360,8 +360,8 @@ namespace ASServer
             idBlob = null;
             // The body is saved once as a compressed text blob, and every message below points to
             // that same blob id.
-            SqlPrikaz.SaveTextToInfoBlob(ref idBlob, zpr_notif_id, typ: (short)52, dat_od: DateTime.Now, dat_do: DateTime.MaxValue, inp_txt: teloEmailu, txt_kompr: true,
-                kodovani: Objects.sendEncoding.CodePage, typ_dat: 0, pripona: "txt");
+            SqlPrikaz.SaveTextToInfoBlob(ref idBlob, zpr_notif_id, null, (short)52, DateTime.Now, DateTime.MaxValue, teloEmailu, false,
+                Objects.sendEncoding.CodePage, (short)1, "txt");
 
             ParametryPrikazu parametryNotif = new ParametryPrikazu
             {

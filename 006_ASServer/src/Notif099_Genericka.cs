@@ -1378,7 +1378,7 @@ namespace ASServer
 
                 //Tělo zprávy do blobu typu 52
 
-                SqlPrikaz.SaveTextToInfoBlob(ref idSabVystupuText, idS, -1, 52, DateTime.Now, DateTime.MaxValue, teloEmailu, true, Objects.sendEncoding.CodePage);
+                SqlPrikaz.SaveTextToInfoBlob(ref idSabVystupuText, idS, -1, 52, DateTime.Now, DateTime.MaxValue, teloEmailu, true, Objects.sendEncoding.CodePage, (short)1, null);
 
                 // Each call creates one header row in zpr_notif valid for two hours from now, with
                 // the send window stored as HHmmss times, and then one zpravy row per recipient
@@ -1421,7 +1421,7 @@ namespace ASServer
 
                     //zpr_prilohy.id_blob nesmí být Null
 
-                    SqlPrikaz.SaveTextToInfoBlob(ref idSabVystupuText2, idS, -1, 46, DateTime.Now, DateTime.MaxValue, fileContent, true, Objects.sendEncoding.CodePage);
+                    SqlPrikaz.SaveTextToInfoBlob(ref idSabVystupuText2, idS, -1, 46, DateTime.Now, DateTime.MaxValue, fileContent, true, Objects.sendEncoding.CodePage, (short)1, null);
 
                     if (idSabVystupuText2 != null)
                     {
@@ -1564,7 +1564,7 @@ namespace ASServer
 
             //Tělo zprávy do blobu typu 999
 
-            SqlPrikaz.SaveTextToInfoBlob(ref idSabVystupuText, idS, -1, 999, DateTime.Now, DateTime.MaxValue, teloEmailu, true, Objects.sendEncoding.CodePage);
+            SqlPrikaz.SaveTextToInfoBlob(ref idSabVystupuText, idS, -1, 999, DateTime.Now, DateTime.MaxValue, teloEmailu, true, Objects.sendEncoding.CodePage, (short)1, null);
 
             int idNotifZ = SqlPrikaz.InsertWithSerial("INSERT INTO zpr_notif (id, typ_podminky, perioda, perioda_typ, svatky, sql_prikaz_typ, typ, nazev, spustit, datum_od, datum_do, cas_od, cas_do, predmet, storno, telo, aktivni, os_cislo)  VALUES ({0}, "
                 + string.Format("0, 0, 0, 0, 0, {0}, '{1}', '{2}', {3}, {4}, '{5}{6}{7}', '{8}{9}{10}', '{11}', 0, {12}, 1, -1)",

@@ -179,7 +179,7 @@ namespace ASServer
                             }
                             catch (Exception ex)
                             {
-                                ASAudit.Write(86, "Došlo k chybě při odeslání clientovi: " + ex.Message.ToString(), isError: true);
+                                ASAudit.Write(86, "Došlo k chybě při odeslání clientovi: " + ex.Message.ToString(), aIsErr: true);
                                 throw;
                             }
                         }
@@ -192,7 +192,7 @@ namespace ASServer
             }
             catch (Exception ex)
             {
-                ASAudit.Write(86, "Došlo k chybě při zapnutí posluchače: " + ex.Message.ToString(), isError: true);
+                ASAudit.Write(86, "Došlo k chybě při zapnutí posluchače: " + ex.Message.ToString(), aIsErr: true);
                 throw;
             }
             finally

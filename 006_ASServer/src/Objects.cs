@@ -46,6 +46,12 @@ namespace ASServer
         public static string TenantId;
         public static string Scopes;
 
+        /// <summary>States of a zpravy row (zpravy.stav); 0 is a finished message.</summary>
+        public enum ZPRAVY_STAVY : short
+        {
+            NEPRECTENO = 1,
+        }
+
         public enum ENotifikaceInfoKod
         {
             N001VyplatniListky                = 1,

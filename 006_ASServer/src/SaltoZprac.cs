@@ -165,7 +165,7 @@ namespace ASServer
                     dict.Add("Cas", d.Cas.ToString17());
                     System.Web.Script.Serialization.JavaScriptSerializer serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
                     string data = serializer.Serialize(dict);
-                    AlriDor.PriveNor.BelvaRia belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.JSON_TCP);
+                    AlriDor.PriveNor.BelvaRia belvaRia = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.PriveNor);
                     belvaRia.InsertData("ImportPruchodu",data, null);
                     ASAudit.Write(n, "Zpracováno pro 'KS docházka 2025': " + p.ToString() + " ");
                 }

@@ -16,7 +16,8 @@ namespace AlriDor.AS.ASClasses
     public enum AuditSourceType
     {
       KSAS,
-      KSASSM
+      KSASSM,
+      Connector
     }
     private static bool _isTruncateFile = true;
     private static string _logPath;

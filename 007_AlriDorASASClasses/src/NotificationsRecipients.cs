@@ -47,7 +47,10 @@ namespace AlriDor.AS.ASClasses
             PrimyNadrizeny_Kmen_Alternat = PrimiNadrizeni,
             ViceStupnuNadrizenychPodrizenych = NadrizenyA1PodrizenyA2,
             RadkyVRozsahu = Zamestnanec,
-            Vystup_Z_Ub_Dotazu = Zamestnanec
+            Vystup_Z_Ub_Dotazu = Zamestnanec,
+            nadrizeny_zamestnance_v_datu_ref = Nadrizeni,
+            Stredisko = 16,
+            JeSpravceSobNebo = 32
         }
 
         public class HelpDescription : Attribute

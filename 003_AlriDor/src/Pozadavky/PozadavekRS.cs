@@ -103,6 +103,7 @@ namespace AlriDor.Pozadavky
     {
         LimitCas = 0,
         Notifikace = 1,
+        Rozpracovano,
     }
 
     public enum AdresatZdrojVolani

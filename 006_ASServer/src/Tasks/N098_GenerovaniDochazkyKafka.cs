@@ -114,12 +114,12 @@ namespace ASServer.Tasks
             // includes missing-e-mail and notification cases.
             _pocetGenerovanych++;
 
-            if (args.ZpusobZprac == DochWelnetix.DochWelnetixZpusobZprac.Vygenerovana_docházka)
+            if (args.ZpusobZprac == DochWelnetix.DochWelnetixZpusobZprac.GenerovanaDochazka)
             {
                 ASAudit.Write(this, "Docházka vygenerována. " + JsonConvert.SerializeObject(new { os_cislo = args.Data.os_cislo, cislo_pom = args.Data.cislo_pom,
                 podnik =args.Data.podnik, datum =args.Data.datum, prichod = args.Data.prichod, odchod = args.Data.odchod }) + ".", false);
             }
-            else if (args.ZpusobZprac == DochWelnetix.DochWelnetixZpusobZprac.Chybejici_email)
+            else if (args.ZpusobZprac == DochWelnetix.DochWelnetixZpusobZprac.ChybejiciEmail)
             {
                 ASAudit.Write(this, "Chybějící e-mail zaměstnance. " + JsonConvert.SerializeObject(new
                 {

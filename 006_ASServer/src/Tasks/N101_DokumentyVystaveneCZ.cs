@@ -121,7 +121,7 @@ namespace ASServer.Tasks
                 if (posilatPloseVse)
                 {
                     // Attaches the stored blob by its id without copying the content.
-                    Zpravy.InsertPriloha(zpravyId, id_agenda, nazev_souboru, false, out id_agenda);
+                    Zpravy.InsertPriloha(zpravyId, id_agenda, nazev_souboru, false, out _);
                     ASAudit.Write(notifikace, $"Vložení přílohy ke zprávě. zpravy.id={zpravyId}, id_blob={id_agenda}.");
                 }
                 else

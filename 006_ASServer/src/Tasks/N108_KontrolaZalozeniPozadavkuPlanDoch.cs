@@ -38,7 +38,7 @@ namespace ASServer.Tasks
                 = AlriDor.AS.ASClasses.NotificationsRecipients.EVztahyAdresatu.Stredisko | AlriDor.AS.ASClasses.NotificationsRecipients.EVztahyAdresatu.JeSpravceSobNebo;
             // The recipient map is keyed by the recipient's personal number, and each value holds
             // the employment records whose rows that recipient should see.
-            var prijemci = NotificationsRecipients.GetPrijemci(Kod, prijemceValue, iOsCislo, dataRows: dt);
+            var prijemci = NotificationsRecipients.GetPrijemci(Kod, prijemceValue, iOsCislo, null, dt);
 
             ASAudit.Write(this, string.Format("Počet příjemců: {0}.", prijemci.Count));
 

@@ -50,7 +50,7 @@ namespace ASServer.Tasks
             // to the insert; a save error stops the run before any web call.
             this.Save(ref chyba);
             if (string.IsNullOrEmpty(chyba))
-                ASTools.Audit.Audit.Write(this, string.Format("Vytvoření notifikace. zpr_notif.id={0}.", this.Id));
+                ASAudit.Write(this, string.Format("Vytvoření notifikace. zpr_notif.id={0}.", this.Id));
             else
                 throw new ASException(this, chyba);
 
@@ -76,11 +76,11 @@ namespace ASServer.Tasks
                 ref chyba);             //vyst_chyba
 
             if (string.IsNullOrEmpty(chyba))
-                ASTools.Audit.Audit.Write(this, string.Format("Zápis zprávy do databáze. zpravy.id={0}.", zpravaId));
+                ASAudit.Write(this, string.Format("Zápis zprávy do databáze. zpravy.id={0}.", zpravaId));
             else
                 throw new ASException(this, chyba);
 
-            var zprava = ASTools.Zpravy.ASZpravy.GetZprava(zpravaId);
+            var zprava = ASZpravy.GetZprava(zpravaId);
             // Specifikum01..08 hold, in order: notification recipients, endpoint, user, password,
             // ignore list, approval level, clock type and report type.
             var strNotifList = this.DataInfo.TaskParameters.Specifikum01;
@@ -159,7 +159,7 @@ namespace ASServer.Tasks
 
                             ASAudit.Write(this, $"Vytvořeni requestu 'getDailyResults'. Rozmezí datumů {from:dd.MM.yyyy}-{to:dd.MM.yyyy}.");
                             var wsr = new AlriDor.Prenosy.RON.WebServiceRON(strEndpoint, strAccname, strAccPswd);
-                            string strRequest = wsr.GetDailyRequestXML(from, to, contractNumber, null, strClockType, strReportType, ignoreBH);
+                            string strRequest = wsr.GetDailyRequestXML(from, to, contractNumber, null, strClockType, strReportType, ignoreBH, 0);
 
                             ASAudit.Write(this, "Volání webové služby RON.");
                             string strResponse = wsr.GetRONResponse("getDailyResults", strRequest);
@@ -271,7 +271,7 @@ namespace ASServer.Tasks
                     zprava.Info = "Přenos docházkových dat v proběhl úspěšně.";
                 }
 
-                ASTools.Zpravy.ASZpravy.Verificate(this.Kod, zprava);
+                ASZpravy.Verificate(this.Kod, zprava);
                 ASAudit.Write(this, zprava.Info ?? "");
             }
             catch (Exception exc)
@@ -283,7 +283,7 @@ namespace ASServer.Tasks
                 if (!string.IsNullOrEmpty(chyba) && chyba.Length > 250)
                     chyba = chyba.Substring(0, Math.Min(230, chyba.Length)) + " ... Více v logu.";
 
-                ASTools.Zpravy.ASZpravy.Verificate(this.Kod, zprava, chyba);
+                ASZpravy.Verificate(this.Kod, zprava, chyba);
 
                 ASAudit.Write(this, exc);
                 // Recipients are comma-separated; an empty list means no e-mail. Each send is

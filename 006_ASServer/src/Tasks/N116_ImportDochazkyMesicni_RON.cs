@@ -49,7 +49,7 @@ namespace ASServer.Tasks
             string chyba = string.Empty;
             this.Save(ref chyba);
             if (string.IsNullOrEmpty(chyba))
-                ASTools.Audit.Audit.Write(this, string.Format("Vytvoření notifikace. zpr_notif.id={0}.", this.Id));
+                ASAudit.Write(this, string.Format("Vytvoření notifikace. zpr_notif.id={0}.", this.Id));
             else
                 throw new ASException(this, chyba);
 
@@ -75,7 +75,7 @@ namespace ASServer.Tasks
                 ref chyba);             //vyst_chyba
 
             if (string.IsNullOrEmpty(chyba))
-                ASTools.Audit.Audit.Write(this, string.Format("Zápis zprávy do databáze. zpravy.id={0}.", zpravaId));
+                ASAudit.Write(this, string.Format("Zápis zprávy do databáze. zpravy.id={0}.", zpravaId));
             else
                 throw new ASException(this, chyba);
 
@@ -92,7 +92,7 @@ namespace ASServer.Tasks
 
             strAccPswd = AlriDor.HashAndCrypto.CodePassword(strAccPswd);
 
-            var zprava = ASTools.Zpravy.ASZpravy.GetZprava(zpravaId);
+            var zprava = ASZpravy.GetZprava(zpravaId);
             try
             {
                 // Any row in dch_sumace for this period means the month was already loaded; the
@@ -103,7 +103,7 @@ namespace ASServer.Tasks
                 if (count > 0)
                 {
                     zprava.Info = $"Měsíční výsledky zpracování docházky za období {nastupniAO.ToString("dd.MM.yyyy")} již byly úspěšně přeneseny.";
-                    ASTools.Zpravy.ASZpravy.Verificate(this.Kod, zprava, chyba);
+                    ASZpravy.Verificate(this.Kod, zprava, chyba);
                     return;
                 }
                 if (string.IsNullOrEmpty(strEndpoint))
@@ -219,7 +219,7 @@ namespace ASServer.Tasks
 
                     if (json.Length > 0)
                     {
-                        var data = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.Ks);
+                        var data = new AlriDor.PriveNor.BelvaRia(AlriDor.PriveNor.APIType.PriveNor);
 
                         // The filter is written with single quotes and then turned into JSON
                         // double quotes, e.g. [{ "Item": "Datum", "Operator": "=", "Value":
@@ -229,12 +229,12 @@ namespace ASServer.Tasks
 
                         // The delete runs before the insert so the period holds only this run's
                         // rows; when no nodes come back, nothing is deleted.
-                        data.DeleteData(nameof(AlriDor.Objects.LoginToDatabase.ZpracovanaDochazka), filter);
+                        data.DeleteData("ZpracovanaDochazka", filter);
 
                         json = $"[{json}]";
                         ASAudit.Write(this, "Zápis dat do 'dch_sumace'.");
 
-                        data.InsertData(nameof(AlriDor.Objects.LoginToDatabase.ZpracovanaDochazka), json);
+                        data.InsertData("ZpracovanaDochazka", json);
 
                         zprava.Info = $"Přenos docházkových dat pro období {from.ToString("dd.MM.yyyy")} proběhl úspěšně.";
                     }
@@ -253,7 +253,7 @@ namespace ASServer.Tasks
                     ASAudit.Write(this, "Seznam neschválených ContractNumbers: " + string.Join(",", chybejici) + ".");
                 }
 
-                ASTools.Zpravy.ASZpravy.Verificate(this.Kod, zprava);
+                ASZpravy.Verificate(this.Kod, zprava);
                 ASAudit.Write(this, zprava.Info ?? "");
             }
             catch (Exception exc)
@@ -265,7 +265,7 @@ namespace ASServer.Tasks
                 if (!string.IsNullOrEmpty(chyba) && chyba.Length > 250)
                     chyba = chyba.Substring(0, Math.Min(230, chyba.Length)) + " ... Více v logu.";
 
-                ASTools.Zpravy.ASZpravy.Verificate(this.Kod, zprava, chyba);
+                ASZpravy.Verificate(this.Kod, zprava, chyba);
 
                 string[] notifList = new string[0];
 

@@ -223,7 +223,7 @@ namespace ASServer.Tasks
                 // here. It is recorded in the notification table and the event log and is not
                 // rethrown, so the task returns normally.
                 SaveErr(ex.Message, false); //zápis do tabulky notifi
-                ASAudit.WriteToEvenTog(ex, AuditSourceType.Connector); //zápis do audit.log
+                ASAudit.WriteToEvenTog(ex, AlriDor.AS.ASClasses.Audit.AuditSourceType.Connector); //zápis do audit.log
             }
         }
         #endregion Public methods

@@ -13,6 +13,7 @@ using System.Data.OracleClient;
 using System.ServiceModel;
 using ASServer.Configuration;
 
+using static ASServer.Objects;
 namespace ASServer.Tasks
 {
     /// <summary>

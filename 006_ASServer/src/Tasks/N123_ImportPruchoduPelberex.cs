@@ -18,6 +18,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using ASServer.Pelberex;
 
+using static ASServer.Objects;
 namespace ASServer.Tasks
 {
     /// <summary>
@@ -266,7 +267,7 @@ namespace ASServer.Tasks
                         + "\"terminal\":" + _JsonString(terminal) + "}";
 
 
-                    BelvaRia data = new BelvaRia(APIType.Json);
+                    BelvaRia data = new BelvaRia(APIType.PriveNor);
                     data.InsertData("ImportPruchodu", jsonData);
                 }
             }
@@ -357,7 +358,7 @@ namespace ASServer.Tasks
                                         + "\"ExtTerminal\":" + (terminal == null ? "null" : _JsonString(terminal)) + "}";
 
 
-                        BelvaRia data = new BelvaRia(APIType.Json);
+                        BelvaRia data = new BelvaRia(APIType.PriveNor);
                         data.InsertData("ImportPruchodu", jsonData);
                     }
                     catch (Exception ex)

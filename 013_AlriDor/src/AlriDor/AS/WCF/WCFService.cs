@@ -21,6 +21,12 @@ namespace AlriDor.AS.WCF
 
         private const string _notInThisProduct = "Data pro tuto operaci nejsou v této instalaci aplikačního serveru k dispozici.";
 
+        /// <summary>The payslip PDF kept in archiv_vl_blob under the payslip id.</summary>
+        public static byte[] ExecuteScalarBlobVl(int aIdVl)
+        {
+            return AlriDor.Obecne.BlobToPdf.VyplatniListek(aIdVl);
+        }
+
         public AsCredential LogIn(string pMachineName, int pMachineProcId, string pUserName, string pDbConnectName, string pControllCheckFromUser, int pInstanceNumber)
         {
             return AsLoggerService.LogIn(pMachineName, pMachineProcId, pUserName, pDbConnectName, pControllCheckFromUser, pInstanceNumber);
