@@ -51,7 +51,7 @@ namespace ASServer
                 {
                     
                     string spz = GetNullOrData.GetString(row["spz"]);
-                    string aut = GetNullOrData.GetString(row["nazev"], string.Empty);
+                    string aut = GetNullOrData.GetString(row["nazev"]) ?? string.Empty;
                     DateTime date = (DateTime)GetNullOrData.GetDateTime(row["datum"]);
                     string period = $"{date.Month}/{date.Year}";
                     // The chosen customer gets labels in both languages, to match its two-language
