@@ -17,7 +17,7 @@ namespace Backend.Tests.ASServer
         public void Mono_service_seeds_the_task_catalogue_and_stops()
         {
             string cs = TestDatabase.Fresh("mzdy_t006");
-            string dir = _ServerCopy("mzdy_t006");
+            string dir = ServerCopy("mzdy_t006");
             var psi = new ProcessStartInfo("mono-service", "--no-daemon -l:" + Path.Combine(dir, "as.lock") + " -d:" + dir + " ASServer.exe")
             {
                 WorkingDirectory = dir,
@@ -58,10 +58,10 @@ namespace Backend.Tests.ASServer
         }
 
         /// <summary>The built server in a folder of its own, its config naming the test database.</summary>
-        private static string _ServerCopy(string database)
+        internal static string ServerCopy(string database)
         {
             string built = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "006_ASServer", "bin", "Debug"));
-            string dir = Path.Combine(Path.GetTempPath(), "asserver_t006_" + Process.GetCurrentProcess().Id);
+            string dir = Path.Combine(Path.GetTempPath(), "asserver_" + database + "_" + Process.GetCurrentProcess().Id);
             Directory.CreateDirectory(dir);
             foreach (string file in Directory.GetFiles(built))
             {
