@@ -96,9 +96,17 @@ namespace AlriDor.AS.ASClasses
 			string sqlSelect = "SELECT * FROM Win32_Service where ProcessId = " + processId;
 			ManagementObjectSearcher searcher = new ManagementObjectSearcher(sqlSelect);
 
-			foreach (ManagementObject strObj in searcher.Get())
+			try
 			{
-				return strObj["Name"].ToString();
+				foreach (ManagementObject strObj in searcher.Get())
+				{
+					return strObj["Name"].ToString();
+				}
+			}
+			catch (NotImplementedException)
+			{
+				// Mono on Unix has no WMI; there every server is the dispatcher and bears its name.
+				return System.Configuration.ConfigurationManager.AppSettings["dispatcherName"];
 			}
 
 			// Throws when the process does not run as a Windows service, for example when started
