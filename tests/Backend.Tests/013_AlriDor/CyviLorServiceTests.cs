@@ -27,7 +27,7 @@ namespace Backend.Tests.WebApi
             string salt = HashAndCryptoPwd.GetSaltBase64();
             TestDatabase.Execute("mzdy_t013", "INSERT INTO webapi_users (uzivatel, heslo, pws) VALUES ('api', '"
                 + HashAndCryptoPwd.GenerateSaltedHashBase64("tajne", salt) + "', '" + salt + "')");
-            string dir = AsWinServiceTests.ServerCopy("mzdy_t013");
+            string dir = Backend.Tests.ASServer.AsWinServiceTests.ServerCopy("mzdy_t013");
             AppDomain domain = AppDomain.CreateDomain("asserver_t013", null, new AppDomainSetup
             {
                 ApplicationBase = dir,
