@@ -103,6 +103,7 @@ namespace AlriDor.Pozadavky
     {
         LimitCas = 0,
         Notifikace = 1,
+        Rozpracovano,
     }
 
     public enum AdresatZdrojVolani
@@ -111,6 +112,7 @@ namespace AlriDor.Pozadavky
         UpominaciNotifikace = 1,
         Nespecifikovano = 2,
         VSeminariPoznamka = 3,
+        Testovaci,
     }
 
     /// <summary>
@@ -483,6 +485,7 @@ namespace AlriDor.Pozadavky
         Info = 3,
         UpominkaAdresatovi = 4,
         UpominkaNotifikace = 5,
+        Synchronous,
     }
 
     /// <summary>
