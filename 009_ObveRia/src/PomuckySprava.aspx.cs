@@ -311,7 +311,7 @@ public class Manazer_Pomucky_PomuckySprava : TPage
             string data1 = TDropDown3.SelectedValue.ToString();
             int stred1 = data1.IndexOf("-");
             data1 = data1.Substring(0, stred1).Trim();
-            TRadGridVelikosti.DataSource = AlriDor.Personal.Pomucky.GetVelikostiTypu(int.Parse(data1));
+            TRadGridVelikosti.DataSource = AlriDor.Personal.Pomucky.GetVelikostiTypu((short)int.Parse(data1));
             TRadGridVelikosti.Rebind();
         }
         else
@@ -332,7 +332,7 @@ public class Manazer_Pomucky_PomuckySprava : TPage
             // rebinds.
             if (stred1 < 1) return;
             data1 = data1.Substring(0, stred1).Trim();
-            TRadGridVelikosti.DataSource = AlriDor.Personal.Pomucky.GetVelikostiTypu(int.Parse(data1));
+            TRadGridVelikosti.DataSource = AlriDor.Personal.Pomucky.GetVelikostiTypu((short)int.Parse(data1));
         }
         else
         {
@@ -361,7 +361,7 @@ public class Manazer_Pomucky_PomuckySprava : TPage
             {
                 // char.Parse needs the gender value to be exactly one character and throws on
                 // anything else.
-                AlriDor.Personal.Pomucky.ZalozVelikost(hodnota.Trim(), (char.Parse(pohlavi)), typ);
+                AlriDor.Personal.Pomucky.ZalozVelikost(hodnota.Trim(), (char.Parse(pohlavi).ToString()), typ);
             }
             catch (Exception ex)
             {

@@ -796,7 +796,7 @@ public partial class Manazer_Pomucky_PomuckyVydej : TPageZam
 	{
 		if (!RadTabStrip1.Tabs[1].Selected) {TRG_BezNaroku.DataSource = new DataTable(); return; }
 
-		TRG_BezNaroku.DataSource = Pomucky.GetKVydejiBezNaroku();
+		TRG_BezNaroku.DataSource = Pomucky.GetKVydejiBezNaroku(true);
     }
 
 	protected void TRB_VydejBezNaroku_Click(object sender, EventArgs e)
@@ -883,7 +883,7 @@ public partial class Manazer_Pomucky_PomuckyVydej : TPageZam
 	{
 		if (!RadTabStrip1.Tabs[2].Selected) { TRG_HromadnyVydej.DataSource = new DataTable(); return; }
 
-		TRG_HromadnyVydej.DataSource = Pomucky.GetPomuckyZeVsechPomeru();
+		TRG_HromadnyVydej.DataSource = Pomucky.GetPomuckyZeVsechPomeru(Globals.OsCislo);
 	}
 
 	protected void TRG_HromadnyVydej_ItemCommand(object sender, GridCommandEventArgs e)

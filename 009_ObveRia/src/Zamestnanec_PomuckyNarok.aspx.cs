@@ -87,6 +87,6 @@ public partial class Zamestnanec_PomuckyNarokZam : TPageZam
 
     protected void TRG_Vydane_NeedDataSource(object sender, Telerik.Web.UI.GridNeedDataSourceEventArgs e)
     {
-        TRG_Vydane.DataSource = Pomucky.GetHistoriiVydanych(Globals.OsCislo);
+        TRG_Vydane.DataSource = Pomucky.GetHistorieVydanych(Globals.OsCislo);
     }
 }

@@ -98,7 +98,7 @@ namespace AlriDor.WebControls
 
             if (JenAktualniMzdove)
             {
-                string aktObd = _dateTimeToObdobi(Globals.Globals.AktObdobi);
+                string aktObd = _dateTimeToObdobi(Globals.AktObdobi);
                 ListItem li = new ListItem(aktObd, aktObd);
 
 

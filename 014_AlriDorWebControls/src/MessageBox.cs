@@ -81,6 +81,22 @@ namespace AlriDor.WebControls
         }
 
         /// <summary>
+        /// The same as Alert(page, message, title, callBackFnName) in a dialog of the given size (330 by 100 where null).
+        /// </summary>
+        public static void Alert(Page page, string message, string title, int? width, int? height, string callBackFnName = "")
+        {
+            RadWindowManager m = page.Master.FindControl("RadWindowManager1") as RadWindowManager;
+            if (m != null)
+            {
+                m.RadAlert(message, width ?? 330, height ?? 100, title, callBackFnName);
+            }
+            else
+            {
+                Alert(page, message, title, callBackFnName);
+            }
+        }
+
+        /// <summary>
         /// Zobrazi potvrzovaci dialog pomoci RadWindowManager (pokud neni na master strance, pak se nic nezobrazí)
         /// 
         /// Na conto OK se spusti javascript funkce callBackFnName

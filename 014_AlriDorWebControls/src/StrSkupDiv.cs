@@ -232,7 +232,7 @@ namespace AlriDor.WebControls
 
                 // The companies tab needs the multi-company setting and must not be excluded by
                 // BezPodniku.
-                if (Globals.Globals.IsViceIco && Podniky != PodnikyZobrazeni.BezPodniku)
+                if (Globals.IsViceIco && Podniky != PodnikyZobrazeni.BezPodniku)
                 {
                     var xx = new RadTab("[%Podniky%]", "Podniky");
                     xx.Style.Add(HtmlTextWriterStyle.FontSize, "12px");
@@ -323,7 +323,7 @@ namespace AlriDor.WebControls
                 }
                 // This test uses || while the companies tab uses &&. The two can disagree, so a
                 // page view may exist without a matching tab.
-                if (Globals.Globals.IsViceIco || Podniky != PodnikyZobrazeni.BezPodniku)
+                if (Globals.IsViceIco || Podniky != PodnikyZobrazeni.BezPodniku)
                 {
                     _RMSPod.ID = "RMS_POD";
                     _nastavMultiSelect(_RMSPod);
@@ -345,7 +345,7 @@ namespace AlriDor.WebControls
 
                     //Zobrazi to jenom v pripade vice ico
                     if (Podniky == PodnikyZobrazeni.JenPodniky)
-                        Visible = Globals.Globals.IsViceIco;
+                        Visible = Globals.IsViceIco;
                 }
 
                 Controls.Add(_multiPage);
@@ -495,7 +495,7 @@ namespace AlriDor.WebControls
                 }
 
             }
-            if (Globals.Globals.IsViceIco && Podniky != PodnikyZobrazeni.BezPodniku) rv++;
+            if (Globals.IsViceIco && Podniky != PodnikyZobrazeni.BezPodniku) rv++;
 
             //aby RadTabStrip principielne fungoval, musime mit alespon 2 polozky v TabStripu...
             //v pripade, ze je jen div,str chybi nam to, tak tuto chybu osetrujeme touto radkou....

@@ -45,6 +45,11 @@ namespace Telerik.Web.UI
         public string SortExpression { get { return (string)ViewState["SortExpression"] ?? ""; } set { ViewState["SortExpression"] = value; } }
         public GridKnownFunction CurrentFilterFunction { get { return (GridKnownFunction)(ViewState["CFF"] ?? GridKnownFunction.NoFilter); } set { ViewState["CFF"] = value; } }
         public string CurrentFilterValue { get { return (string)ViewState["CFV"] ?? ""; } set { ViewState["CFV"] = value; } }
+        /// <summary>The second condition of a column's filter; the grid filters by the first alone.</summary>
+        public GridKnownFunction AndCurrentFilterFunction { get; set; }
+        public string AndCurrentFilterValue { get; set; }
+        public string[] ListOfFilterValues { get; set; }
+        public bool Exportable { get; set; } = true;
         public string FilterImageToolTip { get; set; } = "Filter";
         public Unit FilterControlWidth { get; set; }
         public ITemplate FilterTemplate { get; set; }
@@ -341,9 +346,15 @@ namespace Telerik.Web.UI
     }
 
     /// <summary>The editor of a bound column in an edited item.</summary>
-    public class GridTextBoxColumnEditor
+    public interface IGridColumnEditor
     {
-        internal GridTextBoxColumnEditor(TextBox tb) { TextBoxControl = tb; }
+        Control ContainerControl { get; }
+    }
+
+    public class GridTextBoxColumnEditor : IGridColumnEditor
+    {
+        internal GridTextBoxColumnEditor(TableCell cell, TextBox tb) { ContainerControl = cell; TextBoxControl = tb; }
+        public Control ContainerControl { get; private set; }
         public TextBox TextBoxControl { get; private set; }
         public string Text { get { return TextBoxControl?.Text; } set { if (TextBoxControl != null) TextBoxControl.Text = value; } }
     }

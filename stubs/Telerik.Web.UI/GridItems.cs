@@ -62,6 +62,19 @@ namespace Telerik.Web.UI
             }
         }
 
+        /// <summary>The cell of the column (data, edit, filter and footer items) with this UniqueName.</summary>
+        public TableCell this[string columnUniqueName] { get { return this[OwnerTableView.GetColumn(columnUniqueName)]; } }
+
+        public TableCell this[GridColumn column]
+        {
+            get
+            {
+                int i = OwnerTableView.RenderColumns.ToList().IndexOf(column);
+                if (i < 0 || i >= Cells.Count) throw new GridException("Column '" + column.UniqueName + "' has no cell in this item");
+                return Cells[i];
+            }
+        }
+
         /// <summary>Raises a command of this item as if a button inside it had been clicked.</summary>
         public void FireCommandEvent(string commandName, object commandArgument)
         {
@@ -82,16 +95,17 @@ namespace Telerik.Web.UI
         private readonly GridEditableItem _item;
         internal GridEditManager(GridEditableItem item) { _item = item; }
 
-        public object GetColumnEditor(string uniqueName)
+        public IGridColumnEditor GetColumnEditor(string uniqueName)
         {
             var col = _item.OwnerTableView.GetColumnSafe(uniqueName);
             return col == null ? null : GetColumnEditor(col);
         }
 
-        public object GetColumnEditor(GridColumn column)
+        /// <summary>The editor of the column's cell: its text box, if it holds one; the cell is its container.</summary>
+        public IGridColumnEditor GetColumnEditor(GridColumn column)
         {
-            var tb = _item[column].Controls.OfType<TextBox>().FirstOrDefault();
-            return tb == null ? null : new GridTextBoxColumnEditor(tb);
+            TableCell cell = _item[column];
+            return new GridTextBoxColumnEditor(cell, cell.Controls.OfType<TextBox>().FirstOrDefault());
         }
     }
 
@@ -103,19 +117,6 @@ namespace Telerik.Web.UI
         public override bool IsDataBound { get { return true; } }
         public override bool IsInEditMode { get { return Edit; } }
         public GridEditManager EditManager { get { return new GridEditManager(this); } }
-
-        /// <summary>The cell of the column with this UniqueName.</summary>
-        public TableCell this[string columnUniqueName] { get { return this[OwnerTableView.GetColumn(columnUniqueName)]; } }
-
-        public TableCell this[GridColumn column]
-        {
-            get
-            {
-                int i = OwnerTableView.RenderColumns.ToList().IndexOf(column);
-                if (i < 0 || i >= Cells.Count) throw new GridException("Column '" + column.UniqueName + "' has no cell in this item");
-                return Cells[i];
-            }
-        }
 
         public object GetDataKeyValue(string keyName)
         {
@@ -208,6 +209,7 @@ namespace Telerik.Web.UI
     public class GridTableCell : TableCell
     {
         public GridColumn Column { get; set; }
+        public GridItem Item { get { return Parent as GridItem; } }
     }
 
     public class GridItemCollection : IEnumerable<GridItem>, IEnumerable

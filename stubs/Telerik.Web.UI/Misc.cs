@@ -21,6 +21,9 @@ namespace Telerik.Web.UI
         public bool VisibleOnPageLoad { get { return (bool)(ViewState["VisibleOnPageLoad"] ?? false); } set { ViewState["VisibleOnPageLoad"] = value; } }
         public bool Modal { get; set; }
         public string OnClientClose { get; set; }
+        public string OnClientShow { get; set; }
+        public string OnClientResizeEnd { get; set; }
+        public string OnClientAutoSizeEnd { get; set; }
         public ITemplate ContentTemplate { get; set; }
 
         protected override void CreateChildControls()
@@ -118,6 +121,7 @@ namespace Telerik.Web.UI
         public bool MultipleFileSelection { get; set; }
         public long MaxFileSize { get; set; }
         public string TargetFolder { get; set; }
+        public string TemporaryFolder { get; set; }
 
         public List<UploadedFile> UploadedFiles
         {

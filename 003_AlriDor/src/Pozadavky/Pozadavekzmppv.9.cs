@@ -77,7 +77,7 @@ namespace AlriDor.Pozadavky
         /// This mirrors the two request types handled in getPole: NovyZamestnanec for "nastupzam"
         /// and ZmenaPPV for "zmppv".
         /// </summary>
-        public enum TypZadosti { NovyZamestnanec, ZmenaPPV }
+        public enum TypZadosti { NovyZamestnanec, ZmenaPPV, dleUMisto }
 
         public class dokument_p
         {

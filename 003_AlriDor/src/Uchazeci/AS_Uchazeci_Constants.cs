@@ -146,6 +146,7 @@ namespace AlriDor.Uchazeci
         [CategoryName(CategoryName.DoprovodnyText)]
         [Description("Doprovodný text")]
         DoprovodnyText = 101,
+        None = 0,
     }
     /// <summary>
     /// Tab order follows the member order here; Odeslani has no field in PovinneUdaje, so it is a

@@ -11,7 +11,9 @@ namespace AlriDor.Uchazeci
         Number,
         PhoneNumber,
         EmailAddress,
-        Url
+        Url,
+        Integer,
+        Email
     }
 
     /// <summary>

@@ -11,6 +11,8 @@ namespace AlriDor
     /// <summary>Base of the reports (sestavy).</summary>
     public class TSestavaPredek : TPage
     {
+        /// <summary>The signed-in user's row rights: which employees' rows the report may show.</summary>
+        protected Prava.RadkovePrava RadkovePrava { get { return Globals.RadkovePrava; } }
     }
 
     /// <summary>

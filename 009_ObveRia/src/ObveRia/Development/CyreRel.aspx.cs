@@ -1,7 +1,5 @@
 using AlriDor;
 using AlriDor.Funkce;
-using static AlriDor.Obecne.Json.JsonTest;
-using static AlriDor.Sesity.Sesity.SesityData;
 
 namespace ObveRia.Development
 {

@@ -5,7 +5,6 @@ using Microsoft.VisualBasic;
 using System;
 using System.Collections.Generic;
 using System.Reflection.Emit;
-using static AlriDor.Sesity.Sesity.SesityData;
 
 namespace ObveRia.Development
 {

@@ -10,7 +10,6 @@ using AlriDor.Sestavy;
 using Telerik.Web.UI;
 using System.Data.SqlClient;
 using AlriDor.Extensions;
-using static AlriDor.Sestavy.FakticPoziceOsoby;
 
 namespace ObveRia.Dochazka
 {

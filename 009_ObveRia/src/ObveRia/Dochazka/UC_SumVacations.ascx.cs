@@ -116,7 +116,7 @@ public partial class UC_SumVacations : System.Web.UI.UserControl
             // Each row is the title, a row key, and then one value per leave type in the order of
             // volna, which matches the order the columns were added above.
             var zustatek = new List<object> { ReadGlobalResource.ZmenaTextu("[%Zůstatek%]"), "zustatek" };
-            zustatek.AddRange(volna.Select(v => v.zustatek).ToList());
+            zustatek.AddRange(volna.Select(v => (object)v.zustatek).ToList());
             table.Rows.Add(zustatek.ToArray());
 
             // Planning rows exist only when shift planning is available, so the row set depends on
@@ -124,26 +124,26 @@ public partial class UC_SumVacations : System.Web.UI.UserControl
             if (PlanovaniSmen.JeDostupny)
             {
                 var naplanovano = new List<object> { ReadGlobalResource.ZmenaTextu("[%Naplánováno%]"), "naplanovano" };
-                naplanovano.AddRange(volna.Select(v => v.naplanovano).ToList());
+                naplanovano.AddRange(volna.Select(v => (object)v.naplanovano).ToList());
                 table.Rows.Add(naplanovano.ToArray());
             }
 
             var zazadano = new List<object> { ReadGlobalResource.ZmenaTextu("[%Otevřené požadavky%]"), "zazadano" };
-            zazadano.AddRange(volna.Select(v => v.zazadano).ToList());
+            zazadano.AddRange(volna.Select(v => (object)v.zazadano).ToList());
             table.Rows.Add(zazadano.ToArray());
 
             var schvaleno = new List<object> { ReadGlobalResource.ZmenaTextu("[%Schválené požadavky%]"), "schvaleno" };
-            schvaleno.AddRange(volna.Select(v => v.schvaleno).ToList());
+            schvaleno.AddRange(volna.Select(v => (object)v.schvaleno).ToList());
             table.Rows.Add(schvaleno.ToArray());
 
             var zbyva_zazadat = new List<object> { ReadGlobalResource.ZmenaTextu("[%Zbývá zažádat%]"), "zbyva_zazadat" };
-            zbyva_zazadat.AddRange(volna.Select(v => v.zbyva_zazadat).ToList());
+            zbyva_zazadat.AddRange(volna.Select(v => (object)v.zbyva_zazadat).ToList());
             table.Rows.Add(zbyva_zazadat.ToArray());
 
             if (PlanovaniSmen.JeDostupny)
             {
                 var zbyva_naplanovat = new List<object> { ReadGlobalResource.ZmenaTextu("[%Zbývá naplánovat%]"), "zbyva_naplanovat" };
-                zbyva_naplanovat.AddRange(volna.Select(v => v.zbyva_naplanovat).ToList());
+                zbyva_naplanovat.AddRange(volna.Select(v => (object)v.zbyva_naplanovat).ToList());
                 table.Rows.Add(zbyva_naplanovat.ToArray());
             }
         }

@@ -23,6 +23,7 @@ using AlriDor.Dokument;
 using System.ComponentModel;
 using AlriDor.Extensions;
 using AlriDor.InfoBlob;
+using ObveRia.Zdroje;
 
 namespace ObveRia.WebServices
 {

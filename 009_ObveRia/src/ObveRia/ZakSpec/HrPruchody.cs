@@ -5,8 +5,6 @@ namespace ObveRia.ZakSpec
     using AlriDor.Data;
     using AlriDor.ZakSpec;
     using AlriDor.Funkce;
-    using AlriDor.Html;    
-    using AlriDor.Settings;
     using Telerik.Web.UI;
     using AlriDor.Extensions;
     using AlriDor.WebControls;

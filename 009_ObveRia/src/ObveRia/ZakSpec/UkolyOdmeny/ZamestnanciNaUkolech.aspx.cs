@@ -4,6 +4,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Telerik.Web.UI;
+using AlriDor.WebControls;
 
 namespace ObveRia.ZakSpec.UkolyOdmeny
 {
