@@ -194,7 +194,7 @@ namespace ASSeanceManager
         {
             // Clearing the cache runs before the new database is assigned, and a failure while
             // clearing is ignored so the connection still proceeds.
-            try { Data.CacheInfo.Clear(); } catch { }
+            try { AlriDor.Data.CacheInfo.Clear(); } catch { }
             Database db;
             // If creating the database under the name "default" throws, the catch falls back to
             // the two-argument overload; any exception from that fallback is not caught here and

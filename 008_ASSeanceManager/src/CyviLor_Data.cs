@@ -57,7 +57,7 @@ namespace ASSeanceManager
             {
                 while (reader.Read())
                 {
-                    int id = GetNullOrData.GetInt32(reader, "id");
+                    int id = (int)GetNullOrData.GetInt32(reader, "id");
                     string polozka = GetNullOrData.GetString(reader, "polozka");
                     string opravneni_povoleno = GetNullOrData.GetString(reader, "opravneni_povoleno");
                     string opravneni_nastaveno = GetNullOrData.GetString(reader, "opravneni_nastaveno");
@@ -84,7 +84,7 @@ namespace ASSeanceManager
 
         public static List<string> GetUsers()
         {
-            return SqlPrikaz.ExecuteScalarList<string>("select uzivatel from webapi_users");
+            return SqlPrikaz.ExecuteScalarList<string>("select uzivatel from webapi_users", null);
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace ASSeanceManager
             {
                 // "----" marks an item with no rights at all; such items and null rights never
                 // yield a group.
-                return SqlPrikaz.ExecuteScalarList<string>("SELECT DISTINCT skupina_udaju FROM webapi_items WHERE typ_prava IS NOT NULL AND typ_prava != '----' ORDER BY 1");
+                return SqlPrikaz.ExecuteScalarList<string>("SELECT DISTINCT skupina_udaju FROM webapi_items WHERE typ_prava IS NOT NULL AND typ_prava != '----' ORDER BY 1", null);
             }
         }
 
@@ -132,7 +132,7 @@ namespace ASSeanceManager
                     string sqlQuery = "SELECT DISTINCT skupina_udaju FROM webapi_items WHERE typ_prava IS NOT NULL AND typ_prava != '----'";
                     List<object> lombres = lConnectorItemGroups.Cast<object>().ToList();
 
-                    lOutputResult = SqlPrikaz.ExecuteScalarList<string>(sqlQuery + " AND " + SqlPrikaz.GetINclause("skupina_udaju", lombres) + " ORDER BY 1");
+                    lOutputResult = SqlPrikaz.ExecuteScalarList<string>(sqlQuery + " AND " + SqlPrikaz.GetINclause("skupina_udaju", lombres) + " ORDER BY 1", null);
                 }
             }
             catch (Exception ex)

@@ -78,7 +78,7 @@ namespace ASSeanceManager
                 {
                     // Passing _idPermission by ref lets a new blob write its id back, so the row
                     // below points to it.
-                    SqlPrikaz.SaveTextToInfoBlob(ref _idPermission, null, null, 107, null, null, xmlData, writedAs: 0);
+                    SqlPrikaz.SaveTextToInfoBlob(ref _idPermission, null, null, 107, null, null, xmlData, true, null, 0, null);
                 }
 
                 string sql = "INSERT INTO webapi_row_permiss (uzivatel, id_permission) VALUES ('" + CyviLor_Data.SqlText(_userName) + "', " + (_idPermission?.ToString() ?? "NULL") + ")";

@@ -114,6 +114,18 @@ namespace AlriDor.WebControls
         }
 
         /// <summary>
+        /// The same as Confirm(page, message, title, callBackFnName) in a dialog of the given size.
+        /// </summary>
+        public static void Confirm(Page page, string message, string title, int? width, int? height, string callBackFnName)
+        {
+            RadWindowManager m = page.Master.FindControl("RadWindowManager1") as RadWindowManager;
+            if (m != null)
+            {
+                m.RadConfirm(message, callBackFnName, width, height, null, title);
+            }
+        }
+
+        /// <summary>
         /// Alert box se zavola jen v pripade, ze IsValid z aktualni stránky je true - take ponechavam prepis do funkce NotifikaceInfo s false (vychozi)
         /// Pokud chci vždy zobrazit hlášku při  testValidity - zavolám NotifikaceInfo
         /// </summary>

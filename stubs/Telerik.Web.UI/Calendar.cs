@@ -21,6 +21,8 @@ namespace Telerik.Web.UI.Calendar
     public delegate void SelectedDateChangedEventHandler(object sender, SelectedDateChangedEventArgs e);
 
     public enum RecurringEvents { None, DayInMonth, DayAndMonth, Week, WeekAndMonth, WeekDayWeekNumberAndMonth, Today }
+
+    public enum AutoPostBackControl { None, Calendar, TimeView, Both }
 }
 
 namespace Telerik.Web.UI

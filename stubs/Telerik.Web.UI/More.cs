@@ -366,6 +366,4 @@ namespace Telerik.Web.UI
     }
 
     public delegate void GridDragDropEventHandler(object sender, GridDragDropEventArgs e);
-
-    public enum AutoPostBackControl { None, Calendar, TimeView, Both }
 }

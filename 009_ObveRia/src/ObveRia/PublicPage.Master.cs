@@ -112,7 +112,7 @@ namespace ObveRia
             String url = "/Login.aspx";
             // The redirect happens only if the login page answers at its absolute URL; otherwise
             // the click does nothing.
-            if (AlriDor.Obecne.UrlUtility.RemoteFileExists(AlriDor.Obecne.UrlUtility.ToAbsoluteUrl("~" + url)))
+            if (AlriDor.Obecne.UrlUtility.RemoteFileExists(AlriDor.Obecne.UrlUtility.ToAbsoluteUrl("~" + url, false)))
             {
                 Response.Redirect(url);
             }

@@ -70,9 +70,9 @@ namespace ObveRia.Controls
         {
             RezervaceProhlidek rp = new RezervaceProhlidek();
             if (Manazer)
-                TRadGridNabidkaTerminu.DataSource = rp.NabidkaTerminu("A", Manazer, Sestava);
+                TRadGridNabidkaTerminu.DataSource = rp.NabidkaTerminu("A", Manazer, Sestava, DateTime.MinValue);
             else
-                TRadGridNabidkaTerminu.DataSource = rp.NabidkaTerminu("P", Manazer, Sestava);
+                TRadGridNabidkaTerminu.DataSource = rp.NabidkaTerminu("P", Manazer, Sestava, DateTime.MinValue);
         }
 
 
@@ -102,7 +102,8 @@ namespace ObveRia.Controls
             if (checke)
             {
                 int id_oldTer = 0;
-                int result=RezervaceProhlidek.Prihlasit(arg_int, Globals.OsCislo, Globals.OsCisloAktUser, ref id_oldTer);
+                string oldTer = "";
+                int result=RezervaceProhlidek.Prihlasit(arg_int, Globals.OsCislo, Globals.OsCisloAktUser, ref oldTer, ref id_oldTer);
 
                 if (result != 1)
                 {

@@ -30,7 +30,7 @@ public partial class ChybyD4 : TPage
         // The initial GET binds an empty table, so the report runs only after a postback.
         if (IsPostBack)
         {
-            table = new DefSestavy_dch012().Retrieve(TRG.Datum.SelectedObdobi.Value, StrSkupDiv.GetStred(), this.Page.GetRadioButtValue("stredisko", "prac_str"));
+            table = new DefSestavy_dch012().Retrieve(TRG.Datum.SelectedObdobi.Value, StrSkupDiv.GetStred(), WebControlHelper.GetRadioButtValue(this.Page, "stredisko", "prac_str"));
         }
         TRG.DataSource = table;
     }

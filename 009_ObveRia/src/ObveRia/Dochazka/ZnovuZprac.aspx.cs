@@ -31,7 +31,7 @@ public partial class ZnovuZprac : TPage
         // As in the other report, nothing is retrieved until a postback.
         if (IsPostBack)
         {
-            table = new DefSestavy_dch013().Retrieve(TRG.Datum.SelectedObdobi.Value, StrSkupDiv.GetStred(), this.Page.GetRadioButtValue("stredisko", "prac_str"));
+            table = new DefSestavy_dch013().Retrieve(TRG.Datum.SelectedObdobi.Value, StrSkupDiv.GetStred(), WebControlHelper.GetRadioButtValue(this.Page, "stredisko", "prac_str"));
         }
         TRG.DataSource = table;
     }

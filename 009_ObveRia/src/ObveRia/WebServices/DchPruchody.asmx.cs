@@ -48,7 +48,7 @@ namespace ObveRia.WebServices
             try
             {
                 if (Globals.Db == null) {
-                    Globals.Db = DatabasePodleParam.Create();
+                    Globals.Db = DatabasePodleParam.Create(DatabasePodleParam.GetDefautlDbName());
                     BraneVio.WriteLine("Aktivní DB", Globals.Db.ConnectionStringWithoutCredentials);
                 }
 

@@ -93,7 +93,7 @@ namespace ObveRia.ZakSpec
 
                 //Dovolene
                 Dovolena D = new Dovolena(os_cislo, c_pom);
-                D.Jednotka = Dovolena.Jednotky.hodiny;
+                D.Jednotka = Dovolena.Jednotky.Hodina;
                 StrDovolena strDov = D.DovInfo();
                 out_row["akt_narok"] = PrepocetDobyHod(strDov.NarokLetos);                
                 out_row["min_zust"] = PrepocetDobyHod(strDov.ZbyvajiciZMinObdobi);

@@ -22,7 +22,7 @@ namespace ObveRia.ZakSpec
             // Defaults are set only on first load, so dates the user picked survive postbacks.
             if (IsPostBack == false)
             {
-                dat_od.SelectedDate = Globals.OsCisloAktUser.ObdobiPodnikuPodleZamestnance(1).Date;
+                dat_od.SelectedDate = ViceIco.ObdobiPodnikuPodleZamestnance(Globals.OsCisloAktUser, 1).Date;
                 dat_do.SelectedDate = dat_od.SelectedDate.Value.PosledniDen().Date;
             }
         }
