@@ -375,6 +375,7 @@ namespace AlriDor.Data
         }
 
         /// <summary>Keeps the item for the given minutes at normal priority.</summary>
+        /// <summary>Keeps the value for the given minutes, at normal priority.</summary>
         public static void AddItemToCache(string key, Object value, double minutes)
         {
             AddItemToCache(key, value, minutes, System.Web.Caching.CacheItemPriority.Normal);
