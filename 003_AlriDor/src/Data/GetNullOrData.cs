@@ -958,6 +958,23 @@ namespace AlriDor.Data
       string rp = GetBlobString(reader, p, removePadding, komprese, kodovani);
       return rp ?? empty;
       }
+    // Uncompressed text in the default encoding.
+    public static string GetBlobString(this IDataReader reader, int p)
+      {
+      return GetBlobString(reader, p, null, null);
+      }
+    public static string GetBlobString(this IDataReader reader, int p, bool removePadding)
+      {
+      return GetBlobString(reader, p, removePadding, null, null);
+      }
+    public static string GetBlobString(this IDataReader reader, int p, string empty)
+      {
+      return GetBlobString(reader, p, empty, null, null);
+      }
+    public static object GetDbBlobString(this IDataReader reader, int p, bool removePadding)
+      {
+      return GetDbBlobString(reader, p, removePadding, null, null);
+      }
     /// <summary>
     /// Zkusi z byte[] najít string a vrací ho v text. Pokud se nenajde, je text null
     /// </summary>
@@ -1177,6 +1194,11 @@ namespace AlriDor.Data
       return returnVal;
       }
 
+    public static T GetValue<T>(this IDataReader reader, int index)
+      {
+      return GetValue<T>(reader, index, default(T));
+      }
+
     public static T GetValue<T>(this IDataReader reader, int index, T empty)
       {
       if(reader == null)
@@ -1360,6 +1382,19 @@ namespace AlriDor.Data
       // DBNull counts as zero, so cislo is returned unchanged. A CLR null also converts to zero
       // through Convert.ToInt64. For example, 5 plus 3 gives 8, and DBNull plus 3 gives 3.
       return obj == DBNull.Value ? cislo : Convert.ToInt64(obj) + cislo;
+      }
+    // Forms without compression and code page: uncompressed text in the default encoding.
+    public static string GetBlobString(this IDataReader reader, int p)
+      {
+      return GetBlobString(reader, p, null, null);
+      }
+    public static string GetBlobString(this IDataReader reader, int p, string empty)
+      {
+      return GetBlobString(reader, p, empty, null, null);
+      }
+    public static object GetDbBlobString(this IDataReader reader, int p, bool removePadding)
+      {
+      return GetDbBlobString(reader, p, removePadding, null, null);
       }
     #endregion
     #endregion

@@ -103,6 +103,7 @@ namespace AlriDor.Pozadavky
     {
         LimitCas = 0,
         Notifikace = 1,
+        Rozpracovano,
     }
 
     public enum AdresatZdrojVolani
@@ -110,6 +111,8 @@ namespace AlriDor.Pozadavky
         OnKrokProcesu = 0,
         UpominaciNotifikace = 1,
         Nespecifikovano = 2,
+        VSeminariPoznamka = 3,
+        Testovaci,
     }
 
     /// <summary>
@@ -481,6 +484,8 @@ namespace AlriDor.Pozadavky
         InfoOzmeneStavu = 2,
         Info = 3,
         UpominkaAdresatovi = 4,
+        UpominkaNotifikace = 5,
+        Synchronous,
     }
 
     /// <summary>
@@ -497,6 +502,7 @@ namespace AlriDor.Pozadavky
     {
         exe = 0,
         prop = 1,
+        akce = 2,
     }
 
     /// <summary>

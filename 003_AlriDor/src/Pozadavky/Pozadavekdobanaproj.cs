@@ -124,7 +124,7 @@ namespace AlriDor.Pozadavky
                     row["jmeno"] = Pracovnik.OsCisloPrijmeniJmeno(osCisl);
                     string txt = GetNullOrData.GetString(dr, 13, "").Trim();
                     int faze = GetNullOrData.GetInt32(dr, 14, 0);
-                    obdobi = GetNullOrData.GetDateTime(dr, 12);
+                    obdobi = (System.DateTime)GetNullOrData.GetDateTime(dr, 12);
                     row["obdobi"] = obdobi;
                 }
             }
@@ -163,7 +163,7 @@ namespace AlriDor.Pozadavky
                     + SqlPrikaz.ValueToString(obdobi) + ","
                     + SqlPrikaz.ValueToString(DateTime.Today.Date) + ","
                     + SqlPrikaz.ValueToString(Globals.OsCisloAktUser) + ")"
-                    , "workfl_body");
+                    , "workfl_body", "id");
 
                     WorkflowProces.KrokProcesu(id_poz, id_proc, adresat, null, "");
 
@@ -192,7 +192,7 @@ namespace AlriDor.Pozadavky
             {
                 try
                 {
-                    verze = SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz);
+                    verze = (int)SqlPrikaz.ExecuteScalarInt32("select max(verze) from workfl_body where id_poz=" + id_poz);
                     verze++;
                     long new_id_body = SqlPrikaz.InsertWithSerial("insert into workfl_body (id, id_poz, verze, datum_od, datum_do, vyridit_do, obdobi, datum, zapsal) values({0},"
                              + id_poz + ","
@@ -203,7 +203,7 @@ namespace AlriDor.Pozadavky
                              + SqlPrikaz.ValueToString(obdobi) + ","
                              + SqlPrikaz.ValueToString(DateTime.Today.Date) + ","
                              + SqlPrikaz.ValueToString(Globals.OsCisloAktUser) + ")"
-                             , "workfl_body");
+                             , "workfl_body", "id");
 
                     // Archiving by id rather than by version leaves exactly one live row even if
                     // earlier rows were left unarchived.
@@ -226,10 +226,10 @@ namespace AlriDor.Pozadavky
         public static List<DobaNaProj> InitDobaNaProjektech(int PozId)
         {
             if (PozId > 0)
-                return Projekty.Projekty.DobaNaProjektech(null, null, null, null, null, PozId);
+                return Projekty.Projekty.DobaNaProjektech(null, null, (decimal?)null, null, null, PozId, null, false);
             else
                 return Projekty.Projekty.DobaNaProjektech(null, DateTime.Now, Globals.OsCisloPomer.OsCislo
-                , Globals.OsCisloPomer.CisloPom, null);
+                , Globals.OsCisloPomer.CisloPom, null, null, null, false);
         }
 
         /// <summary>
