@@ -77,10 +77,12 @@ namespace AlriDor.Dochazka
                 }
                 int delka = (int)(casDo - casOd).TotalMinutes;
                 if (delka <= 0) continue;
+                // A record without a cost centre counts to the employment's one.
+                string prac_str = string.IsNullOrWhiteSpace(z.Prac_str) ? (zam.PracPom?.Prac_str ?? "").Trim() : z.Prac_str.Trim();
 
                 DataRow r = radkove.Rows.Add();
                 r["kod"] = z.Kod;
-                r["prac_str"] = (object)z.Prac_str ?? DBNull.Value;
+                r["prac_str"] = prac_str;
                 r["cas_od"] = casOd;
                 r["cas_do"] = casDo;
                 if (doba != null) r["doba_hod"] = (decimal)doba.Value / 60;
@@ -88,12 +90,12 @@ namespace AlriDor.Dochazka
                 r["c_pole1"] = (object)z.C_pole1 ?? DBNull.Value;
                 r["c_pole2"] = (object)z.C_pole2 ?? DBNull.Value;
 
-                DetailSumace.PridatSumaceKody(ref ds, z.Kod, (short)delka, casOd.Date, z.Prac_str, z.C_pole1, z.C_pole2, z.Castka);
+                DetailSumace.PridatSumaceKody(ref ds, z.Kod, (short)delka, casOd.Date, prac_str, z.C_pole1, z.C_pole2, z.Castka);
                 if (pd.IsKodPrac(z.Kod))
                 {
                     dny[casOd.Date][1] += delka;
-                    if (detaily) DetailSumace.PridatOdprac(ref ds, casOd.Date, z.Kod, delka, z.Prac_str, z.Castka, z.C_pole1, z.C_pole2);
-                    StrSmena sm = new StrSmena { Kod = z.Kod, CasOd = casOd, CasDo = casDo, PracStr = z.Prac_str, C_pole1 = z.C_pole1, C_pole2 = z.C_pole2, Castka = z.Castka, Doba = (short?)doba };
+                    if (detaily) DetailSumace.PridatOdprac(ref ds, casOd.Date, z.Kod, delka, prac_str, z.Castka, z.C_pole1, z.C_pole2);
+                    StrSmena sm = new StrSmena { Kod = z.Kod, CasOd = casOd, CasDo = casDo, PracStr = prac_str, C_pole1 = z.C_pole1, C_pole2 = z.C_pole2, Castka = z.Castka, Doba = (short?)doba };
                     int minut = 0;
                     _zIntervaluZjistiSmeny(ref zam, casOd.Date, ref sm, ref minut);
                     dny[casOd.Date][2] += sm.Odpoledni;
@@ -107,7 +109,7 @@ namespace AlriDor.Dochazka
                     {
                         DataRow a = ds.Tables["absence"].Rows.Add();
                         a["kod"] = z.Kod;
-                        a["prac_str"] = (object)z.Prac_str ?? "";
+                        a["prac_str"] = prac_str;
                         a["delka"] = delka;
                         a["cas_od"] = casOd;
                         a["cas_do"] = casDo;
@@ -163,7 +165,7 @@ namespace AlriDor.Dochazka
         }
 
         /// <summary>
-        /// Přepočte měsíční součty dch_sumace zaměstnance za měsíc prvni ze záznamů docházky.
+        /// Přepočte měsíční součty dch_sumace zaměstnance za měsíc prvni ze záznamů docházky, po mzdovém kódu a středisku.
         /// </summary>
         public static void InsertujDchKodySuma(decimal os_cislo, short cislo_pom, DateTime prvni)
         {
@@ -171,14 +173,14 @@ namespace AlriDor.Dochazka
             GetSumaci(prvni.PrvniDen(), prvni.PosledniDen(), os_cislo, cislo_pom, false, ref ds);
             Dch_Sumace.DbDelete(os_cislo, cislo_pom, prvni.PrvniDen());
             foreach (var g in ds.Tables["sumace_kody"].AsEnumerable()
-                .GroupBy(aa => new { kod = Convert.ToInt32(aa["kod"]), prac_str = Convert.ToString(aa["prac_str"]) }))
+                .GroupBy(aa => new { kod = _mzdKod(Convert.ToInt32(aa["kod"])), prac_str = Convert.ToString(aa["prac_str"]) }))
             {
                 StrDchSumace s = new StrDchSumace
                 {
                     Os_cislo = os_cislo,
                     Cislo_pom = cislo_pom,
                     Kod = g.Key.kod,
-                    Vyr_kod = g.Key.kod,
+                    Vyr_kod = Convert.ToInt32(g.First()["kod"]),
                     Prac_str = g.Key.prac_str,
                     Datum = prvni.PrvniDen(),
                     Dat_od = g.Min(aa => aa["datum"] as DateTime?),
@@ -189,6 +191,14 @@ namespace AlriDor.Dochazka
                 };
                 Dch_Sumace.DbInsert(ref s);
             }
+        }
+
+        /// <summary>
+        /// Mzdový kód docházkového kódu (dch_kody.mzd_kod1); bez něj kód sám.
+        /// </summary>
+        private static int _mzdKod(int vyr_kod)
+        {
+            return Globals.DchKody.Polozky.FirstOrDefault(aa => aa.Vyr_kod == vyr_kod)?.MzdKod1 ?? vyr_kod;
         }
 
         /// <summary>
