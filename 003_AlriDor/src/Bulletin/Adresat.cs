@@ -331,7 +331,6 @@ namespace AlriDor.Bulletin
             VPUtvar = 160,
             Profese = 170,
             Manager = 180,
-            Kmen = Stredisko, Skupina = SkupStr, Misto = PracMisto, Je = 70, Str = 80, StrPodniku = 90, VPDivize = 100, VPSkupina = 101, VPUsek = 102, VPUtvar = 103, Profese = 110, Manager = 120,
         }
     }
 }

@@ -112,23 +112,6 @@ namespace CSSZ {
             return "Úspěšně podáno";
         }
 
-        /// <summary>The certificate of the given thumbprint in the named store; certInfo names it, or says why none.</summary>
-        public static X509Certificate2 VyberCertifikat(string otisk, string storeName, string storeLocation, ref string certInfo) {
-            StoreName name;
-            StoreLocation location;
-            if (!Enum.TryParse(storeName, true, out name)) name = StoreName.My;
-            if (!Enum.TryParse(storeLocation, true, out location)) location = StoreLocation.CurrentUser;
-            X509Certificate2 cert = HashAndCrypto.GetCertificate(otisk, name, location, X509FindType.FindByThumbprint, false);
-            certInfo = cert == null ? "Certifikát " + otisk + " nebyl nalezen." : cert.Subject;
-            return cert;
-        }
-
-        /// <summary>The company's certificate from the table certifikaty.</summary>
-        public static X509Certificate2 SelectCert(int id_podniku) {
-            Certifikat c = Certifikat.GetCertifikaty(null, null, null, id_podniku, null, null, null).FirstOrDefault();
-            return c?.LoadCertifikat(false);
-        }
-
         private static GovTalkResponse Post(byte[] message, bool test, out string sent, out string answer) {
             string url = AppConfiguration.GetAppSetting<string>(test ? "CsszGatewayUrlTest" : "CsszGatewayUrl", "");
             if (url == "")

@@ -373,12 +373,5 @@ namespace AlriDor.Data
 
             return false;
         }
-
-        /// <summary>Keeps the item for the given minutes at normal priority.</summary>
-        /// <summary>Keeps the value for the given minutes, at normal priority.</summary>
-        public static void AddItemToCache(string key, Object value, double minutes)
-        {
-            AddItemToCache(key, value, minutes, System.Web.Caching.CacheItemPriority.Normal);
-        }
     }    
 }

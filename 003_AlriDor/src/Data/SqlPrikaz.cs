@@ -3272,6 +3272,8 @@ namespace AlriDor.Data
         public static string Parameter(string jmeno)
         {
             return "@" + jmeno;
+        }
+
         /// <summary>
         /// Writes bytes to INFO_BLOB by the names the attachment code uses: InfoTypeCislo is the use
         /// (pouziti), Pouziti the employment number, DatumCas/soubor_vytvoren the dates; no data deletes
@@ -3279,11 +3281,17 @@ namespace AlriDor.Data
         /// </summary>
         public static void SaveByteToInfoBlob(ref int? id, decimal? os_cislo = null, short? Pouziti = null, short InfoTypeCislo = 0,
                                                DateTime? DatumCas = null, DateTime? soubor_vytvoren = null, byte[] data = null, bool data_komprimovana = false)
+        {
             SaveByteToInfoBlob(ref id, os_cislo, Pouziti, InfoTypeCislo, DatumCas, soubor_vytvoren, data, true, null, data_komprimovana ? (short?)1 : null, null);
+        }
+
+        /// <summary>
         /// Uloží soubor agendy (např. certifikát) do INFO_BLOB: aTypAgBlobu je použití, aTypBlobu přípona souboru.
         /// aCheckAtributBlobu ověří, že použití je v popisu INFO_BLOB a smí nést libovolná data (typ 0).
         /// aTmpFile: obsah se předává v paměti, dočasný soubor se nevytváří.
+        /// </summary>
         public static void SaveByteToInfoBlob(ref int? id, decimal? os_cislo, short aTypAgBlobu, byte[] aBytes, bool aTmpFile, string aTypBlobu, bool aCheckAtributBlobu)
+        {
             if (aCheckAtributBlobu)
             {
                 InfoBlob.InfoBlob.InfoBlobPopis popis = InfoBlob.InfoBlob.InfoBlobPopis.GetPopis(aTypAgBlobu);

@@ -5,7 +5,6 @@ namespace AlriDor.VyberovaRizeni
 {
     /// <summary>
     /// Vyberove rizeni (tabulka vybriz) a jeho uchazeci (vybriz_uchazeci).
-    /// Selection procedures (výběrová řízení) for the open positions the portal offers.
     /// </summary>
     public class VyberovaRizeni
     {
@@ -31,9 +30,6 @@ namespace AlriDor.VyberovaRizeni
         public static string VolnaPoziceBuildURL(int idVr)
         {
             return "~/CVUchForm.aspx?IdVr=" + idVr.ToString();
-        /// The portal address of an open position, by the id of its selection procedure.
-        public static string VolnaPoziceBuildURL(int IdVR)
-            return "~/VyberovaRizeni/VolnaPozice.aspx?id_vr=" + IdVR;
         }
     }
 }
