@@ -373,6 +373,5 @@ namespace AlriDor.Data
 
             return false;
         }
-
     }    
 }
