@@ -63,9 +63,8 @@ namespace AlriDor.Reminder
 
             public KSAppointment Clone()
             {
-                var kopie = (KSAppointment)MemberwiseClone();
                 var nova = new KSAppointment { ID = ID, Start = Start, End = End, Subject = Subject, Description = Description, Typ = Typ, Kod = Kod, CisloPom = CisloPom, Uvazek = Uvazek, AllowEdit = AllowEdit, AllowDelete = AllowDelete, BackColor = BackColor };
-                nova.Resources.AddRange(kopie.Resources);
+                nova.Resources.AddRange(Resources);
                 return nova;
             }
 
@@ -166,6 +165,11 @@ namespace AlriDor.Reminder
                 .Select(aa => new KalentarItem { Key = 0, Value = "p_" + aa.Vyr_kod, Text = aa.Nazev, BColor = _barva(aa.BarvaBack) }).ToList();
         }
 
+        private static string _nazevKodu(int kod)
+        {
+            return Globals.DchKody.Polozky.FirstOrDefault(aa => aa.Vyr_kod == kod)?.Nazev ?? kod.ToString();
+        }
+
         private static Color _barva(string barva)
         {
             try { return string.IsNullOrWhiteSpace(barva) ? Color.Khaki : ColorTranslator.FromHtml(barva.Trim()); }
@@ -231,9 +235,9 @@ namespace AlriDor.Reminder
                         string stav = GetNullOrData.GetString(dr, 8, "").Trim();
                         if (!pozadavky.Contains(typ) || (stavy != null && stavy.Count > 0 && !stavy.Contains(stav))) continue;
                         DateTime start = GetNullOrData.GetDateTime(dr, 6) ?? (DateTime)GetNullOrData.GetDateTime(dr, 4);
-                        DateTime end = GetNullOrData.GetDateTime(dr, 7) ?? ((DateTime)GetNullOrData.GetDateTime(dr, 5)).AddDays(1);
+                        DateTime end = GetNullOrData.GetDateTime(dr, 7) ?? (GetNullOrData.GetDateTime(dr, 5) ?? start.Date).AddDays(1);
                         AddUdalost(ref ret, GetNullOrData.GetInt32(dr, 0), typ, new List<decimal> { (decimal)GetNullOrData.GetDecimal(dr, 1) },
-                            GetNullOrData.GetString(dr, 9), GetNullOrData.GetString(dr, 9), start, end, default(TimeSpan), (short?)GetNullOrData.GetInt32(dr, 3), GetNullOrData.GetInt16(dr, 2));
+                            _nazevKodu(GetNullOrData.GetInt32(dr, 3, 0)), GetNullOrData.GetString(dr, 9), start, end, default(TimeSpan), (short?)GetNullOrData.GetInt32(dr, 3), GetNullOrData.GetInt16(dr, 2));
                     }
             }
 
@@ -263,7 +267,7 @@ namespace AlriDor.Reminder
                                 int kod = Convert.ToInt32(r["kod"]);
                                 string typ = pd.IsKodDovol(kod) ? "k_dovol" : pd.IsKodAbs(kod) ? "k_abs" : null;
                                 if (typ == null || !kalendare.Contains(typ)) continue;
-                                AddUdalost(ref ret, typ + "_" + oc + "_" + ((DateTime)r["cas_od"]).Ticks, typ, new List<decimal> { oc }, new DchKod(kod).Nazev, null,
+                                AddUdalost(ref ret, typ + "_" + oc + "_" + ((DateTime)r["cas_od"]).Ticks, typ, new List<decimal> { oc }, _nazevKodu(kod), null,
                                     (DateTime)r["cas_od"], (DateTime)r["cas_do"], default(TimeSpan), (short)kod, cp);
                             }
                         }
