@@ -200,7 +200,7 @@ namespace AlriDor.PriveNor.DataGroups
             try
             {
                 Pozadavky.Pozadaveksluzc.Insert(ref cEvCislo, cOsCislo, cDatOd, cDatDo, cCil, cUcel, cDruhDopravy, cTabulka,
-                    cCisSmer, cVyriditDo, decimal.Zero, "", cDuvod);    //Naplnit zato prázdným textem
+                    cCisSmer, cVyriditDo ?? DateTime.MinValue, decimal.Zero, "", cDuvod);    //Naplnit zato prázdným textem
             }
             catch (Exception cE)
             {
