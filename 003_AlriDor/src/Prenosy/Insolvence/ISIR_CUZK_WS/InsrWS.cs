@@ -8,7 +8,8 @@ namespace AlriDor.Prenosy.Insolvence.ISIR_CUZK_WS
 {
 	/// <summary>
 	/// Volani webove sluzby ISIR CUZK. Binding a adresa se berou z konfiguracniho souboru ISIR (endpoint s
-	/// bindingConfiguration "IsirWsCuzkPortTypeBinding"), prihlaseni k proxy z klicu ProxyUserName/ProxyPassword.
+	/// bindingConfiguration "IsirWsCuzkPortTypeBinding", jinak endpoint bez bindingConfiguration), prihlaseni k proxy
+	/// z klicu ProxyUserName/ProxyPassword.
 	/// </summary>
 	public class InsrWS
 	{
@@ -38,11 +39,14 @@ namespace AlriDor.Prenosy.Insolvence.ISIR_CUZK_WS
 		private IsirWsCuzkPortTypeClient _GetProxyISIR()
 		{
 			WSAppConfigSetting config = new WSAppConfigSetting(_ConfigFile);
-			ChannelEndpointElement endpoint = config.ResolveEndpoint(_EndpointConfigName);
+			ChannelEndpointElement endpoint = config.ResolveEndpoint(_EndpointConfigName) ?? config.ResolveEndpoint(string.Empty);
 			if (endpoint == null)
 				throw new Exception("V konfiguračním souboru ISIR není zadán endpoint '" + _EndpointConfigName + "'.");
 
-			IsirWsCuzkPortTypeClient proxy = new IsirWsCuzkPortTypeClient(config.ResolveBinding(_EndpointConfigName), new EndpointAddress(endpoint.Address));
+			// An endpoint without a binding configuration gets a plain basic HTTP binding (transport security for https).
+			System.ServiceModel.Channels.Binding binding = config.ResolveBinding(endpoint.BindingConfiguration)
+				?? new BasicHttpBinding(endpoint.Address.Scheme == Uri.UriSchemeHttps ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None);
+			IsirWsCuzkPortTypeClient proxy = new IsirWsCuzkPortTypeClient(binding, new EndpointAddress(endpoint.Address));
 			string proxyUserName = config.AppSettings["ProxyUserName"]?.Value ?? string.Empty;
 			string proxyPassword = config.AppSettings["ProxyPassword"]?.Value ?? string.Empty;
 			if (proxyUserName != string.Empty && proxyPassword != string.Empty)
