@@ -51,6 +51,8 @@ namespace Syncfusion.XlsIO
 
     public interface IWorksheet
     {
+        /// <summary>Cells by address, e.g. Range["A1"].</summary>
+        IRange Range { get; }
         /// <summary>The cells from the first to the last one used.</summary>
         IRange UsedRange { get; }
 
@@ -60,15 +62,17 @@ namespace Syncfusion.XlsIO
 
     public interface IRange
     {
+        IRange this[string address] { get; }
+
+        /// <summary>The cell's value as text; an empty cell gives an empty string.</summary>
+        string Value { get; }
         int Row { get; }
         int Column { get; }
         int LastRow { get; }
         int LastColumn { get; }
     }
-
     [Flags]
     public enum ExcelExportDataTableOptions { None = 0, ColumnNames = 1 }
-
     internal sealed class Range : IRange
     {
         public int Row { get; set; }
@@ -141,8 +145,32 @@ namespace Syncfusion.XlsIO
             Sheet = sheet;
         }
 
-        public IRange UsedRange
+        public IRange Range
         {
+            get { return new CellRange(Sheet, "A1"); }
+        }
+    }
+
+    internal sealed class CellRange : IRange
+    {
+        private readonly IXLWorksheet sheet;
+        private readonly string address;
+
+        public CellRange(IXLWorksheet sheet, string address)
+        {
+            this.sheet = sheet;
+            this.address = address;
+        }
+
+        public IRange this[string address]
+        {
+            get { return new CellRange(sheet, address); }
+        }
+
+        public string Value
+        {
+            get { return sheet.Cell(address).Value.ToString(); }
+        public IRange UsedRange
             get
             {
                 var used = Sheet.RangeUsed();
@@ -156,10 +184,7 @@ namespace Syncfusion.XlsIO
                     LastColumn = used.LastColumn().ColumnNumber()
                 };
             }
-        }
-
         public System.Data.DataTable ExportDataTable(IRange range, ExcelExportDataTableOptions options)
-        {
             var table = new System.Data.DataTable(Sheet.Name);
             bool names = options.HasFlag(ExcelExportDataTableOptions.ColumnNames);
             for (int c = range.Column; c <= range.LastColumn; c++)

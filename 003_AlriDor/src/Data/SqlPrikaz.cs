@@ -2695,7 +2695,7 @@ namespace AlriDor.Data
         public static void SaveTextToInfoBlob(ref int? id, decimal? os_cislo, short? cislo_pom, short pouziti, DateTime? datum_od, DateTime? datum_do,
                                                 string tInformace,
                                                 bool deleteIfNull,
-                                                int? kodovani, short? komprese, string pripona, bool dbarch = true)
+                                                int? kodovani = null, short? komprese = null, string pripona = null, bool dbarch = true)
         {
             System.Text.Encoding encoding;
             
@@ -3267,5 +3267,30 @@ namespace AlriDor.Data
         }
 
         #endregion
+
+        /// <summary>Zápis parametru v textu příkazu (@jmeno); platforma ho převede v _addParameters.</summary>
+        public static string Parameter(string jmeno)
+        {
+            return "@" + jmeno;
+        /// <summary>
+        /// Writes bytes to INFO_BLOB by the names the attachment code uses: InfoTypeCislo is the use
+        /// (pouziti), Pouziti the employment number, DatumCas/soubor_vytvoren the dates; no data deletes
+        /// the record, data_komprimovana stores it compressed.
+        /// </summary>
+        public static void SaveByteToInfoBlob(ref int? id, decimal? os_cislo = null, short? Pouziti = null, short InfoTypeCislo = 0,
+                                               DateTime? DatumCas = null, DateTime? soubor_vytvoren = null, byte[] data = null, bool data_komprimovana = false)
+            SaveByteToInfoBlob(ref id, os_cislo, Pouziti, InfoTypeCislo, DatumCas, soubor_vytvoren, data, true, null, data_komprimovana ? (short?)1 : null, null);
+        /// Uloží soubor agendy (např. certifikát) do INFO_BLOB: aTypAgBlobu je použití, aTypBlobu přípona souboru.
+        /// aCheckAtributBlobu ověří, že použití je v popisu INFO_BLOB a smí nést libovolná data (typ 0).
+        /// aTmpFile: obsah se předává v paměti, dočasný soubor se nevytváří.
+        public static void SaveByteToInfoBlob(ref int? id, decimal? os_cislo, short aTypAgBlobu, byte[] aBytes, bool aTmpFile, string aTypBlobu, bool aCheckAtributBlobu)
+            if (aCheckAtributBlobu)
+            {
+                InfoBlob.InfoBlob.InfoBlobPopis popis = InfoBlob.InfoBlob.InfoBlobPopis.GetPopis(aTypAgBlobu);
+                if (popis == null || popis.typ != 0)
+                    throw new Exception("Použití " + aTypAgBlobu + " nelze pro soubor v INFO_BLOB použít.");
+            }
+            SaveByteToInfoBlob(ref id, os_cislo, null, aTypAgBlobu, null, null, aBytes, false, null, 0, aTypBlobu);
+        }
     }
 }

@@ -1210,7 +1210,7 @@ namespace AlriDor.Dochazka
                     // cnt counts only 'r' and 'w' entries from midnight to the next midnight. With
                     // three or more such entries no branch below matches, so the row is not
                     // inserted.
-                    cnt = SqlPrikaz.ExecuteScalarInt32(msql);
+                    cnt = (int)SqlPrikaz.ExecuteScalarInt32(msql);
                     if (!zam.ParametryDochazky.GenCastDne && cnt > 0)
                     {
                         continue; /*Vždy jen jeden záznam zda máme už záznam, pokud ne vkládáme*/
@@ -1654,7 +1654,7 @@ and (status is null or status<>'D')";
             return ldt_dox;
         }
 
-        public static void DbDelete(int id_pozadavku, decimal os_cislo, short cislo_pom, DateTime aod, DateTime ado, bool jenA, bool vcetneW)
+        public static void DbDelete(int id_pozadavku, decimal os_cislo, short cislo_pom, DateTime aod, DateTime ado, bool jenA = false, bool vcetneW = false)
         {
             if (id_pozadavku > 0)
             {

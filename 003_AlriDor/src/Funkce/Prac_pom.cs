@@ -42,6 +42,20 @@ namespace AlriDor.Funkce
             return GetPolozky(os_cislo, cislo_pom, polozky, obdobi, out hodnoty, null);
         }
 
+        /// <summary>
+        /// Hodnoty položek prvního pracovního poměru zaměstnance platného ke dni (období dne).
+        /// </summary>
+        public static int GetPolozky(decimal os_cislo, string[] polozky, DateTime den, out object[] hodnoty)
+        {
+            List<StrPracPom> pomery = GetPomery(os_cislo, den);
+            if (pomery.Count == 0)
+            {
+                hodnoty = Enumerable.Repeat((object)DBNull.Value, polozky.Length).ToArray();
+                return 0;
+            }
+            return GetPolozky(os_cislo, pomery[0].CisloPom, polozky, den.PrvniDen(), out hodnoty);
+        }
+
         /// <param name="aktObdobi">První den aktuálního období; null = Globals.AktObdobi.</param>
         public static int GetPolozky(decimal os_cislo, short cislo_pom, string[] polozky, DateTime? obdobi, out object[] hodnoty, DateTime? aktObdobi)
         {
@@ -278,6 +292,15 @@ namespace AlriDor.Funkce
                 .Where(p => Get_id_mista_den(p.OsCislo, p.CisloPom, den) == id_pracmist).ToList();
         }
 
+        /// <summary>
+        /// Poměry na pracovních místech platné ke dni; prava = jen zaměstnanci, ke kterým má uživatel řádková práva.
+        /// </summary>
+        public static List<StrPracPom> GetPomeryPodleMista(List<int> id_pracmist, DateTime den, bool prava)
+        {
+            return (id_pracmist ?? new List<int>()).Distinct().SelectMany(id => GetPomeryPodleMista(id, den))
+                .Where(p => !prava || Globals.RadkovePrava.OsCislo(p.OsCislo, p.CisloPom)).ToList();
+        }
+
         private static List<StrPracPom> _strPracPom(string podminka, ParametryPrikazu par, DateTime den)
         {
             List<StrPracPom> list = new List<StrPracPom>();
@@ -471,5 +494,26 @@ namespace AlriDor.Funkce
             return cislo_pom == null ? 0m : _cislo(_polozka(os_cislo, cislo_pom.Value, "zprac_mzdy", null));
         }
         #endregion
+
+        /// <summary>
+        /// Poměry na pracovních místech platné ke dni, s celyMesic kdykoli v měsíci dne.
+        /// </summary>
+        public static List<StrPracPom> GetPomeryPodleMista(List<int> id_pracmist, DateTime den, bool celyMesic)
+        {
+            List<StrPracPom> list = new List<StrPracPom>();
+            ParametryPrikazu par = new ParametryPrikazu()
+            {
+                new VelmeZo("id_pracmist", DbType.Int32, id_pracmist),
+                new VelmeZo("od", DbType.Date, celyMesic ? den.PrvniDen() : den.Date),
+                new VelmeZo("do", DbType.Date, celyMesic ? den.PosledniDen() : den.Date)
+            };
+            using (IDataReader r = SqlPrikaz.ExecuteReader("SELECT os_cislo, cislo_pom, id_pracmist FROM prac_pom WHERE id_pracmist IN (@id_pracmist) " +
+                "AND datum_nastupu <= @do AND (datum_ukonc IS NULL OR datum_ukonc >= @od) ORDER BY os_cislo, cislo_pom", par))
+            {
+                while (r.Read())
+                    list.Add(new StrPracPom() { OsCislo = Convert.ToDecimal(r.GetValue(0)), CisloPom = Convert.ToInt16(r.GetValue(1)), IdPracmista = Convert.ToInt32(r.GetValue(2)) });
+            }
+            return list;
+        }
     }
 }
