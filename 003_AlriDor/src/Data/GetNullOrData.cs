@@ -1383,19 +1383,6 @@ namespace AlriDor.Data
       // through Convert.ToInt64. For example, 5 plus 3 gives 8, and DBNull plus 3 gives 3.
       return obj == DBNull.Value ? cislo : Convert.ToInt64(obj) + cislo;
       }
-    // Forms without compression and code page: uncompressed text in the default encoding.
-    public static string GetBlobString(this IDataReader reader, int p)
-      {
-      return GetBlobString(reader, p, null, null);
-      }
-    public static string GetBlobString(this IDataReader reader, int p, string empty)
-      {
-      return GetBlobString(reader, p, empty, null, null);
-      }
-    public static object GetDbBlobString(this IDataReader reader, int p, bool removePadding)
-      {
-      return GetDbBlobString(reader, p, removePadding, null, null);
-      }
     #endregion
     #endregion
     }

@@ -30,10 +30,8 @@ namespace AlriDor.VyberovaRizeni
         /// </summary>
         public static string VolnaPoziceBuildURL(int idVr)
         {
+            // The form reads the procedure from its "IdVr" parameter (CVUchForm.ZarazeniUchazeceDoVR).
             return "~/CVUchForm.aspx?IdVr=" + idVr.ToString();
-        /// The portal address of an open position, by the id of its selection procedure.
-        public static string VolnaPoziceBuildURL(int IdVR)
-            return "~/VyberovaRizeni/VolnaPozice.aspx?id_vr=" + IdVR;
         }
     }
 }
