@@ -1,5 +1,6 @@
 // Stand-in for Syncfusion XlsIO (NuGet serves it only with a paid licence key): the engine that opens Excel
-// workbooks and lists their worksheets, handing on to ClosedXML.
+// workbooks (file or stream), lists their worksheets, reads cells by address and exports a sheet's used range
+// as a table, handing on to ClosedXML.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,6 +54,7 @@ namespace Syncfusion.XlsIO
     {
         /// <summary>Cells by address, e.g. Range["A1"].</summary>
         IRange Range { get; }
+
         /// <summary>The cells from the first to the last one used.</summary>
         IRange UsedRange { get; }
 
@@ -64,22 +66,17 @@ namespace Syncfusion.XlsIO
     {
         IRange this[string address] { get; }
 
-        /// <summary>The cell's value as text; an empty cell gives an empty string.</summary>
+        /// <summary>The first cell's value as text; an empty cell gives an empty string.</summary>
         string Value { get; }
+
         int Row { get; }
         int Column { get; }
         int LastRow { get; }
         int LastColumn { get; }
     }
+
     [Flags]
     public enum ExcelExportDataTableOptions { None = 0, ColumnNames = 1 }
-    internal sealed class Range : IRange
-    {
-        public int Row { get; set; }
-        public int Column { get; set; }
-        public int LastRow { get; set; }
-        public int LastColumn { get; set; }
-    }
 
     internal sealed class ExcelApplication : IApplication, IWorkbooks
     {
@@ -90,16 +87,16 @@ namespace Syncfusion.XlsIO
             get { return this; }
         }
 
-        public IWorkbook Open(System.IO.Stream stream)
+        public IWorkbook Open(string fileName)
         {
-            var book = new XLWorkbook(stream);
+            var book = new XLWorkbook(fileName);
             open.Add(book);
             return new Workbook(book);
         }
 
-        public IWorkbook Open(string fileName)
+        public IWorkbook Open(System.IO.Stream stream)
         {
-            var book = new XLWorkbook(fileName);
+            var book = new XLWorkbook(stream);
             open.Add(book);
             return new Workbook(book);
         }
@@ -147,44 +144,20 @@ namespace Syncfusion.XlsIO
 
         public IRange Range
         {
-            get { return new CellRange(Sheet, "A1"); }
-        }
-    }
-
-    internal sealed class CellRange : IRange
-    {
-        private readonly IXLWorksheet sheet;
-        private readonly string address;
-
-        public CellRange(IXLWorksheet sheet, string address)
-        {
-            this.sheet = sheet;
-            this.address = address;
+            get { return new CellRange(Sheet, Sheet.Range("A1")); }
         }
 
-        public IRange this[string address]
-        {
-            get { return new CellRange(sheet, address); }
-        }
-
-        public string Value
-        {
-            get { return sheet.Cell(address).Value.ToString(); }
         public IRange UsedRange
+        {
             get
             {
                 var used = Sheet.RangeUsed();
-                if (used == null)
-                    return new Range { Row = 1, Column = 1, LastRow = 0, LastColumn = 0 };
-                return new Range
-                {
-                    Row = used.FirstRow().RowNumber(),
-                    Column = used.FirstColumn().ColumnNumber(),
-                    LastRow = used.LastRow().RowNumber(),
-                    LastColumn = used.LastColumn().ColumnNumber()
-                };
+                return used == null ? new CellRange(Sheet, null) : new CellRange(Sheet, used);
             }
+        }
+
         public System.Data.DataTable ExportDataTable(IRange range, ExcelExportDataTableOptions options)
+        {
             var table = new System.Data.DataTable(Sheet.Name);
             bool names = options.HasFlag(ExcelExportDataTableOptions.ColumnNames);
             for (int c = range.Column; c <= range.LastColumn; c++)
@@ -201,5 +174,33 @@ namespace Syncfusion.XlsIO
             }
             return table;
         }
+    }
+
+    /// <summary>A range of a sheet; an empty sheet's used range has no cells (LastRow and LastColumn 0).</summary>
+    internal sealed class CellRange : IRange
+    {
+        private readonly IXLWorksheet sheet;
+        private readonly IXLRange range;
+
+        public CellRange(IXLWorksheet sheet, IXLRange range)
+        {
+            this.sheet = sheet;
+            this.range = range;
+        }
+
+        public IRange this[string address]
+        {
+            get { return new CellRange(sheet, sheet.Range(address)); }
+        }
+
+        public string Value
+        {
+            get { return range == null ? "" : range.FirstCell().Value.ToString(); }
+        }
+
+        public int Row => range?.FirstRow().RowNumber() ?? 1;
+        public int Column => range?.FirstColumn().ColumnNumber() ?? 1;
+        public int LastRow => range?.LastRow().RowNumber() ?? 0;
+        public int LastColumn => range?.LastColumn().ColumnNumber() ?? 0;
     }
 }
