@@ -41,7 +41,7 @@ namespace AlriDor.Sestavy {
 
 			// cislo_pomeru -1 means use the employment valid on keDni.
 			if (cislo_pomeru == -1) {
-				Prac_pom.Platny_Pomer(true, adc_os_cislo, keDni, out cp, out string cislo, out string zkratka);
+				Prac_pom.Platny_Pomer(adc_os_cislo, keDni, out cp, out string cislo, out string zkratka);
 			} else {
 				cp = cislo_pomeru;
 			}

@@ -430,13 +430,13 @@ namespace AlriDor.Sestavy
 
                 ld_den = ldt_suma.PosledniDen();
 
-                PracdnySvatky pracdnySvatky = new PracdnySvatky(od: ldt_suma,
-                                                                        @do: ld_den,
-                                                                        prvniDenVMesici: ldt_suma,
-                                                                        typKal: (short?)li_index,
-                                                                        smena: (short?)ld_smena,
-                                                                        zakUvazek1: ldc_zak_uvazek,
-                                                                        zakUvazek2: ldc_zak_uvazek);
+                PracdnySvatky pracdnySvatky = new PracdnySvatky(aod: ldt_suma,
+                                                                        ado: ld_den,
+                                                                        aprvni: ldt_suma,
+                                                                        atypKal: (short?)li_index,
+                                                                        asmena: (short?)ld_smena,
+                                                                        azakUvazek: ldc_zak_uvazek,
+                                                                        ahodUvazek: ldc_zak_uvazek);
                 rs_pracsvatky = pracdnySvatky.Get();
 
                 // With holidays in the fund, the month's fund is working hours plus holiday hours.
@@ -796,8 +796,8 @@ namespace AlriDor.Sestavy
                                     // from an earlier row can carry over to this one.
                                     if (li_typ_mzdy == 0 || li_typ_mzdy == 7)
                                     {
-                                        PracdnySvatky pracdnySvatky = new PracdnySvatky(od: ldt_svatek, @do: ldt_svatek, prvniDenVMesici: ldt, typKal: (Int16?)li_typ_kal2, smena: (Int16?)ld_smena2,
-                                                                                                 zakUvazek1: ldc_zak_uvazek2, zakUvazek2: ldc_hod_uvazek);
+                                        PracdnySvatky pracdnySvatky = new PracdnySvatky(aod: ldt_svatek, ado: ldt_svatek, aprvni: ldt, atypKal: (Int16?)li_typ_kal2, asmena: (Int16?)ld_smena2,
+                                                                                                 azakUvazek: ldc_zak_uvazek2, ahodUvazek: ldc_hod_uvazek);
                                         rs_pracsvatky = pracdnySvatky.Get();
 
                                         ldc_fond_svatku = rs_pracsvatky.Prhod + rs_pracsvatky.Svhod;
@@ -1134,8 +1134,8 @@ namespace AlriDor.Sestavy
                         }
 
                         ldt_do = ldt.PosledniDen();
-                        PracdnySvatky pracdnySvatky = new PracdnySvatky(od: ldt, @do: ldt_do, prvniDenVMesici: ldt, typKal: ai_typ_kal, smena: ai_smena,
-                                                                 zakUvazek1: adc_zak_uvazek, zakUvazek2: adc_zak_uvazek);
+                        PracdnySvatky pracdnySvatky = new PracdnySvatky(aod: ldt, ado: ldt_do, aprvni: ldt, atypKal: ai_typ_kal, asmena: ai_smena,
+                                                                 azakUvazek: adc_zak_uvazek, ahodUvazek: adc_zak_uvazek);
                         var prs = pracdnySvatky.Get();
 
                         // The holiday hours go in only when holidays are part of the fund, as in

@@ -201,7 +201,7 @@ namespace AlriDor.Sestavy
                         for (int am = 1; am <= mi_den; am++)
                         {
                             DateTime d = new DateTime(mi_Rok, mi_Mesic, am);
-                            Funkce.Sum_OS mOs_OStat = Funkce.PracdnySvatky.ZjistiSmenuPodleData(ref mPPP, d);
+                            Funkce.StrDelkySmen mOs_OStat = Funkce.PracdnySvatky.ZjistiSmenuPodleData(ref mPPP, d);
                             string hodin = "";
                             hodin = mOs_OStat.Delka.ToString();
                             // Hours are shown with a dot, dropping ".00" and a single trailing
