@@ -13,17 +13,15 @@ namespace Syncfusion.Pdf
 {
     public class PdfDocument : PdfDocumentBase
     {
-        private readonly PdfSharp.Pdf.PdfDocument _document = new PdfSharp.Pdf.PdfDocument();
         private readonly List<PdfPageBase> _pages = new List<PdfPageBase>();
 
         public PdfDocument()
         {
+            Inner = new PdfSharp.Pdf.PdfDocument();
             Pages = new PdfDocumentPageCollection(this, null);
             Sections = new PdfSectionCollection(this);
             Form = new PdfForm();
         }
-
-        internal override PdfSharp.Pdf.PdfDocument Inner => _document;
 
         internal override IList<PdfPageBase> PageList => _pages;
 
@@ -39,7 +37,7 @@ namespace Syncfusion.Pdf
 
         internal PdfPage AddPage(PdfPageSettings settings)
         {
-            var inner = _document.AddPage();
+            var inner = Inner.AddPage();
             inner.Width = XUnit.FromPoint(settings.Width);
             inner.Height = XUnit.FromPoint(settings.Height);
             var page = new PdfPage(inner) { Owner = this, Origin = new XPoint(settings.Margins.Left, settings.Margins.Top) };
@@ -47,14 +45,13 @@ namespace Syncfusion.Pdf
             return page;
         }
 
-        public override void Save(Stream stream)
+        internal override void BeforeSave()
         {
             foreach (var field in Form.Fields)
-                if (field is PdfSignatureField signatureField)
-                    signatureField.AddWidget(_document);
+                if (field is PdfSignatureField signatureField && !signatureField.Added)
+                    signatureField.AddWidget(Inner);
             if (Form.Flatten)
                 Form.Fields.Clear();
-            base.Save(stream);
         }
 
         /// <summary>Appends every page of the loaded documents to the destination, in order.</summary>
@@ -66,7 +63,7 @@ namespace Syncfusion.Pdf
                 {
                     foreach (var page in import.Pages)
                     {
-                        var added = destination._document.AddPage(page);
+                        var added = destination.Inner.AddPage(page);
                         destination._pages.Add(new PdfPage(added) { Owner = destination });
                     }
                 }
@@ -76,7 +73,7 @@ namespace Syncfusion.Pdf
 
         public void Dispose()
         {
-            _document.Dispose();
+            Inner.Dispose();
         }
     }
 

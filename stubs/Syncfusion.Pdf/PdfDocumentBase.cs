@@ -1,5 +1,9 @@
 // Stand-in for Syncfusion.Pdf.PdfDocumentBase: what a new (PdfDocument) and a loaded document
 // (PdfLoadedDocument) share: document information, security, saving and closing, over a PDFsharp document.
+// PDFsharp writes a document only once; as Syncfusion's documents can be saved again and changed between
+// saves, every save reopens the written file and the pages and fields are bound to it again. A signed save
+// is kept as it is: saving again without a new signature hands back the same bytes (a rewrite would break
+// the signature).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,15 +13,15 @@ namespace Syncfusion.Pdf
 {
     public abstract class PdfDocumentBase
     {
-        private PdfDocumentInformation _information;
+        private byte[] _signedBytes;
 
-        internal abstract PdfSharp.Pdf.PdfDocument Inner { get; }
+        internal PdfSharp.Pdf.PdfDocument Inner { get; set; }
 
         internal abstract IList<PdfPageBase> PageList { get; }
 
         public global::Syncfusion.Pdf.Security.PdfSecurity Security { get; } = new global::Syncfusion.Pdf.Security.PdfSecurity();
 
-        public PdfDocumentInformation DocumentInformation => _information ?? (_information = new PdfDocumentInformation(Inner));
+        public PdfDocumentInformation DocumentInformation => new PdfDocumentInformation(Inner);
 
         internal int PageIndex(PdfPageBase page) => PageList.IndexOf(page);
 
@@ -39,10 +43,31 @@ namespace Syncfusion.Pdf
             }
         }
 
-        public virtual void Save(Stream stream)
+        public void Save(Stream stream)
         {
-            Prepare();
+            byte[] bytes = ToBytes();
+            stream.Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>True when a signature waits for the next save.</summary>
+        internal virtual bool SignaturePending => false;
+
+        /// <summary>Adds what the document keeps until it is saved (new form fields).</summary>
+        internal virtual void BeforeSave()
+        {
+        }
+
+        /// <summary>Writes the document (signing it when a signature waits) to the stream.</summary>
+        internal virtual void Write(Stream stream)
+        {
             Inner.Save(stream, false);
+        }
+
+        /// <summary>Binds pages and fields to the reopened document.</summary>
+        internal virtual void Reloaded()
+        {
+            for (int i = 0; i < PageList.Count && i < Inner.PageCount; i++)
+                PageList[i].Page = Inner.Pages[i];
         }
 
         public void Save(string fileName)
@@ -53,13 +78,24 @@ namespace Syncfusion.Pdf
 
         internal byte[] ToBytes()
         {
+            if (_signedBytes != null && !SignaturePending)
+                return _signedBytes;
+            bool signing = SignaturePending;
+            BeforeSave();
+            Prepare();
+            byte[] bytes;
             using (var buffer = new MemoryStream())
             {
-                foreach (var page in PageList)
-                    page.Flush();
-                Inner.Save(buffer, false);
-                return buffer.ToArray();
+                Write(buffer);
+                bytes = buffer.ToArray();
             }
+            string password = string.IsNullOrEmpty(Security.OwnerPassword) ? Security.UserPassword : Security.OwnerPassword;
+            Inner = string.IsNullOrEmpty(Security.UserPassword) && string.IsNullOrEmpty(Security.OwnerPassword)
+                ? PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(bytes), PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify)
+                : PdfSharp.Pdf.IO.PdfReader.Open(new MemoryStream(bytes), password, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify);
+            Reloaded();
+            _signedBytes = signing ? bytes : null;
+            return bytes;
         }
 
         public void Close(bool completely)

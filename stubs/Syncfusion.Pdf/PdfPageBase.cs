@@ -14,7 +14,7 @@ namespace Syncfusion.Pdf
             Page = page;
         }
 
-        internal PdfSharp.Pdf.PdfPage Page { get; }
+        internal PdfSharp.Pdf.PdfPage Page { get; set; }
 
         internal PdfDocumentBase Owner { get; set; }
 

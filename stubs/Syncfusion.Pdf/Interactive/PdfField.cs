@@ -65,8 +65,12 @@ namespace Syncfusion.Pdf.Interactive
         public float BorderWidth { get; set; } = 1;
         public PdfSignature Signature { get; set; }
 
+        /// <summary>True once the widget is in the document.</summary>
+        internal bool Added { get; private set; }
+
         internal void AddWidget(PdfSharp.Pdf.PdfDocument document)
         {
+            Added = true;
             var widget = new PdfDictionary(document);
             document.Internals.AddObject(widget);
             widget.Elements.SetName("/Type", "/Annot");

@@ -53,31 +53,41 @@ namespace Syncfusion.Pdf.Parsing
 
         private PdfLoadedDocument(PdfSharp.Pdf.PdfDocument document)
         {
-            Document = document;
+            Inner = document;
             _pages = document.Pages.Cast<PdfPage>().Select(p => (PdfPageBase)new PdfLoadedPage(p) { Owner = this }).ToList();
             Pages = new PdfLoadedPageCollection(_pages);
             Form = new PdfLoadedForm(this);
         }
 
-        internal PdfSharp.Pdf.PdfDocument Document { get; }
-
-        internal override PdfSharp.Pdf.PdfDocument Inner => Document;
+        internal PdfSharp.Pdf.PdfDocument Document => Inner;
 
         internal override IList<PdfPageBase> PageList => _pages;
 
         internal PdfSignature Signature { get; set; }
 
-        public PdfLoadedForm Form { get; }
+        public PdfLoadedForm Form { get; private set; }
 
         public PdfLoadedPageCollection Pages { get; }
 
-        public override void Save(Stream stream)
+        internal override bool SignaturePending => Signature != null;
+
+        internal override void Write(Stream stream)
         {
-            Prepare();
             if (Signature != null)
+            {
                 Signature.Sign(stream);
+                Signature = null;
+            }
             else
+            {
                 Document.Save(stream, false);
+            }
+        }
+
+        internal override void Reloaded()
+        {
+            base.Reloaded();
+            Form = new PdfLoadedForm(this);
         }
 
         /// <summary>
