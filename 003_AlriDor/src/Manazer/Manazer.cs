@@ -97,7 +97,7 @@ namespace AlriDor.Manazer
                     // Column 2 of the query is pm.id_pracmist. It is used as the key for
                     // PracMistAtrib, and attribute 2 is read as the profession. The cislo_pom
                     // column of the result is never filled.
-                    iCisPom = (int?)AlriDor.Data.GetNullOrData.GetDbInt32(dr, 2);
+                    iCisPom = AlriDor.Data.GetNullOrData.GetDbInt32(dr, 2) as int?;
                     if (iCisPom.HasValue)
                     {
                         // The attribute is looked up as valid on the start date of this period,
