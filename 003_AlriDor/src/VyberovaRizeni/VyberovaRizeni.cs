@@ -5,7 +5,6 @@ namespace AlriDor.VyberovaRizeni
 {
     /// <summary>
     /// Vyberove rizeni (tabulka vybriz) a jeho uchazeci (vybriz_uchazeci).
-    /// Selection procedures (výběrová řízení) for the open positions the portal offers.
     /// </summary>
     public class VyberovaRizeni
     {
