@@ -21,6 +21,9 @@ namespace AlriDor.PracovniMista
     /// <summary>Vsechny nactene atributy, po mistech a cislech atributu.</summary>
     public List<StrPracmistoVlastnost> AtributyList { get; private set; }
 
+    /// <summary>Mista, ktera maji nektery z nactenych atributu.</summary>
+    public IEnumerable<int> PracovniMista => AtributyList.Select(x => x.IdPracmist).Distinct();
+
     /// <param name="idsPracMist">mista; null = vsechna mista</param>
     /// <param name="cislaAtributu">cisla atributu; null = vsechny atributy</param>
     /// <param name="hodnoty">jen atributy s temito hodnotami; null = vsechny</param>

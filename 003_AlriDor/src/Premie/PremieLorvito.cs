@@ -62,7 +62,7 @@ namespace AlriDor.Premie
         }
 
         [DataObjectMethod(DataObjectMethodType.Select)]
-        static public List<RadekLorvito> Premie(int? id, int? id_zdroj, int? id_poz, DateTime? obdobi, DateTime? datum_od, DateTime? datum_do, bool CerpOdDo, string whereInTyp, string podminka, bool sloucitZust, short? p_typ_org_j, string p_org_j, short prava)
+        static public List<RadekLorvito> Premie(int? id, int? id_zdroj, int? id_poz, DateTime? obdobi, DateTime? datum_od, DateTime? datum_do, bool CerpOdDo, string whereInTyp, string podminka, bool sloucitZust, short? p_typ_org_j, string p_org_j, short prava = 0)
         {
             List<RadekLorvito> result = new List<RadekLorvito>();
             string cmdStr;
