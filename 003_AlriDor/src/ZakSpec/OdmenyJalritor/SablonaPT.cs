@@ -109,17 +109,17 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
 
         private static Type _typSablony(string sablona)
         {
-            // Přednost má název šablony, pak název v databázi nebo tabulka šablony aktuálního zákazníka,
-            // nakonec kterékoli šablony (více šablon může sdílet jednu tabulku).
-            List<Tuple<Type, SablonaPT>> sablony = TypySablon().Select(t => Tuple.Create(t, (SablonaPT)Activator.CreateInstance(t))).ToList();
-            Func<SablonaPT, bool> podleDb = s => string.Equals(s.NameIdDb, sablona, StringComparison.OrdinalIgnoreCase) ||
-                string.Equals(s.TableName, sablona, StringComparison.OrdinalIgnoreCase);
-            Tuple<Type, SablonaPT> nalez = sablony.FirstOrDefault(aa => string.Equals(aa.Item2.NameId, sablona, StringComparison.OrdinalIgnoreCase))
-                ?? sablony.FirstOrDefault(aa => podleDb(aa.Item2) && aa.Item2.ZakaznikZkratka != null && Zakaznik.IsCurrent(aa.Item2.ZakaznikZkratka))
-                ?? sablony.FirstOrDefault(aa => podleDb(aa.Item2));
+            // Přednost mají šablony aktuálního zákazníka, v nich název šablony před názvem v databázi nebo
+            // tabulkou (více šablon může sdílet jednu tabulku); pak šablony ostatních zákazníků.
+            List<SablonaPT> sablony = TypySablon().Select(t => (SablonaPT)Activator.CreateInstance(t))
+                .OrderBy(s => s.ZakaznikZkratka != null && Zakaznik.IsCurrent(s.ZakaznikZkratka) ? 0 : 1).ToList();
+            Func<SablonaPT, int> shoda = s => string.Equals(s.NameId, sablona, StringComparison.OrdinalIgnoreCase) ? 0 :
+                string.Equals(s.NameIdDb, sablona, StringComparison.OrdinalIgnoreCase) || string.Equals(s.TableName, sablona, StringComparison.OrdinalIgnoreCase) ? 1 : 2;
+            SablonaPT nalez = sablony.Where(s => shoda(s) < 2)
+                .OrderBy(s => s.ZakaznikZkratka != null && Zakaznik.IsCurrent(s.ZakaznikZkratka) ? 0 : 1).ThenBy(shoda).FirstOrDefault();
             if (nalez == null)
                 throw new NeplatneIdSablonyException(sablona);
-            return nalez.Item1;
+            return nalez.GetType();
         }
 
         public static SablonaPT Create(string sablona)
@@ -130,8 +130,9 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
         public static SablonaPT Create(string sablona, int? id_mista, DateTime? obdobi)
         {
             Type t = _typSablony(sablona);
-            if (t.GetConstructor(new[] { typeof(int?), typeof(DateTime?) }) != null)
-                return (SablonaPT)Activator.CreateInstance(t, id_mista, obdobi);
+            System.Reflection.ConstructorInfo ctor = t.GetConstructor(new[] { typeof(int?), typeof(DateTime?) });
+            if (ctor != null)
+                return (SablonaPT)ctor.Invoke(new object[] { id_mista, obdobi });
             SablonaPT s = (SablonaPT)Activator.CreateInstance(t);
             s.IdMista = id_mista;
             s.Obdobi = obdobi;
@@ -346,8 +347,9 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                 new VelmeZo("faze", DbType.Int16, (short)wf.faze),
                 new VelmeZoString("stav_text", WorkflowProces.GetStavText(id_poz, wf.stav, wf.faze))
             };
-            SqlPrikaz.InsertWithSerial("insert into " + TableName + " (id, id_poz, os_cislo, cislo_pom, datum, potvrzeno, prac_str, id_pracmist, stav, sys_stav, adresat, oznam, faze, stav_text) " +
-                "values ({0}, @id_poz, @os_cislo, @cislo_pom, @datum, 1, @prac_str, @id_pracmist, @stav, @sys_stav, @adresat, @oznam, @faze, @stav_text)", TableName, "id", true, par);
+            SqlPrikaz.InsertWithSerial("insert into " + TableName + " (id, id_poz, os_cislo, cislo_pom, datum, potvrzeno, prac_str, kmen_str, id_pracmist, naz_pracmist, stav, sys_stav, adresat, oznam, faze, stav_text) " +
+                "values ({0}, @id_poz, @os_cislo, @cislo_pom, @datum, 1, @prac_str, (select kmen_str from pracovnici where os_cislo=@os_cislo), @id_pracmist, " +
+                "(select naz_pracmist from prac_mist where id_pracmist=@id_pracmist), @stav, @sys_stav, @adresat, @oznam, @faze, @stav_text)", TableName, "id", true, par);
 
             DoplneniPocatecnichDat(os_cislo, cislo_pom, id_poz, SablonaPTCollection.InicializaceNeboAktualizaceSablonyPT.Inicializace);
             AktualizacePodlePichacek(os_cislo, cislo_pom);
@@ -528,7 +530,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
             List<string> sloupce = t.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(c => c != "id" && c != "potvrzeno").ToList();
             ParametryPrikazu ins = new ParametryPrikazu();
             foreach (string c in sloupce)
-                ins.Add(new VelmeZo(c, t.Rows[0][c] == DBNull.Value ? null : t.Rows[0][c]));
+                ins.Add(new VelmeZo(c, t.Rows[0][c] == DBNull.Value ? null : t.Rows[0][c], t.Columns[c].DataType.ToDbType()));
             SqlPrikaz.InsertWithSerial("insert into " + TableName + " (id, potvrzeno, " + string.Join(", ", sloupce) + ") values ({0}, 0, " +
                 string.Join(", ", sloupce.Select(c => "@" + c)) + ")", TableName, "id", true, ins);
         }
@@ -629,8 +631,10 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
 
         /// <summary>
         /// Zapíše hodnotu položky do odměn pod mzdovým kódem položky (pevným, nebo z parametru WF_kod_položka);
-        /// dřívější zápis téhož požadavku a kódu nahradí. Sazba se zapisuje do tarifu, částka do částky.
+        /// dřívější zápis téhož požadavku a kódu při novém zápisu nahradí. Sazba se zapisuje do tarifu, částka do částky.
         /// </summary>
+        private readonly HashSet<Tuple<int, decimal, short, int>> _zapsaneKody = new HashSet<Tuple<int, decimal, short, int>>();
+
         protected void OdmenyZapisPrepare(decimal os_cislo, short cislo_pom, string prac_str, int id_poz, DateTime obdobi, string polozka, decimal? hodnota)
         {
             PolozkaPT p = Polozky.Find(polozka);
@@ -649,7 +653,10 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                 new VelmeZoDatum("datum", obdobi.PrvniDen()),
                 new VelmeZoInt32("id_vazby", id_poz)
             };
-            SqlPrikaz.ExecuteNonQuery("delete from odmeny where os_cislo=@os_cislo and cislo_pom=@cislo_pom and kod=@kod and datum=@datum and typ_vazby='pt' and id_vazby=@id_vazby", true, par);
+            // Dřívější zápis požadavku pod tímto kódem se smaže jen poprvé, takže položky téže šablony se stejným
+            // kódem se sejdou vedle sebe a opakovaný zápis je nahradí.
+            if (_zapsaneKody.Add(Tuple.Create(id_poz, os_cislo, cislo_pom, kod.Value)))
+                SqlPrikaz.ExecuteNonQuery("delete from odmeny where os_cislo=@os_cislo and cislo_pom=@cislo_pom and kod=@kod and datum=@datum and typ_vazby='pt' and id_vazby=@id_vazby", true, par);
 
             if (!hodnota.HasValue || hodnota == 0)
                 return;
@@ -673,9 +680,8 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
         public DataTable GetData(DateTime obdobi)
         {
             ParametryPrikazu par = new ParametryPrikazu { new VelmeZoDatum("datum", obdobi) };
-            DataTable t = SqlPrikaz.ExecuteCommand("select T.*, P.prijmeni, P.jmeno, P.kmen_str, M.naz_pracmist from " + TableName + " T " +
+            DataTable t = SqlPrikaz.ExecuteCommand("select T.*, P.prijmeni, P.jmeno from " + TableName + " T " +
                 " inner join pracovnici P on P.os_cislo=T.os_cislo " +
-                " left join prac_mist M on M.id_pracmist=T.id_pracmist " +
                 " where T.datum=@datum order by P.prijmeni, P.jmeno", ref par);
 
             PolozkyPTCollection sledovane = new PolozkyPTCollection();
