@@ -18,6 +18,11 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
         GARANCE,
         BUDGET_ID,
         BUDGET_GUID,
+        Castka = CASTKA,
+        Hodiny = HODINY,
+        Prescasy = PROCENTO,
+        Slovo = TEXT,
+        Datum = DATE,
     }
 
     public enum ReferencniPolozkaEnum
@@ -91,6 +96,11 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
         IMPORTOVANA,
         NATAZENOZMEZD,
         POZNAMKA,
+        Zname,
+        Cast,
+        Prescas,
+        Pracsit,
+        Hodiny,
     }
 
     public enum UsporadaniDatEnum
