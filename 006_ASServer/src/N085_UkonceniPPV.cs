@@ -52,10 +52,10 @@ namespace ASServer
 
             int idxUkonceni = dt.Columns.IndexOf("datum_ukonc");
             dt = N099_Sablona.FilteringByReferenceDate(
-                table: dt, 
-                columnIndex: idxUkonceni,
-                referencedate_type: referencedate_type,
-                referencedate_dat_od: referencedate_dat_od);
+                dt, 
+                idxUkonceni,
+                referencedate_type,
+                referencedate_dat_od);
 
             ASAudit.Write(this, $"Počet poměrů po filtraci dat dle parametrů: {dt.Rows.Count}.");
 
@@ -112,7 +112,7 @@ namespace ASServer
 
                 if (!string.IsNullOrEmpty(err))
                 {
-                    ASAudit.Write(notifemail, $"Chyba při ukládání do tabulky 'zpr_notif'. {err}", isError: true);
+                    ASAudit.Write(notifemail, $"Chyba při ukládání do tabulky 'zpr_notif'. {err}", aIsErr: true);
                     return; // Když má nadejít chyba při ukládání záznamu do tabulky záznamů notifikací končím.
                 }
 
@@ -152,7 +152,7 @@ namespace ASServer
 
                     ASAudit.Write(notifemail, $"Zápis zprávy do databáze. zpravy.id={resultEmail}.");
                     if (!string.IsNullOrEmpty(err))
-                        ASAudit.Write(notifemail, $"Chyba při ukládání do tabulky 'zpravy'. {err}", isError: true);
+                        ASAudit.Write(notifemail, $"Chyba při ukládání do tabulky 'zpravy'. {err}", aIsErr: true);
                 }
             }
 
@@ -165,8 +165,8 @@ namespace ASServer
                 Dictionary<decimal, List<OSC_POMER>> accepted = NotificationsRecipients.GetPrijemci(Kod,
                         NotificationsRecipients.EVztahyAdresatu.Nadrizeny,
                         idxOsCislo,
-                        parametr: null,
-                        dt: dt);
+                        null,
+                        dt);
 
                 ASAudit.Write(this, $"Počet nalezených příjemců: {accepted.Count}.");
 
@@ -228,7 +228,7 @@ namespace ASServer
 
                         if (!string.IsNullOrEmpty(err))
                         {
-                            ASAudit.Write(notif, $"Chyba při ukládání do tabulky 'zpr_notif'. {err}", isError: true);
+                            ASAudit.Write(notif, $"Chyba při ukládání do tabulky 'zpr_notif'. {err}", aIsErr: true);
                             continue; // Když má nadejít chyba při ukládání záznamu do tabulky záznamů notifikací končím.
                         }
 
@@ -262,7 +262,7 @@ namespace ASServer
                         ASAudit.Write(notif, $"Zápis zprávy do databáze. os_cislo={notif.Os_Cislo.Value.ToString("F0")}, zpravy.id={result}.");
 
                         if (!string.IsNullOrEmpty(err))
-                            ASAudit.Write(notif, $"Chyba při ukládání do tabulky 'zpravy'. {err}", isError: true);
+                            ASAudit.Write(notif, $"Chyba při ukládání do tabulky 'zpravy'. {err}", aIsErr: true);
                     }
                 }
             }

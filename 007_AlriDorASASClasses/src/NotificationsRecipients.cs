@@ -42,7 +42,15 @@ namespace AlriDor.AS.ASClasses
             /// Each superior receives the employments of his subordinates.
             /// </summary>
             [Description("Nadřízení s podřízenými")]
-            NadrizenyA1PodrizenyA2 = 10
+            NadrizenyA1PodrizenyA2 = 10,
+            Nadrizeny = Nadrizeni,
+            PrimyNadrizeny_Kmen_Alternat = PrimiNadrizeni,
+            ViceStupnuNadrizenychPodrizenych = NadrizenyA1PodrizenyA2,
+            RadkyVRozsahu = Zamestnanec,
+            Vystup_Z_Ub_Dotazu = Zamestnanec,
+            nadrizeny_zamestnance_v_datu_ref = Nadrizeni,
+            Stredisko = 16,
+            JeSpravceSobNebo = 32
         }
 
         public class HelpDescription : Attribute
@@ -157,7 +165,7 @@ namespace AlriDor.AS.ASClasses
                         break;
                     case EVztahyAdresatu.PrimiNadrizeni:
                         List<int> listAuxPN = new List<int>();
-                        foreach (OSC_POMER item in objStrukturaOrganizace.NajdiPrimeNadrizene(op, null, DateTime.Today, ref listAuxPN, false, true, true))
+                        foreach (OSC_POMER item in objStrukturaOrganizace.NajdiPrimeNadrizene(op, null, DateTime.Today, out listAuxPN, false, true, true))
                         {
                             string podrKey = string.Format("{0},{1}", item.Os_cislo, item.Cislo_pom != null ? item.Cislo_pom.ToString() : "null");
 

@@ -17,6 +17,7 @@ using AlriDor.Extensions;
 using System.Diagnostics.CodeAnalysis;
 using System.Data.Common;
 using AlriDor.Reminder;
+using static AlriDor.Reminder.ZamKalendar;
 using Itenso.TimePeriod;
 using static System.Collections.Specialized.BitVector32;
 using AlriDor.PracovniMista;
@@ -208,7 +209,7 @@ namespace AlriDor.Dochazka
                     Prava.RadkovePrava OznaceniOperace = Globals.RadkovePrava;
                     while (reader.Read())
                     {
-                        os_cislo = AlriDor.Data.GetNullOrData.GetDecimal(reader, "os_cislo");
+                        os_cislo = (decimal)AlriDor.Data.GetNullOrData.GetDecimal(reader, "os_cislo");
                         cislo_pom = AlriDor.Data.GetNullOrData.GetInt16(reader, "cislo_pom", -1);
 
                         // Rows the user has no right to see for this person and employment are

@@ -130,7 +130,7 @@ namespace AlriDor.Pozadavky
             return false;
         }
 
-        public static List<Adresat> GetAdresati(int? id_poz, AdresatZdrojVolani zdroj_volani, string adresat, OSC_POMER adc_vydavatel, int? id_os, bool zastupy_osc, bool zastupy_pm, bool bez_mimevi, DateTime? referencni_datum = null)
+        public static List<Adresat> GetAdresati(int? id_poz, AdresatZdrojVolani zdroj_volani, string adresat, OSC_POMER adc_vydavatel, int? id_os, bool zastupy_osc, bool zastupy_pm, bool bez_mimevi = false, DateTime? referencni_datum = null)
         {
             BraneVio.WriteLine("AlriDor.WorkflAdresat", "GetAdresati(string adresat, decimal adc_vydavatel, int? id_os, bool zastupy) start");
             List<Str_workfl_adresat> adrList = NactiHodnotu(adresat);
@@ -1051,7 +1051,7 @@ namespace AlriDor.Pozadavky
 
         }
 
-        public static bool IsAdresat(decimal os_cislo, string adresat, int id_poz, OSC_POMER vydavatel, int? id_os)
+        public static bool IsAdresat(decimal os_cislo, string adresat, int id_poz, OSC_POMER vydavatel, int? id_os = null)
         {
             foreach (Str_workfl_adresat adr in NactiHodnotu(adresat))
             {
