@@ -494,26 +494,5 @@ namespace AlriDor.Funkce
             return cislo_pom == null ? 0m : _cislo(_polozka(os_cislo, cislo_pom.Value, "zprac_mzdy", null));
         }
         #endregion
-
-        /// <summary>
-        /// Poměry na pracovních místech platné ke dni, s celyMesic kdykoli v měsíci dne.
-        /// </summary>
-        public static List<StrPracPom> GetPomeryPodleMista(List<int> id_pracmist, DateTime den, bool celyMesic)
-        {
-            List<StrPracPom> list = new List<StrPracPom>();
-            ParametryPrikazu par = new ParametryPrikazu()
-            {
-                new VelmeZo("id_pracmist", DbType.Int32, id_pracmist),
-                new VelmeZo("od", DbType.Date, celyMesic ? den.PrvniDen() : den.Date),
-                new VelmeZo("do", DbType.Date, celyMesic ? den.PosledniDen() : den.Date)
-            };
-            using (IDataReader r = SqlPrikaz.ExecuteReader("SELECT os_cislo, cislo_pom, id_pracmist FROM prac_pom WHERE id_pracmist IN (@id_pracmist) " +
-                "AND datum_nastupu <= @do AND (datum_ukonc IS NULL OR datum_ukonc >= @od) ORDER BY os_cislo, cislo_pom", par))
-            {
-                while (r.Read())
-                    list.Add(new StrPracPom() { OsCislo = Convert.ToDecimal(r.GetValue(0)), CisloPom = Convert.ToInt16(r.GetValue(1)), IdPracmista = Convert.ToInt32(r.GetValue(2)) });
-            }
-            return list;
-        }
     }
 }
