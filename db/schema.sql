@@ -548,3 +548,62 @@ CREATE TABLE ednp_odpoved_udaje (
     typ          varchar(100) NOT NULL,
     hodnota      varchar(4000)
 );
+-- Bonus module (003 ZakSpec/OdmenyJalritor): values entered for a template item, one row each.
+CREATE TABLE pt_s_porizovani (
+    id           integer NOT NULL PRIMARY KEY,
+    os_cislo     numeric(10),
+    cislo_pom    smallint,
+    datum        date,
+    sablona      varchar(30),
+    polozka      varchar(30),
+    castka       numeric(15,2),
+    hodiny       numeric(9,2),
+    text         varchar(4000),
+    duvod        varchar(200),
+    uzivatel     varchar(60),
+    datum_cas    varchar(17),
+    id_poz       integer,
+    faze         smallint,
+    potvrzeno    smallint,
+    mpt          varchar(1),
+    davka        smallint,
+    imp_soubor   varchar(200),
+    zdroj        varchar(10),
+    zneplatneno  smallint DEFAULT 0,
+    zn_uzivatel  varchar(60),
+    id_nadriz    integer
+);
+-- Sheet of the templates stored as prem_odmeny (SablonaPT.TableName): per request and period a confirmed row
+-- (potvrzeno=1) and, after a change, the row awaiting approval (potvrzeno=0); the item columns of the kpi template.
+CREATE TABLE pt_s_prem_odmeny (
+    id                   integer NOT NULL PRIMARY KEY,
+    id_poz               integer NOT NULL,
+    os_cislo             numeric(10),
+    cislo_pom            smallint,
+    datum                date,
+    potvrzeno            smallint,
+    prac_str             varchar(20),
+    kmen_str             varchar(20),
+    id_pracmist          integer,
+    naz_pracmist         varchar(100),
+    stav                 varchar(10),
+    stav_text            varchar(200),
+    sys_stav             varchar(10),
+    adresat              varchar(4000),
+    oznam                varchar(4000),
+    faze                 smallint,
+    poznamkampt          varchar(100),
+    datum_nastupu        date,
+    hod_uvazek           numeric(9,2),
+    odpracovano          numeric(9,2),
+    mes_fond             numeric(9,2),
+    sazba_prem           numeric(15,2),
+    narok_procento       numeric(9,2),
+    narok_castka         numeric(15,2),
+    odmena_produktivita  numeric(15,2),
+    odmena_chybovost     numeric(15,2),
+    odmena_celkem        numeric(15,2),
+    osoh_info            varchar(200),
+    poznamka_prep        varchar(4000),
+    resitel_jmeno        varchar(200)
+);
