@@ -73,12 +73,38 @@ namespace Syncfusion.XlsIO
     }
     [Flags]
     public enum ExcelExportDataTableOptions { None = 0, ColumnNames = 1 }
+    /// <summary>A block of cells of a sheet, from (Row, Column) to (LastRow, LastColumn); Value is its first cell's.</summary>
     internal sealed class Range : IRange
     {
-        public int Row { get; set; }
-        public int Column { get; set; }
-        public int LastRow { get; set; }
-        public int LastColumn { get; set; }
+        private readonly IXLWorksheet sheet;
+
+        public Range(IXLWorksheet sheet, int row, int column, int lastRow, int lastColumn)
+        {
+            this.sheet = sheet;
+            Row = row;
+            Column = column;
+            LastRow = lastRow;
+            LastColumn = lastColumn;
+        }
+
+        public int Row { get; }
+        public int Column { get; }
+        public int LastRow { get; }
+        public int LastColumn { get; }
+
+        public IRange this[string address]
+        {
+            get
+            {
+                IXLCell cell = sheet.Cell(address);
+                return new Range(sheet, cell.Address.RowNumber, cell.Address.ColumnNumber, cell.Address.RowNumber, cell.Address.ColumnNumber);
+            }
+        }
+
+        public string Value
+        {
+            get { return sheet.Cell(Row, Column).Value.ToString(); }
+        }
     }
 
     internal sealed class ExcelApplication : IApplication, IWorkbooks
@@ -147,44 +173,23 @@ namespace Syncfusion.XlsIO
 
         public IRange Range
         {
-            get { return new CellRange(Sheet, "A1"); }
-        }
-    }
-
-    internal sealed class CellRange : IRange
-    {
-        private readonly IXLWorksheet sheet;
-        private readonly string address;
-
-        public CellRange(IXLWorksheet sheet, string address)
-        {
-            this.sheet = sheet;
-            this.address = address;
+            get { return new Range(Sheet, 1, 1, 1, 1); }
         }
 
-        public IRange this[string address]
-        {
-            get { return new CellRange(sheet, address); }
-        }
-
-        public string Value
-        {
-            get { return sheet.Cell(address).Value.ToString(); }
         public IRange UsedRange
+        {
             get
             {
                 var used = Sheet.RangeUsed();
                 if (used == null)
-                    return new Range { Row = 1, Column = 1, LastRow = 0, LastColumn = 0 };
-                return new Range
-                {
-                    Row = used.FirstRow().RowNumber(),
-                    Column = used.FirstColumn().ColumnNumber(),
-                    LastRow = used.LastRow().RowNumber(),
-                    LastColumn = used.LastColumn().ColumnNumber()
-                };
+                    return new Range(Sheet, 1, 1, 0, 0);
+                return new Range(Sheet, used.FirstRow().RowNumber(), used.FirstColumn().ColumnNumber(),
+                    used.LastRow().RowNumber(), used.LastColumn().ColumnNumber());
             }
+        }
+
         public System.Data.DataTable ExportDataTable(IRange range, ExcelExportDataTableOptions options)
+        {
             var table = new System.Data.DataTable(Sheet.Name);
             bool names = options.HasFlag(ExcelExportDataTableOptions.ColumnNames);
             for (int c = range.Column; c <= range.LastColumn; c++)
