@@ -18,6 +18,14 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
     /// <summary>
     /// Z výsledku je třeba odstranit pracovníky na které nemám právo
     /// </summary>
+    /// <summary>
+    /// Všechny řádky období, bez filtru kategorií a střediska.
+    /// </summary>
+    public List<PTSestavaItem> GetData(DateTime obdobi)
+    {
+      return GetData(obdobi, null, null, null, null);
+    }
+
     public List<PTSestavaItem> GetData(DateTime obdobi, string red, string stred, string zam, string pt)
     {
       string _poznamkaAInnerJoin(string sTable, string aRed, string aStred, string aZam, string aPt)

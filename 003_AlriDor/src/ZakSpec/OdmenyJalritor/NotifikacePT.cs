@@ -11,6 +11,14 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
     public class NotifikacePT
     {
 
+        /// <summary>
+        /// Oznámení o změně stavu požadavků.
+        /// </summary>
+        public NotifikacePT(DateTime obdobi, string poznamka)
+            : this(obdobi, TypNotifikacePT.ZMENASTAVU, poznamka)
+        {
+        }
+
         public NotifikacePT(DateTime obdobi, TypNotifikacePT typ, string poznamka = "")
         {
             Obdobi = obdobi;
