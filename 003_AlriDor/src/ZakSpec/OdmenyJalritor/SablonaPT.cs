@@ -629,21 +629,26 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
                         p.NameId, r[p.NameId] == DBNull.Value ? (decimal?)null : Convert.ToDecimal(r[p.NameId]));
         }
 
-        /// <summary>
-        /// Zapíše hodnotu položky do odměn pod mzdovým kódem položky (pevným, nebo z parametru WF_kod_položka);
-        /// dřívější zápis téhož požadavku a kódu při novém zápisu nahradí. Sazba se zapisuje do tarifu, částka do částky.
-        /// </summary>
         private readonly HashSet<Tuple<int, decimal, short, int>> _zapsaneKody = new HashSet<Tuple<int, decimal, short, int>>();
 
+        /// <summary>
+        /// Zapíše hodnotu položky se zápisem do mezd do odměn pod mzdovým kódem položky (pevným, nebo z parametru WF_kod_položka);
+        /// dřívější zápis téhož požadavku a kódu při novém zápisu nahradí. Sazba se zapisuje do tarifu, částka do částky.
+        /// </summary>
         protected void OdmenyZapisPrepare(decimal os_cislo, short cislo_pom, string prac_str, int id_poz, DateTime obdobi, string polozka, decimal? hodnota)
         {
+            // Položka bez zápisu do mezd se do mezd nepíše.
             PolozkaPT p = Polozky.Find(polozka);
             if (p?.MzdyZapis == null)
-                throw new Exception(string.Format("Položka {0} šablony {1} nemá nastaven zápis do mezd", polozka, NameId));
+                return;
 
             int? kod = p.MzdyZapis.PodleKoduPolozky ? p.KodVParametru() : p.MzdyZapis.Kod;
             if (!kod.HasValue)
+            {
+                if (hodnota.GetValueOrDefault() == 0)
+                    return;
                 throw new Exception(string.Format("Pro položku {0} šablony {1} není určen mzdový kód", polozka, NameId));
+            }
 
             ParametryPrikazu par = new ParametryPrikazu
             {
