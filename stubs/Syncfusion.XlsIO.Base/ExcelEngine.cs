@@ -1,5 +1,6 @@
 // Stand-in for Syncfusion XlsIO (NuGet serves it only with a paid licence key): the engine that opens Excel
-// workbooks and lists their worksheets, handing on to ClosedXML.
+// workbooks (file or stream), lists their worksheets, reads cells by address and exports a sheet's used range
+// as a table, handing on to ClosedXML.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,6 +54,7 @@ namespace Syncfusion.XlsIO
     {
         /// <summary>Cells by address, e.g. Range["A1"].</summary>
         IRange Range { get; }
+
         /// <summary>The cells from the first to the last one used.</summary>
         IRange UsedRange { get; }
 
@@ -64,48 +66,17 @@ namespace Syncfusion.XlsIO
     {
         IRange this[string address] { get; }
 
-        /// <summary>The cell's value as text; an empty cell gives an empty string.</summary>
+        /// <summary>The first cell's value as text; an empty cell gives an empty string.</summary>
         string Value { get; }
+
         int Row { get; }
         int Column { get; }
         int LastRow { get; }
         int LastColumn { get; }
     }
+
     [Flags]
     public enum ExcelExportDataTableOptions { None = 0, ColumnNames = 1 }
-    /// <summary>A block of cells of a sheet, from (Row, Column) to (LastRow, LastColumn); Value is its first cell's.</summary>
-    internal sealed class Range : IRange
-    {
-        private readonly IXLWorksheet sheet;
-
-        public Range(IXLWorksheet sheet, int row, int column, int lastRow, int lastColumn)
-        {
-            this.sheet = sheet;
-            Row = row;
-            Column = column;
-            LastRow = lastRow;
-            LastColumn = lastColumn;
-        }
-
-        public int Row { get; }
-        public int Column { get; }
-        public int LastRow { get; }
-        public int LastColumn { get; }
-
-        public IRange this[string address]
-        {
-            get
-            {
-                IXLCell cell = sheet.Cell(address);
-                return new Range(sheet, cell.Address.RowNumber, cell.Address.ColumnNumber, cell.Address.RowNumber, cell.Address.ColumnNumber);
-            }
-        }
-
-        public string Value
-        {
-            get { return sheet.Cell(Row, Column).Value.ToString(); }
-        }
-    }
 
     internal sealed class ExcelApplication : IApplication, IWorkbooks
     {
@@ -116,16 +87,16 @@ namespace Syncfusion.XlsIO
             get { return this; }
         }
 
-        public IWorkbook Open(System.IO.Stream stream)
+        public IWorkbook Open(string fileName)
         {
-            var book = new XLWorkbook(stream);
+            var book = new XLWorkbook(fileName);
             open.Add(book);
             return new Workbook(book);
         }
 
-        public IWorkbook Open(string fileName)
+        public IWorkbook Open(System.IO.Stream stream)
         {
-            var book = new XLWorkbook(fileName);
+            var book = new XLWorkbook(stream);
             open.Add(book);
             return new Workbook(book);
         }
@@ -173,7 +144,7 @@ namespace Syncfusion.XlsIO
 
         public IRange Range
         {
-            get { return new Range(Sheet, 1, 1, 1, 1); }
+            get { return new CellRange(Sheet, Sheet.Range("A1")); }
         }
 
         public IRange UsedRange
@@ -181,10 +152,7 @@ namespace Syncfusion.XlsIO
             get
             {
                 var used = Sheet.RangeUsed();
-                if (used == null)
-                    return new Range(Sheet, 1, 1, 0, 0);
-                return new Range(Sheet, used.FirstRow().RowNumber(), used.FirstColumn().ColumnNumber(),
-                    used.LastRow().RowNumber(), used.LastColumn().ColumnNumber());
+                return used == null ? new CellRange(Sheet, null) : new CellRange(Sheet, used);
             }
         }
 
@@ -206,5 +174,33 @@ namespace Syncfusion.XlsIO
             }
             return table;
         }
+    }
+
+    /// <summary>A range of a sheet; an empty sheet's used range has no cells (LastRow and LastColumn 0).</summary>
+    internal sealed class CellRange : IRange
+    {
+        private readonly IXLWorksheet sheet;
+        private readonly IXLRange range;
+
+        public CellRange(IXLWorksheet sheet, IXLRange range)
+        {
+            this.sheet = sheet;
+            this.range = range;
+        }
+
+        public IRange this[string address]
+        {
+            get { return new CellRange(sheet, sheet.Range(address)); }
+        }
+
+        public string Value
+        {
+            get { return range == null ? "" : range.FirstCell().Value.ToString(); }
+        }
+
+        public int Row => range?.FirstRow().RowNumber() ?? 1;
+        public int Column => range?.FirstColumn().ColumnNumber() ?? 1;
+        public int LastRow => range?.LastRow().RowNumber() ?? 0;
+        public int LastColumn => range?.LastColumn().ColumnNumber() ?? 0;
     }
 }

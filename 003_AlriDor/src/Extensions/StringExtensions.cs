@@ -974,7 +974,6 @@ namespace AlriDor.Extensions
         {
             return F_DateTime.String17ToDateTime(str);
         }
-
         /// <summary>Číslo z textu (F_String.StrDecNum); prázdný nebo nečíselný text dává null.</summary>
         public static decimal? StrDecNum(this string str)
         {
@@ -997,19 +996,20 @@ namespace AlriDor.Extensions
         /// <summary>F_String.TrimNoNull as an extension: trimmed text, "" for null.</summary>
         public static string TrimNoNull(this string s)
         {
-            return F_String.TrimNoNull(s);
-        }
-
-        /// <summary>F_String.TrimNoNull as an extension: trimmed text, "" for null and DBNull.</summary>
-        public static string TrimNoNull(this object s)
-        {
-            return F_String.TrimNoNull(s);
+            return Funkce.F_String.TrimNoNull(s);
         }
 
         /// <summary>F_String.PredlozkaVEneboV as an extension: the place with "v" or "ve" before it.</summary>
         public static string PredlozkaVEneboV(this string misto)
         {
-            return F_String.PredlozkaVEneboV(misto);
+            return Funkce.F_String.PredlozkaVEneboV(misto);
         }
+
+        /// <summary>F_String.TrimNoNull as an extension: trimmed text, "" for null and DBNull.</summary>
+        public static string TrimNoNull(this object s)
+        {
+            return Funkce.F_String.TrimNoNull(s);
+        }
+
     }
 }
