@@ -111,8 +111,7 @@ namespace AlriDor.ZakSpec.OdmenyJalritor
         {
             // Přednost mají šablony aktuálního zákazníka, v nich název šablony před názvem v databázi nebo
             // tabulkou (více šablon může sdílet jednu tabulku); pak šablony ostatních zákazníků.
-            List<SablonaPT> sablony = TypySablon().Select(t => (SablonaPT)Activator.CreateInstance(t))
-                .OrderBy(s => s.ZakaznikZkratka != null && Zakaznik.IsCurrent(s.ZakaznikZkratka) ? 0 : 1).ToList();
+            List<SablonaPT> sablony = TypySablon().Select(t => (SablonaPT)Activator.CreateInstance(t)).ToList();
             Func<SablonaPT, int> shoda = s => string.Equals(s.NameId, sablona, StringComparison.OrdinalIgnoreCase) ? 0 :
                 string.Equals(s.NameIdDb, sablona, StringComparison.OrdinalIgnoreCase) || string.Equals(s.TableName, sablona, StringComparison.OrdinalIgnoreCase) ? 1 : 2;
             SablonaPT nalez = sablony.Where(s => shoda(s) < 2)
