@@ -235,13 +235,5 @@ namespace AlriDor.PracovniMista
       StrPracmistoVlastnost atr = AtributyList.Find(x => x.IdPracmist == idPracMist);
       return atr != null ? atr.CisPracmist : PracMisto.CisloPM(idPracMist);
     }
-
-    /// <summary>
-    /// The job positions that have any of the loaded attributes.
-    /// </summary>
-    public List<int> PracovniMista
-    {
-      get { return AtributyList.Select(x => x.IdPracmist).Distinct().ToList(); }
-    }
   }
 }
