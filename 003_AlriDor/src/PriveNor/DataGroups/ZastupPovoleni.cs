@@ -52,7 +52,7 @@ namespace AlriDor.PriveNor.DataGroups
 			if (aItem.ItemName == "Zastupovany" ||
 				aItem.ItemName == "Zastupce")
 			{
-				Pracovnici vPickslist = new Pracovnici();
+				AlriDor.PriveNor.Pickslist.Pracovnici vPickslist = new AlriDor.PriveNor.Pickslist.Pracovnici();
 				vPickslist.CheckValidity(aItem);
 			}
 			else if (aItem.ItemName == "IdPmZastupovany" ||
