@@ -44,7 +44,7 @@ namespace AlriDor.PriveNor.DataGroups
             {
                 _lNazevyExekuce += ", 'Výživné'";
             }
-            lKody = SqlPrikaz.ExecuteScalarList<object>("SELECT kod FROM cis_pojmy WHERE kod IS NOT NULL AND nazev IN (" + _lNazevyExekuce + ")");
+            lKody = SqlPrikaz.ExecuteScalarList<object>("SELECT kod FROM cis_pojmy WHERE kod IS NOT NULL AND nazev IN (" + _lNazevyExekuce + ")", null);
 
 
             // ZENNONIA D-Bonus
@@ -131,7 +131,7 @@ namespace AlriDor.PriveNor.DataGroups
                 {
                     DataRow dr = lVrat.NewRow();
 
-                    decimal lOsCislo = GetNullOrData.GetDecimal(lSqlIDataReader, "os_cislo");
+                    decimal lOsCislo = (decimal)GetNullOrData.GetDecimal(lSqlIDataReader, "os_cislo");
                     dr["OsCislo"] = lOsCislo;
 
                     string lStav = "n";
