@@ -319,18 +319,6 @@ namespace AlriDor.Bulletin
             SkupStr = 40,
             Pobocka = 50,
             Podnik = 60,
-            Skupina = 70,
-            Kmen = 80,
-            Misto = 90,
-            Je = 100,
-            Str = 110,
-            StrPodniku = 120,
-            VPDivize = 130,
-            VPSkupina = 140,
-            VPUsek = 150,
-            VPUtvar = 160,
-            Profese = 170,
-            Manager = 180,
             Kmen = Stredisko, Skupina = SkupStr, Misto = PracMisto, Je = 70, Str = 80, StrPodniku = 90, VPDivize = 100, VPSkupina = 101, VPUsek = 102, VPUtvar = 103, Profese = 110, Manager = 120,
         }
     }

@@ -100,11 +100,6 @@ namespace AlriDor.Data
         }
 
 
-        public static void AddItemToCache(string key, Object value, double minutes)
-        {
-            AddItemToCache(key, value, minutes, System.Web.Caching.CacheItemPriority.Normal);
-        }
-
         public static void AddItemToCache(string key, Object value, double minutes, System.Web.Caching.CacheItemPriority priority)
         {
             AddItemToCache(key, value, DateTime.Now.AddMinutes(minutes), priority);

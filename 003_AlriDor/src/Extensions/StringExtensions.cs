@@ -974,31 +974,42 @@ namespace AlriDor.Extensions
         {
             return F_DateTime.String17ToDateTime(str);
         }
+
         /// <summary>Číslo z textu (F_String.StrDecNum); prázdný nebo nečíselný text dává null.</summary>
         public static decimal? StrDecNum(this string str)
+        {
             return F_String.StrDecNum(str);
+        }
 
         /// <summary>Celé číslo z textu; prázdný nebo nečíselný text dává null.</summary>
         public static int? ToIntNull(this string str)
+        {
             int i;
             return int.TryParse(str?.Trim(), out i) ? i : (int?)null;
+        }
 
         /// <summary>Čas dne z textu hhmmss (Cas_na_min.String6ToDateTime).</summary>
         public static TimeSpan String6ToDateTime(this string str)
+        {
             return Cas_na_min.String6ToDateTime(str);
-        public static string TrimNoNull(this string s)
-            return F_String.TrimNoNull(s);
-        public static string TrimNoNull(this object s)
-            return F_String.TrimNoNull(s);
-        public static decimal? StrDecNum(this string vstup)
-            return F_String.StrDecNum(vstup);
+        }
+
         /// <summary>F_String.TrimNoNull as an extension: trimmed text, "" for null.</summary>
+        public static string TrimNoNull(this string s)
+        {
             return Funkce.F_String.TrimNoNull(s);
+        }
+
+        /// <summary>F_String.TrimNoNull as an extension: trimmed text, "" for null and DBNull.</summary>
+        public static string TrimNoNull(this object s)
+        {
+            return Funkce.F_String.TrimNoNull(s);
+        }
+
         /// <summary>F_String.PredlozkaVEneboV as an extension: the place with "v" or "ve" before it.</summary>
         public static string PredlozkaVEneboV(this string misto)
+        {
             return Funkce.F_String.PredlozkaVEneboV(misto);
-        /// <summary>F_String.TrimNoNull as an extension: trimmed text, "" for null and DBNull.</summary>
-            return Funkce.F_String.TrimNoNull(s);
-
+        }
     }
 }
