@@ -1973,8 +1973,8 @@ namespace AlriDor.Pozadavky
             // Attribute 116 gives codes for viewing only, attribute 117 gives codes also allowed
             // for drawing. kody_all is the union of both without duplicates, kody_ce only the 117
             // codes.
-            var h = atriby.Atributy(new int?(ZZK), new short?(116));
-            var d = atriby.Atributy(new int?(ZZK), new short?(117));
+            var h = atriby.Atributy((int)new int?(ZZK), (short)new short?(116));
+            var d = atriby.Atributy((int)new int?(ZZK), (short)new short?(117));
             foreach (StrPracmistoVlastnost cd in h)
             {
                 // Budget-code masks from job-position attributes use ? and * and are turned into

@@ -12,6 +12,7 @@ using AlriDor.Obecne;
 using AlriDor.Signi;
 using Newtonsoft.Json;
 using System.Linq;
+using PDF = AlriDor.Dokument.PDF;
 
 namespace AlriDor.Pozadavky
 {
@@ -188,7 +189,7 @@ namespace AlriDor.Pozadavky
                 // nothing is passed on.
                 if (!string.IsNullOrEmpty(signMark) && signMark != "None")
                 {               
-                    List<string> specMob = Parametry.ParametrCti("SigniSpecTelefonu")?.SplitToList('|') ?? new List<string>();
+                    List<string> specMob = Parametry.ParametrCti("SigniSpecTelefonu")?.SplitToList<string>('|') ?? new List<string>();
                     // The instance is rebuilt from the request id so that IdDokumentu and IdPoz
                     // are read for this request, not from the object the workflow invoked.
                     var fixedPozadavek = (Pozadavekpodpis)PozadavekZpracovaniAbstract.GenerujInstanciPozadavkuPodleTypu(poz.Hlavicka.id_poz);

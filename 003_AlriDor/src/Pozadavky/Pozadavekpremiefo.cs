@@ -59,10 +59,10 @@ public class Pozadavekpremiefo : PozadavekZpracovaniAbstract
     {
         get
         {
-            var premie = FondOdmen.GetPremie(null, null, new List<int> { IdPoz });
+            var premie = FondOdmen.GetPremie(null, null, new List<int> { IdPoz }, null, null, null, null, null, null, null, null, false);
             // Only bonuses with a source budget are checked; bonuses without id_zdroj never block
             // opening.
-            foreach (var rozp in Premie.Premie.Prostredky(premie.Where(l => l.id_zdroj.HasValue).Select(l => l.id_zdroj.Value).ToList()))
+            foreach (var rozp in Premie.Premie.Prostredky(premie.Where(l => l.id_zdroj.HasValue).Select(l => l.id_zdroj.Value).ToList(), null, null, null, null, null, false, null, null, false, null, null, null, null, 0))
                 if (rozp.Zustatek < -premie.Where(o => o.id_zdroj == rozp.Id && o.uzavreno == 0 && o.castka != null).Sum(o => o.castka.Value))
                     return false;
             // With no linked bonuses or no budgets returned, opening is allowed.

@@ -163,8 +163,8 @@ namespace AlriDor.Pozadavky
             // Entitlements (typ 100 and 104) and drawdowns (typ 402) are loaded once for the
             // period. Everything below works on these in-memory lists, so rows changed in the
             // database after this point are not seen.
-            List<PremieLorvito.RadekLorvito> prem = PremieLorvito.Premie(null, null, null, obdobi, null, null, false, "100,104", null, false, null, null);
-            List<PremieLorvito.RadekLorvito> cerp = PremieLorvito.Premie(null, null, null, obdobi, null, null, false, "402", null, false, null, null);
+            List<PremieLorvito.RadekLorvito> prem = PremieLorvito.Premie(null, null, null, obdobi, null, null, false, "100,104", null, false, null, null, 0);
+            List<PremieLorvito.RadekLorvito> cerp = PremieLorvito.Premie(null, null, null, obdobi, null, null, false, "402", null, false, null, null, 0);
 
             // Each entitlement of typ 100 needs a matching 402 drawdown. The match uses person,
             // employment number, unit type, unit and code, and the drawdown holds the negated
@@ -729,12 +729,12 @@ namespace AlriDor.Pozadavky
 
         public bool IsD(int poz_id)
         {
-            var kody = PremieLorvito.Premie(null, null, poz_id, null, null, null, false, "100", null, false, null, null).Select(x => x.Kod).Distinct().ToList();
+            var kody = PremieLorvito.Premie(null, null, poz_id, null, null, null, false, "100", null, false, null, null, 0).Select(x => x.Kod).Distinct().ToList();
             return kody.Contains(311) || kody.Contains(312);
         }
         public bool IsTHP(int poz_id)
         {
-            var kody = PremieLorvito.Premie(null, null, poz_id, null, null, null, false, "100", null, false, null, null).Select(x => x.Kod).Distinct().ToList();
+            var kody = PremieLorvito.Premie(null, null, poz_id, null, null, null, false, "100", null, false, null, null, 0).Select(x => x.Kod).Distinct().ToList();
             return kody.Contains(314) || kody.Contains(315) || kody.Contains(413);
         }
 
@@ -742,7 +742,7 @@ namespace AlriDor.Pozadavky
         {
             // Only typ 100 rows of this request and period are written to payroll. The write and
             // the commit share one transaction, so a failure leaves nothing written.
-            var radky = PremieLorvito.Premie(null, null, poz.Hlavicka.id_poz, poz.TeloPozadavku.obdobi, null, null, false, "100", null, false);
+            var radky = PremieLorvito.Premie(null, null, poz.Hlavicka.id_poz, poz.TeloPozadavku.obdobi, null, null, false, "100", null, false, null, null, 0);
             using (SqlPrikaz.CreateConnectionWithTrans())
             {
                 try
@@ -762,7 +762,7 @@ namespace AlriDor.Pozadavky
         {
             // All rows of the request are deleted in one transaction. If any single deletion
             // fails, the whole set is rolled back.
-            List<Premie.Premie.Radek> radky = Premie.Premie.Prostredky(null, null, poz.Hlavicka.id_poz, null, null, null, null, null, null);
+            List<Premie.Premie.Radek> radky = Premie.Premie.Prostredky(null, null, poz.Hlavicka.id_poz, null, null, null, null, null, null, 0);
             using (SqlPrikaz.CreateConnectionWithTrans())
             {
                 try

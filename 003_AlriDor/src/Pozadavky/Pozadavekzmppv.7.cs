@@ -208,7 +208,7 @@ namespace AlriDor.Pozadavky
         /// Place of work comes from attribute 53 of the position. Only when that is empty is
         /// attribute 81 read as a building code and its building's place of work used.
         /// </summary>
-        public static string getMistoVykonu(int id_pracmist, AlriDor.PracovniMista.PracMistAtrib atr)
+        public static string getMistoVykonu(int id_pracmist, AlriDor.PracovniMista.PracMistAtrib atr = null)
         {
             // Without a preloaded attribute set, attributes 53 and 81 are loaded for this position
             // as valid today.
