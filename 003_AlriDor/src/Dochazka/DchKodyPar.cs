@@ -24,6 +24,7 @@ namespace AlriDor.Dochazka
         public string KodDovolHodiny = "|";
         public string KodDovolInterval = "|";
         public string KodNV = "|";
+        public int KodNV1;
         public string KodNVN = "|";
         public string KodyNVS = "|";
         public string KodyAbs = "|";
@@ -90,6 +91,7 @@ namespace AlriDor.Dochazka
             par.KodDovolHodiny = par._seznam(aa => aa.Idents.Contains(521) && aa.Zpusob == "h");
             par.KodDovolInterval = par._seznam(aa => aa.Idents.Contains(521) && aa.Zpusob == "i");
             par.KodNV = par._seznam(aa => aa.Idents.Contains(520));
+            par.KodNV1 = par._prvni(520);
             par.KodyNVS = par._seznam(aa => aa.Idents.Contains(522));
             par.KodNVN = par._seznam(aa => aa.Idents.Contains(524));
             par.KodyAbs = par._seznam(aa => aa.Idents.Any(ii => ii >= 500 && ii <= 599));

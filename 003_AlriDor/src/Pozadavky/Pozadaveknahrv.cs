@@ -264,7 +264,7 @@ namespace AlriDor.Pozadavky
             DchKod kod_nahrazeni = new DchKod(kodNV);            
 
             List<IntervalDoba> interval = new List<IntervalDoba>();
-            PracdnySvatky pracdny_svatky = PracdnySvatky.Get(adc_os_cislo, cislo_pom, ad_od.Date, ad_do.Date);
+            StrPracdnySvatky pracdny_svatky = PracdnySvatky.Get(adc_os_cislo, cislo_pom, ad_od.Date, ad_do.Date);
 
             foreach (StrDelkySmen strDelkySmen in pracdny_svatky.Ddny)
             {

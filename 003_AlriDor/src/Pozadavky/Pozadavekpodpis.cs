@@ -212,7 +212,7 @@ namespace AlriDor.Pozadavky
                     // Only a non-PDF source goes through conversion here. Inside, the ternary
                     // therefore always takes the AddSignatureFields branch. A PDF source is passed
                     // on unchanged.
-                    if (format.ToLower() != "pdf"  && PDF.TryCreateFromFile(data, format.ToLower(), out var pdf))
+                    if (format.ToLower() != "pdf"  && PDF.TryCreateFromFile(data, format.ToLower(), out PDF pdf))
                     {
                         using (pdf)
                         {

@@ -154,11 +154,11 @@ namespace AlriDor.Pozadavky
         /// [druh_pom_j=HPP,DPP], [prac_str=10*], [prac_kateg=...], [vykaz=...] (hvězdička na konci =
         /// začátek hodnoty); výraz bez podmínek platí pro všechny. Ostatní text (prizn) se nevyhodnocuje.
         /// </summary>
-        public bool VyhovujeVyrazu(short kod, string vyraz, string druh_pom_j, string prac_str, string prac_kateg, string vykaz)
+        public bool VyhovujeVyrazu(short kod, string vyraz, string druh_pom_j, string prac_str, int prac_kateg, string vykaz)
         {
             var hodnoty = new Dictionary<string, string>
             {
-                { "druh_pom_j", druh_pom_j }, { "prac_str", prac_str }, { "prac_kateg", prac_kateg }, { "vykaz", vykaz }
+                { "druh_pom_j", druh_pom_j }, { "prac_str", prac_str }, { "prac_kateg", prac_kateg.ToString() }, { "vykaz", vykaz }
             };
             foreach (string podminka in (vyraz ?? "").Split('[').Skip(1).Select(x => x.Split(']')[0]))
             {
