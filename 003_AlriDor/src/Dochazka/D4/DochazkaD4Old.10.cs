@@ -29,19 +29,19 @@ namespace AlriDor.Dochazka.D4
                     {
                         n++;
                         var casy = new Dch_Casy.Str_Dch_Casy();
-                        casy.Kod = GetInt16(dr, 0, 0);
-                        casy.Prac_str = GetString(dr, 1);
-                        casy.Cas = GetDateTimeFromString15(dr, 2);
-                        string doba = GetString(dr, 3);
+                        casy.Kod = AlriDor.Data.GetNullOrData.GetInt16(dr, 0, 0);
+                        casy.Prac_str = AlriDor.Data.GetNullOrData.GetString(dr, 1);
+                        casy.Cas = AlriDor.Data.GetNullOrData.GetDateTimeFromString15(dr, 2);
+                        string doba = AlriDor.Data.GetNullOrData.GetString(dr, 3);
                         casy.Doba = doba == string.Empty ? null : doba;
-                        casy.Castka = GetDecimal(dr, 4);
-                        casy.C_pole1 = GetString(dr, 5);
-                        casy.C_pole2 = GetString(dr, 6);
-                        casy.N_pole1 = GetInt32(dr, 7, 0);
-                        casy.Operace = GetString(dr, 8);
-                        casy.IdPozadavku = GetInt32(dr, 9);
-                        casy.Poznamka = GetString(dr, 10);
-                        casy.Id = GetInt32(dr, 11, 0);
+                        casy.Castka = AlriDor.Data.GetNullOrData.GetDecimal(dr, 4);
+                        casy.C_pole1 = AlriDor.Data.GetNullOrData.GetString(dr, 5);
+                        casy.C_pole2 = AlriDor.Data.GetNullOrData.GetString(dr, 6);
+                        casy.N_pole1 = AlriDor.Data.GetNullOrData.GetInt32(dr, 7, 0);
+                        casy.Operace = AlriDor.Data.GetNullOrData.GetString(dr, 8);
+                        casy.IdPozadavku = AlriDor.Data.GetNullOrData.GetInt32(dr, 9);
+                        casy.Poznamka = AlriDor.Data.GetNullOrData.GetString(dr, 10);
+                        casy.Id = AlriDor.Data.GetNullOrData.GetInt32(dr, 11, 0);
 
                         if (co == "") //test předchozího dne na přechod přes půlnoc
                         {
