@@ -22,7 +22,7 @@ namespace AlriDor.LekarskaEvidence
         }
 
         /// <param name="aKmenStr">jen zaměstnanci tohoto kmenového střediska (prázdné = všichni)</param>
-        /// <param name="aOsCislo">jen tento zaměstnanec (0 = všichni platní k datu v řádkových právech)</param>
+        /// <param name="aOsCislo">jen tento zaměstnanec (0 = všichni platní k datu, ve webu jen v řádkových právech)</param>
         /// <param name="aCisloPom">jen tento pracovní poměr</param>
         /// <param name="aTyp">jen prohlídky tohoto typu (dr_proh.vstup: O, N, Y, V; prázdné = všechny)</param>
         /// <param name="aChyba">text chyby, když se plán některého zaměstnance nepodařilo sestavit</param>
@@ -75,7 +75,8 @@ namespace AlriDor.LekarskaEvidence
             foreach (DataRow z in zam.Rows)
             {
                 decimal osCislo = Convert.ToDecimal(z["os_cislo"]);
-                if (aOsCislo == 0 && !Globals.RadkovePrava.OsCislo(osCislo)) continue;
+                // Řádková práva platí ve webové aplikaci; automatické zpracování (AS) vidí všechny.
+                if (aOsCislo == 0 && Globals.IsWebApp() && !Globals.RadkovePrava.OsCislo(osCislo)) continue;
                 try
                 {
                     foreach (LekProhlidky.StrLekProhlidka slp in lp.Pozadovane(osCislo, aReferencniDatum.Date))

@@ -12,6 +12,8 @@ namespace AlriDor.Pozadavky
     /// Seznam požadavků: hlavička (workfl_hl) s platnou verzí těla (workfl_body) a aktuálním krokem
     /// procesu (workfl_proc), filtrovaný podle typu, stavu, žadatele, dat a období.
     /// Filtry "vse", "vše" a prázdný text znamenají bez omezení; seznamy jsou oddělené čárkou.
+    /// Žadatel "vse" dá ve webové aplikaci vlastní požadavky, požadavky k vyřízení a zaměstnance
+    /// v řádkových právech; mimo web (automatické zpracování) všechny.
     /// </summary>
     [DataObject]
     public class PozadavekSeznam
@@ -135,7 +137,8 @@ namespace AlriDor.Pozadavky
                         ponechat = true;
                         break;
                     default:
-                        ponechat = mujPoz || adresat || Globals.RadkovePrava.OsCislo(os_cislo);
+                        // Mimo webovou aplikaci (automatické zpracování) se řádková práva neuplatní.
+                        ponechat = !Globals.IsWebApp() || mujPoz || adresat || Globals.RadkovePrava.OsCislo(os_cislo);
                         break;
                 }
                 if (!ponechat)
