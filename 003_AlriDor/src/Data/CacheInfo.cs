@@ -100,6 +100,12 @@ namespace AlriDor.Data
         }
 
 
+        /// <summary>Keeps the value for the given minutes, at normal priority.</summary>
+        public static void AddItemToCache(string key, Object value, double minutes)
+        {
+            AddItemToCache(key, value, minutes, System.Web.Caching.CacheItemPriority.Normal);
+        }
+
         public static void AddItemToCache(string key, Object value, double minutes, System.Web.Caching.CacheItemPriority priority)
         {
             AddItemToCache(key, value, DateTime.Now.AddMinutes(minutes), priority);

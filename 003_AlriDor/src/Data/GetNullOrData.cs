@@ -959,6 +959,18 @@ namespace AlriDor.Data
       return rp ?? empty;
       }
     // Uncompressed text in the default encoding.
+    public static string GetBlobString(this IDataReader reader, int p)
+      {
+      return GetBlobString(reader, p, null, null);
+      }
+    public static string GetBlobString(this IDataReader reader, int p, string empty)
+      {
+      return GetBlobString(reader, p, empty, null, null);
+      }
+    public static object GetDbBlobString(this IDataReader reader, int p, bool removePadding)
+      {
+      return GetDbBlobString(reader, p, removePadding, null, null);
+      }
     public static string GetBlobString(this IDataReader reader, int p, bool removePadding)
       {
       return GetBlobString(reader, p, removePadding, null, null);
