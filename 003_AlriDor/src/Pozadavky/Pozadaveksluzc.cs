@@ -151,35 +151,16 @@ namespace AlriDor.Pozadavky
         }
 
         /// <summary>
-        /// Intervaly cesty pro zaměstnance v rozsahu dat (požadavky, které nejsou stornované).
+        /// Intervaly cesty v daném rozsahu (nový požadavek, kontrola překrývání): celý rozsah, nebo
+        /// (bez ZAPIS_SC_BEZ_PRERUSENI) po dnech. Konec bez času znamená celý poslední den.
         /// </summary>
         public static List<IntervalDoba> GetIntervalyDoby(decimal os_cislo, short cislo_pom, DateTime dat_od, DateTime dat_do)
         {
-            var result = new List<IntervalDoba>();
-            var pars = new ParametryPrikazu
-            {
-                new VelmeZo("os_cislo", DbType.Decimal, os_cislo),
-                new VelmeZo("cislo_pom", DbType.Int16, cislo_pom),
-                new VelmeZo("dat_od", DbType.Date, dat_od.Date),
-                new VelmeZo("dat_do", DbType.Date, dat_do.Date)
-            };
-            DataTable dt = SqlPrikaz.ExecuteCommand("select h.id_poz from workfl_hl h, workfl_body b, workfl_proc p where h.id_poz=b.id_poz and p.id_poz=h.id_poz" +
-                " and (b.archiv is null or b.archiv<>'a') and (p.archiv is null or p.archiv<>'a') and p.stav<>'diskuse' and p.sys_stav<>'s'" +
-                " and h.typ='sluzc' and h.os_cislo=@os_cislo and h.cislo_pom=@cislo_pom and b.datum_od<=@dat_do and b.datum_do>=@dat_od", ref pars);
-            foreach (DataRow row in dt.Rows)
-            {
-                GetIntervalyDoby(os_cislo, cislo_pom, Convert.ToInt32(row["id_poz"]), out List<IntervalDoba> doby, ParametryDochazky.ZAPIS_SC_BEZ_PRERUSENI);
-                foreach (IntervalDoba d in doby)
-                {
-                    if (d.Interval.Start.Date <= dat_do.Date && d.Interval.End.Date >= dat_od.Date) result.Add(d);
-                }
-            }
-            return result;
+            return _intervaly(dat_od, dat_do, ParametryDochazky.ZAPIS_SC_BEZ_PRERUSENI);
         }
 
         /// <summary>
-        /// Intervaly jedné cesty: od začátku do konce cesty (bezPreruseni), jinak po dnech od času
-        /// odjezdu do půlnoci, celé dny a do času návratu.
+        /// Intervaly jedné uložené cesty požadavku (odjezd dat_od + cas_od, návrat dat_do + cas_do).
         /// </summary>
         public static void GetIntervalyDoby(decimal os_cislo, short cislo_pom, int id_poz, out List<IntervalDoba> interval, bool bezPreruseni)
         {
@@ -192,21 +173,28 @@ namespace AlriDor.Pozadavky
             {
                 if (!dr.Read()) return;
                 DateTime zacatek = GetNullOrData.GetDateTime(dr, 0, DateTime.MinValue).Add(_cas(GetNullOrData.GetString(dr, 1, "")));
-                DateTime? konecDen = GetNullOrData.GetDateTime(dr, 2);
-                DateTime konec = (konecDen ?? zacatek.Date).Add(_cas(GetNullOrData.GetString(dr, 3, "")));
-                if (konec <= zacatek) konec = (konecDen ?? zacatek.Date).AddDays(1);
-                if (bezPreruseni)
-                {
-                    interval.Add(new IntervalDoba(zacatek, konec, null, new DchKod()));
-                    return;
-                }
-                for (DateTime den = zacatek.Date; den < konec; den = den.AddDays(1))
-                {
-                    DateTime od = den < zacatek ? zacatek : den;
-                    DateTime doo = den.AddDays(1) > konec ? konec : den.AddDays(1);
-                    if (doo > od) interval.Add(new IntervalDoba(od, doo, null, new DchKod()));
-                }
+                DateTime konec = GetNullOrData.GetDateTime(dr, 2, zacatek.Date).Add(_cas(GetNullOrData.GetString(dr, 3, "")));
+                interval = _intervaly(zacatek, konec, bezPreruseni);
             }
+        }
+
+        private static List<IntervalDoba> _intervaly(DateTime zacatek, DateTime konec, bool bezPreruseni)
+        {
+            var interval = new List<IntervalDoba>();
+            if (konec.TimeOfDay == TimeSpan.Zero && konec.Date >= zacatek.Date) konec = konec.Date.AddDays(1);
+            if (konec <= zacatek) return interval;
+            if (bezPreruseni)
+            {
+                interval.Add(new IntervalDoba(zacatek, konec, null, new DchKod()));
+                return interval;
+            }
+            for (DateTime den = zacatek.Date; den < konec; den = den.AddDays(1))
+            {
+                DateTime od = den < zacatek ? zacatek : den;
+                DateTime doo = den.AddDays(1) > konec ? konec : den.AddDays(1);
+                if (doo > od) interval.Add(new IntervalDoba(od, doo, null, new DchKod()));
+            }
+            return interval;
         }
 
         private static TimeSpan _cas(string cas)
