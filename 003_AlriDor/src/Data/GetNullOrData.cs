@@ -963,10 +963,6 @@ namespace AlriDor.Data
       {
       return GetBlobString(reader, p, null, null);
       }
-    public static string GetBlobString(this IDataReader reader, int p, bool removePadding)
-      {
-      return GetBlobString(reader, p, removePadding, null, null);
-      }
     public static string GetBlobString(this IDataReader reader, int p, string empty)
       {
       return GetBlobString(reader, p, empty, null, null);
@@ -974,6 +970,10 @@ namespace AlriDor.Data
     public static object GetDbBlobString(this IDataReader reader, int p, bool removePadding)
       {
       return GetDbBlobString(reader, p, removePadding, null, null);
+      }
+    public static string GetBlobString(this IDataReader reader, int p, bool removePadding)
+      {
+      return GetBlobString(reader, p, removePadding, null, null);
       }
     /// <summary>
     /// Zkusi z byte[] najít string a vrací ho v text. Pokud se nenajde, je text null
