@@ -988,7 +988,7 @@ namespace AlriDor.Obecne
             {
                 while (reader.Read())
                 {
-                    vrat.Add(GetNullOrData.GetBlob(reader, "informace"));
+                    vrat.Add(GetNullOrData.GetBlob(reader, "informace", null));
                 }
                 reader.Close();
             }
@@ -1048,11 +1048,11 @@ namespace AlriDor.Obecne
             DataTable tabul = new DataTable("stavy");
             tabul.Columns.Add("nazevStavu");
             tabul.Columns.Add("hodnotaStavu");
-            foreach (var item in AlriDor.Personal.Dokumenty.GetNasledneStavyPozadavku(id_poz))
+            foreach (var item in AlriDor.Dokument.DokumentyVystavene.GetNasledneStavyPozadavku(id_poz, false))
             {
                 DataRow row = tabul.NewRow();
                 row["hodnotaStavu"] = item.Key;
-                row["nazevStavu"] = item.Value;
+                row["nazevStavu"] = item.Value.Item1;
                 tabul.Rows.Add(row);
             }
             return tabul;
