@@ -77,10 +77,10 @@ namespace AlriDor.InfoBlob
                 readerBlob = SqlPrikaz.ExecuteReader(sql, ref pars);
                 if (readerBlob.Read())
                 {
-                    item = new InfoBlobRadek(GetNullOrData.GetInt32(readerBlob, "id"));
-                    item.os_cislo = GetNullOrData.GetDecimal(readerBlob, "os_cislo");
+                    item = new InfoBlobRadek((int)GetNullOrData.GetInt32(readerBlob, "id"));
+                    item.os_cislo = (decimal)GetNullOrData.GetDecimal(readerBlob, "os_cislo");
                     item.cislo_pom = GetNullOrData.GetInt16(readerBlob, "cislo_pom");
-                    item.pouziti = GetNullOrData.GetInt16(readerBlob, "pouziti");
+                    item.pouziti = (short)GetNullOrData.GetInt16(readerBlob, "pouziti");
                     item.datum_od = GetNullOrData.GetDateTime(readerBlob, "datum_od");
                     item.datum_do = GetNullOrData.GetDateTime(readerBlob, "datum_do");
                     item.komprese = GetNullOrData.GetInt16(readerBlob, "komprese");
@@ -554,7 +554,7 @@ namespace AlriDor.InfoBlob
                                                                             "GROUP BY b3.id " +
                                                                             "HAVING COUNT(*) > 1" +
                                                                         ") " +
-                                                                    "ORDER BY b2.id");
+                                                                    "ORDER BY b2.id", false);
             // The metadata rows are grouped by id, then by md5. Each info_blob row can then pick
             // the info_blob2 row whose hash matches its own content, even when one id has several
             // metadata rows.
@@ -574,15 +574,15 @@ namespace AlriDor.InfoBlob
                 while (readerBlob.Read())
                 {
                     int id;
-                    id = GetNullOrData.GetInt32(readerBlob, "id");
+                    id = (int)GetNullOrData.GetInt32(readerBlob, "id");
 
                     InfoBlobRadek wbr = new InfoBlobRadek(id);
-                    wbr.os_cislo = GetNullOrData.GetDecimal(readerBlob, "os_cislo");
+                    wbr.os_cislo = (decimal)GetNullOrData.GetDecimal(readerBlob, "os_cislo");
                     wbr.cislo_pom = GetNullOrData.GetInt16(readerBlob, "cislo_pom");
-                    wbr.pouziti = GetNullOrData.GetInt16(readerBlob, "pouziti");
+                    wbr.pouziti = (short)GetNullOrData.GetInt16(readerBlob, "pouziti");
                     wbr.datum_od = GetNullOrData.GetDateTime(readerBlob, "datum_od");
                     wbr.datum_do = GetNullOrData.GetDateTime(readerBlob, "datum_do");
-                    wbr.informace = GetNullOrData.GetBlob(readerBlob, "informace");
+                    wbr.informace = GetNullOrData.GetBlob(readerBlob, "informace", null);
                     // Every row is tried for decompression because this query does not read
                     // komprese. A failure is taken to mean the data was stored uncompressed, and
                     // the bytes are left as read.

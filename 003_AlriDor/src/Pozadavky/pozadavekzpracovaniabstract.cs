@@ -502,7 +502,7 @@ namespace AlriDor.Pozadavky
                 // These lines assume the header has an employment number. The result is true when
                 // the hours already allocated cover all overtime in the request's period, and
                 // false only when hod < del.
-                DataTable dtCerpani = Dochazka.RozdeleniPrescasu.GetPrescasySrozdelenim(Dochazka.PrescasyZdrojVolani.KontrolaNV, strBody.obdobi, strHL.os_cislo, strHL.cislo_pom.Value);
+                DataTable dtCerpani = Dochazka.RozdeleniPrescasu.GetPrescasySrozdelenim(Dochazka.PrescasyZdrojVolani.KontrolaNV, strBody.obdobi, strHL.os_cislo, strHL.cislo_pom.Value, null, null, null, null);
                 DataTable dtPrescasy = Dochazka.Prescasy.GetPrescasy(strBody.obdobi, strHL.os_cislo, strHL.cislo_pom.Value);
                 
                 object o = dtCerpani.Compute("Sum(hodiny)", "");
@@ -733,7 +733,7 @@ namespace AlriDor.Pozadavky
             // id. The type name is formed as "AlriDor.Pozadavky.Pozadavek" + type, so the class
             // name must match the stored type exactly.
             PozadavekZpracovaniAbstract poz = (PozadavekZpracovaniAbstract)Activator.CreateInstance(Type.GetType("AlriDor.Pozadavky.Pozadavek" + ds.Typ), idPoz);
-            if (strStavy.stav.IsNOTNullOrEmpty())
+            if (!string.IsNullOrEmpty(strStavy.stav))
             {
                 if (poz.LimitCas.HasValue)
                 {
@@ -1395,7 +1395,7 @@ namespace AlriDor.Pozadavky
                 workfl_faze ADO = new workfl_faze(idtyp, faze);
                 List<Str_workfl_UI> lst = null;
 
-                if (spec_adresata == SpecPristupu.normalni) lst = ADO.UN_Adresat;
+                if (spec_adresata == SpecPristupu.adresat) lst = ADO.UN_Adresat;
                 else if (spec_adresata == SpecPristupu.ostatni) lst = ADO.UN_Ostatni;
                 else if (spec_adresata == SpecPristupu.spravce) lst = ADO.UN_Spravce;
                 else if (spec_adresata == SpecPristupu.vydavatel) lst = ADO.UN_Vydavat;
@@ -2316,7 +2316,7 @@ namespace AlriDor.Pozadavky
         /// <summary>
         /// Metoda vrací určenou instanci požadavku podle parametru id_poz nebo typ
         /// </summary>
-        public static IPozadavek GenerujInstanciPozadavkuPodleTypu(int id_poz)
+        public static PozadavekZpracovaniAbstract GenerujInstanciPozadavkuPodleTypu(int id_poz)
         {
             return PozadavekZpracovaniAbstract.GenerujInstanciPozadavkuPodleTypu(String.Empty, id_poz);
         }
@@ -2328,7 +2328,7 @@ namespace AlriDor.Pozadavky
         /// <param name="id_poz">Primarni klíč hlavičky požadavku (workfl_hl->'id_poz')</param>
         /// <param name="typ">Požadavek lze vytvořit i podle typu</param>
         /// <returns></returns>
-        public static IPozadavek GenerujInstanciPozadavkuPodleTypu(string typ, int id_poz)
+        public static PozadavekZpracovaniAbstract GenerujInstanciPozadavkuPodleTypu(string typ, int id_poz)
         {
             // Either a type or a positive id must be given. With an id and no type, the type is
             // read from the header.
@@ -2346,7 +2346,7 @@ namespace AlriDor.Pozadavky
             // have a constructor taking the id.
             System.Reflection.Assembly a = System.Reflection.Assembly.Load("Zdroje");
             string url2 = "AlriDor.Pozadavky.Pozadavek" + typ;
-            return (IPozadavek)Activator.CreateInstance(a.GetType(url2), new object[] { id_poz });
+            return (PozadavekZpracovaniAbstract)Activator.CreateInstance(a.GetType(url2), new object[] { id_poz });
         }
 
         public string GetSysStav()

@@ -166,8 +166,8 @@ namespace AlriDor.PriveNor
             // is given.
             if (_APIType == APIType.CyviLor || (String.IsNullOrEmpty(aConnector) == false))
             {
-                Connectors.Connectors lConnectors = new Connectors.Connectors();
-                List<object> lConnectorItems = lConnectors.GetItemGroups(aConnector).ToList();
+                Connectors lConnectors = new Connectors();
+                List<object> lConnectorItems = lConnectors.GetItemGroups(aConnector).ToList<object>();
 
                 lSqlSkupinaUdaju += " AND " + SqlPrikaz.GetINclause(DbSloupec, lConnectorItems);
             }

@@ -32,7 +32,7 @@ namespace AlriDor.Sestavy
         {
             // The key starts with the user's number, so the first word of the key already
             // separates users.
-            string cl = "sestavaCile_" + this.Globals.OsCisloAktUserNeboZastupovany + "_" + Id_ha + "_" + cis_divize + "_" + skup_str + "_" + str + "_" + os_cislo + "_" + groupZam + "," + columns;
+            string cl = "sestavaCile_" + Globals.OsCisloAktUserNeboZastupovany + "_" + Id_ha + "_" + cis_divize + "_" + skup_str + "_" + str + "_" + os_cislo + "_" + groupZam + "," + columns;
             if (zalCile != null)
             {
                 Regex rg = new Regex(@"\w+", RegexOptions.IgnoreCase);
@@ -220,7 +220,7 @@ namespace AlriDor.Sestavy
                 // written.
                 bool DivizeNothing = true;
 
-                var rp = this.Globals.RadkovePrava;
+                var rp = Globals.RadkovePrava;
 
                 while (reader.Read())
                 {
@@ -615,7 +615,7 @@ namespace AlriDor.Sestavy
                 while (ireader.Read())
                 {
                     DataRow pRow = tbl.NewRow();
-                    Decimal os_cislo = GetNullOrData.GetDecimal(ireader, "os_cislo");
+                    Decimal os_cislo = (decimal)GetNullOrData.GetDecimal(ireader, "os_cislo");
                     pRow["os_cislo"] = os_cislo;
                     pRow["jmeno"] = AlriDor.Funkce.Pracovnik.FormatJmeno(ireader, "jmeno", "prijmeni", "titul", "titul_za", "os_cislo", "{prijmeni} {jmeno} {titul}{titul_za}");
                     tbl.Rows.Add(pRow);

@@ -1,3 +1,4 @@
+using AlriDor.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -113,7 +114,7 @@ namespace AlriDor.Sestavy
           if (!string.IsNullOrEmpty(titul))
             zamestnanec += ", " + titul;
 
-          decimal tarif = rd.GetCastka(3);
+          decimal tarif = (decimal)rd.GetCastka(3);
 
           // Only the stored variable part is read back. The fixed part is always recomputed from
           // the current rate.
