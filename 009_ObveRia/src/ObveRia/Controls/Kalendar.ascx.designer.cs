@@ -44,6 +44,6 @@ namespace ObveRia.Controls
 
         protected global::Telerik.Web.UI.RadClientExportManager RCEM_manager;
 
-        protected global::UC_SumVacations S_Sumar;
+        protected global::ObveRia.Dochazka.UC_SumVacations S_Sumar;
     }
 }
