@@ -291,7 +291,7 @@ namespace Telerik.Web.UI
                     var cols = RenderColumns.ToList();
                     for (int i = 0; i < item.Cells.Count; i++)
                     {
-                        if (i < cols.Count && (cols[i] is GridButtonColumn || cols[i] is GridClientSelectColumn)) continue;
+                        if (i < cols.Count && (cols[i] is GridButtonColumn || cols[i] is GridClientSelectColumn || !cols[i].Exportable)) continue;
                         var cell = item.Cells[i];
                         OwnerGrid?.RaiseExportCellFormatting(cell, i < cols.Count ? cols[i] : null);
                         w.RenderBeginTag(item is GridHeaderItem ? HtmlTextWriterTag.Th : HtmlTextWriterTag.Td);

@@ -1,0 +1,7 @@
+namespace ObveRia.Controls
+{
+    public partial class CestovniPrikaz
+    {
+        protected global::System.Web.UI.WebControls.DetailsView DV_prikaz;
+    }
+}
