@@ -46,6 +46,12 @@ namespace ASServer
         public static string TenantId;
         public static string Scopes;
 
+        /// <summary>States of a zpravy row (zpravy.stav); 0 is a finished message.</summary>
+        public enum ZPRAVY_STAVY : short
+        {
+            NEPRECTENO = 1,
+        }
+
         public enum ENotifikaceInfoKod
         {
             N001VyplatniListky                = 1,
@@ -356,7 +362,7 @@ namespace ASServer
         /// must pass the returned domain to EndSwitchDomain. On any exception remoteRazor stays
         /// null and the method returns null, so callers have to check both.
         /// </summary>
-        public AppDomain BeginSwitchDomain(out RazorToClass remoteRazor, bool calledFromService)
+        public AppDomain BeginSwitchDomain(out RazorToClass remoteRazor, bool calledFromService = true)
         {
             remoteRazor = null;
             try

@@ -16,9 +16,9 @@ namespace AlriDor.Dochazka {
     /// creates every list, so none of them starts as null.
     /// </summary>
     public class PrescasyPrepareD4{
-        public Dochazka.D4.DochazkaD4 Dochazka { get; internal set; }
+        public D4.DochazkaD4 Dochazka { get; internal set; }
 
-        public PrescasyPrepareD4(Dochazka.D4.DochazkaD4 d){
+        public PrescasyPrepareD4(D4.DochazkaD4 d){
             this.Dochazka = d;
             HodinyNavic = new List<PrtlPrescasyD4Res>();
             KonsolidovaneRozdily = new List<PrtlPrescasyD4Res>();
@@ -76,7 +76,7 @@ namespace AlriDor.Dochazka {
             _cislo_pom = cislo_pom;
             if (useIntervaly){
                 TimeInterval int1, int2;
-                Dochazka.MezismennaVolnaSettingsD4.GetIntervaly(obdobi, out int1, out int2);
+                MezismennaVolnaSettingsD4.GetIntervaly(obdobi, out int1, out int2);
                 _obdobi = null;
                 _int1 = int1;
                 _int2 = int2;
@@ -162,7 +162,7 @@ namespace AlriDor.Dochazka {
             }
             using(var dr = Data.SqlPrikaz.ExecuteReader(sql, pars)){
                 while(dr.Read()){
-                    lh.Add(GetNullOrData.GetInt32(dr, 0));
+                    lh.Add((int)GetNullOrData.GetInt32(dr, 0));
                 }
             }
             return lh;

@@ -188,7 +188,7 @@ namespace AlriDor.PriveNor.Options
                 {
                     OSC_POMER ppv = new OSC_POMER();
 
-                    ppv.Os_cislo = GetNullOrData.GetDecimal(reader, "os_cislo");
+                    ppv.Os_cislo = (decimal)GetNullOrData.GetDecimal(reader, "os_cislo");
                     ppv.Cislo_pom = GetNullOrData.GetInt16(reader, "cislo_pom");
 
                     ppvList.Add(ppv);
@@ -203,7 +203,7 @@ namespace AlriDor.PriveNor.Options
         /// and then joins the rows with OR. For example, "os_cislo=5 x=2" with column os_cislo
         /// gives "(os_cislo=5)". Rows left empty are skipped.
         /// </summary>
-        public string GetDbarchPodminkaDleDBZmeny(OperationType aOperationType, string aTable, DateTime? aDateFrom, DateTime? aDateTo, List<string> aConditionColumns, List<object> aColumnsList = null)
+        public string GetDbarchPodminkaDleDBZmeny(OperationType aOperationType, string aTable, DateTime? aDateFrom, DateTime? aDateTo, List<string> aConditionColumns = null, List<object> aColumnsList = null)
         {
             string lPodminkaDbarch = string.Empty;
             const string cSQL = "SELECT podminka FROM dbarch WHERE {0}";
@@ -357,7 +357,7 @@ namespace AlriDor.PriveNor.Options
             {
                 while (reader.Read())
                 {
-                    decimal os_cislo = GetNullOrData.GetDecimal(reader, 0);
+                    decimal os_cislo = (decimal)GetNullOrData.GetDecimal(reader, 0);
 
                     DateTime popDat = vychPomDat.GetValue<DateTime>();
                     short cislo_pom;
