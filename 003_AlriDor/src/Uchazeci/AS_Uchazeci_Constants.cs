@@ -168,7 +168,6 @@ namespace AlriDor.Uchazeci
         [CategoryName(CategoryName.OsobniUdaje)]
         [Description("Příjmení otce")]
         PrijmeniOtceUchazece = 12,
-        None = 0,
     }
     /// <summary>
     /// Tab order follows the member order here; Odeslani has no field in PovinneUdaje, so it is a
