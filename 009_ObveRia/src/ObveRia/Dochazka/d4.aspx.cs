@@ -335,7 +335,7 @@ namespace ObveRia.Dochazka
                 dochazka.DataPoDnechFill();
                 dochazka.CreateRekapitulaci();
                 if (ulozit_soucty || (
-                     dochazka.AutGenerovaniOdpracDobySettings.Aplikovat && !DchCistyVykazD4.AnyExists(dochazka.OsCislo, dochazka.CisloPom, dochazka.DatOd, dochazka.DatDo)
+                     dochazka.AutGenerovaniOdpracDobySettings.Aplikovat && !new DchCistyVykazD4(dochazka.OsCislo, dochazka.CisloPom).AnyExists(dochazka.DatOd, dochazka.DatDo)
                    )
                 )
                 {
@@ -346,11 +346,11 @@ namespace ObveRia.Dochazka
                 result.Data = dochazka.DataPoDnech.Dny;
                 result.Sumy = dochazka.DataPoDnech.Sumy;
                 result.Rekapitulace = dochazka.Rekapitulace;
-                result.Kody = DchKody.Polozky;
+                result.Kody = Globals.DchKody.Polozky;
 
-                result.PrescasyNabidkaKProplaceni = dochazka.PrescasyNabidkaKProplaceni();
+                result.PrescasyNabidkaKProplaceni = dochazka.PrescasyNabidkaKProplaceni(null);
                 result.PrescasySumy = new PrtlPrescasySumaD4Res();
-                result.PrescasySumy.Delka = dochazka.PrescasyNabidkaKProplaceni().Sum(aa => aa.Delka);
+                result.PrescasySumy.Delka = dochazka.PrescasyNabidkaKProplaceni(null).Sum(aa => aa.Delka);
                 result.PrescasySumy.DelkaKProplaceni = dochazka.PrescasyUrceneKPropl.Sum(aa => aa.Delka);
                 result.PrescasySumy.DelkaPrevedeno = dochazka.PrescasyPrevedene.Sum(aa => aa.Delka);
             }
@@ -382,9 +382,9 @@ namespace ObveRia.Dochazka
                 pr = prtlPreD4.Konsolidace(pr);
                 DateTime dat_od = new DateTime(rok, mes, 1);
                 TimeSpan prohlaseniKProplaceni = new TimeSpan(hod.GetValueOrDefault(), min.GetValueOrDefault(), 0);
-                PrescasyD4 prescasy = new PrescasyD4(os_cislo, cislo_pom, HodinyNavicTyp.KProplaceni, dat_od);
+                PrescasyD4 prescasy = new PrescasyD4(os_cislo, cislo_pom, HodinyNavicTyp.Prescas, dat_od);
                 prescasy.DoplnKProplac(ref pr, prohlaseniKProplaceni);
-                prescasy.Save(pr, prohlaseniKProplaceni);
+                prescasy.Save(pr);
             }
             result.PrescasyNabidkaKProplaceni = pr;    
             return result;
