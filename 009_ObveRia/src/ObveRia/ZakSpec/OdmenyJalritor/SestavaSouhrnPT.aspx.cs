@@ -56,7 +56,7 @@ namespace ObveRia.ZakSpec.OdmenyJalritor
         protected void TRG_odmeny_NeedDataSource(object sender, GridNeedDataSourceEventArgs e)
         {
             Obdobi = TRG_odmeny.Datum.SelectedObdobi.Value;
-            TRG_odmeny.DataSource = new PTDataProSestavu().GetData(Obdobi.Value, null, null, null, null);
+            TRG_odmeny.DataSource = new PTDataProSestavu().GetData(Obdobi.Value);
         }
 
         protected void TRG_odmeny_ItemDataBound(object sender, GridItemEventArgs e)
