@@ -230,7 +230,7 @@ namespace ASServer
         public static Dictionary<decimal, List<decimal>> SeznamOsCiselMistruAJehoPrimychPodrizenych(int? aTaskId)
         {
             Dictionary<decimal, List<decimal>> dicOsCiselAPodrizeni = new Dictionary<decimal, List<decimal>>();
-            var zamestnanci = Pracovnici.SeznamZam();
+            var zamestnanci = Pracovnici.SeznamZam("a", null, false);
             var vedouci = NotificationsRecipients.GetPrijemci(aTaskId, AlriDor.AS.ASClasses.NotificationsRecipients.EVztahyAdresatu.ViceStupnuNadrizenychPodrizenych, 0, null, zamestnanci);
             foreach (var vedouc in vedouci)
             {
