@@ -132,25 +132,25 @@ namespace ASServer
                     // The send window runs from 00:00:00 to 23:59:59, so the mail may go out at
                     // any time between the notification's start and end dates.
                     int zpravaId = AlriDor.Zpravy.Zpravy.Insert(
-                          notifId: notif.Id
-                        , kod: AlriDor.Zpravy.Zprava.TypZpravy.EMAIL
-                        , email: emailDoPrace
-                        , ucetId: 0
-                        , predmet: notif.Predmet
-                        , text: msg
-                        , datumOd: notif.Datum_od
-                        , datumDo: notif.Datum_do
-                        , casOd: "000000"
-                        , casDo: "235959"
-                        , priorita: Priorita
-                        , grupa: Grupa
-                        , typePozad: 10
-                        , kodovani: "UTF8"
-                        , linkTxt: null
-                        , sql: null
-                        , umiPrilohy: null
-                        , rowsCount: null
-                        , error: ref error
+                          notif.Id
+                        , AlriDor.Zpravy.Zprava.TypZpravy.EMAIL
+                        , emailDoPrace
+                        , 0
+                        , notif.Predmet
+                        , msg
+                        , notif.Datum_od
+                        , notif.Datum_do
+                        , "000000"
+                        , "235959"
+                        , Priorita
+                        , Grupa
+                        , 10
+                        , "UTF8"
+                        , null
+                        , null
+                        , null
+                        , null
+                        , ref error
                         );
                     ASAudit.Write(notif, string.Format("Zápis zprávy do databáze. zpravy.notif_id={0}, zpravy.id={1}.", notif.Id, zpravaId));
                     // A failed message insert is only audited. The zpr_notif row already exists,

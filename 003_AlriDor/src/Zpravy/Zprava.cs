@@ -31,7 +31,11 @@ namespace AlriDor.Zpravy
             typEmail = Email,
             e_mail = Email,
             typTestEmail = 10,
-            Novy = Email, Notif = Email, Interni = Portal, Zprava = Portal
+            Novy = Email, Notif = Email, Interni = Portal, Zprava = Portal,
+            // names the application server's tasks use: mails, and their run records for the server (address "-1")
+            email = Email, eMail = Email, EMail = Email, EMAIL = Email, Mail = Email, Smtp = Email, Notifikace = Email, FTP = Ftp, Soubor = Disk,
+            Chyba = AplikačníServer, Info = AplikačníServer, Internet = AplikačníServer, Normal = AplikačníServer, Normalni = AplikačníServer, Other = AplikačníServer,
+            PRENOS = AplikačníServer, System = AplikačníServer, Text = AplikačníServer, Vystup = AplikačníServer, Aktualizace_kurzovniho_listku = AplikačníServer
         }
 
         /// <summary>

@@ -176,7 +176,7 @@ namespace ASServer.Tasks
                         n035.Datum_do,
                         n035.Cas_od,
                         n035.Cas_do,
-                        Priorita, Grupa, null, null, out chybaUlozeni
+                        Priorita, Grupa, null, null, ref chybaUlozeni
                         );
                     ASAudit.Write(n035, string.Format("Zápis zprávy do databáze. os_cislo={0}, zpravy.id={1}.", n035.Os_Cislo.Value.ToString("F0"), idZpravy), false);
 

@@ -59,7 +59,7 @@ namespace ASServer.Tasks
                 Datum_od,
                 Datum_do,
                 Cas_od,
-                Cas_do, Priorita, null, null, null, 1, out chybaUlozeni);
+                Cas_do, Priorita, null, null, null, 1, ref chybaUlozeni);
             if (string.IsNullOrEmpty(chybaUlozeni))
                 ASAudit.Write(this, string.Format("Zápis zprávy do databáze. zpravy.id={0}.", idZpravy), false);
             else

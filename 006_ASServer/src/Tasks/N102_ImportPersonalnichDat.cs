@@ -51,7 +51,7 @@ namespace ASServer.Tasks
                 Datum_od,
                 Datum_do,
                 Cas_od,
-                Cas_do, Priorita, Grupa, null, null, out chybaUlozeni);
+                Cas_do, Priorita, Grupa, null, null, ref chybaUlozeni);
             if (string.IsNullOrEmpty(chybaUlozeni))
                 ASAudit.Write(this, string.Format("Zápis zprávy do databáze. zpravy.id={0}.", idZpravy), false);
             else
