@@ -46,6 +46,12 @@ namespace ASServer
         public static string TenantId;
         public static string Scopes;
 
+        /// <summary>Kinds of the messages a task writes for its own run.</summary>
+        public enum ENotifZpravaTyp
+        {
+            Zprava = (int)AlriDor.Zpravy.Zprava.TypZpravy.Zprava,
+        }
+
         /// <summary>States of a zpravy row (zpravy.stav); 0 is a finished message.</summary>
         public enum ZPRAVY_STAVY : short
         {
