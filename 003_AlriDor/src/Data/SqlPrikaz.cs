@@ -3294,7 +3294,7 @@ namespace AlriDor.Data
         {
             if (aCheckAtributBlobu)
             {
-                InfoBlob.InfoBlob.InfoBlobPopis popis = InfoBlob.InfoBlob.InfoBlobPopis.GetPopis(aTypAgBlobu);
+                InfoBlob.InfoBlob.InfoBlobPopis popis = InfoBlob.InfoBlob.GetPopis(aTypAgBlobu);
                 if (popis == null || popis.typ != 0)
                     throw new Exception("Použití " + aTypAgBlobu + " nelze pro soubor v INFO_BLOB použít.");
             }
