@@ -29,6 +29,7 @@ namespace AlriDor.VyberovaRizeni
         /// </summary>
         public static string VolnaPoziceBuildURL(int idVr)
         {
+            // The form reads the procedure from its "IdVr" parameter (CVUchForm.ZarazeniUchazeceDoVR).
             return "~/CVUchForm.aspx?IdVr=" + idVr.ToString();
         }
     }
