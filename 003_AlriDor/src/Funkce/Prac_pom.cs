@@ -292,6 +292,15 @@ namespace AlriDor.Funkce
                 .Where(p => Get_id_mista_den(p.OsCislo, p.CisloPom, den) == id_pracmist).ToList();
         }
 
+        /// <summary>
+        /// Poměry na pracovních místech platné ke dni; prava = jen zaměstnanci, ke kterým má uživatel řádková práva.
+        /// </summary>
+        public static List<StrPracPom> GetPomeryPodleMista(List<int> id_pracmist, DateTime den, bool prava)
+        {
+            return (id_pracmist ?? new List<int>()).Distinct().SelectMany(id => GetPomeryPodleMista(id, den))
+                .Where(p => !prava || Globals.RadkovePrava.OsCislo(p.OsCislo, p.CisloPom)).ToList();
+        }
+
         private static List<StrPracPom> _strPracPom(string podminka, ParametryPrikazu par, DateTime den)
         {
             List<StrPracPom> list = new List<StrPracPom>();
