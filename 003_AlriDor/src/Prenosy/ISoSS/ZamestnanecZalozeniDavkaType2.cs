@@ -5,6 +5,7 @@ namespace AlriDor.Prenosy.ISoSS
     public partial class ZamestnanecZalozeniDavkaType2
     {
         public IdTechnickeType DavkaIdExterni { get; set; }
+        [System.Xml.Serialization.XmlElementAttribute("ZamestnanecZalozeni")]
         public ZamestnanecZalozeniType1[] ZamestnanecZalozeni { get; set; }
     }
 }

@@ -17,6 +17,7 @@ namespace AlriDor.Prenosy.ISoSS
         public SystemizaceMistoIdType SystemizaceMistoId { get; set; }
         public CinnostPopisType CinnostPopis { get; set; }
         public PomerType1 PomerSluzebni { get; set; }
+        [System.Xml.Serialization.XmlElementAttribute("ZkouskaUredniId")]
         public ZkouskaUredniIdType[] ZkouskaUredniId { get; set; }
         public ZarazeniPlatoveType1 ZarazeniPlatove { get; set; }
         public UvazekZkraceniType UvazekZkraceni { get; set; }

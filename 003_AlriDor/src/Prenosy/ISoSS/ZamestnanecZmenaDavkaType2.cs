@@ -5,6 +5,7 @@ namespace AlriDor.Prenosy.ISoSS
     public partial class ZamestnanecZmenaDavkaType2
     {
         public IdTechnickeType DavkaIdExterni { get; set; }
+        [System.Xml.Serialization.XmlElementAttribute("ZamestnanecZmena")]
         public ZamestnanecZmenaType1[] ZamestnanecZmena { get; set; }
     }
 }
