@@ -607,3 +607,64 @@ CREATE TABLE pt_s_prem_odmeny (
     poznamka_prep        varchar(4000),
     resitel_jmeno        varchar(200)
 );
+
+-- ISoSS (the state service register, Prenosy/ISoSS): the transfers with their external batch ids, and what an
+-- employee creation batch reads: identity documents, service contract columns, citizenship codes, education,
+-- certificates and notes.
+CREATE TABLE IF NOT EXISTS isoss_prenos (
+    id         integer NOT NULL PRIMARY KEY,
+    id_ext     integer,
+    modul      varchar(20),
+    druh       varchar(20),
+    id_zprava  varchar(60),
+    datum_cas  timestamp,
+    status     varchar(20),
+    zpusob     varchar(20),
+    typ        varchar(1),
+    id_blob    integer
+);
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS cislo_op varchar(20), ADD COLUMN IF NOT EXISTS cislo_pasu varchar(20);
+ALTER TABLE prac_pom ADD COLUMN IF NOT EXISTS mzd_stup smallint, ADD COLUMN IF NOT EXISTS cislo_sluz_oznac varchar(30),
+    ADD COLUMN IF NOT EXISTS rozp_kateg varchar(4), ADD COLUMN IF NOT EXISTS duvod_ukonc varchar(4),
+    ADD COLUMN IF NOT EXISTS vykaz varchar(10), ADD COLUMN IF NOT EXISTS doplnkova_1 varchar(60),
+    ADD COLUMN IF NOT EXISTS doplnkova_2 varchar(60);
+CREATE TABLE IF NOT EXISTS cis_st_prisl (
+    kod_ciselny   varchar(4) NOT NULL PRIMARY KEY,
+    kod_znakovy2  varchar(2)
+);
+CREATE TABLE IF NOT EXISTS vzdelani (
+    os_cislo  numeric(10) NOT NULL,
+    stupen    varchar(1),
+    obor      varchar(10)
+);
+CREATE TABLE IF NOT EXISTS sko_cisl (
+    cislo      varchar(10) NOT NULL PRIMARY KEY,
+    text_osve  varchar(100)
+);
+CREATE TABLE IF NOT EXISTS sko_sezn (
+    p_cislo   integer,
+    os_cislo  numeric(10),
+    cis_osve  varchar(10),
+    datum     date,
+    plati_do  date,
+    naklady   numeric(12,2),
+    lektor    integer,
+    skoleni   varchar(60)
+);
+CREATE TABLE IF NOT EXISTS akce_zahl (
+    p_cislo  integer NOT NULL PRIMARY KEY,
+    nazev    varchar(100),
+    pro_co   varchar(10)
+);
+CREATE TABLE IF NOT EXISTS poznam_id (
+    id_pozn     integer NOT NULL PRIMARY KEY,
+    os_cislo    numeric(10),
+    cislo_pom   smallint,
+    prog_jmeno  varchar(30),
+    hlavicka    varchar(60)
+);
+CREATE TABLE IF NOT EXISTS poznam_txt (
+    id_pozn   integer NOT NULL,
+    radek     smallint,
+    poznamka  varchar(255)
+);

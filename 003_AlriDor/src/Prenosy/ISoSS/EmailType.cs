@@ -2,6 +2,7 @@
 namespace AlriDor.Prenosy.ISoSS
 {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:cz:mvcr:isoss:schemas:Common:v1")]
+    [System.Xml.Serialization.XmlIncludeAttribute(typeof(EmailType1))]
     public partial class EmailType
     {
     }

@@ -6,6 +6,7 @@ namespace AlriDor.Prenosy.ISoSS
     {
         [System.Xml.Serialization.XmlTextAttribute()]
         public string Value { get; set; }
+        [System.Xml.Serialization.XmlAttributeAttribute()]
         public bool nepouzivatPriznak { get; set; }
     }
 }
