@@ -1,3 +1,4 @@
+using System.Data.Odbc;
 using System.Linq;
 using System.Xml.Linq;
 using AlriDor;
@@ -15,9 +16,9 @@ namespace Backend.Tests.CSSZKomunikace
         [Fact]
         public void CreateRegzec_builds_the_2025_batch_from_the_form_items_in_the_database()
         {
-            TestDatabase.Mzdy();
+            string database = new OdbcConnectionStringBuilder(TestDatabase.Mzdy())["Database"].ToString();
             Globals.Db = DatabasePodleParam.Create("mzdy");
-            TestDatabase.Execute("mzdy", "DELETE FROM jmhz_udaje WHERE id_formulare = 9101; DELETE FROM jmhz_formulare WHERE id_formulare = 9101;"
+            TestDatabase.Execute(database, "DELETE FROM jmhz_udaje WHERE id_formulare = 9101; DELETE FROM jmhz_formulare WHERE id_formulare = 9101;"
                 + "INSERT INTO jmhz_formulare (id_formulare, os_cislo, datovy_scenar, typ_akce_regzec) VALUES (9101, 4711, 'A8-OST', '8');"
                 + "INSERT INTO jmhz_udaje (id_formulare, cis_polozky, hodnota) VALUES (9101, '10004', '110'), (9101, '10051', '1234567890'),"
                 + " (9101, '10221', '4455667788'), (9101, '10120', 'Stavby s.r.o.'), (9101, '10228', 'PP-17'), (9101, '10226', 'A')");

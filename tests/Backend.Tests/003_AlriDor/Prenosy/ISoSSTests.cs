@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -18,9 +19,9 @@ namespace Backend.Tests.Prenosy
         [Fact]
         public void SaveXML_writes_the_creation_batch_of_an_employee_read_from_the_database()
         {
-            TestDatabase.Mzdy();
+            string database = new OdbcConnectionStringBuilder(TestDatabase.Mzdy())["Database"].ToString();
             Globals.Db = DatabasePodleParam.Create("mzdy");
-            TestDatabase.Execute("mzdy", "DELETE FROM telefony WHERE os_cislo = 4712; DELETE FROM prac_pom WHERE os_cislo = 4712;"
+            TestDatabase.Execute(database, "DELETE FROM telefony WHERE os_cislo = 4712; DELETE FROM prac_pom WHERE os_cislo = 4712;"
                 + "DELETE FROM pracovnici WHERE os_cislo = 4712; DELETE FROM cis_st_prisl WHERE kod_ciselny = '203';"
                 + "INSERT INTO cis_st_prisl VALUES ('203', 'CZ');"
                 + "INSERT INTO pracovnici (os_cislo, jmeno, prijmeni, titul, rodne_cislo, st_prisl, cislo_op) VALUES (4712, 'Jana', 'Nováková', 'Ing.', '8555123457', '203', 'AB123456');"
@@ -33,7 +34,8 @@ namespace Backend.Tests.Prenosy
             var isoss = new ISoSS_XML();
             var info = new ISoSS_XML.InfoDataType { Id = "RSZ_I_h10.XML", DatumCas = new DateTime(2024, 3, 1, 8, 0, 0), OsobaOdpovednaJmenoPrijmeni = "Petr Dvořák", ZpracovaniNotifikaceEmail = "isoss@urad.cz" };
             string dir = Path.Combine(Path.GetTempPath(), "isoss-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
+            // The code writes to d:\_Temp\ISoSS\ of the current folder here (Mono reads the backslashes as separators).
+            Directory.CreateDirectory(Path.Combine(dir, "d:", "_Temp", "ISoSS"));
             string cwd = Environment.CurrentDirectory;
             Environment.CurrentDirectory = dir;
             try
@@ -46,7 +48,7 @@ namespace Backend.Tests.Prenosy
                 Environment.CurrentDirectory = cwd;
             }
 
-            XElement root = XDocument.Load(Directory.GetFiles(dir).Single()).Root;
+            XElement root = XDocument.Load(Directory.GetFiles(dir, "*", SearchOption.AllDirectories).Single()).Root;
             Assert.Equal(File + "ZamestnanecZalozeniDavkaV2", root.Name);
             Func<XElement, string, string> value = (e, name) => (string)e.Descendants().Single(d => d.Name.LocalName == name);
             Assert.Equal("RSZ_I_h10.XML", value(root.Elements().Single(e => e.Name.LocalName == "SouborInfo"), "Id"));
