@@ -5,13 +5,15 @@ using System.Linq;
 using AlriDor.Data;
 using AlriDor.Extensions;
 using AlriDor.Funkce;
+using AlriDor.Obecne;
 
 namespace AlriDor.Dochazka
 {
     /// <summary>
     /// Výpočet docházky ze záznamů dch_casy (program 3.x): průchody se párují do intervalů (příchod s kódem
     /// až do dalšího průchodu), záznamy s dobou platí samy za sebe. Výsledek jde do tabulek DetailSumace
-    /// (sumace_kody, odprac, absence ...) a do tabulky "radkove"; vrací se denní přehled fond/odprac/absence v hodinách.
+    /// (sumace_kody, odprac, absence ...) a do tabulky "radkove"; vrací se denní přehled v minutách (fond, odprac, odpoledni,
+    /// nocni, absence, pohotovost, rozdil = odprac + absence - fond) s chybami dne (chyba).
     /// </summary>
     public static class Dochazka
     {
@@ -49,8 +51,10 @@ namespace AlriDor.Dochazka
             DateTime prvni = od.Date, posledni = @do.Date;
             ParametryDochazky pd = new ParametryDochazky();
             smeny = new List<StrSmena>();
-            var dny = new SortedDictionary<DateTime, decimal[]>();
-            for (DateTime d = prvni; d <= posledni; d = d.AddDays(1)) dny[d] = new decimal[3];
+            // Per day in minutes: fond, odprac, odpoledni, nocni, absence, pohotovost; and the day's errors.
+            var dny = new SortedDictionary<DateTime, int[]>();
+            var chyby = new Dictionary<DateTime, string>();
+            for (DateTime d = prvni; d <= posledni; d = d.AddDays(1)) dny[d] = new int[6];
 
             List<Dch_Casy.Str_Dch_Casy> zaznamy = Dch_Casy.Get(new List<decimal> { zam.Os_cislo }, zam.PracPom.Cislo_pom, null, null, prvni, posledni.AddDays(2))
                 .OrderBy(aa => aa.Cas).ToList();
@@ -66,13 +70,19 @@ namespace AlriDor.Dochazka
                          && zaznamy[i + 1].DobaHod == null && zaznamy[i + 1].DobaMin == null)
                     casDo = zaznamy[i + 1].Cas;
                 else
+                {
+                    if (!pd.IsKodOdchod(z.Kod) && i + 1 == zaznamy.Count)
+                        chyby[casOd.Date] = ReadGlobalResource.ZmenaTextu("[%Chybí odchod%]") + " " + casOd.ToString("HH:mm");
                     continue;
+                }
                 int delka = (int)(casDo - casOd).TotalMinutes;
                 if (delka <= 0) continue;
+                // A record without a cost centre counts to the employment's one.
+                string prac_str = string.IsNullOrWhiteSpace(z.Prac_str) ? (zam.PracPom?.Prac_str ?? "").Trim() : z.Prac_str.Trim();
 
                 DataRow r = radkove.Rows.Add();
                 r["kod"] = z.Kod;
-                r["prac_str"] = (object)z.Prac_str ?? DBNull.Value;
+                r["prac_str"] = prac_str;
                 r["cas_od"] = casOd;
                 r["cas_do"] = casDo;
                 if (doba != null) r["doba_hod"] = (decimal)doba.Value / 60;
@@ -80,43 +90,52 @@ namespace AlriDor.Dochazka
                 r["c_pole1"] = (object)z.C_pole1 ?? DBNull.Value;
                 r["c_pole2"] = (object)z.C_pole2 ?? DBNull.Value;
 
-                DetailSumace.PridatSumaceKody(ref ds, z.Kod, (short)delka, casOd.Date, z.Prac_str, z.C_pole1, z.C_pole2, z.Castka);
+                DetailSumace.PridatSumaceKody(ref ds, z.Kod, (short)delka, casOd.Date, prac_str, z.C_pole1, z.C_pole2, z.Castka);
                 if (pd.IsKodPrac(z.Kod))
                 {
-                    dny[casOd.Date][1] += (decimal)delka / 60;
-                    if (detaily) DetailSumace.PridatOdprac(ref ds, casOd.Date, z.Kod, delka, z.Prac_str, z.Castka, z.C_pole1, z.C_pole2);
-                    StrSmena sm = new StrSmena { Kod = z.Kod, CasOd = casOd, CasDo = casDo, PracStr = z.Prac_str, C_pole1 = z.C_pole1, C_pole2 = z.C_pole2, Castka = z.Castka, Doba = (short?)doba };
+                    dny[casOd.Date][1] += delka;
+                    if (detaily) DetailSumace.PridatOdprac(ref ds, casOd.Date, z.Kod, delka, prac_str, z.Castka, z.C_pole1, z.C_pole2);
+                    StrSmena sm = new StrSmena { Kod = z.Kod, CasOd = casOd, CasDo = casDo, PracStr = prac_str, C_pole1 = z.C_pole1, C_pole2 = z.C_pole2, Castka = z.Castka, Doba = (short?)doba };
                     int minut = 0;
                     _zIntervaluZjistiSmeny(ref zam, casOd.Date, ref sm, ref minut);
+                    dny[casOd.Date][2] += sm.Odpoledni;
+                    dny[casOd.Date][3] += sm.Nocni;
                     smeny.Add(sm);
                 }
                 else if (pd.IsKodAbs(z.Kod))
                 {
-                    dny[casOd.Date][2] += (decimal)delka / 60;
+                    dny[casOd.Date][4] += delka;
                     if (detaily)
                     {
                         DataRow a = ds.Tables["absence"].Rows.Add();
                         a["kod"] = z.Kod;
-                        a["prac_str"] = (object)z.Prac_str ?? "";
+                        a["prac_str"] = prac_str;
                         a["delka"] = delka;
                         a["cas_od"] = casOd;
                         a["cas_do"] = casDo;
                         if (z.Castka != null) a["castka"] = z.Castka;
                     }
                 }
+                else if (pd.IsKodPohot(z.Kod))
+                {
+                    dny[casOd.Date][5] += delka;
+                }
             }
 
             StrPracdnySvatky fond = new PracdnySvatky(prvni, posledni, prvni, zam.PracPom.Typ_kal, zam.PracPom.Smena, zam.PracPom.Zak_uvazek, zam.PracPom.Hod_uvazek).Get();
             foreach (StrDelkySmen sm in fond.Ddny ?? new List<StrDelkySmen>())
-                if (dny.ContainsKey(sm.Datum.Date)) dny[sm.Datum.Date][0] += sm.Delka ?? 0;
+                if (dny.ContainsKey(sm.Datum.Date)) dny[sm.Datum.Date][0] += (int)Math.Round((sm.Delka ?? 0) * 60);
 
             TDataTable ret = new TDataTable();
-            ret.Columns.Add("datum", typeof(DateTime));
-            ret.Columns.Add("fond", typeof(decimal));
-            ret.Columns.Add("odprac", typeof(decimal));
-            ret.Columns.Add("absence", typeof(decimal));
+            ret.Columns.Add("den", typeof(DateTime));
+            foreach (string sloupec in new[] { "fond", "odprac", "odpoledni", "nocni", "absence", "pohotovost", "rozdil" })
+                ret.Columns.Add(sloupec, typeof(int));
+            ret.Columns.Add("chyba", typeof(string));
             foreach (var den in dny)
-                ret.Rows.Add(den.Key, den.Value[0], den.Value[1], den.Value[2]);
+            {
+                int[] m = den.Value;
+                ret.Rows.Add(den.Key, m[0], m[1], m[2], m[3], m[4], m[5], m[1] + m[4] - m[0], chyby.ContainsKey(den.Key) ? chyby[den.Key] : null);
+            }
             return ret;
         }
 
@@ -146,7 +165,7 @@ namespace AlriDor.Dochazka
         }
 
         /// <summary>
-        /// Přepočte měsíční součty dch_sumace zaměstnance za měsíc prvni ze záznamů docházky.
+        /// Přepočte měsíční součty dch_sumace zaměstnance za měsíc prvni ze záznamů docházky, po mzdovém kódu a středisku.
         /// </summary>
         public static void InsertujDchKodySuma(decimal os_cislo, short cislo_pom, DateTime prvni)
         {
@@ -154,14 +173,14 @@ namespace AlriDor.Dochazka
             GetSumaci(prvni.PrvniDen(), prvni.PosledniDen(), os_cislo, cislo_pom, false, ref ds);
             Dch_Sumace.DbDelete(os_cislo, cislo_pom, prvni.PrvniDen());
             foreach (var g in ds.Tables["sumace_kody"].AsEnumerable()
-                .GroupBy(aa => new { kod = Convert.ToInt32(aa["kod"]), prac_str = Convert.ToString(aa["prac_str"]) }))
+                .GroupBy(aa => new { kod = _mzdKod(Convert.ToInt32(aa["kod"])), prac_str = Convert.ToString(aa["prac_str"]) }))
             {
                 StrDchSumace s = new StrDchSumace
                 {
                     Os_cislo = os_cislo,
                     Cislo_pom = cislo_pom,
                     Kod = g.Key.kod,
-                    Vyr_kod = g.Key.kod,
+                    Vyr_kod = Convert.ToInt32(g.First()["kod"]),
                     Prac_str = g.Key.prac_str,
                     Datum = prvni.PrvniDen(),
                     Dat_od = g.Min(aa => aa["datum"] as DateTime?),
@@ -172,6 +191,14 @@ namespace AlriDor.Dochazka
                 };
                 Dch_Sumace.DbInsert(ref s);
             }
+        }
+
+        /// <summary>
+        /// Mzdový kód docházkového kódu (dch_kody.mzd_kod1); bez něj kód sám.
+        /// </summary>
+        private static int _mzdKod(int vyr_kod)
+        {
+            return Globals.DchKody.Polozky.FirstOrDefault(aa => aa.Vyr_kod == vyr_kod)?.MzdKod1 ?? vyr_kod;
         }
 
         /// <summary>
