@@ -668,3 +668,10 @@ CREATE TABLE IF NOT EXISTS poznam_txt (
     radek     smallint,
     poznamka  varchar(255)
 );
+-- The open payroll period (Globals.AktObdobi through ViceIco.ObdobiPodniku), read when a database is opened.
+CREATE TABLE IF NOT EXISTS mesice (
+    id_podniku  integer,
+    rok         smallint,
+    mesic       smallint,
+    vyplaty     smallint
+);

@@ -17,6 +17,7 @@ namespace Backend.Tests.CSSZKomunikace
         public void CreateRegzec_builds_the_2025_batch_from_the_form_items_in_the_database()
         {
             string database = new OdbcConnectionStringBuilder(TestDatabase.Mzdy())["Database"].ToString();
+            TestDatabase.Execute(database, "DELETE FROM mesice; INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2024, 3, 0)");
             Globals.Db = DatabasePodleParam.Create("mzdy");
             TestDatabase.Execute(database, "DELETE FROM jmhz_udaje WHERE id_formulare = 9101; DELETE FROM jmhz_formulare WHERE id_formulare = 9101;"
                 + "INSERT INTO jmhz_formulare (id_formulare, os_cislo, datovy_scenar, typ_akce_regzec) VALUES (9101, 4711, 'A8-OST', '8');"

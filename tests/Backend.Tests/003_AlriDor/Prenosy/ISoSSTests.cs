@@ -20,6 +20,7 @@ namespace Backend.Tests.Prenosy
         public void SaveXML_writes_the_creation_batch_of_an_employee_read_from_the_database()
         {
             string database = new OdbcConnectionStringBuilder(TestDatabase.Mzdy())["Database"].ToString();
+            TestDatabase.Execute(database, "DELETE FROM mesice; INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2024, 3, 0)");
             Globals.Db = DatabasePodleParam.Create("mzdy");
             TestDatabase.Execute(database, "DELETE FROM telefony WHERE os_cislo = 4712; DELETE FROM prac_pom WHERE os_cislo = 4712;"
                 + "DELETE FROM pracovnici WHERE os_cislo = 4712; DELETE FROM cis_st_prisl WHERE kod_ciselny = '203';"
