@@ -675,3 +675,7 @@ CREATE TABLE IF NOT EXISTS mesice (
     mesic       smallint,
     vyplaty     smallint
 );
+-- The form items are numbers: the code compares cis_polozky with number literals (cis_polozky = 10224).
+ALTER TABLE jmhz_udaje ALTER COLUMN cis_polozky TYPE integer USING cis_polozky::integer;
+-- The code list number of univ_cisel is a number: the code compares it with number literals (vyk.id = 25).
+ALTER TABLE univ_cisel ALTER COLUMN id TYPE integer USING id::integer;

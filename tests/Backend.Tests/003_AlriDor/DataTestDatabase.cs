@@ -15,9 +15,12 @@ namespace Backend.Tests
         private static readonly Lazy<string> MzdyDatabase = new Lazy<string>(() =>
             Fresh(new OdbcConnectionStringBuilder(MzdyConnectionString)["Database"].ToString()));
 
+        // Read once: under Mono the configuration the tests see goes once the code under test touches System.Web's.
+        private static readonly Lazy<string> Configured = new Lazy<string>(() => ConfigurationManager.ConnectionStrings["mzdy"].ConnectionString);
+
         public static string MzdyConnectionString
         {
-            get { return ConfigurationManager.ConnectionStrings["mzdy"].ConnectionString; }
+            get { return Configured.Value; }
         }
 
         /// <summary>Makes the database of the "mzdy" connection string afresh, once per test run.</summary>

@@ -3,12 +3,13 @@ using System.Linq;
 using System.Xml.Linq;
 using AlriDor;
 using AlriDor.CSSZKomunikace.Submissions;
-using AlriDor.Data;
+using Microsoft.Practices.EnterpriseLibrary.Data;
 using Xunit;
 
 namespace Backend.Tests.CSSZKomunikace
 {
     /// <summary>The employee registration batch (REGZEC) that JmhzForm builds from the saved form items.</summary>
+    [Collection("Database")]
     public class RegZecTests
     {
         private static readonly XNamespace Ns = "http://schemas.cssz.cz/REGZEC/2025";
@@ -17,12 +18,13 @@ namespace Backend.Tests.CSSZKomunikace
         public void CreateRegzec_builds_the_2025_batch_from_the_form_items_in_the_database()
         {
             string database = new OdbcConnectionStringBuilder(TestDatabase.Mzdy())["Database"].ToString();
-            TestDatabase.Execute(database, "DELETE FROM mesice; INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2024, 3, 0)");
-            Globals.Db = DatabasePodleParam.Create("mzdy");
-            TestDatabase.Execute(database, "DELETE FROM jmhz_udaje WHERE id_formulare = 9101; DELETE FROM jmhz_formulare WHERE id_formulare = 9101;"
+            // All rows go in before the database is opened: the code under test then reads the configuration no more.
+            TestDatabase.Execute(database, "DELETE FROM mesice; INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2024, 3, 0);"
+                + "DELETE FROM jmhz_udaje WHERE id_formulare = 9101; DELETE FROM jmhz_formulare WHERE id_formulare = 9101;"
                 + "INSERT INTO jmhz_formulare (id_formulare, os_cislo, datovy_scenar, typ_akce_regzec) VALUES (9101, 4711, 'A8-OST', '8');"
                 + "INSERT INTO jmhz_udaje (id_formulare, cis_polozky, hodnota) VALUES (9101, '10004', '110'), (9101, '10051', '1234567890'),"
                 + " (9101, '10221', '4455667788'), (9101, '10120', 'Stavby s.r.o.'), (9101, '10228', 'PP-17'), (9101, '10226', 'A')");
+            Globals.Db = DatabaseFactory.CreateDatabase("mzdy", TestDatabase.Mzdy(), "System.Data.Odbc");
 
             string err;
             string xml = new JmhzForm().CreateRegzec(new[] { 9101 }, out err);

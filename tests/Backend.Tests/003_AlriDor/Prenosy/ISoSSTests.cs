@@ -5,13 +5,14 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using AlriDor;
-using AlriDor.Data;
+using Microsoft.Practices.EnterpriseLibrary.Data;
 using AlriDor.Prenosy.ISoSS;
 using Xunit;
 
 namespace Backend.Tests.Prenosy
 {
     /// <summary>The ISoSS employee creation batch that ISoSS_XML builds from the rows ISoSS_Data reads.</summary>
+    [Collection("Database")]
     public class ISoSSTests
     {
         private static readonly XNamespace File = "urn:cz:mvcr:isoss:schemas:Integration:File:v1";
@@ -20,15 +21,16 @@ namespace Backend.Tests.Prenosy
         public void SaveXML_writes_the_creation_batch_of_an_employee_read_from_the_database()
         {
             string database = new OdbcConnectionStringBuilder(TestDatabase.Mzdy())["Database"].ToString();
-            TestDatabase.Execute(database, "DELETE FROM mesice; INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2024, 3, 0)");
-            Globals.Db = DatabasePodleParam.Create("mzdy");
-            TestDatabase.Execute(database, "DELETE FROM telefony WHERE os_cislo = 4712; DELETE FROM prac_pom WHERE os_cislo = 4712;"
+            // All rows go in before the database is opened: the code under test then reads the configuration no more.
+            TestDatabase.Execute(database, "DELETE FROM mesice; INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2024, 3, 0);"
+                + "DELETE FROM telefony WHERE os_cislo = 4712; DELETE FROM prac_pom WHERE os_cislo = 4712;"
                 + "DELETE FROM pracovnici WHERE os_cislo = 4712; DELETE FROM cis_st_prisl WHERE kod_ciselny = '203';"
                 + "INSERT INTO cis_st_prisl VALUES ('203', 'CZ');"
                 + "INSERT INTO pracovnici (os_cislo, jmeno, prijmeni, titul, rodne_cislo, st_prisl, cislo_op) VALUES (4712, 'Jana', 'Nováková', 'Ing.', '8555123457', '203', 'AB123456');"
                 + "INSERT INTO prac_pom (os_cislo, cislo_pom, datum_nastupu, hod_uvazek, zak_uvazek, mzd_stup, cislo_sluz_oznac, rozp_kateg)"
                 + " VALUES (4712, 1, '2024-03-01', 20, 40, 3, 'SO-17', '01');"
                 + "INSERT INTO telefony VALUES (4712, 'E-mail do práce', 'jana@urad.cz')");
+            Globals.Db = DatabaseFactory.CreateDatabase("mzdy", TestDatabase.Mzdy(), "System.Data.Odbc");
 
             var zamestnanci = (List<ZamestnanecZalozeniData>)new ISoSS_Data().GetEmployeesDataForExport(
                 new List<ExportData> { new ExportData { e_Druh = "I", osCislo = 4712, cisloPom = 1, e_Cislo = 1 } });
