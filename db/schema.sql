@@ -623,7 +623,8 @@ CREATE TABLE IF NOT EXISTS isoss_prenos (
     typ        varchar(1),
     id_blob    integer
 );
-ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS cislo_op varchar(20), ADD COLUMN IF NOT EXISTS cislo_pasu varchar(20);
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS cislo_op varchar(20), ADD COLUMN IF NOT EXISTS cislo_pasu varchar(20),
+    ADD COLUMN IF NOT EXISTS evid_cislo varchar(20);
 ALTER TABLE prac_pom ADD COLUMN IF NOT EXISTS mzd_stup smallint, ADD COLUMN IF NOT EXISTS cislo_sluz_oznac varchar(30),
     ADD COLUMN IF NOT EXISTS rozp_kateg varchar(4), ADD COLUMN IF NOT EXISTS duvod_ukonc varchar(4),
     ADD COLUMN IF NOT EXISTS vykaz varchar(10), ADD COLUMN IF NOT EXISTS doplnkova_1 varchar(60),

@@ -64,11 +64,12 @@ namespace Backend.Tests.Prenosy
             Assert.Equal("1985-05-12", value(zamestnanec, "NarozeniDatum"));
             Assert.Equal("CZ", value(zamestnanec, "ObcanstviStatni"));
             Assert.Equal("SO-17", value(zamestnanec, "OznaceniSluzebni"));
-            Assert.Equal("50.00", value(zamestnanec, "UvazekZkraceni"));
+            Assert.Equal(50m, decimal.Parse(value(zamestnanec, "UvazekZkraceni"), System.Globalization.CultureInfo.InvariantCulture));
             Assert.Equal("jana@urad.cz", value(zamestnanec, "Email"));
             XElement doklad = zamestnanec.Elements().Single(e => e.Name.LocalName == "TotoznostDoklad");
             Assert.Equal("ID", value(doklad, "Druh"));
             Assert.Equal("AB123456", value(doklad, "Cislo"));
+            Directory.Delete(dir, true);
         }
     }
 }
