@@ -676,6 +676,8 @@ CREATE TABLE IF NOT EXISTS mesice (
     mesic       smallint,
     vyplaty     smallint
 );
+-- The open pay period that opening the database reads (Obecne.ObdobiPodniku falls back to the lowest company).
+INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2026, 1, 0);
 -- The form items are numbers: the code compares cis_polozky with number literals (cis_polozky = 10224).
 ALTER TABLE jmhz_udaje ALTER COLUMN cis_polozky TYPE integer USING cis_polozky::integer;
 -- The code list number of univ_cisel is a number: the code compares it with number literals (vyk.id = 25).

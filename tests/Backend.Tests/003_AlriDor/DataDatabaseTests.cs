@@ -8,6 +8,7 @@ using Xunit;
 namespace Backend.Tests.Data
 {
     /// <summary>Opening the payroll database over ODBC (PostgreSQL) and running SQL through SqlPrikaz.</summary>
+    [Collection("Database")]
     public class DatabaseTests
     {
         [Fact]
@@ -25,8 +26,9 @@ namespace Backend.Tests.Data
         [Fact]
         public void SqlPrikaz_writes_and_reads_back_rows_with_named_parameters()
         {
-            TestDatabase.Mzdy();
-            Globals.Db = DatabasePodleParam.Create("mzdy");
+            // Opened from the connection string itself: under Mono the test's config file is no longer read once
+            // code under test has touched System.Web (another test may have run first).
+            Globals.Db = DatabaseFactory.CreateDatabase("mzdy", TestDatabase.Mzdy(), "System.Data.Odbc");
 
             var zapis = new ParametryPrikazu
             {

@@ -29,11 +29,17 @@ namespace Backend.Tests
             return MzdyDatabase.Value;
         }
 
+        private static readonly object Creating = new object();
+
         /// <summary>Drops and makes the database from the schema file; returns its ODBC connection string.</summary>
         public static string Fresh(string name)
         {
             var cs = new OdbcConnectionStringBuilder(MzdyConnectionString);
-            Psql(cs, "postgres", "-c", "DROP DATABASE IF EXISTS " + name + " WITH (FORCE)", "-c", "CREATE DATABASE " + name);
+            // PostgreSQL refuses a CREATE DATABASE while another one copies the template: one at a time.
+            lock (Creating)
+            {
+                Psql(cs, "postgres", "-c", "DROP DATABASE IF EXISTS " + name + " WITH (FORCE)", "-c", "CREATE DATABASE " + name);
+            }
             Psql(cs, name, "-f", Path.Combine(RepositoryRoot(), "db", "schema.sql"));
             cs["Database"] = name;
             return cs.ConnectionString;

@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using AlriDor;
 using AlriDor.Data;
+using Microsoft.Practices.EnterpriseLibrary.Data;
 using Xunit;
 
 namespace Backend.Tests.ZakSpec
 {
     /// <summary>Bonus templates (ZakSpec/OdmenyJalritor): values entered for an item of a request's sheet.</summary>
+    [Collection("Database")]
     public class OdmenyPTTests
     {
         private static object Polozka(int potvrzeno)
@@ -19,7 +21,7 @@ namespace Backend.Tests.ZakSpec
         public void CreateFormData_SumsTheEnteredValuesIntoTheRowAwaitingApprovalOnly()
         {
             TestDatabase.Mzdy();
-            Globals.Db = DatabasePodleParam.Create("mzdy");
+            Globals.Db = DatabaseFactory.CreateDatabase("mzdy", TestDatabase.Mzdy(), "System.Data.Odbc");
             var radek = new ParametryPrikazu { new VelmeZoDatum("datum", new DateTime(2026, 3, 1)) };
             SqlPrikaz.ExecuteNonQuery("insert into pt_s_prem_odmeny (id, id_poz, os_cislo, cislo_pom, datum, potvrzeno, faze) " +
                 "values (910001, 910001, 4711, 1, @datum, 1, 1)", ref radek, false);
