@@ -5,6 +5,7 @@ using Xunit;
 namespace Backend.Tests.DbIntellisense
 {
     /// <summary>SQLVeta.Naseptat against the schema database (PostgreSQL over ODBC, user_tab_columns view).</summary>
+    [Collection("Database")]
     public class SQLVetaTests
     {
         private static List<string> Naseptat(string sql)

@@ -36,9 +36,21 @@ namespace Backend.Tests
         {
             var cs = new OdbcConnectionStringBuilder(MzdyConnectionString);
             // PostgreSQL refuses a CREATE DATABASE while another one copies the template: one at a time.
+            // An autovacuum worker on the old database makes the forced drop fail now and then: try again.
             lock (Creating)
             {
-                Psql(cs, "postgres", "-c", "DROP DATABASE IF EXISTS " + name + " WITH (FORCE)", "-c", "CREATE DATABASE " + name);
+                for (int pokus = 1; ; pokus++)
+                {
+                    try
+                    {
+                        Psql(cs, "postgres", "-c", "DROP DATABASE IF EXISTS " + name + " WITH (FORCE)", "-c", "CREATE DATABASE " + name);
+                        break;
+                    }
+                    catch (InvalidOperationException) when (pokus < 5)
+                    {
+                        System.Threading.Thread.Sleep(1000);
+                    }
+                }
             }
             Psql(cs, name, "-f", Path.Combine(RepositoryRoot(), "db", "schema.sql"));
             cs["Database"] = name;
