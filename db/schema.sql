@@ -682,3 +682,82 @@ INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2026, 1, 0);
 ALTER TABLE jmhz_udaje ALTER COLUMN cis_polozky TYPE integer USING cis_polozky::integer;
 -- The code list number of univ_cisel is a number: the code compares it with number literals (vyk.id = 25).
 ALTER TABLE univ_cisel ALTER COLUMN id TYPE integer USING id::integer;
+-- What the portal's sign-in reads (009 LoginKarta: SpravaUziv.InicializaceUzivatele, the role provider and the rights).
+-- The portal's parameters (Parametry.ParametrCti): name and value.
+CREATE TABLE IF NOT EXISTS prtl_parametry (
+    nazev    varchar(100) NOT NULL PRIMARY KEY,
+    hodnota  varchar(2000)
+);
+-- The companies of the database (several companies when more than one: Globals.IsViceIco).
+CREATE TABLE IF NOT EXISTS par_map (
+    id_podniku   integer NOT NULL PRIMARY KEY,
+    datum_prvni  date
+);
+-- The employee's company (osoby of type 'vl') and dates of entry, read when a user signs in (SpravaUziv.OsCisloUzivatele).
+ALTER TABLE osoby ADD COLUMN IF NOT EXISTS id_podniku integer;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS datum_nastupu date;
+-- The kind of employment as the user codes it (cis_druh_pom.uziv_druh), read with the employment's details.
+ALTER TABLE prac_pom ADD COLUMN IF NOT EXISTS druh_pom_j varchar(4);
+-- A parameter may hold for one company only (e_param.id_podniku; null: for all).
+ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
+-- Roles of the portal (KSRoleProvider, PravaAkce): the code list, the sub-roles and the users' roles from dat_od
+-- to dat_do (text 'yyyy-MM-dd HHmmss', F_DateTime.DateTimeToString17).
+CREATE TABLE IF NOT EXISTS prv_role_cisel (
+    role_id  integer NOT NULL PRIMARY KEY,
+    role1    varchar(60),
+    zastup   varchar(1)
+);
+CREATE TABLE IF NOT EXISTS prv_role_strom (
+    role_id     integer NOT NULL,
+    subrole_id  integer NOT NULL
+);
+CREATE TABLE IF NOT EXISTS prv_user_role (
+    role_id  integer NOT NULL,
+    userna   varchar(60) NOT NULL,
+    dat_od   varchar(17),
+    dat_do   varchar(17)
+);
+-- The actions (rights) a role grants (PravaAkce), from dat_od to dat_do (text, F_DateTime.DateTimeToString17).
+CREATE TABLE IF NOT EXISTS prtl_role_akce (
+    role_id  integer NOT NULL,
+    akce     smallint NOT NULL,
+    stav     smallint,
+    dat_od   varchar(17),
+    dat_do   varchar(17)
+);
+-- The extension keys the customer bought (RA_keys): empty, no key opens an extension.
+CREATE TABLE IF NOT EXISTS ra (
+    ra  varchar(100)
+);
+-- The closed attendance periods (Dch_Uzaverka), checked when a user signs in (DochazkaFunkce).
+CREATE TABLE IF NOT EXISTS dch_uzaverka (
+    obdobi      date,
+    datum_cas   timestamp,
+    id_podniku  integer,
+    zapsal      varchar(60)
+);
+-- Groups of the job positions' attributes (PracMisto, PravaAkce: one right per group).
+CREATE TABLE IF NOT EXISTS atrib_skup (
+    cis_skup_atr  smallint NOT NULL PRIMARY KEY,
+    naz_skup_atr  varchar(60),
+    poradi        smallint
+);
+-- Stand-ins between employees (Prtl_zastup): who stands in for whom, from cas_od to cas_do (text, DateTimeToString17).
+CREATE TABLE IF NOT EXISTS prtl_zastup (
+    id              integer NOT NULL PRIMARY KEY,
+    id_prac_mista   integer,
+    id_pm_zastupce  integer,
+    zastupovany     numeric(10),
+    zastupce        numeric(10),
+    cas_od          varchar(17),
+    cas_do          varchar(17),
+    role_id         integer,
+    uziti           varchar(10),
+    poradi          integer,
+    indik           varchar(1),
+    oznam           varchar(1),
+    potl_delegaci   smallint,
+    as_ulohy1       varchar(2000),
+    as_ulohy2       varchar(2000),
+    dynamicky       varchar(1)
+);

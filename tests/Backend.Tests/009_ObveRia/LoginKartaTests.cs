@@ -52,10 +52,15 @@ namespace Backend.Tests.ObveRia
             string card = "0011223344";
             // The card's hash as the card management stores it in prukazy.chip_code.
             string chip = AlriDor.HashAndCrypto.GetHash(card, AlriDor.HashAndCrypto.HashType.MD5, 20);
+            // A new employee of the company (osoby of type 'vl'), a portal user with a role (a user without one is refused).
             _portal.Sql(
-                "insert into pracovnici (os_cislo, id_podniku, prijmeni, jmeno, rodne_cislo) values (501, 1, 'Nováková', 'Jana', '8551011234');\n" +
+                "insert into osoby (id_osoby, nazev, id_podniku) values (1, 'Firma', 1);\n" +
+                "insert into osoby_typ (id_osoby, typ) values (1, 'vl');\n" +
+                "insert into pracovnici (os_cislo, id_podniku, prijmeni, jmeno, rodne_cislo, datum_nastupu) values (501, 1, 'Nováková', 'Jana', '8551011234', current_date - 30);\n" +
                 "insert into prac_pom (os_cislo, cislo_pom, datum_nastupu) values (501, 1, current_date - 30);\n" +
                 "insert into prtl_users (login, os_cislo) values ('novakova', 501);\n" +
+                "insert into prv_role_cisel (role_id, role1) values (1, 'Zaměstnanec');\n" +
+                "insert into prv_user_role (role_id, userna, dat_od) values (1, 'novakova', '2020-01-01 000000');\n" +
                 "insert into prukazy (id, os_cislo, vazba_osve, portal, chip_code, system_pouziti) values (1, 501, 0, 'p', '" + chip + "', 1);\n");
 
             using (HttpClient browser = NewBrowser())
