@@ -9,7 +9,8 @@ using Xunit;
 namespace Backend.Tests.ObveRia
 {
     /// <summary>Signing in on the running portal by card (LoginKarta.aspx), as a browser does it.</summary>
-    public class LoginKartaTests : IClassFixture<PortalFixture>
+    [Collection("Portal")]
+    public class LoginKartaTests
     {
         private readonly PortalFixture _portal;
 

@@ -103,4 +103,10 @@ namespace Backend.Tests.ObveRia
             try { Directory.Delete(_dir, true); } catch (IOException) { }
         }
     }
+
+    /// <summary>One running portal (one database) for all the classes that ask it.</summary>
+    [Xunit.CollectionDefinition("Portal")]
+    public class PortalCollection : Xunit.ICollectionFixture<PortalFixture>
+    {
+    }
 }

@@ -6,7 +6,8 @@ using Xunit;
 namespace Backend.Tests.ObveRia
 {
     /// <summary>The running portal, asked as a browser asks it.</summary>
-    public class PortalTests : IClassFixture<PortalFixture>
+    [Collection("Portal")]
+    public class PortalTests
     {
         private readonly PortalFixture _portal;
 
