@@ -761,3 +761,21 @@ CREATE TABLE IF NOT EXISTS prtl_zastup (
     as_ulohy2       varchar(2000),
     dynamicky       varchar(1)
 );
+-- Signing processes of issued documents (DokumentyVystavene) and who signs them; 009 DokumentyKPodpisu lists the
+-- documents waiting for the signed-in employee (system_status 0).
+CREATE TABLE IF NOT EXISTS dok_podpisy (
+    id_podpisu     integer NOT NULL PRIMARY KEY,
+    nazev          varchar(255),
+    typ_souboru    varchar(10),
+    pocet_podpisu  integer,
+    id_infoblob    integer,
+    id_poz         integer,
+    id_dok_agenda  integer
+);
+CREATE TABLE IF NOT EXISTS dok_podpisy_proc (
+    id_podpisu      integer NOT NULL,
+    os_cislo        numeric(10),
+    kod_podpisu     varchar(40),
+    system_status   integer,
+    datum_zalozeni  varchar(20)
+);

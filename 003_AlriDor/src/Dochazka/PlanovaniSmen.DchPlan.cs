@@ -29,6 +29,12 @@ namespace AlriDor.Dochazka
             return GetZaznamyDchPlan(od, @do, os_cisla, null, pouzitCache);
         }
 
+        /// <summary>With pouzeKody only the records of the given codes, else the records of every code.</summary>
+        public static Hashtable GetZaznamyDchPlan(DateTime? od, DateTime? @do, List<os_c_key> os_cisla, List<dch_kod> kody, bool pouzitCache, bool pouzeKody)
+        {
+            return GetZaznamyDchPlan(od, @do, os_cisla, pouzeKody ? kody : null, pouzitCache);
+        }
+
         private static Hashtable GetZaznamyDchPlan(DateTime? od, DateTime? @do, List<os_c_key> os_cisla, List<dch_kod> kody, bool pouzitCache)
         {
             string klic = "PlanovaniSmen_HashZaznamySmen_" + od?.ToString17() + "_" + @do?.ToString17();

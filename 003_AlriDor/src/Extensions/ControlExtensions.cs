@@ -209,5 +209,11 @@ namespace AlriDor.Extensions
 
             
         }
+
+        /// <summary>Relativní cesta vůči control (GetClientRelativePath).</summary>
+        public static string GetClientRelativePath(this string relativePath, Control control)
+        {
+            return control.GetClientRelativePath(relativePath);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using AlriDor.Data;
 using AlriDor.Funkce;
@@ -146,6 +147,12 @@ namespace AlriDor.Extensions
         public static string DateTimeToString(this DateTime? d)
         {
             return SqlPrikaz.DateTimeToString(d);
+        }
+
+        /// <summary>Rok, měsíc, den, hodina, minuta a sekunda jako seznam čísel.</summary>
+        public static List<int> ToList(this DateTime d)
+        {
+            return new List<int> { d.Year, d.Month, d.Day, d.Hour, d.Minute, d.Second };
         }
     }
 }

@@ -1145,6 +1145,12 @@ namespace AlriDor.Pozadavky
       return ret;
     }
 
+    /// <summary>The types available to the current customer and user, without the optional ones.</summary>
+    public static DataTable GetTypy()
+    {
+      return GetTypy(false, false, false);
+    }
+
     [DataObjectMethod(DataObjectMethodType.Select, false)]
     public static DataTable GetTypyNabidkaZalozeni()
     {

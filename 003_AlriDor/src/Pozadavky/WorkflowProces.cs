@@ -1078,6 +1078,12 @@ namespace AlriDor.Pozadavky
             return res;
         }
 
+        /// <summary>The states the request can move to; with nodel also the empty row (no change) at the end.</summary>
+        public static DataTable StavyPozadavkuProTyp(int id_poz, Boolean nodel, string typ = "")
+        {
+            return StavyPozadavkuProTyp(id_poz, typ, nodel);
+        }
+
         [DataObjectMethod(DataObjectMethodType.Select, false)]
         public static DataTable StavyPozadavkuProTyp(int id_poz)
         {

@@ -1,6 +1,7 @@
 using ObveRia.Dochazka;
 using AlriDor;
 using AlriDor.Dochazka;
+using PlanovaciKalendar = AlriDor.Funkce.PlanovaciKalendar;
 using AlriDor.Exceptions;
 using AlriDor.Extensions;
 using AlriDor.Funkce;

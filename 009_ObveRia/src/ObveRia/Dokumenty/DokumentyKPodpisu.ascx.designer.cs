@@ -1,0 +1,7 @@
+namespace ObveRia.Dokumenty
+{
+    public partial class DokumentyKPodpisu
+    {
+        protected global::AlriDor.WebControls.TRadGrid TRG_dokumenty;
+    }
+}
