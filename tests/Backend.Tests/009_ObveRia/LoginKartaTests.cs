@@ -47,22 +47,30 @@ namespace Backend.Tests.ObveRia
             return m.Success ? m.Groups[1].Value : null;
         }
 
+        /// <summary>
+        /// An employee of the company (osoby of type 'vl') who is a portal user (prtl_users) and holds a card; the card's
+        /// hash stands in prukazy.chip_code as the card management stores it.
+        /// </summary>
+        private void NewEmployeeWithCard(int osCislo, string login, string card)
+        {
+            string chip = AlriDor.HashAndCrypto.GetHash(card, AlriDor.HashAndCrypto.HashType.MD5, 20);
+            _portal.Sql(
+                "insert into osoby (id_osoby, nazev, id_podniku) select 1, 'Firma', 1 where not exists (select 1 from osoby where id_osoby = 1);\n" +
+                "insert into osoby_typ (id_osoby, typ) select 1, 'vl' where not exists (select 1 from osoby_typ where id_osoby = 1);\n" +
+                "insert into prv_role_cisel (role_id, role1) select 1, 'Zaměstnanec' where not exists (select 1 from prv_role_cisel where role_id = 1);\n" +
+                "insert into pracovnici (os_cislo, id_podniku, prijmeni, jmeno, datum_nastupu) values (" + osCislo + ", 1, 'Nováková', 'Jana', current_date - 30);\n" +
+                "insert into prac_pom (os_cislo, cislo_pom, datum_nastupu) values (" + osCislo + ", 1, current_date - 30);\n" +
+                "insert into prtl_users (login, os_cislo) values ('" + login + "', " + osCislo + ");\n" +
+                "insert into prukazy (id, os_cislo, vazba_osve, portal, chip_code, system_pouziti) values (" + osCislo + ", " + osCislo + ", 0, 'p', '" + chip + "', 1);\n");
+        }
+
         [Fact]
         public void NewEmployeesCardSignsInAndOpensTheHomePage()
         {
             string card = "0011223344";
-            // The card's hash as the card management stores it in prukazy.chip_code.
-            string chip = AlriDor.HashAndCrypto.GetHash(card, AlriDor.HashAndCrypto.HashType.MD5, 20);
-            // A new employee of the company (osoby of type 'vl'), a portal user with a role (a user without one is refused).
-            _portal.Sql(
-                "insert into osoby (id_osoby, nazev, id_podniku) values (1, 'Firma', 1);\n" +
-                "insert into osoby_typ (id_osoby, typ) values (1, 'vl');\n" +
-                "insert into pracovnici (os_cislo, id_podniku, prijmeni, jmeno, rodne_cislo, datum_nastupu) values (501, 1, 'Nováková', 'Jana', '8551011234', current_date - 30);\n" +
-                "insert into prac_pom (os_cislo, cislo_pom, datum_nastupu) values (501, 1, current_date - 30);\n" +
-                "insert into prtl_users (login, os_cislo) values ('novakova', 501);\n" +
-                "insert into prv_role_cisel (role_id, role1) values (1, 'Zaměstnanec');\n" +
-                "insert into prv_user_role (role_id, userna, dat_od) values (1, 'novakova', '2020-01-01 000000');\n" +
-                "insert into prukazy (id, os_cislo, vazba_osve, portal, chip_code, system_pouziti) values (1, 501, 0, 'p', '" + chip + "', 1);\n");
+            // A new employee of the company, a portal user with a role.
+            NewEmployeeWithCard(501, "novakova", card);
+            _portal.Sql("insert into prv_user_role (role_id, userna, dat_od) values (1, 'novakova', '2020-01-01 000000');");
 
             using (HttpClient browser = NewBrowser())
             {
@@ -92,6 +100,21 @@ namespace Backend.Tests.ObveRia
                 HttpResponseMessage home = browser.GetAsync("Default2.aspx").Result;
                 Assert.Equal(HttpStatusCode.Found, home.StatusCode);
                 Assert.Contains("LoginKarta.aspx", home.Headers.Location.OriginalString);
+            }
+        }
+
+        [Fact]
+        public void CardOfAUserWithoutARoleDoesNotLetThemIn()
+        {
+            NewEmployeeWithCard(502, "bezrole", "5566778899");
+
+            using (HttpClient browser = NewBrowser())
+            {
+                SwipeCard(browser, "5566778899");
+
+                HttpResponseMessage start = browser.GetAsync("Default2.aspx").Result;
+                Assert.Equal(HttpStatusCode.Found, start.StatusCode);
+                Assert.Contains("LoginKarta.aspx", start.Headers.Location.OriginalString);
             }
         }
 

@@ -30,7 +30,8 @@ namespace Backend.Tests.ObveRia
             string web = Path.Combine(_dir, "web");
             Copy(Path.Combine(Root, "009_ObveRia", "web"), web);
 
-            Database = "obveria_test";
+            // One database per test run: runs from other checkouts on the same server do not drop it under this one.
+            Database = "obveria_test_" + Process.GetCurrentProcess().Id;
             string connection = TestDatabase.Fresh(Database);
             string config = Path.Combine(web, "web.config");
             File.WriteAllText(config, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(config),
@@ -101,6 +102,7 @@ namespace Backend.Tests.ObveRia
                 }
             }
             try { Directory.Delete(_dir, true); } catch (IOException) { }
+            TestDatabase.Execute("postgres", "DROP DATABASE IF EXISTS " + Database + " WITH (FORCE)");
         }
     }
 
