@@ -535,7 +535,7 @@ namespace ASSeanceManager
                      // Pokud se nepodaří dekódovat, jsou to data v Base64
                      try
                      {
-                        string[] enc = WCFService.ParseNotif(poc);
+                        string[] enc = AlriDor.Zpravy.Notif_vypllistek.ParseNotif(poc);
                         zn.Telo = enc[0];
                         zn.Predmet = enc[1];
                         // The fourth parsed part holds the recipient addresses. It is kept outside

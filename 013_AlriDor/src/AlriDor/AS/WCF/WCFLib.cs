@@ -510,6 +510,8 @@ namespace AlriDor.AS.WCF {
         return _IsWebAPIWriter == 1;
       }
     }
+    /// <summary>Whether a connector is activated for this installation (Connectors.IsActivated).</summary>
+    public bool IsConnector => new Connectors().IsActivated;
 
     public CyviLor_Response GetData(CyviLor_Parameters aParam) {
       return _ProcessRequest(aParam, OperationType.Select);
