@@ -72,12 +72,13 @@ namespace ASSeanceManager
             }
             _TempASConfig.ASConnectionString = connection.ConnectionString;
             _TempASConfig.ASProviderName = connection.ProviderName;
+            // The load asks the customer (Zakaznik) before it shows the tasks, so the database is connected here.
+            _TempASConfig.ToConnect();
         }
 
-        /// <summary>Connects to the server's database and shows its tasks.</summary>
+        /// <summary>Shows the tasks of the server's database.</summary>
         private void Setting()
         {
-            _TempASConfig.ToConnect();
             Text = $"Nastavení aplikačního serveru {_TempASConfig.ASName}";
             L_AS.Text = _TempASConfig.NazevZakaznik + _TempASConfig.ASConnectionStringhiddenPassword;
             _NastaveniTypuEmailuPrijemcu();
