@@ -1,6 +1,8 @@
 #!/usr/bin/env bash
 # Builds every part (Backend.sln) and runs every test. Used by the README and by .ci/run.
 set -euo pipefail
+# WinForms under Mono (the settings tool's test) draws on an X display: without one, run under a private Xvfb.
+[ -n "${DISPLAY:-}" ] || exec xvfb-run -a bash "$0" "$@"
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 dotnet build Backend.sln -nologo -v q -clp:NoSummary
