@@ -86,14 +86,14 @@ namespace AlriDor.WebControls
 
         public enum TypStrediska { Všechna, Pracovní, Kmenová }
         public enum PodnikyZobrazeni { Show, JenPodniky, BezPodniku }
-        public TypStrediska TypyStredisek
+        public Ciselniky.DdlStrediska.TypStrediska TypyStredisek
         {
             get
             {
                 // When nothing is set, the type falls back to Všechna, so every centre type is
                 // offered.
                 object typStred = ViewState["_typStred"];
-                return (typStred == null) ? TypStrediska.Všechna : (TypStrediska)typStred;
+                return (typStred == null) ? Ciselniky.DdlStrediska.TypStrediska.Všechna : (Ciselniky.DdlStrediska.TypStrediska)typStred;
             }
             set
             {
@@ -364,9 +364,9 @@ namespace AlriDor.WebControls
                     string typStred = string.Empty;
                     switch (TypyStredisek)
                     {
-                        case TypStrediska.Všechna: typStred = "all"; break;
-                        case TypStrediska.Pracovní: typStred = "pracovni"; break;
-                        case TypStrediska.Kmenová: typStred = "kmenova"; break;
+                        case Ciselniky.DdlStrediska.TypStrediska.Všechna: typStred = "all"; break;
+                        case Ciselniky.DdlStrediska.TypStrediska.Pracovní: typStred = "pracovni"; break;
+                        case Ciselniky.DdlStrediska.TypStrediska.Kmenová: typStred = "kmenova"; break;
                     }
 
 
