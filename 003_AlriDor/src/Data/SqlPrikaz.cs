@@ -292,6 +292,14 @@ namespace AlriDor.Data
             return ExecuteNonQuery(comm, ref parametry, dbarch);
         }
 
+        /// <summary>
+        /// Defaultni <code>ExecuteNonQuery(DbCommand)</code>: provede prikaz bez archivace; vola ho DBArch, ktery zmenu archivuje sam.
+        /// </summary>
+        public static int ExecuteNonQuery(DbCommand comm)
+        {
+            return ExecuteNonQuery(comm, false);
+        }
+
         public static int ExecuteNonQuery(DbCommand comm, ref ParametryPrikazu parametry, bool dbarch = true)
         {
             _addParameters(ref comm, parametry);

@@ -31,6 +31,8 @@ namespace Backend.Tests.ZakSpec
 
             Assert.Equal(1750m, Convert.ToDecimal(Polozka(0)));
             Assert.Equal(DBNull.Value, Polozka(1) ?? DBNull.Value);
+            // Each entry is written once and audited once (dbarch).
+            Assert.Equal(2, SqlPrikaz.ExecuteScalarInt32("select count(*) from dbarch where tabulka = 'pt_s_porizovani' and druh_zmeny = 'I' and os_cislo = 4711", 0));
         }
     }
 }
