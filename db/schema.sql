@@ -682,24 +682,28 @@ INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2026, 1, 0);
 ALTER TABLE jmhz_udaje ALTER COLUMN cis_polozky TYPE integer USING cis_polozky::integer;
 -- The code list number of univ_cisel is a number: the code compares it with number literals (vyk.id = 25).
 ALTER TABLE univ_cisel ALTER COLUMN id TYPE integer USING id::integer;
+-- The application extensions (Globals.RAActive through RA_keys): keys made for the customer; none ship.
+CREATE TABLE IF NOT EXISTS ra (
+    ra  varchar(255)
+);
+-- The companies' payroll settings (Globals.IsViceIco: more than one company when an id above 1 is there).
+CREATE TABLE IF NOT EXISTS par_map (
+    id_podniku   integer,
+    datum_prvni  date
+);
+-- A parameter may be a company's own (Zakaznik's current customer reads those of no company).
+ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
 -- What the portal's sign-in reads (009 LoginKarta: SpravaUziv.InicializaceUzivatele, the role provider and the rights).
 -- The portal's parameters (Parametry.ParametrCti): name and value.
 CREATE TABLE IF NOT EXISTS prtl_parametry (
     nazev    varchar(100) NOT NULL PRIMARY KEY,
     hodnota  varchar(2000)
 );
--- The companies of the database (several companies when more than one: Globals.IsViceIco).
-CREATE TABLE IF NOT EXISTS par_map (
-    id_podniku   integer NOT NULL PRIMARY KEY,
-    datum_prvni  date
-);
 -- The employee's company (osoby of type 'vl') and dates of entry, read when a user signs in (SpravaUziv.OsCisloUzivatele).
 ALTER TABLE osoby ADD COLUMN IF NOT EXISTS id_podniku integer;
 ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS datum_nastupu date;
 -- The kind of employment as the user codes it (cis_druh_pom.uziv_druh), read with the employment's details.
 ALTER TABLE prac_pom ADD COLUMN IF NOT EXISTS druh_pom_j varchar(4);
--- A parameter may hold for one company only (e_param.id_podniku; null: for all).
-ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
 -- Roles of the portal (KSRoleProvider, PravaAkce): the code list, the sub-roles and the users' roles from dat_od
 -- to dat_do (text 'yyyy-MM-dd HHmmss', F_DateTime.DateTimeToString17).
 CREATE TABLE IF NOT EXISTS prv_role_cisel (
@@ -724,10 +728,6 @@ CREATE TABLE IF NOT EXISTS prtl_role_akce (
     stav     smallint,
     dat_od   varchar(17),
     dat_do   varchar(17)
-);
--- The extension keys the customer bought (RA_keys): empty, no key opens an extension.
-CREATE TABLE IF NOT EXISTS ra (
-    ra  varchar(100)
 );
 -- The closed attendance periods (Dch_Uzaverka), checked when a user signs in (DochazkaFunkce).
 CREATE TABLE IF NOT EXISTS dch_uzaverka (
