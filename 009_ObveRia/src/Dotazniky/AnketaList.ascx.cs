@@ -5,7 +5,7 @@ using AlriDor;
 using AlriDor.Dotazniky;
 
 /// <summary>
-/// The surveys (bulletin of type 2) valid today: to a user those addressed to them, to an editor all of them.
+/// The surveys (bulletin of type 2) valid today: to a user those they have not answered yet, to an editor all of them.
 /// "Vyplnit" opens a survey to fill in (DotaznikSelected), "Vysledky" its evaluated answers (DotaznikSelectedZobraz),
 /// offered to an editor only.
 /// </summary>
