@@ -39,39 +39,49 @@ namespace WCFLib.CyviLor.RESTApi
     {
         CyviLor_Response ICyviLorRest.GetData(CyviLor_Parameters aParam)
         {
-            return _ProcessRequest(aParam, OperationType.Select, _User());
+            return _User(out string user) ? _ProcessRequest(aParam, OperationType.Select, user) : null;
         }
 
         CyviLor_Response ICyviLorRest.InsertData(CyviLor_Parameters aParam)
         {
-            return _ProcessRequest(aParam, OperationType.Insert, _User());
+            return _User(out string user) ? _ProcessRequest(aParam, OperationType.Insert, user) : null;
         }
 
         CyviLor_Response ICyviLorRest.UpdateData(CyviLor_Parameters aParam)
         {
-            return _ProcessRequest(aParam, OperationType.Update, _User());
+            return _User(out string user) ? _ProcessRequest(aParam, OperationType.Update, user) : null;
         }
 
         CyviLor_Response ICyviLorRest.DeleteData(CyviLor_Parameters aParam)
         {
-            return _ProcessRequest(aParam, OperationType.Delete, _User());
+            return _User(out string user) ? _ProcessRequest(aParam, OperationType.Delete, user) : null;
         }
 
         /// <summary>
         /// The user of the request: the one the host authenticated, else the user of the HTTP Basic
-        /// header, checked by PasswordValidator (a wrong password throws). Null when there is none.
+        /// header, checked by PasswordValidator. A wrong password is answered 401 with no body, as
+        /// the host answers it where it runs the validator itself (false). No header: no user (null).
         /// </summary>
-        private static string _User()
+        private static bool _User(out string aUser)
         {
-            string user = ServiceSecurityContext.Current?.PrimaryIdentity?.Name;
-            if (!string.IsNullOrEmpty(user))
-                return user;
+            aUser = ServiceSecurityContext.Current?.PrimaryIdentity?.Name;
+            if (!string.IsNullOrEmpty(aUser))
+                return true;
             string header = WebOperationContext.Current?.IncomingRequest.Headers[HttpRequestHeader.Authorization];
             if (header == null || !header.StartsWith("Basic ", StringComparison.OrdinalIgnoreCase))
-                return null;
+                return true;
             string[] pair = Encoding.UTF8.GetString(Convert.FromBase64String(header.Substring(6).Trim())).Split(new[] { ':' }, 2);
-            new PasswordValidator().Validate(pair[0], pair.Length > 1 ? pair[1] : string.Empty);
-            return pair[0];
+            try
+            {
+                new PasswordValidator().Validate(pair[0], pair.Length > 1 ? pair[1] : string.Empty);
+            }
+            catch (FaultException)
+            {
+                WebOperationContext.Current.OutgoingResponse.StatusCode = HttpStatusCode.Unauthorized;
+                return false;
+            }
+            aUser = pair[0];
+            return true;
         }
     }
 }
