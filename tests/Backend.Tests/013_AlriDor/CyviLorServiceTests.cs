@@ -120,8 +120,8 @@ namespace Backend.Tests.WebApi
 
         /// <summary>
         /// Opens the services, as AsWinService does, in the domain that reads ASServer.exe.config. Once the database
-        /// is opened, Mono's System.Web takes over the configuration and, in a domain created like this one, no longer
-        /// finds that file: the hosts read their endpoints before.
+        /// is opened, Mono's System.Web takes over the configuration and reads the entry assembly's .config, which a
+        /// domain created like this one has not: the hosts read their endpoints before.
         /// </summary>
         public class WebApiHost : MarshalByRefObject
         {
