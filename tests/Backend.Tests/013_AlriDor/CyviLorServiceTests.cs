@@ -67,7 +67,10 @@ namespace Backend.Tests.WebApi
                 Assert.Contains("\"StatusCode\":\"500\"", restAnswer);
                 Assert.Contains("Není aktivováno některé z rozšíření aplikace: 'KS webAPI Free'", restAnswer);
 
-                // the mobile application's service, with the reply headers of its CustomHeaderMessageInspector
+                // the mobile application's service, with the reply headers of its CustomHeaderMessageInspector, on a
+                // fault too (a login without user name), after which the service still answers
+                Assert.Equal(HttpStatusCode.InternalServerError, _Post(url + "CyviLorMob/login", "{}", null, null, null, out _, out string origin));
+                Assert.Equal("*", origin);
                 var request = (HttpWebRequest)WebRequest.Create(url + "CyviLorMob/test");
                 using (var response = (HttpWebResponse)request.GetResponse())
                 using (var reader = new StreamReader(response.GetResponseStream()))
@@ -84,6 +87,11 @@ namespace Backend.Tests.WebApi
         }
 
         private static HttpStatusCode _Post(string url, string body, string soapAction, string user, string password, out string answer)
+        {
+            return _Post(url, body, soapAction, user, password, out answer, out _);
+        }
+
+        private static HttpStatusCode _Post(string url, string body, string soapAction, string user, string password, out string answer, out string origin)
         {
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "POST";
@@ -114,6 +122,7 @@ namespace Backend.Tests.WebApi
             using (var reader = new StreamReader(response.GetResponseStream()))
             {
                 answer = reader.ReadToEnd();
+                origin = response.Headers["Access-Control-Allow-Origin"];
                 return response.StatusCode;
             }
         }

@@ -29,6 +29,12 @@ namespace AlriDor.AS.WCF
         public void BeforeSendReply(ref Message reply, object correlationState)
         {
             HttpResponseMessageProperty httpHeader = reply.Properties["httpResponse"] as HttpResponseMessageProperty;
+            if (httpHeader == null)
+            {
+                // A fault reply may come without one (Mono): the headers go on a new one.
+                httpHeader = new HttpResponseMessageProperty { StatusCode = reply.IsFault ? System.Net.HttpStatusCode.InternalServerError : System.Net.HttpStatusCode.OK };
+                reply.Properties.Add(HttpResponseMessageProperty.Name, httpHeader);
+            }
             foreach (var item in requiredHeaders)
             {
                 httpHeader.Headers.Add(item.Key, item.Value);
