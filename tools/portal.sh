@@ -9,7 +9,8 @@ cd "$(dirname "$0")/.."
 dotnet build 009_ObveRia/ObveRia.csproj -nologo -v q -clp:NoSummary
 cd 009_ObveRia
 mkdir -p obj/nginx
-fastcgi-mono-server4 /applications=/:"$PWD/web" /socket=tcp:127.0.0.1:9009 &
+# The code builds some paths with Windows separators (the login log Logs\Logons.log): Mono maps them.
+MONO_IOMAP=all fastcgi-mono-server4 /applications=/:"$PWD/web" /socket=tcp:127.0.0.1:9009 &
 fcgi=$!
 trap 'kill $fcgi' EXIT
 nginx -c "$PWD/nginx.conf" -p "$PWD/"
