@@ -682,3 +682,14 @@ INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2026, 1, 0);
 ALTER TABLE jmhz_udaje ALTER COLUMN cis_polozky TYPE integer USING cis_polozky::integer;
 -- The code list number of univ_cisel is a number: the code compares it with number literals (vyk.id = 25).
 ALTER TABLE univ_cisel ALTER COLUMN id TYPE integer USING id::integer;
+-- The application extensions (Globals.RAActive through RA_keys): keys made for the customer; none ship.
+CREATE TABLE IF NOT EXISTS ra (
+    ra  varchar(255)
+);
+-- The companies' payroll settings (Globals.IsViceIco: more than one company when an id above 1 is there).
+CREATE TABLE IF NOT EXISTS par_map (
+    id_podniku   integer,
+    datum_prvni  date
+);
+-- A parameter may be a company's own (Zakaznik's current customer reads those of no company).
+ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
