@@ -693,3 +693,8 @@ CREATE TABLE IF NOT EXISTS par_map (
 );
 -- A parameter may be a company's own (Zakaznik's current customer reads those of no company).
 ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
+-- The portal's parameters (Parametry.ParametrCti): name and value; the server reads KalendarASSync there (task 76).
+CREATE TABLE IF NOT EXISTS prtl_parametry (
+    nazev    varchar(100) NOT NULL PRIMARY KEY,
+    hodnota  varchar(2000)
+);

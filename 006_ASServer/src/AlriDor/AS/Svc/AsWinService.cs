@@ -193,7 +193,9 @@ namespace AlriDor.AS.Svc
                 foreach (Type it in NotifInfoData.FindImplementedNotif<Notification>())
                 {
                     Notification item = (Notification)Activator.CreateInstance(it);
-                    if (item.IsReleased && item.IsEnabled)
+                    bool bRelease = item.IsReleased;
+                    bool bEnabled = item.IsEnabled;
+                    if (bRelease && bEnabled)
                     {
                         if (item.IsSystemNotif)
                         {
@@ -201,6 +203,11 @@ namespace AlriDor.AS.Svc
                         }
 
                         item.Start();
+                    }
+                    else
+                    {
+                        // A task held back by its release or its priority says so in its log, as the web services do.
+                        ASAudit.Write(item, $@"Úloha se nespouští. Uvolnění úlohy: {bRelease}. Aktivace úlohy: {bEnabled}.");
                     }
 
                 }
