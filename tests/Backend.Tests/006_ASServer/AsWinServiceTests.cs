@@ -7,17 +7,23 @@ using Xunit;
 
 namespace Backend.Tests.ASServer
 {
+    [Collection("Database")]
     public class AsWinServiceTests
     {
         /// <summary>
         /// mono-service runs ASServer.exe the way the README starts it, against a fresh database: the
-        /// service seeds the task catalogue and its sign-in record, and ends on SIGTERM.
+        /// service seeds the task catalogue and its sign-in record, starts the payslip task (1, released to
+        /// every customer) and logs that the training evaluation (3) is held back by its licence, and ends on SIGTERM.
         /// </summary>
-        [Fact(Skip = "ASServer.exe builds once the core library 003_AlriDor compiles (Globals, SqlPrikaz, Zakaznik)")]
-        public void Mono_service_seeds_the_task_catalogue_and_stops()
+        [Fact]
+        public void Mono_service_seeds_the_task_catalogue_starts_the_released_tasks_and_stops()
         {
             string cs = TestDatabase.Fresh("mzdy_t006");
             string dir = ServerCopy("mzdy_t006");
+            string log = Path.Combine(dir, "log");
+            Directory.CreateDirectory(log);
+            string config = Path.Combine(dir, "ASServer.exe.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("key=\"LogPath\" value=\"\"", "key=\"LogPath\" value=\"" + log + "\""));
             var psi = new ProcessStartInfo("mono-service", "--no-daemon -l:" + Path.Combine(dir, "as.lock") + " -d:" + dir + " ASServer.exe")
             {
                 WorkingDirectory = dir,
@@ -25,12 +31,11 @@ namespace Backend.Tests.ASServer
             };
             using (Process server = Process.Start(psi))
             {
-                int seeded = 0;
                 try
                 {
-                    for (DateTime until = DateTime.Now.AddMinutes(2); seeded < 79 && DateTime.Now < until && !server.HasExited; Thread.Sleep(500))
+                    // the last tasks the start goes through are the new-style ones; task 3 is among them
+                    for (DateTime until = DateTime.Now.AddMinutes(2); _Log(log, 3) == null && DateTime.Now < until && !server.HasExited; Thread.Sleep(500))
                     {
-                        seeded = _Count(cs, "SELECT COUNT(*) FROM cis_notifikaci WHERE kod BETWEEN 1 AND 78 OR kod = 99");
                     }
                     Thread.Sleep(2000);
                     Assert.False(server.HasExited, "the service ended by itself");
@@ -40,11 +45,20 @@ namespace Backend.Tests.ASServer
                     Process.Start("kill", server.Id.ToString()).WaitForExit();
                 }
                 Assert.True(server.WaitForExit(30000), "the service did not stop on SIGTERM");
-                Assert.Equal(79, seeded);
+                Assert.Equal(79, _Count(cs, "SELECT COUNT(*) FROM cis_notifikaci WHERE kod BETWEEN 1 AND 78 OR kod = 99"));
                 // every task class has its row too, e.g. the mobile application's web service (83)
                 Assert.Equal(1, _Count(cs, "SELECT COUNT(*) FROM cis_notifikaci WHERE kod = 83"));
                 Assert.Equal(1, _Count(cs, "SELECT COUNT(*) FROM logarch WHERE app_type = 'AS'"));
+                Assert.Contains("Nastavení časovače.", _Log(log, 1));
+                Assert.Contains("Úloha se nespouští. Uvolnění úlohy: False.", _Log(log, 3));
             }
+        }
+
+        /// <summary>The log of one task (GALVANOR__service_Nkod.log, in the code page the server writes), null while there is none.</summary>
+        private static string _Log(string dir, int kod)
+        {
+            string[] files = Directory.GetFiles(dir, "*_N" + kod + ".log");
+            return files.Length == 0 ? null : File.ReadAllText(files[0], System.Text.Encoding.GetEncoding(1250));
         }
 
         private static int _Count(string cs, string sql)
