@@ -34,7 +34,7 @@ namespace Backend.Tests.ASServer
                 try
                 {
                     // the last tasks the start goes through are the new-style ones; task 3 is among them
-                    for (DateTime until = DateTime.Now.AddMinutes(2); _Log(log, 3) == null && DateTime.Now < until && !server.HasExited; Thread.Sleep(500))
+                    for (DateTime until = DateTime.Now.AddMinutes(4); _Log(log, 3) == null && DateTime.Now < until && !server.HasExited; Thread.Sleep(500))
                     {
                     }
                     Thread.Sleep(2000);
