@@ -30,6 +30,7 @@ namespace Backend.Tests.ASServer
                 UseShellExecute = false,
             };
             using (Process server = Process.Start(psi))
+            try
             {
                 try
                 {
@@ -51,6 +52,14 @@ namespace Backend.Tests.ASServer
                 Assert.Equal(1, _Count(cs, "SELECT COUNT(*) FROM logarch WHERE app_type = 'AS'"));
                 Assert.Contains("Nastavení časovače.", _Log(log, 1));
                 Assert.Contains("Úloha se nespouští. Uvolnění úlohy: False.", _Log(log, 3));
+            }
+            finally
+            {
+                // the copy is the size of the whole server with its libraries
+                if (server.HasExited)
+                {
+                    Directory.Delete(dir, true);
+                }
             }
         }
 
