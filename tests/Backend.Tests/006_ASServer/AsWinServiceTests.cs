@@ -13,7 +13,7 @@ namespace Backend.Tests.ASServer
         /// <summary>
         /// mono-service runs ASServer.exe the way the README starts it, against a fresh database: the
         /// service seeds the task catalogue and its sign-in record, starts the payslip task (1, released to
-        /// every customer) and logs that the training evaluation (3) is held back by its licence, and ends on SIGTERM.
+        /// every customer: its timer runs) and logs that the training evaluation (3) is held back by its licence, and ends on SIGTERM.
         /// </summary>
         [Fact]
         public void Mono_service_seeds_the_task_catalogue_starts_the_released_tasks_and_stops()
@@ -34,8 +34,9 @@ namespace Backend.Tests.ASServer
             {
                 try
                 {
-                    // the last tasks the start goes through are the new-style ones; task 3 is among them
-                    for (DateTime until = DateTime.Now.AddMinutes(4); _Log(log, 3) == null && DateTime.Now < until && !server.HasExited; Thread.Sleep(500))
+                    // the last tasks the start goes through are the new-style ones, task 3 among them; task 1's
+                    // timer fires every 7 seconds (its priority in the catalogue)
+                    for (DateTime until = DateTime.Now.AddMinutes(4); (_Log(log, 3) == null || !(_Log(log, 1) ?? "").Contains("Zastavení časovače.")) && DateTime.Now < until && !server.HasExited; Thread.Sleep(500))
                     {
                     }
                     Thread.Sleep(2000);
@@ -50,7 +51,8 @@ namespace Backend.Tests.ASServer
                 // every task class has its row too, e.g. the mobile application's web service (83)
                 Assert.Equal(1, _Count(cs, "SELECT COUNT(*) FROM cis_notifikaci WHERE kod = 83"));
                 Assert.Equal(1, _Count(cs, "SELECT COUNT(*) FROM logarch WHERE app_type = 'AS'"));
-                Assert.Contains("Nastavení časovače.", _Log(log, 1));
+                Assert.Contains("Uvolnění úlohy: True. Aktivace úlohy: True.", _Log(log, 1));
+                Assert.Contains("Zastavení časovače.", _Log(log, 1));
                 Assert.Contains("Úloha se nespouští. Uvolnění úlohy: False.", _Log(log, 3));
             }
             finally

@@ -187,6 +187,8 @@ namespace AlriDor.AS.Svc
                     // startup.
                     object eoTyp = item.GetField("kodTypu").GetValue(objItem);
                     maker.MakeTimersOfImplemented((ENotifikaceInfoKod)eoTyp, objItem, spusteni);
+                    // Each task's own Start decides by its release and priority; its log says which way.
+                    ASAudit.Write((int)(ENotifikaceInfoKod)eoTyp, $@"Uvolnění úlohy: {ASFunkce.MaUvolnene((int)(ENotifikaceInfoKod)eoTyp)}. Aktivace úlohy: {GetPrioritaNotifikaceSKodem((ENotifikaceInfoKod)eoTyp) > 0}.");
                     item.GetMethod("Start").Invoke(objItem, null);
                 }
 
