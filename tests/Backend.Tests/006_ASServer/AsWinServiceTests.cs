@@ -13,7 +13,8 @@ namespace Backend.Tests.ASServer
         /// <summary>
         /// mono-service runs ASServer.exe the way the README starts it, against a fresh database: the
         /// service seeds the task catalogue and its sign-in record, starts the payslip task (1, released to
-        /// every customer: its timer runs) and logs that the training evaluation (3) is held back by its licence, and ends on SIGTERM.
+        /// every customer: its timer runs) and logs that the training evaluation (3) and the web API (73, whose WCF services stay closed) are held back by
+        /// their licence, and ends on SIGTERM.
         /// </summary>
         [Fact]
         public void Mono_service_seeds_the_task_catalogue_starts_the_released_tasks_and_stops()
@@ -41,6 +42,8 @@ namespace Backend.Tests.ASServer
                     }
                     Thread.Sleep(2000);
                     Assert.False(server.HasExited, "the service ended by itself");
+                    // the WCF services (web API 73, ...) stay closed without the customer's licence: nothing listens
+                    Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient().Connect("127.0.0.1", 8733));
                 }
                 finally
                 {
@@ -54,6 +57,7 @@ namespace Backend.Tests.ASServer
                 Assert.Contains("Uvolnění úlohy: True. Aktivace úlohy: True.", _Log(log, 1));
                 Assert.Contains("Zastavení časovače.", _Log(log, 1));
                 Assert.Contains("Úloha se nespouští. Uvolnění úlohy: False.", _Log(log, 3));
+                Assert.Contains("Uvolnění úlohy: False.", _Log(log, 73));
             }
             finally
             {

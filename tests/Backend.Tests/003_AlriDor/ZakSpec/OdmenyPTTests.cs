@@ -20,8 +20,7 @@ namespace Backend.Tests.ZakSpec
         [Fact]
         public void CreateFormData_SumsTheEnteredValuesIntoTheRowAwaitingApprovalOnly()
         {
-            TestDatabase.Mzdy();
-            Globals.Db = DatabaseFactory.CreateDatabase("mzdy", TestDatabase.Mzdy(), "System.Data.Odbc");
+            Globals.Db = DatabaseFactory.CreateDatabase("mzdy", TestDatabase.Fresh("mzdy_t003zak"), "System.Data.Odbc");
             var radek = new ParametryPrikazu { new VelmeZoDatum("datum", new DateTime(2026, 3, 1)) };
             SqlPrikaz.ExecuteNonQuery("insert into pt_s_prem_odmeny (id, id_poz, os_cislo, cislo_pom, datum, potvrzeno, faze) " +
                 "values (910001, 910001, 4711, 1, @datum, 1, 1)", ref radek, false);
