@@ -682,3 +682,148 @@ INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2026, 1, 0);
 ALTER TABLE jmhz_udaje ALTER COLUMN cis_polozky TYPE integer USING cis_polozky::integer;
 -- The code list number of univ_cisel is a number: the code compares it with number literals (vyk.id = 25).
 ALTER TABLE univ_cisel ALTER COLUMN id TYPE integer USING id::integer;
+
+-- Notifications the application server runs (Zpravy.Notifikace: the row's typ picks its Notif_ class), their
+-- recipients and owners (typ 0/1), and the content store the texts and recipient SQL are kept in.
+CREATE TABLE IF NOT EXISTS zpr_notif (
+    id              integer NOT NULL PRIMARY KEY,
+    typ             smallint NOT NULL,
+    nazev           varchar(100),
+    typ_podminky    smallint,
+    spustit         varchar(17),
+    perioda         smallint,
+    perioda_typ     smallint,
+    svatky          smallint,
+    datum_od        date,
+    datum_do        date,
+    cas_od          varchar(6),
+    cas_do          varchar(6),
+    sql_prikaz      integer,
+    sql_prikaz_typ  smallint,
+    predmet         varchar(255),
+    telo            integer,
+    grupa           smallint,
+    priorita        smallint,
+    storno          smallint,
+    aktivni         smallint,
+    os_cislo        numeric(10),
+    zdroj_info      varchar(255)
+);
+CREATE TABLE IF NOT EXISTS zpr_notif_adr (
+    not_id      integer NOT NULL,
+    typ         smallint,
+    oj_typ      smallint,
+    oj          varchar(40),
+    sql_prikaz  integer,
+    vztah       smallint,
+    cil         smallint,
+    adresa      varchar(255)
+);
+CREATE TABLE IF NOT EXISTS info_blob (
+    id         integer NOT NULL PRIMARY KEY,
+    os_cislo   numeric(10),
+    cislo_pom  smallint,
+    pouziti    smallint,
+    datum_od   date,
+    datum_do   date,
+    informace  bytea
+);
+
+-- Requests (Pozadavky): header (typ names the class Pozadavek<typ>), body versions, process steps, mailed
+-- approval links, records, addressees, values, and attachments (prilohy, owner table and filter text).
+CREATE TABLE IF NOT EXISTS workfl_hl (
+    id_poz       integer NOT NULL PRIMARY KEY,
+    os_cislo     numeric(10),
+    cislo_pom    smallint,
+    typ          varchar(20),
+    agenda       varchar(20),
+    id_master    integer,
+    last_notif   varchar(17),
+    id_org_stru  integer,
+    url_odkaz    varchar(255),
+    storno       smallint,
+    id_nadriz    integer,
+    ids          varchar(255),
+    druh_pom_j   varchar(4)
+);
+CREATE TABLE IF NOT EXISTS workfl_body (
+    id          integer NOT NULL,
+    id_poz      integer NOT NULL,
+    verze       integer,
+    datum_od    date,
+    datum_do    date,
+    pul_den     varchar(1),
+    doba        integer,
+    titul       varchar(100),
+    archiv      char(1)
+);
+CREATE TABLE IF NOT EXISTS workfl_proc (
+    id         integer NOT NULL,
+    id_poz     integer NOT NULL,
+    poradi     integer,
+    stav       varchar(20),
+    sys_stav   char(1),
+    faze       integer,
+    faze_akt   integer,
+    zapsal     numeric(10),
+    datum      date,
+    cas        varchar(6),
+    archiv     char(1)
+);
+CREATE TABLE IF NOT EXISTS workfl_ext_call (
+    hash_code        varchar(64) NOT NULL,
+    proc_id          integer NOT NULL,
+    stav             varchar(20),
+    stav_text        varchar(100),
+    adresat          numeric(10),
+    email_adresata   varchar(100),
+    email_uzivatele  varchar(100),
+    zpracovano       char(1)
+);
+CREATE TABLE IF NOT EXISTS workfl_zazn (
+    id_poz  integer NOT NULL,
+    text    varchar(255)
+);
+CREATE TABLE IF NOT EXISTS workfl_adresati (
+    id_poz    integer NOT NULL,
+    os_cislo  numeric(10)
+);
+CREATE TABLE IF NOT EXISTS workfl_hodnoty (
+    id_poz   integer NOT NULL,
+    klic     varchar(40),
+    hodnota  varchar(255)
+);
+CREATE TABLE IF NOT EXISTS prilohy (
+    id              integer NOT NULL,
+    vlastnik        varchar(30),
+    vazba_vlastnik  varchar(255),
+    id_info_blob    integer,
+    nazev           varchar(255)
+);
+
+-- Code lists of persons by type (Ciselniky.CisOsoby: 'zp' health insurers, 'ba' banks): number and code.
+ALTER TABLE osoby ADD COLUMN IF NOT EXISTS id_podniku integer;
+ALTER TABLE osoby_typ ADD COLUMN IF NOT EXISTS n_pole1 integer;
+ALTER TABLE osoby_typ ADD COLUMN IF NOT EXISTS c_pole1 varchar(20);
+
+-- Payroll data of an employee (Personal.MzdoveUdaje): insurer, tax relief, consent, and the bank accounts.
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS zdrav_poj smallint;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS zdrav_poj_od date;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS min_zdrav_poj smallint;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS dan_sleva varchar(1);
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS sleva_od date;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS sleva_do date;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS student varchar(1);
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS vyziv_os_exm smallint;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS souhlas_cud_mzd varchar(1);
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS clen_roh varchar(1);
+CREATE TABLE IF NOT EXISTS platby (
+    os_cislo      numeric(10) NOT NULL,
+    dat_od        date,
+    dat_do        date,
+    vychozi_ucet  varchar(1),
+    cislo_platby  varchar(30),
+    cislo_banky   varchar(10),
+    iban          varchar(34),
+    swift         varchar(11)
+);
