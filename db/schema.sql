@@ -827,3 +827,11 @@ CREATE TABLE IF NOT EXISTS platby (
     iban          varchar(34),
     swift         varchar(11)
 );
+
+-- Portal settings by name (AlriDor.Parametry.ParametrCti).
+CREATE TABLE IF NOT EXISTS prtl_parametry (
+    nazev    varchar(60) NOT NULL PRIMARY KEY,
+    hodnota  varchar(4000)
+);
+-- The user's kind of employment (the code list's uziv_druh) beside the kind the law knows.
+ALTER TABLE prac_pom ADD COLUMN IF NOT EXISTS druh_pom_j varchar(4);
