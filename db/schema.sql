@@ -835,3 +835,66 @@ CREATE TABLE IF NOT EXISTS prtl_parametry (
 );
 -- The user's kind of employment (the code list's uziv_druh) beside the kind the law knows.
 ALTER TABLE prac_pom ADD COLUMN IF NOT EXISTS druh_pom_j varchar(4);
+
+-- Messages waiting to be sent or shown (Zpravy.Zprava, the queue the application server sends), the body
+-- and attachments in the content store.
+CREATE TABLE IF NOT EXISTS zpravy (
+    id            integer NOT NULL PRIMARY KEY,
+    re_id         integer,
+    notif_id      integer,
+    typ           smallint,
+    odesilatel    numeric(10),
+    adresa        varchar(80),
+    predmet       varchar(80),
+    telo          integer,
+    kodovani      varchar(20),
+    datum_od      date,
+    datum_do      date,
+    cas_od        varchar(6),
+    cas_do        varchar(6),
+    priorita      smallint,
+    grupa         smallint,
+    stav          smallint,
+    pokus         smallint,
+    storno        smallint,
+    vlozeno       varchar(17),
+    nedoruceno    varchar(17),
+    odeslano      varchar(17),
+    doruceno      varchar(17),
+    crypto        smallint,
+    cert_name     varchar(255),
+    cert_typ      smallint,
+    chyba         varchar(255),
+    info          varchar(255),
+    heslo         varchar(255),
+    id_pozadavku  integer
+);
+CREATE TABLE IF NOT EXISTS zpr_prilohy (
+    id_zpravy  integer NOT NULL,
+    poradi     smallint NOT NULL,
+    id_blob    integer,
+    typ        varchar(255)
+);
+-- Companies of a database with several (Globals.IsViceIco: more than one id_podniku).
+CREATE TABLE IF NOT EXISTS par_map (
+    id_podniku    integer,
+    datum_prvni   date
+);
+-- The audit names the calling file and method (DBArch.GetNameCallFunction); an update's is cut to 80, a delete's is not.
+ALTER TABLE dbarch ALTER COLUMN upres_zdroje TYPE varchar(255);
+-- Settings per company (Funkce.Parametr_cti reads the company's row before the shared one).
+ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
+-- Changes of an employee's personal data, written beside the audit (DBArch.InsertIntoArchiv).
+CREATE TABLE IF NOT EXISTS archiv (
+    uzivatel      varchar(40),
+    tabulka       varchar(30),
+    os_cislo      numeric(10),
+    cislo_pom     smallint,
+    vyznam        varchar(40),
+    stare         varchar(255),
+    nove          varchar(255),
+    datum         date,
+    cas           varchar(8),
+    v_obdobi      date,
+    datum_zapisu  date
+);
