@@ -1,4 +1,5 @@
 using System.Data;
+using System.Data.Odbc;
 using System.Linq;
 using AlriDor;
 using AlriDor.Ciselniky;
@@ -7,28 +8,28 @@ using Xunit;
 
 namespace Backend.Tests.Ciselniky
 {
-    /// <summary>The code lists of persons by type (health insurers, banks): the list and the name of a number.</summary>
+    /// <summary>The code lists of persons by type (health insurers, banks): the list of a company and the name of a number.</summary>
     [Collection("Database")]
     public class CisOsobyTests
     {
         [Fact]
-        public void Seznam_lists_one_type_by_number_and_CelyNazev_names_a_number()
+        public void Seznam_lists_one_type_of_the_company_by_number_and_CelyNazev_names_a_number()
         {
-            string cs = TestDatabase.Fresh("mzdy_tests_cis");
+            string cs = TestDatabase.Mzdy();
             Globals.Db = DatabaseFactory.CreateDatabase("mzdy", cs, "System.Data.Odbc");
-            TestDatabase.Execute("mzdy_tests_cis",
-                "insert into osoby (id_osoby, nazev, id_podniku) values (11, 'Vseobecna zdravotni pojistovna', 1), (12, 'ZP ministerstva vnitra', 2), (13, 'Komercni banka', 1);" +
-                "insert into osoby_typ (id_osoby, typ, n_pole1, c_pole1) values (12, 'zp', 211, null), (11, 'zp', 111, null), (13, 'ba', null, '0100');");
+            TestDatabase.Execute(new OdbcConnectionStringBuilder(cs)["Database"].ToString(),
+                "insert into osoby (id_osoby, nazev, id_podniku) values (9011, 'Vseobecna zdravotni pojistovna', 9001), " +
+                "(9012, 'ZP ministerstva vnitra', 9001), (9013, 'Komercni banka', 9001), (9014, 'Oborova ZP', 9002);" +
+                "insert into osoby_typ (id_osoby, typ, n_pole1, c_pole1) values (9012, 'zp', 211, null), (9011, 'zp', 111, null), " +
+                "(9013, 'ba', null, '0100'), (9014, 'zp', 207, null);");
 
-            DataTable vse = CisOsoby.Seznam("zp", (int?)null);
+            DataTable podniku = CisOsoby.Seznam("zp", (int?)9001);
             Assert.Equal(new[] { "111 - Vseobecna zdravotni pojistovna", "211 - ZP ministerstva vnitra" },
-                vse.Rows.Cast<DataRow>().Select(r => (string)r["cely_nazev"]));
-            DataRow podniku2 = Assert.Single(CisOsoby.Seznam("zp", (int?)2).Rows.Cast<DataRow>());
-            Assert.Equal("211 - ZP ministerstva vnitra", podniku2["cely_nazev"]);
+                podniku.Rows.Cast<DataRow>().Select(r => (string)r["cely_nazev"]));
 
             var pojistovny = new CisOsoby("zp");
-            Assert.Equal("111 - Vseobecna zdravotni pojistovna", pojistovny.CelyNazev(" 111 "));
-            Assert.Equal("999", pojistovny.CelyNazev("999"));
+            Assert.Equal("207 - Oborova ZP", pojistovny.CelyNazev(" 207 "));
+            Assert.Equal("9999", pojistovny.CelyNazev("9999"));
         }
     }
 }
