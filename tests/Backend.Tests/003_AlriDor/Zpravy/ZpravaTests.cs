@@ -16,8 +16,6 @@ namespace Backend.Tests.Zpravy
         {
             string cs = TestDatabase.Fresh("mzdy_tests_zpravy");
             Globals.Db = DatabaseFactory.CreateDatabase("mzdy", cs, "System.Data.Odbc");
-            // The content store asks whether large files go to a shared folder.
-            TestDatabase.Execute("mzdy_tests_zpravy", "insert into e_param (polozka, hodnota) values ('Dok_SdileneUloz', 'n')");
             var zprava = new Zprava(Zprava.TypZpravy.Email, "jana.mala@firma.cz", 700, "Výplatní lístek 01/2026", "Dobrý den, v příloze je výplatní lístek.");
             zprava.Prilohy.Add(new Priloha(Encoding.ASCII.GetBytes("%PDF-1.4 listek"), "listek.pdf"));
             string chyba = null;
