@@ -758,17 +758,26 @@ CREATE TABLE IF NOT EXISTS workfl_body (
     archiv      char(1)
 );
 CREATE TABLE IF NOT EXISTS workfl_proc (
-    id         integer NOT NULL,
-    id_poz     integer NOT NULL,
-    poradi     integer,
-    stav       varchar(20),
-    sys_stav   char(1),
-    faze       integer,
-    faze_akt   integer,
-    zapsal     numeric(10),
-    datum      date,
-    cas        varchar(6),
-    archiv     char(1)
+    id                integer NOT NULL,
+    id_poz            integer NOT NULL,
+    poradi            integer,
+    stav              varchar(20),
+    substav           varchar(20),
+    sys_stav          char(1),
+    faze              integer,
+    faze_akt          integer,
+    resitel           numeric(10),
+    zapsal            numeric(10),
+    datum             date,
+    cas               varchar(6),
+    adresat           varchar(255),
+    adresat_neupr     varchar(255),
+    validace          varchar(1000),
+    akce              varchar(1000),
+    oznam             varchar(255),
+    vlastnosti_stavu  varchar(255),
+    duvod             varchar(1000),
+    archiv            char(1)
 );
 CREATE TABLE IF NOT EXISTS workfl_ext_call (
     hash_code        varchar(64) NOT NULL,
@@ -897,4 +906,63 @@ CREATE TABLE IF NOT EXISTS archiv (
     cas           varchar(8),
     v_obdobi      date,
     datum_zapisu  date
+);
+-- Workflows of the requests (Pozadavky.WorkflowMaster): the workflow of a type, its phases, and the states of a
+-- phase with the next phase, addressee, notice, validation rule ("[expression|message]") and actions.
+CREATE TABLE IF NOT EXISTS workfl_master (
+    id      integer NOT NULL PRIMARY KEY,
+    typ     varchar(10),
+    nazev   varchar(100),
+    kod_os  varchar(20)
+);
+CREATE TABLE IF NOT EXISTS workfl_faze (
+    id_master   integer NOT NULL,
+    faze        integer NOT NULL,
+    popis       varchar(100),
+    id_sablony  integer
+);
+CREATE TABLE IF NOT EXISTS workfl_faze_un (
+    id_master  integer NOT NULL,
+    faze       integer NOT NULL,
+    ident      varchar(20),
+    un         varchar(255)
+);
+CREATE TABLE IF NOT EXISTS workfl_stavy (
+    id             integer NOT NULL,
+    id_master      integer NOT NULL,
+    faze           integer NOT NULL,
+    stav           varchar(20) NOT NULL,
+    sys_stav       char(1),
+    sys_stav2      char(1),
+    sys_stav_as    char(1),
+    popis          varchar(100),
+    next_faze      integer,
+    adresat        varchar(255),
+    oznam          varchar(255),
+    validace       varchar(1000),
+    akce           varchar(1000),
+    pristup        varchar(20),
+    zprava         varchar(1000),
+    id_email_pozn  integer
+);
+CREATE TABLE IF NOT EXISTS workfl_stavy_podm (
+    id         integer NOT NULL,
+    id_stavy   integer NOT NULL,
+    id_master  integer,
+    faze       integer,
+    poradi     integer,
+    vyraz      varchar(1000),
+    validace   varchar(1000),
+    akce       varchar(1000),
+    next_faze  integer,
+    adresat    varchar(255),
+    oznam      varchar(255),
+    sys_stav   char(1)
+);
+-- Agendas locked against changes ('general' locks every workflow step; Prava.ZamykaniAgend).
+CREATE TABLE IF NOT EXISTS zamky (
+    agenda      varchar(40) NOT NULL,
+    uziv        varchar(40),
+    zamkl       varchar(40),
+    id_podniku  integer
 );
