@@ -17,9 +17,10 @@ namespace Backend.Tests.Ciselniky
         {
             string cs = TestDatabase.Mzdy();
             Globals.Db = DatabaseFactory.CreateDatabase("mzdy", cs, "System.Data.Odbc");
+            // The shared test database: the rows are of companies of their own, and a second run leaves the list as it was.
             TestDatabase.Execute(new OdbcConnectionStringBuilder(cs)["Database"].ToString(),
                 "insert into osoby (id_osoby, nazev, id_podniku) values (9011, 'Vseobecna zdravotni pojistovna', 9001), " +
-                "(9012, 'ZP ministerstva vnitra', 9001), (9013, 'Komercni banka', 9001), (9014, 'Oborova ZP', 9002);" +
+                "(9012, 'ZP ministerstva vnitra', 9001), (9013, 'Komercni banka', 9001), (9014, 'Oborova ZP', 9002) on conflict do nothing;" +
                 "insert into osoby_typ (id_osoby, typ, n_pole1, c_pole1) values (9012, 'zp', 211, null), (9011, 'zp', 111, null), " +
                 "(9013, 'ba', null, '0100'), (9014, 'zp', 207, null);");
 
