@@ -837,11 +837,6 @@ CREATE TABLE IF NOT EXISTS platby (
     swift         varchar(11)
 );
 
--- Portal settings by name (AlriDor.Parametry.ParametrCti).
-CREATE TABLE IF NOT EXISTS prtl_parametry (
-    nazev    varchar(60) NOT NULL PRIMARY KEY,
-    hodnota  varchar(4000)
-);
 -- The user's kind of employment (the code list's uziv_druh) beside the kind the law knows.
 ALTER TABLE prac_pom ADD COLUMN IF NOT EXISTS druh_pom_j varchar(4);
 
@@ -884,15 +879,8 @@ CREATE TABLE IF NOT EXISTS zpr_prilohy (
     id_blob    integer,
     typ        varchar(255)
 );
--- Companies of a database with several (Globals.IsViceIco: more than one id_podniku).
-CREATE TABLE IF NOT EXISTS par_map (
-    id_podniku    integer,
-    datum_prvni   date
-);
 -- The audit names the calling file and method (DBArch.GetNameCallFunction); an update's is cut to 80, a delete's is not.
 ALTER TABLE dbarch ALTER COLUMN upres_zdroje TYPE varchar(255);
--- Settings per company (Funkce.Parametr_cti reads the company's row before the shared one).
-ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
 -- Changes of an employee's personal data, written beside the audit (DBArch.InsertIntoArchiv).
 CREATE TABLE IF NOT EXISTS archiv (
     uzivatel      varchar(40),
@@ -965,4 +953,20 @@ CREATE TABLE IF NOT EXISTS zamky (
     uziv        varchar(40),
     zamkl       varchar(40),
     id_podniku  integer
+);
+-- The application extensions (Globals.RAActive through RA_keys): keys made for the customer; none ship.
+CREATE TABLE IF NOT EXISTS ra (
+    ra  varchar(255)
+);
+-- The companies' payroll settings (Globals.IsViceIco: more than one company when an id above 1 is there).
+CREATE TABLE IF NOT EXISTS par_map (
+    id_podniku   integer,
+    datum_prvni  date
+);
+-- A parameter may be a company's own (Zakaznik's current customer reads those of no company).
+ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
+-- The portal's parameters (Parametry.ParametrCti): name and value.
+CREATE TABLE IF NOT EXISTS prtl_parametry (
+    nazev    varchar(100) NOT NULL PRIMARY KEY,
+    hodnota  varchar(2000)
 );
