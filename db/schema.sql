@@ -682,6 +682,278 @@ INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2026, 1, 0);
 ALTER TABLE jmhz_udaje ALTER COLUMN cis_polozky TYPE integer USING cis_polozky::integer;
 -- The code list number of univ_cisel is a number: the code compares it with number literals (vyk.id = 25).
 ALTER TABLE univ_cisel ALTER COLUMN id TYPE integer USING id::integer;
+
+-- Notifications the application server runs (Zpravy.Notifikace: the row's typ picks its Notif_ class), their
+-- recipients and owners (typ 0/1), and the content store the texts and recipient SQL are kept in.
+CREATE TABLE IF NOT EXISTS zpr_notif (
+    id              integer NOT NULL PRIMARY KEY,
+    typ             smallint NOT NULL,
+    nazev           varchar(100),
+    typ_podminky    smallint,
+    spustit         varchar(17),
+    perioda         smallint,
+    perioda_typ     smallint,
+    svatky          smallint,
+    datum_od        date,
+    datum_do        date,
+    cas_od          varchar(6),
+    cas_do          varchar(6),
+    sql_prikaz      integer,
+    sql_prikaz_typ  smallint,
+    predmet         varchar(255),
+    telo            integer,
+    grupa           smallint,
+    priorita        smallint,
+    storno          smallint,
+    aktivni         smallint,
+    os_cislo        numeric(10),
+    zdroj_info      varchar(255)
+);
+CREATE TABLE IF NOT EXISTS zpr_notif_adr (
+    not_id      integer NOT NULL,
+    typ         smallint,
+    oj_typ      smallint,
+    oj          varchar(40),
+    sql_prikaz  integer,
+    vztah       smallint,
+    cil         smallint,
+    adresa      varchar(255)
+);
+CREATE TABLE IF NOT EXISTS info_blob (
+    id         integer NOT NULL PRIMARY KEY,
+    os_cislo   numeric(10),
+    cislo_pom  smallint,
+    pouziti    smallint,
+    datum_od   date,
+    datum_do   date,
+    informace  bytea
+);
+
+-- Requests (Pozadavky): header (typ names the class Pozadavek<typ>), body versions, process steps, mailed
+-- approval links, records, addressees, values, and attachments (prilohy, owner table and filter text).
+CREATE TABLE IF NOT EXISTS workfl_hl (
+    id_poz       integer NOT NULL PRIMARY KEY,
+    os_cislo     numeric(10),
+    cislo_pom    smallint,
+    typ          varchar(20),
+    agenda       varchar(20),
+    id_master    integer,
+    last_notif   varchar(17),
+    id_org_stru  integer,
+    url_odkaz    varchar(255),
+    storno       smallint,
+    id_nadriz    integer,
+    ids          varchar(255),
+    druh_pom_j   varchar(4)
+);
+CREATE TABLE IF NOT EXISTS workfl_body (
+    id          integer NOT NULL,
+    id_poz      integer NOT NULL,
+    verze       integer,
+    datum_od    date,
+    datum_do    date,
+    pul_den     varchar(1),
+    doba        integer,
+    titul       varchar(100),
+    archiv      char(1)
+);
+CREATE TABLE IF NOT EXISTS workfl_proc (
+    id                integer NOT NULL,
+    id_poz            integer NOT NULL,
+    poradi            integer,
+    stav              varchar(20),
+    substav           varchar(20),
+    sys_stav          char(1),
+    faze              integer,
+    faze_akt          integer,
+    resitel           numeric(10),
+    zapsal            numeric(10),
+    datum             date,
+    cas               varchar(6),
+    adresat           varchar(255),
+    adresat_neupr     varchar(255),
+    validace          varchar(1000),
+    akce              varchar(1000),
+    oznam             varchar(255),
+    vlastnosti_stavu  varchar(255),
+    duvod             varchar(1000),
+    archiv            char(1)
+);
+CREATE TABLE IF NOT EXISTS workfl_ext_call (
+    hash_code        varchar(64) NOT NULL,
+    proc_id          integer NOT NULL,
+    stav             varchar(20),
+    stav_text        varchar(100),
+    adresat          numeric(10),
+    email_adresata   varchar(100),
+    email_uzivatele  varchar(100),
+    zpracovano       char(1)
+);
+CREATE TABLE IF NOT EXISTS workfl_zazn (
+    id_poz  integer NOT NULL,
+    text    varchar(255)
+);
+CREATE TABLE IF NOT EXISTS workfl_adresati (
+    id_poz    integer NOT NULL,
+    os_cislo  numeric(10)
+);
+CREATE TABLE IF NOT EXISTS workfl_hodnoty (
+    id_poz   integer NOT NULL,
+    klic     varchar(40),
+    hodnota  varchar(255)
+);
+CREATE TABLE IF NOT EXISTS prilohy (
+    id              integer NOT NULL,
+    vlastnik        varchar(30),
+    vazba_vlastnik  varchar(255),
+    id_info_blob    integer,
+    nazev           varchar(255)
+);
+
+-- Code lists of persons by type (Ciselniky.CisOsoby: 'zp' health insurers, 'ba' banks): number and code.
+ALTER TABLE osoby ADD COLUMN IF NOT EXISTS id_podniku integer;
+ALTER TABLE osoby_typ ADD COLUMN IF NOT EXISTS n_pole1 integer;
+ALTER TABLE osoby_typ ADD COLUMN IF NOT EXISTS c_pole1 varchar(20);
+
+-- Payroll data of an employee (Personal.MzdoveUdaje): insurer, tax relief, consent, and the bank accounts.
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS zdrav_poj smallint;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS zdrav_poj_od date;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS min_zdrav_poj smallint;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS dan_sleva varchar(1);
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS sleva_od date;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS sleva_do date;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS student varchar(1);
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS vyziv_os_exm smallint;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS souhlas_cud_mzd varchar(1);
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS clen_roh varchar(1);
+CREATE TABLE IF NOT EXISTS platby (
+    os_cislo      numeric(10) NOT NULL,
+    dat_od        date,
+    dat_do        date,
+    vychozi_ucet  varchar(1),
+    cislo_platby  varchar(30),
+    cislo_banky   varchar(10),
+    iban          varchar(34),
+    swift         varchar(11)
+);
+
+-- The user's kind of employment (the code list's uziv_druh) beside the kind the law knows.
+ALTER TABLE prac_pom ADD COLUMN IF NOT EXISTS druh_pom_j varchar(4);
+
+-- Messages waiting to be sent or shown (Zpravy.Zprava, the queue the application server sends), the body
+-- and attachments in the content store.
+CREATE TABLE IF NOT EXISTS zpravy (
+    id            integer NOT NULL PRIMARY KEY,
+    re_id         integer,
+    notif_id      integer,
+    typ           smallint,
+    odesilatel    numeric(10),
+    adresa        varchar(80),
+    predmet       varchar(80),
+    telo          integer,
+    kodovani      varchar(20),
+    datum_od      date,
+    datum_do      date,
+    cas_od        varchar(6),
+    cas_do        varchar(6),
+    priorita      smallint,
+    grupa         smallint,
+    stav          smallint,
+    pokus         smallint,
+    storno        smallint,
+    vlozeno       varchar(17),
+    nedoruceno    varchar(17),
+    odeslano      varchar(17),
+    doruceno      varchar(17),
+    crypto        smallint,
+    cert_name     varchar(255),
+    cert_typ      smallint,
+    chyba         varchar(255),
+    info          varchar(255),
+    heslo         varchar(255),
+    id_pozadavku  integer
+);
+CREATE TABLE IF NOT EXISTS zpr_prilohy (
+    id_zpravy  integer NOT NULL,
+    poradi     smallint NOT NULL,
+    id_blob    integer,
+    typ        varchar(255)
+);
+-- The audit names the calling file and method (DBArch.GetNameCallFunction); an update's is cut to 80, a delete's is not.
+ALTER TABLE dbarch ALTER COLUMN upres_zdroje TYPE varchar(255);
+-- Changes of an employee's personal data, written beside the audit (DBArch.InsertIntoArchiv).
+CREATE TABLE IF NOT EXISTS archiv (
+    uzivatel      varchar(40),
+    tabulka       varchar(30),
+    os_cislo      numeric(10),
+    cislo_pom     smallint,
+    vyznam        varchar(40),
+    stare         varchar(255),
+    nove          varchar(255),
+    datum         date,
+    cas           varchar(8),
+    v_obdobi      date,
+    datum_zapisu  date
+);
+-- Workflows of the requests (Pozadavky.WorkflowMaster): the workflow of a type, its phases, and the states of a
+-- phase with the next phase, addressee, notice, validation rule ("[expression|message]") and actions.
+CREATE TABLE IF NOT EXISTS workfl_master (
+    id      integer NOT NULL PRIMARY KEY,
+    typ     varchar(10),
+    nazev   varchar(100),
+    kod_os  varchar(20)
+);
+CREATE TABLE IF NOT EXISTS workfl_faze (
+    id_master   integer NOT NULL,
+    faze        integer NOT NULL,
+    popis       varchar(100),
+    id_sablony  integer
+);
+CREATE TABLE IF NOT EXISTS workfl_faze_un (
+    id_master  integer NOT NULL,
+    faze       integer NOT NULL,
+    ident      varchar(20),
+    un         varchar(255)
+);
+CREATE TABLE IF NOT EXISTS workfl_stavy (
+    id             integer NOT NULL,
+    id_master      integer NOT NULL,
+    faze           integer NOT NULL,
+    stav           varchar(20) NOT NULL,
+    sys_stav       char(1),
+    sys_stav2      char(1),
+    sys_stav_as    char(1),
+    popis          varchar(100),
+    next_faze      integer,
+    adresat        varchar(255),
+    oznam          varchar(255),
+    validace       varchar(1000),
+    akce           varchar(1000),
+    pristup        varchar(20),
+    zprava         varchar(1000),
+    id_email_pozn  integer
+);
+CREATE TABLE IF NOT EXISTS workfl_stavy_podm (
+    id         integer NOT NULL,
+    id_stavy   integer NOT NULL,
+    id_master  integer,
+    faze       integer,
+    poradi     integer,
+    vyraz      varchar(1000),
+    validace   varchar(1000),
+    akce       varchar(1000),
+    next_faze  integer,
+    adresat    varchar(255),
+    oznam      varchar(255),
+    sys_stav   char(1)
+);
+-- Agendas locked against changes ('general' locks every workflow step; Prava.ZamykaniAgend).
+CREATE TABLE IF NOT EXISTS zamky (
+    agenda      varchar(40) NOT NULL,
+    uziv        varchar(40),
+    zamkl       varchar(40),
+    id_podniku  integer
+);
 -- The application extensions (Globals.RAActive through RA_keys): keys made for the customer; none ship.
 CREATE TABLE IF NOT EXISTS ra (
     ra  varchar(255)
