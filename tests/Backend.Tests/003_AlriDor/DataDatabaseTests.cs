@@ -15,12 +15,28 @@ namespace Backend.Tests.Data
         public void Create_opens_the_configured_database_and_passes_the_version_check()
         {
             TestDatabase.Mzdy();
+            // Under Mono the test's config is no longer read once code has touched System.Web in this domain (another
+            // test may have run first): opened in a domain of its own, with the same config file.
+            AppDomain domain = AppDomain.CreateDomain("create", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                var opener = (Opener)domain.CreateInstanceAndUnwrap(typeof(Opener).Assembly.FullName, typeof(Opener).FullName);
+                Assert.Equal("mzdy ODBC", opener.Create());
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
 
-            Database db = DatabasePodleParam.Create("mzdy");
-
-            Assert.Equal("mzdy", db.Name);
-            Globals.Db = db;
-            Assert.Equal("ODBC", Globals.DbPlatformaString);
+        public class Opener : MarshalByRefObject
+        {
+            public string Create()
+            {
+                Database db = DatabasePodleParam.Create("mzdy");
+                Globals.Db = db;
+                return db.Name + " " + Globals.DbPlatformaString;
+            }
         }
 
         [Fact]
