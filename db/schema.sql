@@ -1051,3 +1051,29 @@ CREATE TABLE IF NOT EXISTS dok_podpisy_proc (
     system_status   integer,
     datum_zalozeni  varchar(20)
 );
+-- Anniversaries (Jubilea.GetJubilea): the first start date of the employee and the employment marked as the default one.
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS datum_1_nast date;
+ALTER TABLE prac_pom ADD COLUMN IF NOT EXISTS vychozi_pomer smallint;
+-- Business trips (Sluzebky.SazbyStravneho): the foreign meal allowance rates per country, general (id_podniku 0) or a company's.
+CREATE TABLE IF NOT EXISTS slc_cis_strav_z (
+    plati_od    date,
+    zeme        varchar(4),
+    sazbazak    numeric(12,2),
+    sazba       numeric(12,2),
+    mena        varchar(4),
+    kapesne     numeric(12,2),
+    id_podniku  integer
+);
+-- Training (Vzdelavani.Osvedceni): the certificates that stand in for a certificate, and the trainings an employee failed.
+CREATE TABLE IF NOT EXISTS sko_nadraz_osve (
+    cislo_osve   varchar(10) NOT NULL,
+    nadraz_osve  varchar(10) NOT NULL
+);
+CREATE TABLE IF NOT EXISTS sko_nespl (
+    p_cislo   integer,
+    os_cislo  numeric(10),
+    datum     date,
+    naklady   numeric(12,2),
+    lektor    integer,
+    duvod     varchar(1)
+);

@@ -316,7 +316,7 @@ namespace AlriDor
          // Rows are grouped per employee and reduced to one main employment relation, so each
          // person appears once.
          jubilea = SqlPrikaz.ExecuteCommand(sql, true, use_radprava, ref listParam)
-            .ToList(new { os_cislo = decimal.Zero, druh_pom = (short?)null, cislo_pom = "", prijmeni = "", jmeno = "", titul = "", titul_za = "", datum_narozeni = (DateTime?)null, datum_1_nast = (DateTime?)null, datum_nastupu = (DateTime?)null, p_datum_nastupu = (DateTime?)null, rodne_cislo = "", vychozi_pomer= (short?)null, cis_pracmist = "", naz_pracmist = "" })
+            .ToList(new { os_cislo = decimal.Zero, druh_pom = "", cislo_pom = (short?)null, prijmeni = "", jmeno = "", titul = "", titul_za = "", datum_narozeni = (DateTime?)null, datum_1_nast = (DateTime?)null, datum_nastupu = (DateTime?)null, p_datum_nastupu = (DateTime?)null, p_datum_ukonc = (DateTime?)null, rodne_cislo = "", vychozi_pomer= (short?)null, cis_pracmist = "", naz_pracmist = "" })
             .GroupBy(g => g.os_cislo)
             .Select(g => g.GetHlavniPomer(p_od,p_do))
             .Select(x => new Jubileum(x.rodne_cislo, x.datum_1_nast, x.p_datum_nastupu ?? x.datum_nastupu, p_od,p_do) { os_cislo = x.os_cislo, prijmeni = x.prijmeni, jmeno = x.jmeno, titul = x.titul + (string.IsNullOrEmpty(x.titul_za) ? "" : (string.IsNullOrEmpty(x.titul) ? "" : ", ") + x.titul_za), titul_za = x.titul_za, cis_pracmist = x.cis_pracmist, naz_pracmist = x.naz_pracmist })
