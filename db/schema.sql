@@ -1077,3 +1077,47 @@ CREATE TABLE IF NOT EXISTS sko_nespl (
     lektor    integer,
     duvod     varchar(1)
 );
+-- Medical checks (LekarskaEvidence.LekProhlidky): the check kinds (how often, which one stands in), the checks done,
+-- extra checks set for an employee, and the positions' attributes that name the kinds a position needs (PracMisto).
+CREATE TABLE IF NOT EXISTS dr_proh (
+    cislo          integer NOT NULL PRIMARY KEY,
+    nazev          varchar(60),
+    vek_od         integer,
+    vek_do         integer,
+    vstup          varchar(1),
+    riziko         varchar(4),
+    riziko_faktor  varchar(60),
+    cetnost        integer,
+    nadrizena      integer,
+    predch         integer
+);
+CREATE TABLE IF NOT EXISTS prohl (
+    os_cislo     numeric(10),
+    dr_proh      integer,
+    datum        date,
+    potl_period  varchar(1)
+);
+CREATE TABLE IF NOT EXISTS dod_prohl (
+    os_cislo  numeric(10),
+    dr_proh   integer,
+    datum     date,
+    period    varchar(1),
+    vstup     varchar(1)
+);
+CREATE TABLE IF NOT EXISTS atributy (
+    cis_atributu     smallint NOT NULL PRIMARY KEY,
+    naz_atributu     varchar(60),
+    cis_skup_atr     smallint,
+    dat_typ_atr      smallint,
+    opakovani        smallint,
+    dddw             varchar(60),
+    propojeno_s      smallint,
+    filtr            varchar(255),
+    filtr_portal     varchar(255),
+    omezeni_editace  varchar(10),
+    poradi_sestava   smallint,
+    zuzena_sest      smallint
+);
+ALTER TABLE prac_mist ADD COLUMN IF NOT EXISTS id_predka integer;
+ALTER TABLE prac_mist_atrib ADD COLUMN IF NOT EXISTS id integer, ADD COLUMN IF NOT EXISTS pripojit smallint,
+    ADD COLUMN IF NOT EXISTS id_provazani integer;

@@ -245,10 +245,8 @@ namespace AlriDor.LekarskaEvidence
                                     vekOd = GetNullOrData.GetInt32(idr2, "vek_od", int.MinValue);
                                     vekDo = GetNullOrData.GetInt32(idr2, "vek_do", int.MaxValue);
                                     vstupMimo = GetNullOrData.GetString(idr2, "vstup", string.Empty).Trim();
-                                    // Reads the column riziko_kategorie, while the select list
-                                    // above names riziko. The category is filled only when the
-                                    // reader has a column of that name.
-                                    rizikovaKategorie = GetNullOrData.GetString(idr2, "riziko_kategorie", string.Empty).Trim();
+                                    // The risk category is the column riziko of the select list above.
+                                    rizikovaKategorie = GetNullOrData.GetString(idr2, "riziko", string.Empty).Trim();
                                     rizikovyFaktor = GetNullOrData.GetString(idr2, "riziko_faktor", string.Empty).Trim();
                                 }
                                 idr2.Close();
