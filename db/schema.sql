@@ -1121,3 +1121,9 @@ CREATE TABLE IF NOT EXISTS atributy (
 ALTER TABLE prac_mist ADD COLUMN IF NOT EXISTS id_predka integer;
 ALTER TABLE prac_mist_atrib ADD COLUMN IF NOT EXISTS id integer, ADD COLUMN IF NOT EXISTS pripojit smallint,
     ADD COLUMN IF NOT EXISTS id_provazani integer;
+-- Subordinates in the systemisation (Systemizace.NajdiPodrizeneZam/NajdiPodrizeneMista, SystemizacePodniku): each
+-- item's superior position and order, and the argument of an attribute's code list (PracMistAtrib).
+ALTER TABLE systemizace ADD COLUMN IF NOT EXISTS id_nadrizeny integer, ADD COLUMN IF NOT EXISTS poradi smallint;
+ALTER TABLE atributy ADD COLUMN IF NOT EXISTS dddw_argument varchar(255);
+-- The system kind behind the user's kind of employment (Prac_pom.GetPomery, read by Prtl_zastup for stand-ins).
+ALTER TABLE cis_druh_pom ADD COLUMN IF NOT EXISTS sys_druh varchar(4);
