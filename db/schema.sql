@@ -1127,3 +1127,8 @@ ALTER TABLE systemizace ADD COLUMN IF NOT EXISTS id_nadrizeny integer, ADD COLUM
 ALTER TABLE atributy ADD COLUMN IF NOT EXISTS dddw_argument varchar(255);
 -- The system kind behind the user's kind of employment (Prac_pom.GetPomery, read by Prtl_zastup for stand-ins).
 ALTER TABLE cis_druh_pom ADD COLUMN IF NOT EXISTS sys_druh varchar(4);
+-- Employees whose row rights are of another type than the setting TypRadPrav (RadkovePravaVyjimky).
+CREATE TABLE IF NOT EXISTS prtl_radprava_vyj (
+    os_cislo  numeric(10) NOT NULL,
+    typ_prav  integer
+);
