@@ -682,3 +682,91 @@ INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2026, 1, 0);
 ALTER TABLE jmhz_udaje ALTER COLUMN cis_polozky TYPE integer USING cis_polozky::integer;
 -- The code list number of univ_cisel is a number: the code compares it with number literals (vyk.id = 25).
 ALTER TABLE univ_cisel ALTER COLUMN id TYPE integer USING id::integer;
+-- The companies of the database (several companies when more than one: Globals.IsViceIco).
+CREATE TABLE IF NOT EXISTS par_map (
+    id_podniku   integer NOT NULL PRIMARY KEY,
+    datum_prvni  date
+);
+-- A parameter may hold for one company only (e_param.id_podniku; null: for all).
+ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
+-- Leave of an employment per month: dovolena21 under the 2021 rules (dov21_hod = 'a'), dovolena before (Dovolena.DovInfo).
+CREATE TABLE IF NOT EXISTS dovolena21 (
+    os_cislo          numeric(10),
+    cislo_pom         smallint,
+    datum             date,
+    dov21_hod         char(1),
+    tpd               numeric(10,2),
+    narok_letos       numeric(10,2),
+    narok_navys       numeric(10,2),
+    narok_konst       numeric(10,2),
+    vymera            numeric(10,2),
+    vymera_navys      numeric(10,2),
+    zust_min_zam      numeric(10,2),
+    dodatkova_riziko  numeric(10,2),
+    dodatkova_podzem  numeric(10,2),
+    dodatkova_tropy   numeric(10,2),
+    zust_minul        numeric(10,2),
+    zust_minul_dny    numeric(10,2),
+    cerpana           numeric(10,2),
+    cerpana_akt       numeric(10,2),
+    cerp_dny          numeric(10,2),
+    cerp_dny_akt      numeric(10,2),
+    kracena           numeric(10,2),
+    zustatek          numeric(10,2),
+    zust_dny          numeric(10,2),
+    dov_ost_pp        varchar(20)
+);
+CREATE TABLE IF NOT EXISTS dovolena (
+    os_cislo          numeric(10),
+    cislo_pom         smallint,
+    datum             date,
+    narok_zakl        numeric(10,2),
+    narok_letos       numeric(10,2),
+    zust_minul        numeric(10,2),
+    zust_predminul    numeric(10,2),
+    cerpana           numeric(10,2),
+    cerpana_akt       numeric(10,2),
+    kracena           numeric(10,2),
+    dodatkova         numeric(10,2),
+    koef              numeric(10,4),
+    odprac_dny_akt    numeric(10,2),
+    neodprac_dny_akt  numeric(10,2),
+    zustatek          numeric(10,2)
+);
+-- An attribute of a job position may take its parent's value (pripojit = 1; PracMisto.AtributPM).
+ALTER TABLE prac_mist_atrib ADD COLUMN IF NOT EXISTS pripojit smallint;
+-- The superior position of a position in the systemisation tree (NajdiNadrizenaMista).
+ALTER TABLE systemizace ADD COLUMN IF NOT EXISTS id_nadrizeny integer;
+-- The pay office of an employee is a number (read as Int16/Int32, compared with numbers: vypl_str = 0); an agency
+-- worker has id_agentury (InsolvenceV2 leaves out the agency workers of the office in the setting nepoc_vypl_str).
+ALTER TABLE pracovnici ALTER COLUMN vypl_str TYPE smallint USING vypl_str::smallint;
+ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS id_agentury integer;
+-- The relevance of a found proceeding is a text (InsolvenceV2: "rodné číslo", "Zaměstnance se nepodařilo ověřit!!!").
+ALTER TABLE insr_osoba ALTER COLUMN relevance_vysl TYPE varchar(200);
+-- A step of an employment holds its job position and hours until platnost_do (Prac_pom.Get_id_mista_den).
+ALTER TABLE prac_postup ADD COLUMN IF NOT EXISTS platnost_do date, ADD COLUMN IF NOT EXISTS id_pracmist integer,
+    ADD COLUMN IF NOT EXISTS hod_uvazek numeric(6,2);
+-- The portal's parameters (Parametry.ParametrCti): name and value.
+CREATE TABLE IF NOT EXISTS prtl_parametry (
+    nazev    varchar(100) NOT NULL PRIMARY KEY,
+    hodnota  varchar(2000)
+);
+-- The attributes of job positions (PracMistAtrib, PracMisto): what each attribute is and how it is edited; an attribute
+-- row has its own id and may point at a parent row (id_provazani); a position its parent position (id_predka).
+CREATE TABLE IF NOT EXISTS atributy (
+    cis_atributu      smallint NOT NULL PRIMARY KEY,
+    naz_atributu      varchar(60),
+    cis_skup_atr      smallint,
+    dat_typ_atr       varchar(10),
+    opakovani         smallint,
+    dddw              varchar(100),
+    dddw_argument     varchar(100),
+    propojeno_s       smallint,
+    filtr             varchar(255),
+    filtr_portal      varchar(255),
+    omezeni_editace   smallint,
+    poradi_sestava    smallint,
+    zuzena_sest       smallint
+);
+ALTER TABLE prac_mist_atrib ADD COLUMN IF NOT EXISTS id integer, ADD COLUMN IF NOT EXISTS id_provazani integer;
+ALTER TABLE prac_mist ADD COLUMN IF NOT EXISTS id_predka integer;

@@ -14,8 +14,17 @@ namespace Backend.Tests.BelnoTro
     {
         private const string Employee =
             "INSERT INTO pracovnici (os_cislo, jmeno, prijmeni, titul, rodne_cislo, datum_narozeni) VALUES (7, 'Jana', 'Nováková', 'Ing.', '8055121234', '1980-05-12');" +
-            "INSERT INTO prac_pom (os_cislo, cislo_pom, druh_pom, datum_nastupu, prac_str, zak_uvazek) VALUES (7, 1, '1', '2020-01-01', '100', 1);" +
+            "INSERT INTO prac_pom (os_cislo, cislo_pom, druh_pom, datum_nastupu, prac_str, zak_uvazek, hod_uvazek, id_pracmist, typ_mzdy, duvod_nast) VALUES (7, 1, '1', '2020-01-01', '100', 1, 8, 1, 0, '1');" +
             "INSERT INTO cis_druh_pom (uziv_druh, vyznam) VALUES ('1', 'Hlavní pracovní poměr');";
+
+        /// <summary>The valid systemisation: job position 1 in centre 100.</summary>
+        private const string Systemisation =
+            "INSERT INTO systemiz_podnik (id_systemizace, navrh, datum_od) VALUES (1, 0, '2020-01-01');" +
+            "INSERT INTO system_stromy (id_stromu, id_systemizace, zakladni) VALUES (1, 1, 1);" +
+            "INSERT INTO prac_mist (id_pracmist, cis_pracmist, naz_pracmist) VALUES (1, 'PM1', 'Mzdová účetní');" +
+            "INSERT INTO systemizace (id_systemizace, id_pracmist, id_stromu, typ_polozky, datum_od) VALUES (1, 1, 1, 1, '2020-01-01');" +
+            "INSERT INTO prac_mist_atrib (id_pracmist, cis_atributu, hodnota) VALUES (1, 1, '100');" +
+            "INSERT INTO stred (str, nazev) VALUES ('100', 'Ředitelství');";
 
         [Fact]
         public void Help_prints_the_usage()
@@ -63,6 +72,27 @@ namespace Backend.Tests.BelnoTro
         }
 
         [Fact]
+        public void Cmsssap_says_the_export_is_retired()
+        {
+            using (var run = new BelnoTroRun("belnotro_sap_old"))
+                Assert.Contains("Daný export již není dostupný!", run.Command("/zcmsssap", "/csap.xml"));
+        }
+
+        [Fact]
+        public void Cmsssap_activecontracts_exports_the_contracts_to_a_file()
+        {
+            using (var run = new BelnoTroRun("belnotro_sap"))
+            {
+                run.Sql(Employee + Systemisation);
+                run.Command("/zcmsssap_activecontracts", "/c" + run.PathOf("sap.xml"));
+                XElement employee = XDocument.Load(run.PathOf("sap.xml")).Descendants("Zamestnanec").Single();
+                Assert.Equal("7", employee.Element("OsobniCislo").Value);
+                Assert.Equal("PM1 Mzdová účetní", employee.Element("PracMist").Value);
+                Assert.Equal("01", employee.Element("Persk").Value);
+            }
+        }
+
+        [Fact]
         public void Clarity_writes_the_changed_contract_as_a_resource()
         {
             using (var run = new BelnoTroRun("belnotro_clarity"))
@@ -92,12 +122,12 @@ namespace Backend.Tests.BelnoTro
         {
             using (var run = new BelnoTroRun("belnotro_okcsv"))
             {
-                run.Sql(Employee);
+                run.Sql(Employee + Systemisation);
                 Directory.CreateDirectory(run.PathOf("ok"));
                 run.Command("/zmivarixOKbase", "/c" + run.PathOf("ok") + "/", "/fautoclose");
-                Assert.Contains("Nováková", File.ReadAllText(run.PathOf("ok/zamestnanci.csv")));
-                Assert.True(File.Exists(run.PathOf("ok/pracovni_mista.csv")));
-                Assert.True(File.Exists(run.PathOf("ok/organizacni_jednotky.csv")));
+                Assert.Contains("7;Nováková;Jana;Ing.;", File.ReadAllText(run.PathOf("ok/zamestnanci.csv")));
+                Assert.Contains("Mzdová účetní;1;1.1.2020;;100;", File.ReadAllText(run.PathOf("ok/pracovni_mista.csv")));
+                Assert.Contains("Ředitelství;100;", File.ReadAllText(run.PathOf("ok/organizacni_jednotky.csv")));
             }
         }
 
