@@ -682,12 +682,16 @@ INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2026, 1, 0);
 ALTER TABLE jmhz_udaje ALTER COLUMN cis_polozky TYPE integer USING cis_polozky::integer;
 -- The code list number of univ_cisel is a number: the code compares it with number literals (vyk.id = 25).
 ALTER TABLE univ_cisel ALTER COLUMN id TYPE integer USING id::integer;
--- The companies of the database (several companies when more than one: Globals.IsViceIco).
+-- The application extensions (Globals.RAActive through RA_keys): keys made for the customer; none ship.
+CREATE TABLE IF NOT EXISTS ra (
+    ra  varchar(255)
+);
+-- The companies' payroll settings (Globals.IsViceIco: more than one company when an id above 1 is there).
 CREATE TABLE IF NOT EXISTS par_map (
-    id_podniku   integer NOT NULL PRIMARY KEY,
+    id_podniku   integer,
     datum_prvni  date
 );
--- A parameter may hold for one company only (e_param.id_podniku; null: for all).
+-- A parameter may be a company's own (Zakaznik's current customer reads those of no company).
 ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
 -- Leave of an employment per month: dovolena21 under the 2021 rules (dov21_hod = 'a'), dovolena before (Dovolena.DovInfo).
 CREATE TABLE IF NOT EXISTS dovolena21 (
