@@ -187,13 +187,17 @@ namespace AlriDor.AS.Svc
                     // startup.
                     object eoTyp = item.GetField("kodTypu").GetValue(objItem);
                     maker.MakeTimersOfImplemented((ENotifikaceInfoKod)eoTyp, objItem, spusteni);
+                    // Each task's own Start decides by its release and priority; its log says which way.
+                    ASAudit.Write((int)(ENotifikaceInfoKod)eoTyp, $@"Uvolnění úlohy: {ASFunkce.MaUvolnene((int)(ENotifikaceInfoKod)eoTyp)}. Aktivace úlohy: {GetPrioritaNotifikaceSKodem((ENotifikaceInfoKod)eoTyp) > 0}.");
                     item.GetMethod("Start").Invoke(objItem, null);
                 }
 
                 foreach (Type it in NotifInfoData.FindImplementedNotif<Notification>())
                 {
                     Notification item = (Notification)Activator.CreateInstance(it);
-                    if (item.IsReleased && item.IsEnabled)
+                    bool bRelease = item.IsReleased;
+                    bool bEnabled = item.IsEnabled;
+                    if (bRelease && bEnabled)
                     {
                         if (item.IsSystemNotif)
                         {
@@ -201,6 +205,11 @@ namespace AlriDor.AS.Svc
                         }
 
                         item.Start();
+                    }
+                    else
+                    {
+                        // A task held back by its release or its priority says so in its log, as the web services do.
+                        ASAudit.Write(item, $@"Úloha se nespouští. Uvolnění úlohy: {bRelease}. Aktivace úlohy: {bEnabled}.");
                     }
 
                 }
