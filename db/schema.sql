@@ -1127,3 +1127,12 @@ CREATE TABLE IF NOT EXISTS dok_podpisy_proc (
     system_status   integer,
     datum_zalozeni  varchar(20)
 );
+-- A request's body as the list of requests reads it (PozadavekSeznam) and its kind's own fields (workfl_body); the
+-- division of a centre; the time a request's value was written (workfl_hodnoty).
+ALTER TABLE workfl_body ADD COLUMN IF NOT EXISTS datum date, ADD COLUMN IF NOT EXISTS obdobi date, ADD COLUMN IF NOT EXISTS obdobi_do date,
+    ADD COLUMN IF NOT EXISTS vyridit_do date, ADD COLUMN IF NOT EXISTS kod varchar(10), ADD COLUMN IF NOT EXISTS id_vazba integer,
+    ADD COLUMN IF NOT EXISTS duvod varchar(1000), ADD COLUMN IF NOT EXISTS tabulka varchar(30), ADD COLUMN IF NOT EXISTS zapsal numeric(10),
+    ADD COLUMN IF NOT EXISTS b_druh varchar(20), ADD COLUMN IF NOT EXISTS b_castka numeric(12,2),
+    ADD COLUMN IF NOT EXISTS b_dodavatel varchar(100), ADD COLUMN IF NOT EXISTS b_objednavka varchar(100);
+ALTER TABLE stred ADD COLUMN IF NOT EXISTS cis_divize varchar(20);
+ALTER TABLE workfl_hodnoty ADD COLUMN IF NOT EXISTS cas varchar(17);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -25,6 +26,16 @@ namespace Backend.Tests.BelnoTro
             "INSERT INTO systemizace (id_systemizace, id_pracmist, id_stromu, typ_polozky, datum_od) VALUES (1, 1, 1, 1, '2020-01-01');" +
             "INSERT INTO prac_mist_atrib (id_pracmist, cis_atributu, hodnota) VALUES (1, 1, '100');" +
             "INSERT INTO stred (str, nazev) VALUES ('100', 'Ředitelství');";
+
+        /// <summary>Jana's leave request waits for approval; its state reminds the addressee [oc=7] every 24 hours.</summary>
+        private const string WaitingRequest =
+            "INSERT INTO telefony (os_cislo, tel_kam, tel_cislo) VALUES (7, 'E-mail do práce', 'jana@example.test');" +
+            "INSERT INTO workfl_master (id, typ, nazev) VALUES (1, 'dovol', 'Dovolená');" +
+            "INSERT INTO workfl_stavy (id, id_master, stav, popis, faze, sys_stav, oznam) VALUES (1, 1, 'schvaleni', 'Ke schválení', 1, 'r', '[oc=7]');" +
+            "INSERT INTO workfl_hl (id_poz, os_cislo, cislo_pom, typ, agenda, id_master) VALUES (1, 7, 1, 'dovol', 'dovol', 1);" +
+            "INSERT INTO workfl_body (id, id_poz, verze, datum_od, datum_do, obdobi) VALUES (1, 1, 1, '2026-01-12', '2026-01-14', '2026-01-01');" +
+            "INSERT INTO workfl_proc (id, id_poz, poradi, stav, sys_stav, faze, faze_akt, zapsal, datum, cas, resitel, oznam, vlastnosti_stavu) " +
+            "VALUES (1, 1, 1, 'schvaleni', 'r', 1, 1, 7, '2026-01-05', '080000', 7, '[oc=7]', '[NotifInterval=24]');";
 
         [Fact]
         public void Help_prints_the_usage()
@@ -128,6 +139,21 @@ namespace Backend.Tests.BelnoTro
                 Assert.Contains("7;Nováková;Jana;Ing.;", File.ReadAllText(run.PathOf("ok/zamestnanci.csv")));
                 Assert.Contains("Mzdová účetní;1;1.1.2020;;100;", File.ReadAllText(run.PathOf("ok/pracovni_mista.csv")));
                 Assert.Contains("Ředitelství;100;", File.ReadAllText(run.PathOf("ok/organizacni_jednotky.csv")));
+            }
+        }
+
+        [Fact]
+        public void WorfklService_mails_the_reminder_of_a_waiting_request()
+        {
+            using (var run = new BelnoTroRun("belnotro_workflow"))
+            {
+                var mails = new List<string>();
+                int port = run.StartSmtp(mails);
+                run.Sql(Employee + WaitingRequest + "INSERT INTO prtl_parametry (nazev, hodnota) VALUES ('Email SMTP', '127.0.0.1," + port + "'), ('Email KSPortálu', 'portal@example.test');");
+                run.Command("/zWorfklService", "/cx");
+                Assert.Contains("jana@example.test", mails.Single());
+                Assert.Equal("jana@example.test", ((string)run.Scalar("SELECT adresa FROM zpravy")).Trim());
+                Assert.NotEqual(DBNull.Value, run.Scalar("SELECT last_notif FROM workfl_hl WHERE id_poz = 1"));
             }
         }
 

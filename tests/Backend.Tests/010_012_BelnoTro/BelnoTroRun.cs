@@ -3,8 +3,10 @@ using System.Data.Odbc;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Collections.Generic;
 using System.Net.Sockets;
 using System.ServiceModel;
+using System.Threading;
 using BelnoTro.Services;
 
 namespace Backend.Tests.BelnoTro
@@ -118,7 +120,53 @@ namespace Backend.Tests.BelnoTro
         {
             Soap.Dispose();
             _coreHost.Close();
+            if (_smtp != null) _smtp.Stop();
             try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+
+        private TcpListener _smtp;
+
+        /// <summary>
+        /// Starts a mail sink on 127.0.0.1 that takes every message sent to it (the DATA of each, in order of arrival)
+        /// and returns its port.
+        /// </summary>
+        public int StartSmtp(List<string> received)
+        {
+            _smtp = new TcpListener(IPAddress.Loopback, 0);
+            _smtp.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (TcpClient client = _smtp.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        using (var reader = new StreamReader(stream))
+                        using (var writer = new StreamWriter(stream) { NewLine = "\r\n", AutoFlush = true })
+                        {
+                            writer.WriteLine("220 sink");
+                            string line;
+                            while ((line = reader.ReadLine()) != null)
+                            {
+                                string verb = line.Length >= 4 ? line.Substring(0, 4).ToUpperInvariant() : line;
+                                if (verb == "DATA")
+                                {
+                                    writer.WriteLine("354 go on");
+                                    var data = new System.Text.StringBuilder();
+                                    while ((line = reader.ReadLine()) != null && line != ".")
+                                        data.AppendLine(line);
+                                    lock (received) received.Add(data.ToString());
+                                    writer.WriteLine("250 queued");
+                                }
+                                else if (verb == "QUIT") { writer.WriteLine("221 bye"); break; }
+                                else writer.WriteLine("250 ok");
+                            }
+                        }
+                }
+                catch (SocketException) { }
+                catch (ObjectDisposedException) { }
+            }) { IsBackground = true }.Start();
+            return ((IPEndPoint)_smtp.LocalEndpoint).Port;
         }
     }
 }
