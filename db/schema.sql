@@ -1217,3 +1217,11 @@ CREATE TABLE IF NOT EXISTS prtl_radprava_vyj (
     os_cislo  numeric(10) NOT NULL,
     typ_prav  integer
 );
+-- Working days and holidays (Funkce.PracdnySvatky, Dochazka.PlanovaciKalendar): the calendar ('p' a working day,
+-- svatek 'a' a holiday) and the calendar type and schedule of an employment.
+CREATE TABLE IF NOT EXISTS kalendar (
+    datum     date NOT NULL PRIMARY KEY,
+    prac_den  varchar(1),
+    svatek    varchar(1)
+);
+ALTER TABLE prac_pom ADD COLUMN IF NOT EXISTS typ_kal smallint, ADD COLUMN IF NOT EXISTS smena smallint;
