@@ -1225,3 +1225,18 @@ CREATE TABLE IF NOT EXISTS kalendar (
     svatek    varchar(1)
 );
 ALTER TABLE prac_pom ADD COLUMN IF NOT EXISTS typ_kal smallint, ADD COLUMN IF NOT EXISTS smena smallint;
+-- Payout curves of the evaluations (Hodnoceni.VyplatniKrivky): a curve and its points (fulfilment sx gives payout sy,
+-- the slope to the next point computed unless given).
+CREATE TABLE IF NOT EXISTS hz_cis_krivek (
+    id     integer NOT NULL PRIMARY KEY,
+    cislo  varchar(20),
+    nazev  varchar(100),
+    popis  varchar(255),
+    typ    smallint
+);
+CREATE TABLE IF NOT EXISTS hz_def_krivek (
+    idp       integer NOT NULL,
+    sx        integer,
+    sy        integer,
+    smernice  numeric(12,4)
+);
