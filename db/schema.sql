@@ -682,3 +682,97 @@ INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2026, 1, 0);
 ALTER TABLE jmhz_udaje ALTER COLUMN cis_polozky TYPE integer USING cis_polozky::integer;
 -- The code list number of univ_cisel is a number: the code compares it with number literals (vyk.id = 25).
 ALTER TABLE univ_cisel ALTER COLUMN id TYPE integer USING id::integer;
+
+-- The application server's timed tasks (006): the notifications they create, the message queue they fill and
+-- send, and the content store of the bodies (the same tables the 003 notification code reads).
+CREATE TABLE IF NOT EXISTS zpr_notif (
+    id              integer NOT NULL PRIMARY KEY,
+    typ             smallint NOT NULL,
+    nazev           varchar(100),
+    typ_podminky    smallint,
+    spustit         varchar(17),
+    perioda         smallint,
+    perioda_typ     smallint,
+    svatky          smallint,
+    datum_od        date,
+    datum_do        date,
+    cas_od          varchar(6),
+    cas_do          varchar(6),
+    sql_prikaz      integer,
+    sql_prikaz_typ  smallint,
+    predmet         varchar(255),
+    telo            integer,
+    grupa           smallint,
+    priorita        smallint,
+    storno          smallint,
+    aktivni         smallint,
+    os_cislo        numeric(10),
+    zdroj_info      varchar(255)
+);
+CREATE TABLE IF NOT EXISTS zpr_notif_adr (
+    not_id      integer NOT NULL,
+    typ         smallint,
+    oj_typ      smallint,
+    oj          varchar(40),
+    sql_prikaz  integer,
+    vztah       smallint,
+    cil         smallint,
+    adresa      varchar(255)
+);
+CREATE TABLE IF NOT EXISTS info_blob (
+    id         integer NOT NULL PRIMARY KEY,
+    os_cislo   numeric(10),
+    cislo_pom  smallint,
+    pouziti    smallint,
+    datum_od   date,
+    datum_do   date,
+    informace  bytea
+);
+CREATE TABLE IF NOT EXISTS zpravy (
+    id            integer NOT NULL PRIMARY KEY,
+    re_id         integer,
+    notif_id      integer,
+    typ           smallint,
+    odesilatel    numeric(10),
+    adresa        varchar(80),
+    predmet       varchar(80),
+    telo          integer,
+    kodovani      varchar(20),
+    datum_od      date,
+    datum_do      date,
+    cas_od        varchar(6),
+    cas_do        varchar(6),
+    priorita      smallint,
+    grupa         smallint,
+    stav          smallint,
+    pokus         smallint,
+    storno        smallint,
+    vlozeno       varchar(17),
+    nedoruceno    varchar(17),
+    odeslano      varchar(17),
+    doruceno      varchar(17),
+    crypto        smallint,
+    cert_name     varchar(255),
+    cert_typ      smallint,
+    chyba         varchar(255),
+    info          varchar(255),
+    heslo         varchar(255),
+    id_pozadavku  integer
+);
+CREATE TABLE IF NOT EXISTS zpr_prilohy (
+    id_zpravy  integer NOT NULL,
+    poradi     smallint NOT NULL,
+    id_blob    integer,
+    typ        varchar(255)
+);
+-- Companies of a database with several, and settings per company (both read by Parametr_cti when a task loads its mail settings).
+CREATE TABLE IF NOT EXISTS par_map (
+    id_podniku    integer,
+    datum_prvni   date
+);
+ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
+-- The portal's parameters by name (Parametry.ParametrCti: where a task reads e.g. EmailOdkud, the source of work e-mails).
+CREATE TABLE IF NOT EXISTS prtl_parametry (
+    nazev    varchar(100) NOT NULL PRIMARY KEY,
+    hodnota  varchar(4000)
+);

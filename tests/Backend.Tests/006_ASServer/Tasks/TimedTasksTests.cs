@@ -1,0 +1,68 @@
+using System;
+using ASServer;
+using Xunit;
+
+namespace Backend.Tests.ASServerTasks
+{
+    /// <summary>The application server's timed tasks, each run as its timer runs it (Prepare, then Process).</summary>
+    [Collection("Database")]
+    public class TimedTasksTests
+    {
+        /// <summary>N068: the payroll program's "is the server running" requests are answered: each is set inactive
+        /// and the task leaves its info message.</summary>
+        [Fact]
+        public void Health_check_marks_the_payroll_programs_request_answered()
+        {
+            string cs = TasksDatabase.Fresh();
+            TasksDatabase.Execute("INSERT INTO zpr_notif (id, typ, nazev, datum_od, datum_do, storno, aktivni) VALUES (501, 68, 'Test běhu AS', CURRENT_DATE, CURRENT_DATE, 0, 1)");
+
+            Notification task = TasksDatabase.Task("N068_TestBehuAS");
+            task.Prepare();
+            task.Process();
+
+            Assert.Equal(0, Convert.ToInt32(TasksDatabase.Scalar(cs, "SELECT aktivni FROM zpr_notif WHERE id = 501")));
+            Assert.Equal("Aplikaci VALSANO mzdy byla předána informace o spuštění AS.",
+                TasksDatabase.Scalar(cs, "SELECT z.info FROM zpravy z JOIN zpr_notif n ON n.id = z.notif_id WHERE n.typ = 68 AND n.id <> 501"));
+        }
+
+        /// <summary>N019: an employee whose probation ends within the task's days gets a message at the work e-mail;
+        /// one whose probation ends later gets none.</summary>
+        [Fact]
+        public void End_of_probation_queues_a_message_to_the_employees_work_email()
+        {
+            string cs = TasksDatabase.Fresh();
+            TasksDatabase.Execute(@"INSERT INTO cis_notifikaci (kod, nazev, priorita, specifikum_1, specifikum_2) VALUES (19, 'Ukončení zkušební doby', 10, '7', '0');
+                INSERT INTO pracovnici (os_cislo, jmeno, prijmeni) VALUES (101, 'Jan', 'Novák'), (102, 'Eva', 'Malá');
+                INSERT INTO prac_pom (os_cislo, cislo_pom, zk_doba) VALUES (101, 2, CURRENT_DATE + 5), (102, 1, CURRENT_DATE + 30);
+                INSERT INTO telefony (os_cislo, tel_kam, tel_cislo) VALUES (101, 'E-mail do práce', 'jan.novak@firma.example'), (102, 'E-mail do práce', 'eva.mala@firma.example')");
+
+            Notification task = TasksDatabase.Task("N019_KonecZkusebniDoby");
+            task.Prepare();
+
+            Assert.Equal("jan.novak@firma.example", TasksDatabase.Scalar(cs, "SELECT z.adresa FROM zpravy z JOIN zpr_notif n ON n.id = z.notif_id WHERE n.typ = 19 AND n.os_cislo = 101"));
+            Assert.Equal(1, Convert.ToInt32(TasksDatabase.Scalar(cs, "SELECT COUNT(*) FROM zpravy")));
+            string body = AlriDor.Data.SqlPrikaz.ExecuteScalarBlobString(Convert.ToInt32(TasksDatabase.Scalar(cs, "SELECT telo FROM zpravy")));
+            Assert.Contains("Vám končí zkušební doba na pracovním poměru číslo 2", body);
+        }
+
+        /// <summary>The licence gate: a task not released for the customer (N019 without its module) is not started by
+        /// the server, though it is enabled and due at once.</summary>
+        [Fact]
+        public void A_task_not_released_for_the_customer_does_not_run()
+        {
+            string cs = TasksDatabase.Fresh();
+            TasksDatabase.Execute(@"INSERT INTO cis_notifikaci (kod, nazev, priorita) VALUES (19, 'Ukončení zkušební doby', 10);
+                INSERT INTO pracovnici (os_cislo, jmeno, prijmeni) VALUES (101, 'Jan', 'Novák');
+                INSERT INTO prac_pom (os_cislo, cislo_pom, zk_doba) VALUES (101, 1, CURRENT_DATE + 5);
+                INSERT INTO telefony (os_cislo, tel_kam, tel_cislo) VALUES (101, 'E-mail do práce', 'jan.novak@firma.example')");
+
+            Notification task = TasksDatabase.Task("N019_KonecZkusebniDoby");
+            Assert.True(task.IsEnabled);
+            Assert.False(task.IsReleased);
+            task.Start();
+            System.Threading.Thread.Sleep(2500);
+
+            Assert.Equal(0, Convert.ToInt32(TasksDatabase.Scalar(cs, "SELECT COUNT(*) FROM zpr_notif")));
+        }
+    }
+}
