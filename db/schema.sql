@@ -776,3 +776,15 @@ CREATE TABLE IF NOT EXISTS prtl_parametry (
     nazev    varchar(100) NOT NULL PRIMARY KEY,
     hodnota  varchar(4000)
 );
+-- The templates of the generic tasks (code 1000 and up, task 99): the template text is an info_blob id.
+CREATE TABLE IF NOT EXISTS zpr_sablony (
+    id              integer NOT NULL PRIMARY KEY,
+    id_notif        smallint NOT NULL,
+    id_podniku      integer,
+    sablona         integer,
+    sql_data        integer,
+    var_data        integer,
+    popis           varchar(100),
+    formou_emailu   varchar(1),
+    prijemci_vztah  smallint
+);

@@ -113,10 +113,11 @@ namespace Telerik.WinForms.Documents.FormatProviders.Html
     {
         public HtmlExportSettings ExportSettings { get; set; } = new HtmlExportSettings();
 
-        /// <summary>Each paragraph as a p element with its text encoded; a whole html page unless a fragment is asked for.</summary>
+        /// <summary>The style block of the paragraphs, then each paragraph as a p element with its text encoded; a whole
+        /// html page unless a fragment is asked for. The template engine (004) opens its row loop right after the style block.</summary>
         public string Export(RadDocument document)
         {
-            var html = new StringBuilder();
+            var html = new StringBuilder("<style type=\"text/css\">p { margin-top: 0px; margin-bottom: 0px; }</style>");
             foreach (Section section in document.Sections)
                 foreach (Paragraph paragraph in section.Blocks.OfType<Paragraph>())
                     html.Append("<p>").Append(string.Concat(paragraph.Inlines.OfType<Span>().Select(s => WebUtility.HtmlEncode(s.Text)))).Append("</p>");

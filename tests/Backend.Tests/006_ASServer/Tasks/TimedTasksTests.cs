@@ -1,4 +1,5 @@
 using System;
+using AlriDor.AS.ASClasses;
 using ASServer;
 using Xunit;
 
@@ -63,6 +64,41 @@ namespace Backend.Tests.ASServerTasks
             System.Threading.Thread.Sleep(2500);
 
             Assert.Equal(0, Convert.ToInt32(TasksDatabase.Scalar(cs, "SELECT COUNT(*) FROM zpr_notif")));
+        }
+
+        /// <summary>N099: a generic task's template (007's KSAS_Template, saved as the settings tool saves it) is
+        /// rendered over its query's rows into one report message to each of its recipients.</summary>
+        [Fact]
+        public void Generic_task_renders_its_template_over_the_query_into_a_report_message()
+        {
+            string cs = TasksDatabase.Fresh();
+            TasksDatabase.Execute(@"INSERT INTO cis_notifikaci (kod, nazev, priorita) VALUES (1001, 'Přehled zaměstnanců', 10);
+                INSERT INTO pracovnici (os_cislo, jmeno, prijmeni) VALUES (101, 'Jan', 'Novák'), (102, 'Eva', 'Malá')");
+            AlriDor.AS.Svc.AsWinService.g_connection_string = cs;
+            AlriDor.AS.Svc.AsWinService.g_provider_name = "System.Data.Odbc";
+            Objects.ServicePath = AppDomain.CurrentDomain.BaseDirectory;
+            Objects.Init();
+            var template = new KSAS_Template
+            {
+                Code = 1001,
+                Name = "Přehled zaměstnanců",
+                DataSource = new KSAS_Template.DataSourceType { Type = KSAS_Template.EDataSourceType.Sql, Source = "SELECT jmeno, prijmeni FROM pracovnici ORDER BY os_cislo" },
+                Variables = "@jmeno,@prijmeni",
+                Header = Template.ExportDocument(ASTemplate.SimpleTextToRadDocument("Zaměstnanci:")),
+                Body = Template.ExportDocument(ASTemplate.SimpleTextToRadDocument("@jmeno @prijmeni;")),
+                Footer = Template.ExportDocument(ASTemplate.SimpleTextToRadDocument("")),
+                RecipientsEmails = "vedouci@firma.example",
+                TemplateType = KSAS_Template.ETemplateType.UserNotification,
+            };
+            new Template { Kod = 1001, Nazev = template.Name }.Save(template);
+
+            new N099_Sablona(1001).VytvoreniSablony();
+
+            Assert.Equal("vedouci@firma.example", TasksDatabase.Scalar(cs, "SELECT z.adresa FROM zpravy z JOIN zpr_notif n ON n.id = z.notif_id WHERE n.typ = 1001"));
+            string body = System.Net.WebUtility.HtmlDecode(AlriDor.Data.SqlPrikaz.ExecuteScalarBlobString(Convert.ToInt32(TasksDatabase.Scalar(cs, "SELECT telo FROM zpravy"))));
+            Assert.Contains("Zaměstnanci:", body);
+            Assert.Contains("Jan Novák;", body);
+            Assert.Contains("Eva Malá;", body);
         }
     }
 }
