@@ -206,7 +206,7 @@ namespace ASServer
                 }
                 foreach (Data dataEmail in listPomery)
                 {
-                    Notif_ukonceniZkusebniDoby zkDoba = new Notif_ukonceniZkusebniDoby()
+                    Notif_ukonceniDobyUrcite zkDoba = new Notif_ukonceniDobyUrcite()
                     {
                         Spustit = now,
                         Perioda_typ = new AlriDor.Zpravy.TypPeriody(0),

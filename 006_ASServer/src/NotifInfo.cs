@@ -154,16 +154,16 @@ namespace ASServer
 					new VelmeZo("DruhOdezvy", "E", ""),
 					new VelmeZo("Priorita", Priorita), 
 					new VelmeZo("CilMazani", _cilMazaniSetting),
-					new VelmeZo("Specifikum01", DataInfo.TaskParameters?.Specifikum01),
-					new VelmeZo("Specifikum02", DataInfo.TaskParameters?.Specifikum02),
-					new VelmeZo("Specifikum03", DataInfo.TaskParameters?.Specifikum03),
-					new VelmeZo("Specifikum04", DataInfo.TaskParameters?.Specifikum04),
-					new VelmeZo("Specifikum05", DataInfo.TaskParameters?.Specifikum05),
-					new VelmeZo("Specifikum06", DataInfo.TaskParameters?.Specifikum06),
-					new VelmeZo("Specifikum07", DataInfo.TaskParameters?.Specifikum07),
-					new VelmeZo("Specifikum08", DataInfo.TaskParameters?.Specifikum08),
-					new VelmeZo("Specifikum09", DataInfo.TaskParameters?.Specifikum09),
-					new VelmeZo("Specifikum10", DataInfo.TaskParameters?.Specifikum10)
+					new VelmeZo("Specifikum01", DataInfo.TaskParameters?.Specifikum01, System.Data.DbType.String),
+					new VelmeZo("Specifikum02", DataInfo.TaskParameters?.Specifikum02, System.Data.DbType.String),
+					new VelmeZo("Specifikum03", DataInfo.TaskParameters?.Specifikum03, System.Data.DbType.String),
+					new VelmeZo("Specifikum04", DataInfo.TaskParameters?.Specifikum04, System.Data.DbType.String),
+					new VelmeZo("Specifikum05", DataInfo.TaskParameters?.Specifikum05, System.Data.DbType.String),
+					new VelmeZo("Specifikum06", DataInfo.TaskParameters?.Specifikum06, System.Data.DbType.String),
+					new VelmeZo("Specifikum07", DataInfo.TaskParameters?.Specifikum07, System.Data.DbType.String),
+					new VelmeZo("Specifikum08", DataInfo.TaskParameters?.Specifikum08, System.Data.DbType.String),
+					new VelmeZo("Specifikum09", DataInfo.TaskParameters?.Specifikum09, System.Data.DbType.String),
+					new VelmeZo("Specifikum10", DataInfo.TaskParameters?.Specifikum10, System.Data.DbType.String)
 				};
 				// With no row yet, DataInfo finds nothing, so TaskParameters is null and all ten
 				// specifikum columns are written as NULL.

@@ -1,5 +1,6 @@
 using System;
 using AlriDor.AS.ASClasses;
+using AlriDor.Zpravy;
 using ASServer;
 using Xunit;
 
@@ -99,6 +100,30 @@ namespace Backend.Tests.ASServerTasks
             Assert.Contains("Zaměstnanci:", body);
             Assert.Contains("Jan Novák;", body);
             Assert.Contains("Eva Malá;", body);
+        }
+
+        /// <summary>N067 (old style, run as its timer runs it): an employee whose fixed-term contract ends within the
+        /// task's days gets one end-of-contract message at the work e-mail, however often the task runs that day.</summary>
+        [Fact]
+        public void End_of_fixed_term_contract_queues_one_message_a_day_to_the_employee()
+        {
+            string cs = TasksDatabase.Fresh();
+            TasksDatabase.Execute(@"INSERT INTO cis_notifikaci (kod, nazev, priorita, datum_od, datum_do, specifikum_1, specifikum_2, specifikum_3, specifikum_4, specifikum_5, specifikum_6, specifikum_7)
+                    VALUES (67, 'Ukončení doby určité', 10, DATE '2000-01-01', DATE '2099-12-31', '7', '', '', '', '', '', '');
+                INSERT INTO pracovnici (os_cislo, jmeno, prijmeni) VALUES (101, 'Jan', 'Novák');
+                INSERT INTO prac_pom (os_cislo, cislo_pom, datum_ukonc) VALUES (101, 1, CURRENT_DATE + 3);
+                INSERT INTO telefony (os_cislo, tel_kam, tel_cislo) VALUES (101, 'E-mail do práce', 'jan.novak@firma.example');
+                INSERT INTO e_param (polozka, hodnota, plati_od) VALUES ('AS_SMTP', '127.0.0.1', DATE '2000-01-01'), ('AS_SMTP_Port', '9', DATE '2000-01-01')");
+
+            Assert.True(Objects.InitNotifInfos());
+            var task = (INotifImplementedToAS)Activator.CreateInstance(typeof(Notification).Assembly.GetType("ASServer.N067_KonecDobyUrcite", true));
+            task.Prepare();
+            task.Prepare();
+
+            Assert.Equal(1, Convert.ToInt32(TasksDatabase.Scalar(cs, "SELECT COUNT(*) FROM zpravy")));
+            Assert.Equal("jan.novak@firma.example", TasksDatabase.Scalar(cs, "SELECT z.adresa FROM zpravy z JOIN zpr_notif n ON n.id = z.notif_id WHERE n.typ = 67 AND n.os_cislo = 101"));
+            string body = AlriDor.Data.SqlPrikaz.ExecuteScalarBlobString(Convert.ToInt32(TasksDatabase.Scalar(cs, "SELECT telo FROM zpravy")));
+            Assert.Contains("Vám končí doba určitá na pracovním poměru číslo 1.", body);
         }
     }
 }
