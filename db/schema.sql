@@ -682,6 +682,22 @@ INSERT INTO mesice (id_podniku, rok, mesic, vyplaty) VALUES (1, 2026, 1, 0);
 ALTER TABLE jmhz_udaje ALTER COLUMN cis_polozky TYPE integer USING cis_polozky::integer;
 -- The code list number of univ_cisel is a number: the code compares it with number literals (vyk.id = 25).
 ALTER TABLE univ_cisel ALTER COLUMN id TYPE integer USING id::integer;
+-- The application extensions (Globals.RAActive through RA_keys): keys made for the customer; none ship.
+CREATE TABLE IF NOT EXISTS ra (
+    ra  varchar(255)
+);
+-- The companies' payroll settings (Globals.IsViceIco: more than one company when an id above 1 is there).
+CREATE TABLE IF NOT EXISTS par_map (
+    id_podniku   integer,
+    datum_prvni  date
+);
+-- A parameter may be a company's own (Zakaznik's current customer reads those of no company).
+ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
+-- The portal's parameters (Parametry.ParametrCti): name and value.
+CREATE TABLE IF NOT EXISTS prtl_parametry (
+    nazev    varchar(100) NOT NULL PRIMARY KEY,
+    hodnota  varchar(2000)
+);
 
 -- The application server's timed tasks (006): the notifications they create, the message queue they fill and
 -- send, and the content store of the bodies (the same tables the 003 notification code reads).
@@ -764,17 +780,6 @@ CREATE TABLE IF NOT EXISTS zpr_prilohy (
     poradi     smallint NOT NULL,
     id_blob    integer,
     typ        varchar(255)
-);
--- Companies of a database with several, and settings per company (both read by Parametr_cti when a task loads its mail settings).
-CREATE TABLE IF NOT EXISTS par_map (
-    id_podniku    integer,
-    datum_prvni   date
-);
-ALTER TABLE e_param ADD COLUMN IF NOT EXISTS id_podniku integer;
--- The portal's parameters by name (Parametry.ParametrCti: where a task reads e.g. EmailOdkud, the source of work e-mails).
-CREATE TABLE IF NOT EXISTS prtl_parametry (
-    nazev    varchar(100) NOT NULL PRIMARY KEY,
-    hodnota  varchar(4000)
 );
 -- The templates of the generic tasks (code 1000 and up, task 99): the template text is an info_blob id.
 CREATE TABLE IF NOT EXISTS zpr_sablony (
