@@ -793,3 +793,24 @@ CREATE TABLE IF NOT EXISTS zpr_sablony (
     formou_emailu   varchar(1),
     prijemci_vztah  smallint
 );
+-- Archived payslips (the payroll program files them; task N001 mails them): the payslip row, its document, and
+-- the notifications that sent it (clog 999 = sent).
+CREATE TABLE IF NOT EXISTS archiv_vl (
+    id         integer NOT NULL PRIMARY KEY,
+    os_cislo   numeric(10),
+    obdobi     date,
+    code_page  varchar(20)
+);
+CREATE TABLE IF NOT EXISTS archiv_vl_blob (
+    id_vl      integer NOT NULL,
+    informace  bytea
+);
+CREATE TABLE IF NOT EXISTS archiv_vl_notif (
+    id_vl     integer,
+    id_notif  integer,
+    os_cislo  numeric(10),
+    obdobi    date,
+    datum     date,
+    typ       smallint,
+    clog      integer
+);

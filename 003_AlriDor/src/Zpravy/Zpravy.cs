@@ -49,7 +49,7 @@ namespace AlriDor.Zpravy
         /// <param name="aStavy">Stavy zpráv, např. "1,2,3,4,5".</param>
         /// <param name="aPokus">Podmínka na zbývající pokusy, např. ">0".</param>
         /// <param name="aOdeslano">Kladné = jen odeslané, záporné = jen neodeslané, 0 = všechny.</param>
-        /// <param name="aOdKdy">Jen zprávy vložené od tohoto okamžiku.</param>
+        /// <param name="aOdKdy">Jen zprávy platné v tento den (datum_od..datum_do), jako je vybírá ASZpravy.GetZpravyId.</param>
         public static List<Zprava> ZpravyList(int? aId, int? aReId, int? aNotifikaceId, string aTypy, string aStavy, string aPokus, short? aStorno,
             string aAdresa = null, decimal? aOdesilatel = null, bool aVcetneTela = false, bool aVcetnePriloh = false, short? aGrupa = null,
             short? aOdeslano = null, DateTime? aOdKdy = null)
@@ -77,7 +77,7 @@ namespace AlriDor.Zpravy
             if (aGrupa != null) { sql += " AND z.grupa = @grupa"; par.Add("grupa", aGrupa.Value); }
             if (aOdeslano > 0) sql += " AND z.odeslano IS NOT NULL";
             if (aOdeslano < 0) sql += " AND z.odeslano IS NULL";
-            if (aOdKdy != null) { sql += " AND z.vlozeno >= @vlozeno"; par.Add("vlozeno", F_DateTime.DateTimeToString17(aOdKdy.Value)); }
+            if (aOdKdy != null) { sql += " AND (z.datum_od <= @den_od OR z.datum_od IS NULL) AND (z.datum_do >= @den_do OR z.datum_do IS NULL)"; par.Add("den_od", aOdKdy.Value.Date); par.Add("den_do", aOdKdy.Value.Date); }
             sql += " ORDER BY z.priorita DESC, z.id";
 
             List<Zprava> list = new List<Zprava>();

@@ -1,5 +1,6 @@
 using System;
 using System.Data.Odbc;
+using System.Reflection;
 using AlriDor;
 using ASServer;
 using Microsoft.Practices.EnterpriseLibrary.Data;
@@ -15,6 +16,9 @@ namespace Backend.Tests.ASServerTasks
         {
             string cs = TestDatabase.Fresh(Name);
             Globals.Db = DatabaseFactory.CreateDatabase("mzdy", cs, "System.Data.Odbc");
+            // The tasks log the server's version, read from the entry assembly (ASServer.exe in the service); the test host has none.
+            typeof(AlriDor.AS.ASClasses.ASInfo).GetField("_version", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, typeof(Notification).Assembly.GetName().Version.ToString());
             return cs;
         }
 

@@ -125,5 +125,29 @@ namespace Backend.Tests.ASServerTasks
             string body = AlriDor.Data.SqlPrikaz.ExecuteScalarBlobString(Convert.ToInt32(TasksDatabase.Scalar(cs, "SELECT telo FROM zpravy")));
             Assert.Contains("Vám končí doba určitá na pracovním poměru číslo 1.", body);
         }
+
+        /// <summary>N001 (old style, released without a key): the payroll program's payslip message is not mailed when the
+        /// payslip is missing from the archive; the message says why and its notification stays for another try.</summary>
+        [Fact]
+        public void Payslip_task_refuses_a_payslip_missing_from_the_archive()
+        {
+            string cs = TasksDatabase.Fresh();
+            TasksDatabase.Execute(@"INSERT INTO cis_notifikaci (kod, nazev, priorita, datum_od, datum_do) VALUES (1, 'Výplatní lístky', 10, DATE '2000-01-01', DATE '2099-12-31');
+                INSERT INTO zpr_notif (id, typ, nazev, predmet, datum_od, datum_do, cas_od, cas_do, priorita, grupa, storno, aktivni, os_cislo)
+                    VALUES (11, 1, 'Výplatní lístek', 'Výplatní lístek', CURRENT_DATE, CURRENT_DATE, '000000', '235959', 1, 0, 0, 1, 101);
+                INSERT INTO archiv_vl (id, os_cislo, obdobi) VALUES (7, 101, DATE '2026-11-01')");
+            // The message as the payroll program queues it (Notif_vypllistek.Kontrola): body, address, the payslip attached.
+            string err = null;
+            int zprava = Zpravy.Insert(11, Zprava.TypZpravy.e_mail, "jan.novak@firma.example", 0, "Výplatní lístek 11/2026", "Dobrý den, posíláme výplatní lístek.",
+                DateTime.Today, DateTime.Today, "000000", "235959", 1, 0, 5, "UTF8", null, null, null, null, null, ref err);
+            Zpravy.InsertPriloha(zprava, 7, "VL vl_101.pdf");
+            Assert.True(Objects.InitNotifInfos());
+
+            var task = (INotifImplementedToAS)Activator.CreateInstance(typeof(N001_VyplatniListek));
+            task.Proccess();
+
+            Assert.Equal("Příloha emailu - tělo výplatního lístku - není v archívu.", TasksDatabase.Scalar(cs, "SELECT chyba FROM zpravy WHERE id = " + zprava));
+            Assert.Equal(1, Convert.ToInt32(TasksDatabase.Scalar(cs, "SELECT aktivni FROM zpr_notif WHERE id = 11")));
+        }
     }
 }
