@@ -138,9 +138,9 @@ namespace Backend.Tests.ASServerTasks
                 INSERT INTO archiv_vl (id, os_cislo, obdobi) VALUES (7, 101, DATE '2026-11-01')");
             // The message as the payroll program queues it (Notif_vypllistek.Kontrola): body, address, the payslip attached.
             string err = null;
-            int zprava = Zpravy.Insert(11, Zprava.TypZpravy.e_mail, "jan.novak@firma.example", 0, "Výplatní lístek 11/2026", "Dobrý den, posíláme výplatní lístek.",
+            int zprava = AlriDor.Zpravy.Zpravy.Insert(11, Zprava.TypZpravy.e_mail, "jan.novak@firma.example", 0, "Výplatní lístek 11/2026", "Dobrý den, posíláme výplatní lístek.",
                 DateTime.Today, DateTime.Today, "000000", "235959", 1, 0, 5, "UTF8", null, null, null, null, null, ref err);
-            Zpravy.InsertPriloha(zprava, 7, "VL vl_101.pdf");
+            AlriDor.Zpravy.Zpravy.InsertPriloha(zprava, 7, "VL vl_101.pdf");
             Assert.True(Objects.InitNotifInfos());
 
             var task = (INotifImplementedToAS)Activator.CreateInstance(typeof(N001_VyplatniListek));
