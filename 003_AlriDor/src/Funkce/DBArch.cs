@@ -266,7 +266,7 @@ namespace AlriDor.Funkce
 
                     // The delete runs before the audit. If recording fails, a DBArchException is
                     // thrown, but the rows are already deleted.
-                    ll_cnt_affected = SqlPrikaz.ExecuteNonQuery(comm, false);
+                    ll_cnt_affected = SqlPrikaz.ExecuteNonQuery(comm);
 
                     if(ll_cnt_affected != 0)
                     {
@@ -311,7 +311,7 @@ namespace AlriDor.Funkce
                             where = "*(" + vsevales.Left(193) + "...)*";
                     }
 
-                    ll_cnt_affected = SqlPrikaz.ExecuteNonQuery(comm, false);
+                    ll_cnt_affected = SqlPrikaz.ExecuteNonQuery(comm);
 
                     if(ll_cnt_affected != 0)
                     {
@@ -358,7 +358,7 @@ namespace AlriDor.Funkce
                     }
 
                     //--zde se vykoná samotné UPDATE
-                    iResults = SqlPrikaz.ExecuteNonQuery(comm, false);
+                    iResults = SqlPrikaz.ExecuteNonQuery(comm);
                     if(se != null)
                         throw new DBArchException("SQL: " + sql, se);
                     try
@@ -454,7 +454,7 @@ namespace AlriDor.Funkce
                 // Anything that is not DELETE, INSERT or UPDATE, or that targets an excluded
                 // table, executes without a record.
                 default:
-                    return SqlPrikaz.ExecuteNonQuery(comm, false);
+                    return SqlPrikaz.ExecuteNonQuery(comm);
             }
         }
 
