@@ -1051,3 +1051,34 @@ CREATE TABLE IF NOT EXISTS dok_podpisy_proc (
     system_status   integer,
     datum_zalozeni  varchar(20)
 );
+-- Documents an employee received (DokumentyPrijate) and their kinds; 009 Zamestnanec/DokumentyPrijate.aspx lists the
+-- signed-in employee's documents of the portal ('p').
+CREATE TABLE IF NOT EXISTS dok_druhy_prijat (
+    id_druhu          varchar(7) NOT NULL PRIMARY KEY,
+    nazev             varchar(100),
+    vych_hodn_portal  smallint,
+    vyzad_odvsech     varchar(1),
+    nabizet_wf_novy   smallint
+);
+CREATE TABLE IF NOT EXISTS dok_prijate (
+    id                integer NOT NULL PRIMARY KEY,
+    os_cislo          numeric(10),
+    cislo_pom         smallint,
+    typ_dokumentu     varchar(7),
+    datum_prijeti     timestamp,
+    prijal            varchar(50),
+    datum_vystaveni   timestamp,
+    vystavil          varchar(50),
+    nazev_soubor      varchar(255),
+    poznamka          varchar(50),
+    id_blob           integer,
+    sdilene_uloziste  varchar(255),
+    portal            varchar(1)
+);
+-- Employees whose row rights (RadkovePrava) follow another kind than the parameter TypRadPrav (RadkovePravaVyjimky).
+CREATE TABLE IF NOT EXISTS prtl_radprava_vyj (
+    os_cislo  numeric(10) NOT NULL PRIMARY KEY,
+    typ_prav  integer
+);
+-- The system's kind of an employment beside the user's code (Prac_pom reads it with the employment).
+ALTER TABLE cis_druh_pom ADD COLUMN IF NOT EXISTS sys_druh varchar(4);

@@ -21,12 +21,17 @@ namespace Backend.Tests.ObveRia
 
         private HttpClient NewBrowser()
         {
+            return NewBrowser(_portal);
+        }
+
+        internal static HttpClient NewBrowser(PortalFixture portal)
+        {
             var handler = new HttpClientHandler { AllowAutoRedirect = false, UseCookies = true, CookieContainer = new CookieContainer() };
-            return new HttpClient(handler) { BaseAddress = _portal.BaseUri, Timeout = TimeSpan.FromSeconds(120) };
+            return new HttpClient(handler) { BaseAddress = portal.BaseUri, Timeout = TimeSpan.FromSeconds(120) };
         }
 
         /// <summary>Reads the login form and posts the card number the way the reader types it in.</summary>
-        private static HttpResponseMessage SwipeCard(HttpClient browser, string card)
+        internal static HttpResponseMessage SwipeCard(HttpClient browser, string card)
         {
             string form = browser.GetStringAsync("LoginKarta.aspx").Result;
             var fields = Regex.Matches(form, "<input[^>]*type=\"hidden\"[^>]*>")
@@ -53,8 +58,13 @@ namespace Backend.Tests.ObveRia
         /// </summary>
         private void NewEmployeeWithCard(int osCislo, string login, string card)
         {
+            NewEmployeeWithCard(_portal, osCislo, login, card);
+        }
+
+        internal static void NewEmployeeWithCard(PortalFixture portal, int osCislo, string login, string card)
+        {
             string chip = AlriDor.HashAndCrypto.GetHash(card, AlriDor.HashAndCrypto.HashType.MD5, 20);
-            _portal.Sql(
+            portal.Sql(
                 "insert into osoby (id_osoby, nazev, id_podniku) select 1, 'Firma', 1 where not exists (select 1 from osoby where id_osoby = 1);\n" +
                 "insert into osoby_typ (id_osoby, typ) select 1, 'vl' where not exists (select 1 from osoby_typ where id_osoby = 1);\n" +
                 "insert into prv_role_cisel (role_id, role1) select 1, 'Zaměstnanec' where not exists (select 1 from prv_role_cisel where role_id = 1);\n" +

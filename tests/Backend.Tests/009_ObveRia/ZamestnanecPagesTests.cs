@@ -1,0 +1,70 @@
+using System.Net;
+using System.Net.Http;
+using Xunit;
+
+namespace Backend.Tests.ObveRia
+{
+    /// <summary>The employee's own pages of the running portal, opened by the employee signed in by card.</summary>
+    [Collection("Portal")]
+    public class ZamestnanecPagesTests
+    {
+        private readonly PortalFixture _portal;
+
+        public ZamestnanecPagesTests(PortalFixture portal)
+        {
+            _portal = portal;
+        }
+
+        /// <summary>
+        /// An employee with a card and the role 2 'Zaměstnanec portálu', which grants the rights of the employee's
+        /// pages; the row rights of the employee reach everyone (an exception in prtl_radprava_vyj), so only the
+        /// page's own condition limits what it lists.
+        /// </summary>
+        private HttpClient SignedInEmployee(int osCislo, string login, string card)
+        {
+            LoginKartaTests.NewEmployeeWithCard(_portal, osCislo, login, card);
+            _portal.Sql(
+                "insert into prv_role_cisel (role_id, role1) select 2, 'Zaměstnanec portálu' where not exists (select 1 from prv_role_cisel where role_id = 2);\n" +
+                "insert into prtl_role_akce (role_id, akce, stav, dat_od) select 2, 69, 1, '2020-01-01 000000' where not exists (select 1 from prtl_role_akce where role_id = 2);\n" +
+                "insert into prtl_parametry (nazev, hodnota) select 'TypRadPravSystemiz', '1' where not exists (select 1 from prtl_parametry where nazev = 'TypRadPravSystemiz');\n" +
+                "insert into prv_user_role (role_id, userna, dat_od) values (2, '" + login + "', '2020-01-01 000000');\n" +
+                "insert into prtl_radprava_vyj (os_cislo, typ_prav) values (" + osCislo + ", 3);\n");
+            HttpClient browser = LoginKartaTests.NewBrowser(_portal);
+            Assert.Equal(HttpStatusCode.Found, LoginKartaTests.SwipeCard(browser, card).StatusCode);
+            return browser;
+        }
+
+        [Fact]
+        public void ReceivedDocumentsListTheEmployeesOwnOnly()
+        {
+            using (HttpClient browser = SignedInEmployee(511, "dokumenty", "1100110011"))
+            {
+                _portal.Sql(
+                    "insert into pracovnici (os_cislo, id_podniku, prijmeni, jmeno) values (512, 1, 'Jiný', 'Karel');\n" +
+                    "insert into dok_druhy_prijat (id_druhu, nazev) values ('SML', 'Smlouva');\n" +
+                    "insert into dok_prijate (id, os_cislo, typ_dokumentu, datum_prijeti, nazev_soubor, poznamka, sdilene_uloziste, portal) values\n" +
+                    " (1, 511, 'SML', '2026-01-05', 'smlouva_511.pdf', 'Pracovní smlouva', '/dokumenty/smlouva_511.pdf', 'p'),\n" +
+                    " (2, 512, 'SML', '2026-01-05', 'smlouva_512.pdf', 'Smlouva kolegy', '/dokumenty/smlouva_512.pdf', 'p');\n");
+
+                HttpResponseMessage page = browser.GetAsync("Zamestnanec/DokumentyPrijate.aspx").Result;
+                string html = page.Content.ReadAsStringAsync().Result;
+                Assert.Equal(HttpStatusCode.OK, page.StatusCode);
+                Assert.Contains("smlouva_511.pdf", html);
+                Assert.DoesNotContain("smlouva_512.pdf", html);
+            }
+        }
+
+        [Fact]
+        public void FormForTheDoctorOpensWithItsTextsLocalised()
+        {
+            // The page translates its controls (WebControlHelper, which names the chart control of
+            // System.Web.DataVisualization: the stand-in is beside the portal).
+            using (HttpClient browser = SignedInEmployee(513, "lekar", "1300130013"))
+            {
+                HttpResponseMessage page = browser.GetAsync("Zamestnanec/pf_lekariDO_23.aspx").Result;
+                Assert.Equal(HttpStatusCode.OK, page.StatusCode);
+                Assert.Contains("id=\"TIB_logo\"", page.Content.ReadAsStringAsync().Result);
+            }
+        }
+    }
+}
