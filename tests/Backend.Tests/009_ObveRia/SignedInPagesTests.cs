@@ -1,16 +1,20 @@
+using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Text.RegularExpressions;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
 using Xunit;
 
 namespace Backend.Tests.ObveRia
 {
-    /// <summary>The employee's own pages of the running portal, opened by the employee signed in by card.</summary>
+    /// <summary>Pages of the running portal that do their job for the employee signed in by card.</summary>
     [Collection("Portal")]
-    public class ZamestnanecPagesTests
+    public class SignedInPagesTests
     {
         private readonly PortalFixture _portal;
 
-        public ZamestnanecPagesTests(PortalFixture portal)
+        public SignedInPagesTests(PortalFixture portal)
         {
             _portal = portal;
         }
@@ -64,6 +68,38 @@ namespace Backend.Tests.ObveRia
                 HttpResponseMessage page = browser.GetAsync("Zamestnanec/pf_lekariDO_23.aspx").Result;
                 Assert.Equal(HttpStatusCode.OK, page.StatusCode);
                 Assert.Contains("id=\"TIB_logo\"", page.Content.ReadAsStringAsync().Result);
+            }
+        }
+    
+        [Fact]
+        public void ConvertorTurnsAnUploadedWordDocumentIntoText()
+        {
+            using (HttpClient browser = SignedInEmployee(514, "prevod", "1400140014"))
+            {
+                string form = browser.GetStringAsync("Dokumenty/Convertor.aspx").Result;
+                var post = new MultipartFormDataContent();
+                foreach (Match hidden in Regex.Matches(form, "<input type=\"hidden\" name=\"(__VIEWSTATE|__EVENTVALIDATION)\"[^>]*value=\"([^\"]*)\""))
+                    post.Add(new StringContent(WebUtility.HtmlDecode(hidden.Groups[2].Value)), hidden.Groups[1].Value);
+                post.Add(new StringContent("ExportTo_button"), "__EVENTTARGET");
+                post.Add(new StringContent("txt"), "combo");
+                post.Add(new ByteArrayContent(Docx("Pracovní smlouva Jany Novákové")), "RadAsyncUpload1", "smlouva.docx");
+
+                HttpResponseMessage converted = browser.PostAsync("Dokumenty/Convertor.aspx", post).Result;
+                Assert.Equal(HttpStatusCode.Found, converted.StatusCode);
+                HttpResponseMessage download = browser.GetAsync(converted.Headers.Location).Result;
+                Assert.Equal(HttpStatusCode.OK, download.StatusCode);
+                Assert.Equal("smlouva.txt", download.Content.Headers.ContentDisposition.FileName.Trim('"'));
+                Assert.Equal("Pracovní smlouva Jany Novákové", download.Content.ReadAsStringAsync().Result.Trim());
+            }
+        }
+
+        private static byte[] Docx(string text)
+        {
+            using (var output = new MemoryStream())
+            {
+                using (WordprocessingDocument word = WordprocessingDocument.Create(output, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+                    word.AddMainDocumentPart().Document = new Document(new Body(new Paragraph(new Run(new Text(text)))));
+                return output.ToArray();
             }
         }
     }
