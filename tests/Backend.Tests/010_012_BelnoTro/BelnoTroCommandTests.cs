@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -14,8 +15,27 @@ namespace Backend.Tests.BelnoTro
     {
         private const string Employee =
             "INSERT INTO pracovnici (os_cislo, jmeno, prijmeni, titul, rodne_cislo, datum_narozeni) VALUES (7, 'Jana', 'Nováková', 'Ing.', '8055121234', '1980-05-12');" +
-            "INSERT INTO prac_pom (os_cislo, cislo_pom, druh_pom, datum_nastupu, prac_str, zak_uvazek) VALUES (7, 1, '1', '2020-01-01', '100', 1);" +
+            "INSERT INTO prac_pom (os_cislo, cislo_pom, druh_pom, datum_nastupu, prac_str, zak_uvazek, hod_uvazek, id_pracmist, typ_mzdy, duvod_nast) VALUES (7, 1, '1', '2020-01-01', '100', 1, 8, 1, 0, '1');" +
             "INSERT INTO cis_druh_pom (uziv_druh, vyznam) VALUES ('1', 'Hlavní pracovní poměr');";
+
+        /// <summary>The valid systemisation: job position 1 in centre 100.</summary>
+        private const string Systemisation =
+            "INSERT INTO systemiz_podnik (id_systemizace, navrh, datum_od) VALUES (1, 0, '2020-01-01');" +
+            "INSERT INTO system_stromy (id_stromu, id_systemizace, zakladni) VALUES (1, 1, 1);" +
+            "INSERT INTO prac_mist (id_pracmist, cis_pracmist, naz_pracmist) VALUES (1, 'PM1', 'Mzdová účetní');" +
+            "INSERT INTO systemizace (id_systemizace, id_pracmist, id_stromu, typ_polozky, datum_od) VALUES (1, 1, 1, 1, '2020-01-01');" +
+            "INSERT INTO prac_mist_atrib (id_pracmist, cis_atributu, hodnota) VALUES (1, 1, '100');" +
+            "INSERT INTO stred (str, nazev) VALUES ('100', 'Ředitelství');";
+
+        /// <summary>Jana's leave request waits for approval; its state reminds the addressee [oc=7] every 24 hours.</summary>
+        private const string WaitingRequest =
+            "INSERT INTO telefony (os_cislo, tel_kam, tel_cislo) VALUES (7, 'E-mail do práce', 'jana@example.test');" +
+            "INSERT INTO workfl_master (id, typ, nazev) VALUES (1, 'dovol', 'Dovolená');" +
+            "INSERT INTO workfl_stavy (id, id_master, stav, popis, faze, sys_stav, oznam) VALUES (1, 1, 'schvaleni', 'Ke schválení', 1, 'r', '[oc=7]');" +
+            "INSERT INTO workfl_hl (id_poz, os_cislo, cislo_pom, typ, agenda, id_master) VALUES (1, 7, 1, 'dovol', 'dovol', 1);" +
+            "INSERT INTO workfl_body (id, id_poz, verze, datum_od, datum_do, obdobi) VALUES (1, 1, 1, '2026-01-12', '2026-01-14', '2026-01-01');" +
+            "INSERT INTO workfl_proc (id, id_poz, poradi, stav, sys_stav, faze, faze_akt, zapsal, datum, cas, resitel, oznam, vlastnosti_stavu) " +
+            "VALUES (1, 1, 1, 'schvaleni', 'r', 1, 1, 7, '2026-01-05', '080000', 7, '[oc=7]', '[NotifInterval=24]');";
 
         [Fact]
         public void Help_prints_the_usage()
@@ -63,6 +83,27 @@ namespace Backend.Tests.BelnoTro
         }
 
         [Fact]
+        public void Cmsssap_says_the_export_is_retired()
+        {
+            using (var run = new BelnoTroRun("belnotro_sap_old"))
+                Assert.Contains("Daný export již není dostupný!", run.Command("/zcmsssap", "/csap.xml"));
+        }
+
+        [Fact]
+        public void Cmsssap_activecontracts_exports_the_contracts_to_a_file()
+        {
+            using (var run = new BelnoTroRun("belnotro_sap"))
+            {
+                run.Sql(Employee + Systemisation);
+                run.Command("/zcmsssap_activecontracts", "/c" + run.PathOf("sap.xml"));
+                XElement employee = XDocument.Load(run.PathOf("sap.xml")).Descendants("Zamestnanec").Single();
+                Assert.Equal("7", employee.Element("OsobniCislo").Value);
+                Assert.Equal("PM1 Mzdová účetní", employee.Element("PracMist").Value);
+                Assert.Equal("01", employee.Element("Persk").Value);
+            }
+        }
+
+        [Fact]
         public void Clarity_writes_the_changed_contract_as_a_resource()
         {
             using (var run = new BelnoTroRun("belnotro_clarity"))
@@ -92,12 +133,27 @@ namespace Backend.Tests.BelnoTro
         {
             using (var run = new BelnoTroRun("belnotro_okcsv"))
             {
-                run.Sql(Employee);
+                run.Sql(Employee + Systemisation);
                 Directory.CreateDirectory(run.PathOf("ok"));
                 run.Command("/zmivarixOKbase", "/c" + run.PathOf("ok") + "/", "/fautoclose");
-                Assert.Contains("Nováková", File.ReadAllText(run.PathOf("ok/zamestnanci.csv")));
-                Assert.True(File.Exists(run.PathOf("ok/pracovni_mista.csv")));
-                Assert.True(File.Exists(run.PathOf("ok/organizacni_jednotky.csv")));
+                Assert.Contains("7;Nováková;Jana;Ing.;", File.ReadAllText(run.PathOf("ok/zamestnanci.csv")));
+                Assert.Contains("Mzdová účetní;1;1.1.2020;;100;", File.ReadAllText(run.PathOf("ok/pracovni_mista.csv")));
+                Assert.Contains("Ředitelství;100;", File.ReadAllText(run.PathOf("ok/organizacni_jednotky.csv")));
+            }
+        }
+
+        [Fact]
+        public void WorfklService_mails_the_reminder_of_a_waiting_request()
+        {
+            using (var run = new BelnoTroRun("belnotro_workflow"))
+            {
+                var mails = new List<string>();
+                int port = run.StartSmtp(mails);
+                run.Sql(Employee + WaitingRequest + "INSERT INTO prtl_parametry (nazev, hodnota) VALUES ('Email SMTP', '127.0.0.1," + port + "'), ('Email KSPortálu', 'portal@example.test');");
+                run.Command("/zWorfklService", "/cx");
+                Assert.Contains("jana@example.test", mails.Single());
+                Assert.Equal("jana@example.test", ((string)run.Scalar("SELECT adresa FROM zpravy")).Trim());
+                Assert.NotEqual(DBNull.Value, run.Scalar("SELECT last_notif FROM workfl_hl WHERE id_poz = 1"));
             }
         }
 
