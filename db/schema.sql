@@ -1137,18 +1137,15 @@ ALTER TABLE workfl_body ADD COLUMN IF NOT EXISTS datum date, ADD COLUMN IF NOT E
 ALTER TABLE stred ADD COLUMN IF NOT EXISTS cis_divize varchar(20);
 ALTER TABLE workfl_hodnoty ADD COLUMN IF NOT EXISTS cas varchar(17);
 -- Documents an employee received (DokumentyPrijate) and their kinds; 009 Zamestnanec/DokumentyPrijate.aspx lists the
--- signed-in employee's documents of the portal ('p').
+-- signed-in employee's documents of the portal ('p') and sends one from the database (id_blob) or the shared storage.
 CREATE TABLE IF NOT EXISTS dok_druhy_prijat (
     id_druhu          varchar(7) NOT NULL PRIMARY KEY,
     nazev             varchar(100),
-    vych_hodn_portal  smallint,
-    vyzad_odvsech     varchar(1),
-    nabizet_wf_novy   smallint
+    vych_hodn_portal  smallint
 );
 CREATE TABLE IF NOT EXISTS dok_prijate (
     id                integer NOT NULL PRIMARY KEY,
     os_cislo          numeric(10),
-    cislo_pom         smallint,
     typ_dokumentu     varchar(7),
     datum_prijeti     timestamp,
     prijal            varchar(50),
@@ -1160,10 +1157,3 @@ CREATE TABLE IF NOT EXISTS dok_prijate (
     sdilene_uloziste  varchar(255),
     portal            varchar(1)
 );
--- Employees whose row rights (RadkovePrava) follow another kind than the parameter TypRadPrav (RadkovePravaVyjimky).
-CREATE TABLE IF NOT EXISTS prtl_radprava_vyj (
-    os_cislo  numeric(10) NOT NULL PRIMARY KEY,
-    typ_prav  integer
-);
--- The system's kind of an employment beside the user's code (Prac_pom reads it with the employment).
-ALTER TABLE cis_druh_pom ADD COLUMN IF NOT EXISTS sys_druh varchar(4);

@@ -157,7 +157,7 @@ public partial class Zamestnanec_DokumentyPrijate : TPageZam
         string type = selectedType;
         // An empty selection becomes null, meaning all document types.
         type = string.IsNullOrEmpty(type) ? null : type;
-        RadGrid2.DataSource = DokumentyPrijate.DokumentyPrijateZamestnanec(type);
+        RadGrid2.DataSource = AlriDor.Personal.DokumentyPrijate.DokumentyPrijateZamestnanec(type);
     }
     protected void RDDL_TypDoc_SelectedIndexChanged(object sender, DropDownListEventArgs e)
     {

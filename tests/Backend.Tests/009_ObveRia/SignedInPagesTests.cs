@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -20,9 +21,8 @@ namespace Backend.Tests.ObveRia
         }
 
         /// <summary>
-        /// An employee with a card and the role 2 'Zaměstnanec portálu', which grants the rights of the employee's
-        /// pages; the row rights of the employee reach everyone (an exception in prtl_radprava_vyj), so only the
-        /// page's own condition limits what it lists.
+        /// An employee with a card and the role 2 'Zaměstnanec portálu', which grants the right of the page of the
+        /// received documents (69).
         /// </summary>
         private HttpClient SignedInEmployee(int osCislo, string login, string card)
         {
@@ -30,9 +30,7 @@ namespace Backend.Tests.ObveRia
             _portal.Sql(
                 "insert into prv_role_cisel (role_id, role1) select 2, 'Zaměstnanec portálu' where not exists (select 1 from prv_role_cisel where role_id = 2);\n" +
                 "insert into prtl_role_akce (role_id, akce, stav, dat_od) select 2, 69, 1, '2020-01-01 000000' where not exists (select 1 from prtl_role_akce where role_id = 2);\n" +
-                "insert into prtl_parametry (nazev, hodnota) select 'TypRadPravSystemiz', '1' where not exists (select 1 from prtl_parametry where nazev = 'TypRadPravSystemiz');\n" +
-                "insert into prv_user_role (role_id, userna, dat_od) values (2, '" + login + "', '2020-01-01 000000');\n" +
-                "insert into prtl_radprava_vyj (os_cislo, typ_prav) values (" + osCislo + ", 3);\n");
+                "insert into prv_user_role (role_id, userna, dat_od) values (2, '" + login + "', '2020-01-01 000000');\n");
             HttpClient browser = LoginKartaTests.NewBrowser(_portal);
             Assert.Equal(HttpStatusCode.Found, LoginKartaTests.SwipeCard(browser, card).StatusCode);
             return browser;
@@ -55,6 +53,35 @@ namespace Backend.Tests.ObveRia
                 Assert.Equal(HttpStatusCode.OK, page.StatusCode);
                 Assert.Contains("smlouva_511.pdf", html);
                 Assert.DoesNotContain("smlouva_512.pdf", html);
+            }
+        }
+
+        [Fact]
+        public void ReceivedDocumentFromTheSharedStorageIsDownloaded()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "obsah potvrzení");
+            try
+            {
+                using (HttpClient browser = SignedInEmployee(515, "stahuje", "1500150015"))
+                {
+                    _portal.Sql(
+                        "insert into dok_prijate (id, os_cislo, datum_prijeti, nazev_soubor, sdilene_uloziste, portal) values\n" +
+                        " (3, 515, '2026-02-01', 'potvrzeni.txt', '" + file + "', 'p');\n");
+                    string form = browser.GetStringAsync("Zamestnanec/DokumentyPrijate.aspx").Result;
+                    var fields = Regex.Matches(form, "<input type=\"hidden\" name=\"(__VIEWSTATE|__EVENTVALIDATION)\"[^>]*value=\"([^\"]*)\"")
+                        .Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
+                    fields.Add(Regex.Match(form, "name=\"([^\"]*BTN_stahnout)\"").Groups[1].Value, "Stáhnout");
+
+                    HttpResponseMessage download = browser.PostAsync("Zamestnanec/DokumentyPrijate.aspx", new FormUrlEncodedContent(fields)).Result;
+                    Assert.Equal(HttpStatusCode.OK, download.StatusCode);
+                    Assert.Equal("potvrzeni.txt", download.Content.Headers.ContentDisposition.FileName.Trim('"'));
+                    Assert.Equal("obsah potvrzení", download.Content.ReadAsStringAsync().Result);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
 
