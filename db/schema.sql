@@ -1136,6 +1136,39 @@ ALTER TABLE workfl_body ADD COLUMN IF NOT EXISTS datum date, ADD COLUMN IF NOT E
     ADD COLUMN IF NOT EXISTS b_dodavatel varchar(100), ADD COLUMN IF NOT EXISTS b_objednavka varchar(100);
 ALTER TABLE stred ADD COLUMN IF NOT EXISTS cis_divize varchar(20);
 ALTER TABLE workfl_hodnoty ADD COLUMN IF NOT EXISTS cas varchar(17);
+-- The templates of the generic tasks (code 1000 and up, task 99): the template text is an info_blob id.
+CREATE TABLE IF NOT EXISTS zpr_sablony (
+    id              integer NOT NULL PRIMARY KEY,
+    id_notif        smallint NOT NULL,
+    id_podniku      integer,
+    sablona         integer,
+    sql_data        integer,
+    var_data        integer,
+    popis           varchar(100),
+    formou_emailu   varchar(1),
+    prijemci_vztah  smallint
+);
+-- Archived payslips (the payroll program files them; task N001 mails them): the payslip row, its document, and
+-- the notifications that sent it (clog 999 = sent).
+CREATE TABLE IF NOT EXISTS archiv_vl (
+    id         integer NOT NULL PRIMARY KEY,
+    os_cislo   numeric(10),
+    obdobi     date,
+    code_page  varchar(20)
+);
+CREATE TABLE IF NOT EXISTS archiv_vl_blob (
+    id_vl      integer NOT NULL,
+    informace  bytea
+);
+CREATE TABLE IF NOT EXISTS archiv_vl_notif (
+    id_vl     integer,
+    id_notif  integer,
+    os_cislo  numeric(10),
+    obdobi    date,
+    datum     date,
+    typ       smallint,
+    clog      integer
+);
 -- Documents an employee received (DokumentyPrijate) and their kinds; 009 Zamestnanec/DokumentyPrijate.aspx lists the
 -- signed-in employee's documents of the portal ('p') and sends one from the database (id_blob) or the shared storage.
 CREATE TABLE IF NOT EXISTS dok_druhy_prijat (
