@@ -1169,6 +1169,27 @@ CREATE TABLE IF NOT EXISTS archiv_vl_notif (
     typ       smallint,
     clog      integer
 );
+-- Documents an employee received (DokumentyPrijate) and their kinds; 009 Zamestnanec/DokumentyPrijate.aspx lists the
+-- signed-in employee's documents of the portal ('p') and sends one from the database (id_blob) or the shared storage.
+CREATE TABLE IF NOT EXISTS dok_druhy_prijat (
+    id_druhu          varchar(7) NOT NULL PRIMARY KEY,
+    nazev             varchar(100),
+    vych_hodn_portal  smallint
+);
+CREATE TABLE IF NOT EXISTS dok_prijate (
+    id                integer NOT NULL PRIMARY KEY,
+    os_cislo          numeric(10),
+    typ_dokumentu     varchar(7),
+    datum_prijeti     timestamp,
+    prijal            varchar(50),
+    datum_vystaveni   timestamp,
+    vystavil          varchar(50),
+    nazev_soubor      varchar(255),
+    poznamka          varchar(50),
+    id_blob           integer,
+    sdilene_uloziste  varchar(255),
+    portal            varchar(1)
+);
 -- Anniversaries (Jubilea.GetJubilea): the first start date of the employee and the employment marked as the default one.
 ALTER TABLE pracovnici ADD COLUMN IF NOT EXISTS datum_1_nast date;
 ALTER TABLE prac_pom ADD COLUMN IF NOT EXISTS vychozi_pomer smallint;
