@@ -50,13 +50,14 @@ namespace Backend.Tests.WebControls
             return output.ToString();
         }
 
-        /// <summary>Posts the hidden fields of a page back to it, with the given post-back target.</summary>
-        public string PostBack(string page, string html, string eventTarget, string eventArgument = "")
+        /// <summary>Posts the hidden fields of a page back to it, with the given post-back target and form fields.</summary>
+        public string PostBack(string page, string html, string eventTarget, string eventArgument = "", Dictionary<string, string> form = null)
         {
             var fields = Regex.Matches(html, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"")
                 .Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => HttpUtility.HtmlDecode(m.Groups[2].Value));
             fields["__EVENTTARGET"] = eventTarget;
             fields["__EVENTARGUMENT"] = eventArgument;
+            foreach (var f in form ?? new Dictionary<string, string>()) fields[f.Key] = f.Value;
             string body = string.Join("&", fields.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value)));
             var output = new StringWriter();
             HttpRuntime.ProcessRequest(new PostRequest(page, body, output));
