@@ -7,10 +7,10 @@ cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 dotnet build Backend.sln -nologo -v q -clp:NoSummary
 log="$(mktemp)"
-if ! dotnet test Backend.sln --no-build -nologo 2>&1 | tee "$log"; then
-  # Mono 6.8 now and then crashes while test classes load assemblies side by side (README, Known limits):
-  # only then are the tests run once more; a test that fails fails the run.
-  grep -q "Test host process crashed" "$log" || exit 1
-  echo "The test host crashed (Mono): running the tests once more."
-  dotnet test Backend.sln --no-build -nologo
-fi
+# Mono 6.8 now and then crashes while test classes load assemblies side by side (README, Known limits): only
+# then are the tests run again, at most twice; a test that fails fails the run.
+for run in 1 2 3; do
+  dotnet test Backend.sln --no-build -nologo 2>&1 | tee "$log" && exit 0
+  grep -q "Test host process crashed" "$log" && [ $run -lt 3 ] || exit 1
+  echo "The test host crashed (Mono): running the tests again."
+done

@@ -1,8 +1,8 @@
 using System;
-using System.Configuration;
 using System.Data.Odbc;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace Backend.Tests
 {
@@ -15,8 +15,11 @@ namespace Backend.Tests
         private static readonly Lazy<string> MzdyDatabase = new Lazy<string>(() =>
             Fresh(new OdbcConnectionStringBuilder(MzdyConnectionString)["Database"].ToString()));
 
-        // Read once: under Mono the configuration the tests see goes once the code under test touches System.Web's.
-        private static readonly Lazy<string> Configured = new Lazy<string>(() => ConfigurationManager.ConnectionStrings["mzdy"].ConnectionString);
+        // Read from the test's config file itself: under Mono ConfigurationManager no longer sees it once the code under
+        // test has touched System.Web's.
+        private static readonly Lazy<string> Configured = new Lazy<string>(() => System.Xml.Linq.XDocument
+            .Load(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile).Descendants("connectionStrings").First().Elements("add")
+            .First(a => (string)a.Attribute("name") == "mzdy").Attribute("connectionString").Value);
 
         public static string MzdyConnectionString
         {
