@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Data.Odbc;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -83,6 +85,58 @@ namespace Backend.Tests.ObveRia
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void EmployeeUploadsAReceivedDocumentOfTheirOwn()
+        {
+            using (HttpClient browser = SignedInEmployee(516, "vklada", "1600160016"))
+            {
+                // The employee already holds one document; the new one is added beside it.
+                _portal.Sql(
+                    "insert into dok_druhy_prijat (id_druhu, nazev) values ('POT', 'Potvrzení');\n" +
+                    "insert into dok_prijate (id, os_cislo, datum_prijeti, nazev_soubor, portal) values (10, 516, '2026-01-05', 'zapocet.pdf', 'p');\n");
+                // The grid's insert command (as its script fires it) opens the insert form; its file, type and note are
+                // posted with its save button.
+                string list = browser.GetStringAsync("Zamestnanec/DokumentyPrijate.aspx").Result;
+                var open = FormFields(list);
+                open.RemoveAll(f => f.Key == "__EVENTTARGET" || f.Key == "__EVENTARGUMENT");
+                open.Add(new KeyValuePair<string, string>("__EVENTTARGET", "RadGrid2"));
+                open.Add(new KeyValuePair<string, string>("__EVENTARGUMENT", "InitInsert"));
+                string form = browser.PostAsync("Zamestnanec/DokumentyPrijate.aspx", new FormUrlEncodedContent(open)).Result.Content.ReadAsStringAsync().Result;
+
+                var post = new MultipartFormDataContent();
+                foreach (var field in FormFields(form))
+                    post.Add(new StringContent(field.Key.EndsWith("TB_poznamka") ? "Potvrzení o studiu" : field.Value), field.Key);
+                post.Add(new StringContent("POT"), Regex.Match(form, "<select name=\"([^\"]*TRCB_item)\"").Groups[1].Value);
+                post.Add(new StringContent("Uložit"), Regex.Match(form, "name=\"([^\"]*BTN_vlozit)\"").Groups[1].Value);
+                post.Add(new ByteArrayContent(System.Text.Encoding.UTF8.GetBytes("obsah potvrzení")), Regex.Match(form, "name=\"([^\"]*RAU_dokument)\"").Groups[1].Value, "potvrzeni.txt");
+                HttpResponseMessage saved = browser.PostAsync("Zamestnanec/DokumentyPrijate.aspx", post).Result;
+                Assert.Equal(HttpStatusCode.OK, saved.StatusCode);
+                Assert.Contains("potvrzeni.txt", saved.Content.ReadAsStringAsync().Result);
+            }
+
+            var cs = new OdbcConnectionStringBuilder(TestDatabase.MzdyConnectionString) { ["Database"] = _portal.Database };
+            using (var db = new OdbcConnection(cs.ConnectionString))
+            using (var command = new OdbcCommand("select d.typ_dokumentu, d.poznamka, d.nazev_soubor, d.portal, convert_from(b.informace, 'UTF8') from dok_prijate d join info_blob b on b.id = d.id_blob where d.os_cislo = 516 and d.id <> 10", db))
+            {
+                db.Open();
+                using (OdbcDataReader row = command.ExecuteReader())
+                {
+                    Assert.True(row.Read());
+                    Assert.Equal(new object[] { "POT", "Potvrzení o studiu", "potvrzeni.txt", "p", "obsah potvrzení" }, new object[] { row[0], row[1], row[2], row[3], row[4] });
+                    Assert.False(row.Read());
+                }
+            }
+        }
+
+        /// <summary>The hidden and text fields of a page's form with their values, as a browser posts them.</summary>
+        private static List<KeyValuePair<string, string>> FormFields(string html)
+        {
+            return Regex.Matches(html, "<input[^>]*type=\"(hidden|text)\"[^>]*>").Cast<Match>()
+                .Select(m => new KeyValuePair<string, string>(Regex.Match(m.Value, "name=\"([^\"]*)\"").Groups[1].Value,
+                    WebUtility.HtmlDecode(Regex.Match(m.Value, "value=\"([^\"]*)\"").Groups[1].Value)))
+                .Where(f => f.Key != "").ToList();
         }
 
         [Fact]
