@@ -35,9 +35,9 @@ namespace Backend.Tests.ASServer
             {
                 try
                 {
-                    // the last tasks the start goes through are the new-style ones, task 3 among them; task 1's
+                    // the start goes through the old-style tasks, the new-style ones (task 3 among them), then the web services (73); task 1's
                     // timer fires every 7 seconds (its priority in the catalogue)
-                    for (DateTime until = DateTime.Now.AddMinutes(4); (_Log(log, 3) == null || !(_Log(log, 1) ?? "").Contains("Zastavení časovače.")) && DateTime.Now < until && !server.HasExited; Thread.Sleep(500))
+                    for (DateTime until = DateTime.Now.AddMinutes(4); (_Log(log, 3) == null || _Log(log, 73) == null || !(_Log(log, 1) ?? "").Contains("Zastavení časovače.")) && DateTime.Now < until && !server.HasExited; Thread.Sleep(500))
                     {
                     }
                     Thread.Sleep(2000);
